@@ -1,0 +1,43 @@
+using System;
+using System.Windows.Forms;
+
+namespace UIHelpers
+{
+  /// <summary>
+  /// Returns a bool so the handler can answer each dialog notification.
+  /// </summary>
+  public delegate bool VistaTaskDialogCallback(VistaActiveTaskDialog taskDialog,
+    VistaTaskDialogNotificationArgs args, object callbackData);
+
+  /// <summary>
+  /// Icon values count down from 0xFFFF; None is zero, meaning no icon.
+  /// </summary>
+  public enum VistaTaskDialogIcon : uint
+  {
+    None = 0,
+    Warning = 0xFFFF,
+    Error = 0xFFFE,
+    Information = 0xFFFD,
+    Shield = 0xFFFC
+  }
+
+  /// <summary>
+  /// Flags: buttons combine by OR, e.g. Ok | Cancel gives 0x09.
+  /// </summary>
+  [Flags]
+  public enum VistaTaskDialogCommonButtons
+  {
+    None = 0x00,
+    Ok = 0x01,
+    Yes = 0x02,
+    No = 0x04,
+    Cancel = 0x08,
+    Retry = 0x10,
+    Close = 0x20
+  }
+
+  public enum MuscleViewSelection
+  {
+      MaleAnterior, MalePosterior
+  }
+}

@@ -1,0 +1,9 @@
+namespace DF.HPFInterface
+{
+	public enum HpfChannelType : int
+	{
+		CalculatedTimeChannel,
+		randomDataChannel,
+		monotonicDataChannel
+	}
+}

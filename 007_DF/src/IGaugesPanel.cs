@@ -1,0 +1,9 @@
+namespace DF
+{
+	public interface IGaugesPanel
+	{
+		GaugeList GetGauges();
+
+		void ConfigureGauges(OMStripList inStrips);
+	}
+}

@@ -1,0 +1,7 @@
+namespace DF
+{
+	public interface ITimeProvider
+	{
+		void TimeProviderName();
+	}
+}

@@ -1,0 +1,10 @@
+namespace DF
+{
+	public enum PlayState : int
+	{
+		NotReady,
+		Stopped,
+		Paused,
+		Running
+	}
+}

@@ -1,0 +1,145 @@
+#region System using statements
+
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Drawing.Drawing2D;
+using System.Windows.Forms;
+
+#endregion
+
+#region Application using statements
+
+using UT;
+using Base;
+using Utilities = UT.Utilities;
+using SQProcessor;
+
+
+#endregion
+
+namespace DF
+{
+    /// <summary>
+    /// Serializable, so every field must stay serializable for saved configurations to load.
+    /// </summary>
+    [CompanyInfoAttribute(Name = "Evrelix, Inc.", Url = "www.Evrelix.example")]
+    [Serializable()]
+    public class SensorTrignoAcc : SensorTrigno, IEMGSnapIn
+    {
+        #region Data
+
+        private SnapInDescription mDescription = new SnapInDescription("Trigno Sensor (ACC)", "Trigno Wireless sensor (acceleration only)");
+        /// <summary>
+        /// Returns a SnapInDescription object that encapsulates a number of useful properties
+        /// like the Icon and Name and LongName of the snapin.
+        /// </summary>
+
+        SnapInDescription IEMGSnapIn.Description => mDescription;
+        #endregion
+
+        /// <summary>
+        /// Three fixed accelerometer channels in g; the channel count cannot be changed by the
+        /// user.
+        /// </summary>
+        public SensorTrignoAcc()
+        {
+            mDescription.Icon = DF.Properties.Resources.trigno_sensor;
+            mName = ((IEMGSnapIn)this).Description.DisplayName;
+            Description = ((IEMGSnapIn)this).Description.LongName;
+            SensorChannelType = EDFChannelDataType.eTimeSeries;
+            MaxNumChannels = 3;
+            NumChannels = 3;
+            VariableChannelCount = false;
+            UserSetUnits = false;
+            mUnits = "g";
+            mUnitsShort = "g";
+            UserAssignedName = "Trigno (ACC) sensor 1";
+            SensorDataType = ESensorDataType.OTHER;
+            CalibrationRepDuration = 5;
+        }
+        public override Utilities.StringList GetMatchingFilterList()
+        {
+            return SensorTrignoUtilities.GetMatchingFilterList();
+        }
+        public override Utilities.StringList GetMatchingSubsystemList()
+        {
+            // Unlike the shared helper, this starts from the base class list and then appends the
+            // matching subsystems.
+            Utilities.StringList list = base.GetMatchingSubsystemList();
+            foreach (InputSubsystemBase subsystem in DFController.Get().DFHardwareInputBlock.SubsystemList)
+            {
+                if (subsystem is TrignoAInSS)
+                    list.Add(subsystem.Name);
+            }
+            return list;
+        }
+
+        public override Color ColorForChannel(int chanIdx)
+        {
+            // The colour index is 1-based, so channel 0 maps to colour 1.
+            return Utilities.Utilities.MakeACCColor(ColorFamily, chanIdx + 1);
+        }
+
+        public override bool GetDefaultYRange(out double min, out double max, int chanIdx, bool reset)
+        {
+            min = -6.0;
+            max = +6.0;
+            return true;
+        }
+
+        /// <summary>
+        /// The lowest channel must satisfy (channel - 1) % 4 == 1, so 2, 6 and 10 pass. The run
+        /// must also be consecutive and must not start above the available count minus 2; with 16
+        /// channels, the start must be 14 or lower.
+        /// </summary>
+        public override bool CheckChannelAllocation(DFChannelList chans, InputBlockChannel chan)
+        {
+            int testHardwareChannel = chan.HardwareChannel;
+            List<int> chanList = new List<int>();
+            chanList.Add(testHardwareChannel);
+            foreach (ChannelBase c in chans)
+            {
+                testHardwareChannel = Math.Min(testHardwareChannel, c.HardwareChannel);
+                chanList.Add(c.HardwareChannel);
+            }
+
+            bool f = (testHardwareChannel - 1) % 4 == 1;
+            bool c2 = Utilities.Utilities.IsConsecutive(chanList);
+            bool c3 = testHardwareChannel > (chan.OwnerSubsystem.NumAvailableChannels - 2) ;
+
+            return f && c2 && !c3;
+        }
+
+        public override string GetBareUnits(int chanIdx)
+        {
+            return "g";
+        }
+
+        public override string Units(ChannelBase chan)
+        {
+            return "g";
+        }
+
+        public override string UnitsShort(ChannelBase chan)
+        {
+            return "g";
+        }
+
+        public override string[] GetSensorModes()
+        {
+            // The order must match GetGain: index 0 is the plus or minus 1.5 g mode, and every
+            // other index is treated as the 6 g mode.
+            string[] list = { "+/- 1.5 g", "+/- 6 g" };
+            return list;
+        }
+
+        public override float GetGain(int mode, int chan)
+        {
+            if (mode == 0)
+                return 0.8f;
+            else
+                return 0.206f;
+        }
+    }
+}

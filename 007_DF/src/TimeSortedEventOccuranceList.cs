@@ -1,0 +1,117 @@
+using System.Collections;
+using System.Collections.Generic;
+
+namespace DF
+{
+    /// <summary>
+    /// Occurrences kept in ascending start time, with touching or overlapping occurrences of the
+    /// same definition merged into one.
+    /// </summary>
+    public class TimeSortedEventOccuranceList : IEnumerable<EventOccurrence>
+    {
+        private object listSync = new object();
+        private EventOccuranceList mEventList = new EventOccuranceList();
+
+        public void Add(ref EventOccurrence inEo)
+        {
+            int i = mEventList.Count - 1;  // Notice that we assume that this loop will at least never go below zero
+            Utilities.SampleTime sorted = inEo.Time + inEo.Duration;
+            // The scan stops at index 0 without testing it, so an item earlier than the first
+            // element is still placed after it. On an empty list i is -1, the merge is skipped and
+            // the item is inserted at 0.
+            while ((i > 0) && (mEventList[i].Time > sorted))
+                i--;
+            // (i) is the index of the last element that doesn't follow our new item in time
+            // So... I should be in slot (i+1)
+            // Make sure that we're not in need of consolodating the event
+            // Is there a point in the list before us AND are we the same type of listing AND do we overlap
+            if ((i >= 0) && (mEventList[i].ED == inEo.ED))
+            {
+                if (inEo.Overlaps(mEventList[i]) || inEo.Touches(mEventList[i]))
+                {
+                    // Example: existing [10,12) and new [11,15) give Time 10 and Duration 5,
+                    // covering [10,15).
+                    mEventList[i].Time = Utilities.SampleTime.Min(mEventList[i].Time, inEo.Time);
+                    Utilities.SampleTime thisStopTime = inEo.Time + inEo.Duration;
+                    Utilities.SampleTime prevEOStopTime = mEventList[i].Time + mEventList[i].Duration;
+                    if (thisStopTime > prevEOStopTime)
+                        mEventList[i].Duration = thisStopTime - mEventList[i].Time;
+                    else
+                        mEventList[i].Duration = prevEOStopTime - mEventList[i].Time;
+                    mEventList[i].ED.HasDuration = true;
+                    // The ref argument is replaced with the surviving merged occurrence.
+                    inEo = mEventList[i];  // Handy for the calling routine to have as a reference
+                    return; // This returns without an "add" so our counter stays the same.
+                }
+            }
+            mEventList.Insert(i + 1, inEo);
+            // Counted only for a real insert; merges leave the count unchanged.
+            inEo.ED.OccurrenceCount++;
+        }
+
+        /// <summary>
+        /// Same placement and merge rules as Add, but inserted occurrences do not increment
+        /// OccurrenceCount.
+        /// </summary>
+        public void AddList(TimeSortedEventOccuranceList inList)
+        {
+            int i;
+            foreach (EventOccurrence inEo in inList)
+            {
+                i = mEventList.Count - 1;  // Notice that we assume that this loop will at least never go below zero
+                Utilities.SampleTime sorted = inEo.Time + inEo.Duration;
+                while ((i > 0) && (mEventList[i].Time > sorted))
+                    i--;
+                // (i) is the index of the last element that doesn't follow our new item in time
+                // So... I should be in slot (i+1)
+                // Make sure that we're not in need of consolodating the event
+                // Is there a point in the list before us AND are we the same type of listing AND do we overlap
+                if ((i >= 0) && (mEventList[i].ED == inEo.ED))
+                {
+                    if (inEo.Overlaps(mEventList[i]) || inEo.Touches(mEventList[i]))
+                    {
+                        mEventList[i].Time = Utilities.SampleTime.Min(mEventList[i].Time, inEo.Time);
+                        Utilities.SampleTime thisStopTime = inEo.Time + inEo.Duration;
+                        Utilities.SampleTime prevEOStopTime = mEventList[i].Time + mEventList[i].Duration;
+                        if (thisStopTime > prevEOStopTime)
+                            mEventList[i].Duration = thisStopTime - mEventList[i].Time;
+                        else
+                            mEventList[i].Duration = prevEOStopTime - mEventList[i].Time;
+                        mEventList[i].ED.HasDuration = true;
+                        continue; // This returns without an "add" so our counter stays the same.
+                    }
+                }
+                mEventList.Insert(i + 1, inEo);
+            }
+        }
+
+        public void RemoveAt(int i)
+        {
+            mEventList.RemoveAt(i);
+        }
+
+        public void Remove(EventOccurrence inEO)
+        {
+            mEventList.Remove(inEO);
+        }
+        #region IEnumerable Members
+
+        public IEnumerator<EventOccurrence> GetEnumerator()
+        {
+            return mEventList.GetEnumerator();
+        }
+        #endregion
+
+        #region IEnumerable Members
+
+        System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator()
+        {
+            return GetEnumerator();
+        }
+
+        #endregion
+        public int Count => mEventList.Count;
+
+        public EventOccurrence this[int idx] => mEventList[idx];
+    }
+}

@@ -1,0 +1,16 @@
+using DFConstantsAndEnums;
+
+namespace DF
+{
+    /// <summary>
+    /// Channel data source for Trigno PM channels. It only sets a name and logger.
+    /// </summary>
+    public class TpmCDS : InputChannelDataSource
+    {
+        public TpmCDS(DFBlockBase ownerBlock) : base(ownerBlock)
+        {
+            Name = "Trigno PM Channel Data Source";
+            logger = new DF.Utilities.Logger("TrignoPmCDS");
+        }
+    }
+}

@@ -1,0 +1,118 @@
+using System;
+using System.Linq;
+
+namespace TPMSupport
+{
+    public class HMDataRfDiagnostic : HMSensorDataGroup
+    {
+        /**
+         * Direct pass-through constructor.
+         */
+        public HMDataRfDiagnostic(byte [] data, int startIdx)
+            :
+            base(data, startIdx)
+        {
+        }
+
+        public override String GetType()
+        {
+            return "RF Diagnostic";
+        }
+        /**
+        * @return Data[0][x] .. Data[15][x] total number of bad frames/s, with higher index having higher total
+        *         Data[x][0] .. Data[x][7] each a sensor
+        *         Data[x][y]: total number of bad frames from x sensor, with higher index having higher total
+        *                     always only one bit per byte, and all bytes suffixed
+        */
+        public int[] GetData()
+        {
+            // 16 slots with 8 sensors each; entry slot*8+sensor holds a count from 0 to 2.
+            int[] fullData = new int[16 * 8];
+            for (int wslot = 0; wslot < 16; wslot++) // for each wireless slot (ignorance of bands (low, mid, high))
+            {
+                UInt16 theData = 0;
+                // Each slot is a big-endian 16-bit word starting at byte 2; sensor i uses bits 2i
+                // and 2i+1.
+                theData = this.mData[2 + wslot * 2];
+                theData <<= 8;
+                theData += this.mData[3 + wslot * 2];
+
+                for (byte i = 0; i < 8; i++)
+                {
+                    int data = 0;
+                    // A sensor's value is how many of its two bits are set, not the bits' binary
+                    // value.
+                    if (TPMUtilities.IsBitSet((byte)(i * 2), theData))
+                    {
+                        data++;
+                    }
+                    if (TPMUtilities.IsBitSet((byte)(i * 2 + 1), theData))
+                    {
+                        data++;
+                    }
+                    fullData[wslot * 8 + i] = data;
+                }
+            }
+            return fullData;
+        }
+        /**
+         * @return True if any transaction with the given sensor (#0-7) included any data in this period.
+         *         Only false if there is data that completely lacks a correct CRC.
+         */
+        public bool GotFrame(int sensor) // number 0-7
+        {
+            // The sensor index selects the word, as a slot would in GetData, not a bit pair within
+            // the word.
+            UInt16 theData = 0;
+            theData = this.mData[2 + sensor * 2];
+            theData <<= 8;
+            theData += this.mData[3 + sensor * 2];
+
+            bool read = false;
+            bool write = false;
+
+            for (byte i = 0; i < 4; i++)
+            {
+                read |= TPMUtilities.IsBitSet((byte)(i * 2), theData);
+                write |= TPMUtilities.IsBitSet((byte)(i * 2 + 1), theData);
+            }
+
+            // Needs at least one even bit and at least one odd bit among bits 0 to 7.
+            return read && write;
+        }
+
+
+        
+        public override String GetDataDescriptor()
+        {
+            String result = "";
+            for (int wslot = 0; wslot < 16; wslot++) // for each wireless slot (ignorance of bands (low, mid, high))
+            {
+                result += "#" + (wslot + 1) + ":";
+                UInt16 theData = 0;
+                theData = this.mData[2 + wslot * 2];
+                theData <<= 8;
+                theData += this.mData[3 + wslot * 2];
+
+                // Goes from sensor 8 down to 1, taking the odd bit before the even bit. The counts
+                // come out the same as in GetData, but in reverse sensor order.
+                for (byte i = 8; i > 0; i--) // Sensors are listed in reverse order, so we will reverse it.
+                {
+                    int data = 0;
+                    if (TPMUtilities.IsBitSet((byte)(i * 2 - 1), theData))
+                    {
+                        data++;
+                    }
+                    if (TPMUtilities.IsBitSet((byte)(i * 2 - 2), theData))
+                    {
+                        data++;
+                    }
+                    result += data;
+                }
+
+                result += ", "; // Because wslots are comma separated.
+            }
+            return result;
+        }
+    }
+}
