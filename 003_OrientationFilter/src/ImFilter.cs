@@ -418,7 +418,7 @@ namespace OrientationFilter
         /// </summary>
         private bool ConvergenceTest()
         {
-            return Math.Abs(StepDelta.Max()) <= .08;
+            return StepDelta.Max(d => Math.Abs(d)) <= .08;
         }
     }
 }

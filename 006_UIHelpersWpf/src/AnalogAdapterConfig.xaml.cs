@@ -17,7 +17,7 @@ namespace UIHelpersWpf
         /// </summary>
         public AnalogAdapterConfig(string[] chanNames, string[] units, Color[] colors, string[] rates, bool[] actives, bool isBasic)
         {
-            this.LoadViewFromUri("/UIHelpersWpf;component/SensorConfigControls/AnalogAdapter/AnalogAdapterConfig.xaml");
+            this.LoadViewFromUri("/UIHelpersWpf;component/AnalogAdapterConfig.xaml");
             yMins = new double[4];
             yMaxs = new double[4];
             channelList = chanInfoGrid;

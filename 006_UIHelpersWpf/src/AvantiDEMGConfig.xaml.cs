@@ -20,7 +20,7 @@ namespace UIHelpersWpf
         public double[] yMaxs;
         public AvantiDEMGConfig(int sampleMode, bool DIO_1, bool DIO_2, DataTable options, string[] chanNames, string[] units, Color[] colors)
         {
-            ExtensionClasses.LoadViewFromUri(this, "/UIHelpersWpf;component/SensorConfigControls/AvantiDEMG/AvantiDEMGConfig.xaml");
+            ExtensionClasses.LoadViewFromUri(this, "/UIHelpersWpf;component/AvantiDEMGConfig.xaml");
             // A true DIO_1 selects Wide bandwidth and a true DIO_2 selects Low range.
             bandwidth = DIO_1 ? 1 : 0;
             range = DIO_2 ? 1 : 0;
@@ -173,7 +173,7 @@ namespace UIHelpersWpf
                     bool DIO1 = bandwidth != 0;
                     bool DIO2 = range != 0;
                     if (ConfigChanged != null)
-                        ConfigChanged(this, new SensorConfigs(mSampleMode, DIO1, DIO2, null, null));
+                        ConfigChanged(this, new SensorConfigs(mSampleMode, DIO1, DIO2, null, null, null));
                 }
             }
         }

@@ -43,7 +43,7 @@ namespace UIHelpersWpf
             // them.
             mSensorType = type;
             mSampleMode = sampleMode;
-            ExtensionClasses.LoadViewFromUri(this, "/UIHelpersWpf;component/SensorConfigControls/ClassicImu/ClassicImuConfig.xaml");
+            ExtensionClasses.LoadViewFromUri(this, "/UIHelpersWpf;component/ClassicImuConfig.xaml");
             sensorOptions = options;
             // Slot 0 is EMG, 1 is accelerometer, 2 is gyro and 3 is magnetometer, matching
             // ScaleChanged and UpdateYVals.

@@ -47,7 +47,7 @@ namespace UIHelpersWpf
         /// </summary>
         public DualEmgConfig(Nullable<int> ra, Nullable<int> b, Nullable<int> r, Nullable<bool> pryEn, int type)
         {
-            this.LoadViewFromUri("/UIHelpersWpf;component/SensorConfigControls/ConfigComponents/DualEmgConfig.xaml");
+            this.LoadViewFromUri("/UIHelpersWpf;component/DualEmgConfig.xaml");
             rate = ra;
             bandwidth = b;
             range = r;

@@ -26,7 +26,7 @@ namespace UIHelpersWpf
         /// </summary>
         public DualRangeEmgConfig(int type, int sampleMode, bool DIO_1, DataTable options, string[] chanNames, string[] units, Color[] colors, string[] rates, bool[] actives, bool isBasic)
         {
-            ExtensionClasses.LoadViewFromUri(this, "/UIHelpersWpf;component/SensorConfigControls/DualRangeEmg/DualRangeEmgConfig.xaml");
+            ExtensionClasses.LoadViewFromUri(this, "/UIHelpersWpf;component/DualRangeEmgConfig.xaml");
             mSensorType = type;
             mSampleMode = sampleMode;
             mDIO_1 = DIO_1;

@@ -4,9 +4,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
-using EA500;
 using System.Windows.Controls.Primitives;
-using ICSharpCode.SharpZipLib.Zip;
 
 namespace UIHelpersWpf
 {
@@ -47,7 +45,7 @@ namespace UIHelpersWpf
 
         public EmgConfig(Nullable<int> ra, Nullable<int> b, Nullable<int> r, Nullable<bool> pryEn, int sType)
         {
-            ExtensionClasses.LoadViewFromUri(this, "/UIHelpersWpf;component/SensorConfigControls/ConfigComponents/EmgConfig.xaml");
+            ExtensionClasses.LoadViewFromUri(this, "/UIHelpersWpf;component/EmgConfig.xaml");
 
             rate = ra;
             bandwidth = b;

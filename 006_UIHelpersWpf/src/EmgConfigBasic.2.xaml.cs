@@ -27,7 +27,7 @@ namespace UIHelpersWpf
 
         public QuadEmgConfigBasic(Nullable<int> ra, Nullable<int> b, Nullable<int> r, Nullable<bool> pryEn, int type)
         {
-            ExtensionClasses.LoadViewFromUri(this, "/UIHelpersWpf;component/SensorConfigControls/ConfigComponents/QuadEmgConfigBasic.xaml");
+            ExtensionClasses.LoadViewFromUri(this, "/UIHelpersWpf;component/QuadEmgConfigBasic.xaml");
 
             rate = ra;
             bandwidth = b;

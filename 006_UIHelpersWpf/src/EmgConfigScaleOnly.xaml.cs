@@ -11,7 +11,7 @@ namespace UIHelpersWpf
     {
         public EmgConfigScaleOnly()
         {
-            ExtensionClasses.LoadViewFromUri(this, "/UIHelpersWpf;component/SensorConfigControls/ConfigComponents/EmgConfigScaleOnly.xaml");
+            ExtensionClasses.LoadViewFromUri(this, "/UIHelpersWpf;component/EmgConfigScaleOnly.xaml");
         }
 
         /// <summary>

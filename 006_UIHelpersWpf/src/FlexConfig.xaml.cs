@@ -30,7 +30,7 @@ namespace UIHelpersWpf
         public FlexConfig(int sampleMode, bool DIO_1, bool DIO_2, DataTable options, string[] chanNames, string[] units, Color[] colors,
                     string[] rates, bool[] actives, bool isBasic)
         {
-            ExtensionClasses.LoadViewFromUri(this, "/UIHelpersWpf;component/SensorConfigControls/Flex/FlexConfig.xaml");
+            ExtensionClasses.LoadViewFromUri(this, "/UIHelpersWpf;component/FlexConfig.xaml");
             bandwidth = DIO_1 ? 1 : 0;
             range = DIO_2 ? 1 : 0;
 

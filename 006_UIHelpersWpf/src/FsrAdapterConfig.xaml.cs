@@ -17,7 +17,7 @@ namespace UIHelpersWpf
         /// </summary>
         public FsrAdapterConfig(string[] chanNames, string[] units, Color[] colors, string[] rates, bool[] actives, bool isBasic)
         {
-            this.LoadViewFromUri("/UIHelpersWpf;component/SensorConfigControls/FsrAdapter/FsrAdapterConfig.xaml");
+            this.LoadViewFromUri("/UIHelpersWpf;component/FsrAdapterConfig.xaml");
 
             yMins = new double[4];
             yMaxs = new double[4];

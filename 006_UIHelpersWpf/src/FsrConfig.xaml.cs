@@ -36,7 +36,7 @@ namespace UIHelpersWpf
 
         public FsrConfig(Nullable<int> ra, Nullable<int> b, Nullable<int> c, int sType)
         {
-            this.LoadViewFromUri("/UIHelpersWpf;component/SensorConfigControls/ConfigComponents/FsrConfig.xaml");
+            this.LoadViewFromUri("/UIHelpersWpf;component/FsrConfig.xaml");
             rate = ra;
             bandwidth = b;
             chans = c;

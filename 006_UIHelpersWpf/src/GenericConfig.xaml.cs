@@ -4,7 +4,6 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
-using static ExtensionClasses.Extensions;
 
 namespace UIHelpersWpf
 {
@@ -41,7 +40,7 @@ namespace UIHelpersWpf
             sensorOptions = options;
             // The view must be loaded before LoadConfigTable, which fills modeDropDown, and before
             // chanInfoGrid is handed to channelList for UpdateChanInfo.
-            this.LoadViewFromUri("/UIHelpersWpf;component/SensorConfigControls/Generic/GenericConfig.xaml");
+            this.LoadViewFromUri("/UIHelpersWpf;component/GenericConfig.xaml");
             LoadConfigTable();
             channelList = chanInfoGrid;
             UpdateChanInfo(chanNames, units, colors, rates, actives, isBasic);

@@ -23,7 +23,7 @@ namespace UIHelpersWpf
         /// </summary>
         public GoniConfigControl(int sampleMode, bool DIO_0, bool DIO_1, bool DIO_2, string[] chanNames, string[] units, Color[] colors, string[] rates, bool[] actives, bool isBasic)
         {
-            this.LoadViewFromUri("/UIHelpersWpf;component/SensorConfigControls/Goniometer/GoniConfigControl.xaml");
+            this.LoadViewFromUri("/UIHelpersWpf;component/GoniConfigControl.xaml");
             mSampleMode = sampleMode;
             yMaxs = new double[4];
             yMins = new double[4];

@@ -199,7 +199,7 @@ namespace UIHelpersWpf {
         /// UpdateAuxMask.
         /// </summary>
         public InertialConfig(int? accMode, int? gyroMode, int? magMode, bool orientation, bool pry) {
-            ExtensionClasses.LoadViewFromUri(this,"/UIHelpersWpf;component/SensorConfigControls/ConfigComponents/InertialConfig.xaml");
+            ExtensionClasses.LoadViewFromUri(this,"/UIHelpersWpf;component/InertialConfig.xaml");
 
             this.orientationEnabled = orientation;
             this.pryEnabled = pry;

@@ -21,7 +21,7 @@ namespace UIHelpersWpf
 
         public InertialConfigBasic(int? accMode, int? gyroMode, int? magMode, bool orientation)
         {
-            this.LoadViewFromUri("/UIHelpersWpf;component/SensorConfigControls/ConfigComponents/InertialConfigBasic.xaml");
+            this.LoadViewFromUri("/UIHelpersWpf;component/InertialConfigBasic.xaml");
             // Cleared only after the XAML is loaded, so Checked events raised while the view is
             // built are ignored; acc, gyro and mag are still null then.
             IsStartup = false;

@@ -26,7 +26,7 @@ namespace UIHelpersWpf
 
         public InertialConfigBasicNew(int? accMode, int? gyroMode, bool orientation, bool pry)
         {
-            this.LoadViewFromUri("/UIHelpersWpf;component/SensorConfigControls/ConfigComponents/InertialConfigBasicNew.xaml");
+            this.LoadViewFromUri("/UIHelpersWpf;component/InertialConfigBasicNew.xaml");
 
             orientationEnabled = orientation;
             pryEnabled = pry;

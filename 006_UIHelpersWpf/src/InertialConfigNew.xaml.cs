@@ -85,7 +85,7 @@ namespace UIHelpersWpf
 			orientationEnabled = orientation;
 			pryEnabled = pry;
 
-			ExtensionClasses.ExtensionClasses.LoadViewFromUri(this, "/UIHelpersWpf;component/SensorConfigControls/ConfigComponents/InertialConfigNew.xaml");
+			ExtensionClasses.LoadViewFromUri(this, "/UIHelpersWpf;component/InertialConfigNew.xaml");
 
 			// A Checked event raised before this line is ignored by both handlers, so marks set
 			// while the view loads do not overwrite the constructor arguments.

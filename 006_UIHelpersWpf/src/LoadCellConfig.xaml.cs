@@ -24,7 +24,7 @@ namespace UIHelpersWpf
         /// </summary>
         public LoadCellConfig(int sampleMode, string[] chanNames, string[] units, Color[] colors, string[] rates, bool[] actives, bool isBasic)
         {
-            this.LoadViewFromUri("/UIHelpersWpf;component/SensorConfigControls/LoadCell/LoadCellConfig.xaml");
+            this.LoadViewFromUri("/UIHelpersWpf;component/LoadCellConfig.xaml");
             mSampleMode = sampleMode;
             yMaxs = new double[4];
             yMins = new double[4];

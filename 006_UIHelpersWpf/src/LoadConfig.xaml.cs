@@ -36,7 +36,7 @@ namespace UIHelpersWpf
 
         public LoadConfig(Nullable<int> g, int sType)
         {
-            this.LoadViewFromUri("/UIHelpersWpf;component/SensorConfigControls/ConfigComponents/LoadConfig.xaml");
+            this.LoadViewFromUri("/UIHelpersWpf;component/LoadConfig.xaml");
             gain = g;
             sensorType = sType;
             IsStartup = false;

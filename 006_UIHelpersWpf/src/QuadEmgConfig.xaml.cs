@@ -34,7 +34,7 @@ namespace UIHelpersWpf
         /// </summary>
         public QuadEmgConfig(int? ra, int? b, int? r, bool? pryEn, int type) : base()
         {
-            this.LoadViewFromUri("/UIHelpersWpf;component/" + "SensorConfigControls/ConfigComponents/" + "QuadEmgConfig.xaml");
+            this.LoadViewFromUri("/UIHelpersWpf;component/QuadEmgConfig.xaml");
 
             rate = ra;
             bandwidth = b;

@@ -39,7 +39,7 @@ namespace UIHelpersWpf
         }
         public QuadEmgConfigScaleOnly()
         {
-            this.LoadViewFromUri("/UIHelpersWpf;component/" + "SensorConfigControls/ConfigComponents/" + "QuadEmgConfigScaleOnly.xaml");
+            this.LoadViewFromUri("/UIHelpersWpf;component/QuadEmgConfigScaleOnly.xaml");
         }
         private void tbYMin_LostFocus(object sender, RoutedEventArgs e)
         {

@@ -36,7 +36,7 @@ namespace UIHelpersWpf
         public QuadRangeEmgConfig(int sampleMode,bool DIO_0, bool DIO_1, bool DIO_2, string[] chanNames, string[] units, System.Windows.Media.Color[] colors, string[] rates, bool[] actives, bool isBasic)
         {
             // Intializations
-            ExtensionClasses.LoadViewFromUri(this, "/UIHelpersWpf;component/SensorConfigControls/QuadRangeEmg/QuadRangeEmgConfig.xaml");
+            ExtensionClasses.LoadViewFromUri(this, "/UIHelpersWpf;component/QuadRangeEmgConfig.xaml");
             mDIO_0 = DIO_0;
             mDIO_1 = DIO_1;
             mDIO_2 = DIO_2;

@@ -3,7 +3,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
-using DrameVik;
 
 namespace UIHelpersWpf
 {
@@ -44,7 +43,7 @@ namespace UIHelpersWpf
         {
             // Must run before IsStartup is cleared, because loading can check buttons and fire
             // their handlers.
-            ExtensionClasses.LoadViewFromUri(this, "/UIHelpersWpf;component/SensorConfigControls/Type30/TestSensConfigGrid.xaml");
+            ExtensionClasses.LoadViewFromUri(this, "/UIHelpersWpf;component/TestSensConfigGrid.xaml");
             SamplingMode = sm;
             dio_2 = d2;
             dio_1 = d1;
@@ -58,11 +57,11 @@ namespace UIHelpersWpf
             if (IsStartup == false)
             {
                 RadioButton rbClicked = (RadioButton)sender;
-                Expander parentExpand = DrameVik.FindMyElementHelper<Expander>.FindAncestor(rbClicked) as Expander;
+                Expander parentExpand = FindMyElementHelper<Expander>.FindAncestor(rbClicked) as Expander;
 
                 // The header text is taken from the Label found under the expander, so that Label
                 // has to be the one in the header.
-                Label expanderTitle = DrameVik.FindMyElementHelper<Label>.GetChildOfType(parentExpand);
+                Label expanderTitle = FindMyElementHelper<Label>.GetChildOfType(parentExpand);
                 expanderTitle.Content = rbClicked.Content;
                 parentExpand.IsExpanded = false;
 
@@ -198,7 +197,7 @@ namespace UIHelpersWpf
         public void ToggleRadioButton(RadioButton rb, bool state)
         {
             rb.IsChecked = state;
-            Label expanderTitle = DrameVik.FindMyElementHelper<Label>.GetChildOfType(DrameVik.FindMyElementHelper<Expander>.FindAncestor(rb) as Expander);
+            Label expanderTitle = FindMyElementHelper<Label>.GetChildOfType(FindMyElementHelper<Expander>.FindAncestor(rb) as Expander);
             expanderTitle.Content = rb.Content;
         }
 
@@ -207,9 +206,9 @@ namespace UIHelpersWpf
             if (IsStartup == false)
             {
                 RadioButton rbClicked = (RadioButton)sender;
-                Expander parentExpand = DrameVik.FindMyElementHelper<Expander>.FindAncestor(rbClicked) as Expander;
+                Expander parentExpand = FindMyElementHelper<Expander>.FindAncestor(rbClicked) as Expander;
 
-                Label expanderTitle = DrameVik.FindMyElementHelper<Label>.GetChildOfType(parentExpand);
+                Label expanderTitle = FindMyElementHelper<Label>.GetChildOfType(parentExpand);
                 expanderTitle.Content = rbClicked.Content;
                 parentExpand.IsExpanded = false;
 

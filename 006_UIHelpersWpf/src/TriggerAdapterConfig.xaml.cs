@@ -17,7 +17,7 @@ namespace UIHelpersWpf
         /// </summary>
         public TriggerAdapterConfig(string[] chanNames, string[] units, Color[] colors, string[] rates, bool[] actives, bool isBasic)
         {
-            ExtensionClasses.LoadViewFromUri(this, "/UIHelpersWpf;component/SensorConfigControls/TriggerAdapter/TriggerAdapterConfig.xaml");
+            ExtensionClasses.LoadViewFromUri(this, "/UIHelpersWpf;component/TriggerAdapterConfig.xaml");
             yMins = new double[4];
             yMaxs = new double[4];
             channelList = chanInfoGrid;

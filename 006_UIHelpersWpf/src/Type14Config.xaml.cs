@@ -91,7 +91,7 @@ namespace UIHelpersWpf
             }
 
             //load the control
-            this.LoadViewFromUri("/UIHelpersWpf;component/SensorConfigControls/Type14/Type14Config.xaml");
+            this.LoadViewFromUri("/UIHelpersWpf;component/Type14Config.xaml");
 
             //load the options
             LoadConfigTable();

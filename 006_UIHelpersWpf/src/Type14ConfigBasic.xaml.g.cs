@@ -91,7 +91,7 @@ namespace UIHelpersWpf {
                 this.yMins = new double[4];
                 this.yMaxs = new double[4];
             }
-            ExtensionClasses.LoadViewFromUri(this, "/UIHelpersWpf;component/SensorConfigControls/Type14/Type14ConfigBasic.xaml");
+            ExtensionClasses.LoadViewFromUri(this, "/UIHelpersWpf;component/Type14ConfigBasic.xaml");
             this.LoadConfigTable();
             if (((sampleMode >= 30) 
                         && (sampleMode <= 39))) {

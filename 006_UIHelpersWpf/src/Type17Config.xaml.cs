@@ -81,7 +81,7 @@ namespace UIHelpersWpf
             yMaxs = new double[4];
 
             // Load config.
-            this.LoadViewFromUri("/UIHelpersWpf;component/SensorConfigControls/AvantiDEMG/Type17Config.xaml");
+            this.LoadViewFromUri("/UIHelpersWpf;component/Type17Config.xaml");
             // This runs before the child controls are created so they start with the rate,
             // bandwidth, range, acc, gyro and orientation values from the matching table row.
             LoadConfigTable();

@@ -43,7 +43,7 @@ namespace UIHelpersWpf
             mDIO_2 = DIO_2;
             sensorOptions = options;
 
-            this.LoadViewFromUri("/UIHelpersWpf;component/SensorConfigControls/AvantiDEMG/Type17ConfigBasic.xaml");
+            this.LoadViewFromUri("/UIHelpersWpf;component/Type17ConfigBasic.xaml");
             LoadConfigTable();
 
             // Sampling modes 30 to 39 start the motion control with orientation on.
@@ -348,7 +348,7 @@ namespace UIHelpersWpf
                 int[] rateList = GetRateList();
                 // All rate buttons are cleared first, then only the rates found for this mode are
                 // enabled again.
-                emgConfigControl.ToggleAllRateButtons(value: false);
+                emgConfigControl.ToggleAllRateButtons(enabled: false);
                 foreach (int slot in rateList)
                 {
                     emgConfigControl.SetupRateButtons(slot, true);

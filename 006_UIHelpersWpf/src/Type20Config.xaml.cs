@@ -91,7 +91,7 @@ namespace UIHelpersWpf
             // The view must be loaded before any named element is touched, and LoadConfigTable
             // must run before the child controls are built, because it fills rate, bandwidth,
             // chanCount, acc, gyro, aRate and gRate, which their constructors take.
-            this.LoadViewFromUri("/UIHelpersWpf;component/SensorConfigControls/FsrAdapter/Type20Config.xaml");
+            this.LoadViewFromUri("/UIHelpersWpf;component/Type20Config.xaml");
             LoadConfigTable();
 
             pryEnabled = pry.Value;

@@ -50,7 +50,7 @@ namespace UIHelpersWpf
                 yMins = new double[4]; 
                 yMaxs = new double[4]; 
             }
-            this.LoadViewFromUri("/UIHelpersWpf;component/SensorConfigControls/LoadCell/Type22Config.xaml");
+            this.LoadViewFromUri("/UIHelpersWpf;component/Type22Config.xaml");
             // This must run before the child controls are built, because it fills acc, gyro, aRate
             // and gRate, which the inertial control takes in its constructor.
             LoadConfigTable();

@@ -45,7 +45,7 @@ namespace UIHelpersWpf
 
 			// The view must load before LoadConfigTable and before the child controls are built,
 			// because those read named elements and fill rate, acc and gyro from the table.
-			this.LoadViewFromUri("/UIHelpersWpf;component/SensorConfigControls/Goniometer/Type23Config.xaml");
+			this.LoadViewFromUri("/UIHelpersWpf;component/Type23Config.xaml");
 			LoadConfigTable();
 
 			// pry must have a value; a null here throws InvalidOperationException.

@@ -33,7 +33,7 @@ namespace UIHelpersWpf
             }
             // The view must be loaded before any named element (configGrid, chanInfoGrid, the
             // radio buttons) is touched below.
-            this.LoadViewFromUri("/UIHelpersWpf;component/SensorConfigControls/AnalogAdapter/Type25Config.xaml");
+            this.LoadViewFromUri("/UIHelpersWpf;component/Type25Config.xaml");
             // This runs before AnalogConfig is built, so the rate and bandwidth found in the
             // options table are what the control starts with.
             LoadConfigTable();
@@ -427,7 +427,7 @@ namespace UIHelpersWpf
                 mDIO_0 = configRow["D0"].ToString() == "1";
                 mDIO_1 = configRow["D1"].ToString() == "1";
                 mDIO_2 = configRow["D2"].ToString() == "1";
-                ConfigChanged?.Invoke(this, new SensorConfigs(SamplingMode, mDIO_0, mDIO_1, mDIO_2, configType == 4));
+                ConfigChanged?.Invoke(this, new SensorConfigs(SamplingMode, mDIO_0, mDIO_1, mDIO_2, configType == 4, false));
             }
             // ScalesChanged is raised even when no row matched and ConfigChanged was not.
             ScalesChanged?.Invoke(this, new ScaleConfigs(yMins, yMaxs));

@@ -74,7 +74,7 @@ namespace UIHelpersWpf
             yMins = new double[4];
             yMaxs = new double[4];
 
-            this.LoadViewFromUri("/UIHelpersWpf;component/SensorConfigControls/DoubleEMG/Type27Config.xaml");
+            this.LoadViewFromUri("/UIHelpersWpf;component/Type27Config.xaml");
 
             LoadConfigTable();
 

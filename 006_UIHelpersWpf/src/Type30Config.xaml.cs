@@ -35,7 +35,7 @@ namespace UIHelpersWpf
             }
             // This loads the XAML that defines configGrid, so it must run before configGrid is
             // used below.
-            ExtensionClasses.LoadViewFromUri(this, "/UIHelpersWpf;component/SensorConfigControls/Type30/Type30Config.xaml");
+            ExtensionClasses.LoadViewFromUri(this, "/UIHelpersWpf;component/Type30Config.xaml");
 
             Border noncalibBorder = new Border();
             // The lines are passed highest first (mDIO_2, mDIO_1, mDIO_0), the reverse of this
@@ -105,7 +105,7 @@ namespace UIHelpersWpf
         {
             // This loads the XAML that defines configGrid and chanInfoGrid, so it must run before
             // either is used below.
-            ExtensionClasses.LoadViewFromUri(this, "/UIHelpersWpf;component/SensorConfigControls/UserDefined/UserDefinedConfig.xaml");
+            ExtensionClasses.LoadViewFromUri(this, "/UIHelpersWpf;component/UserDefinedConfig.xaml");
             yMins = new double[4];
             yMaxs = new double[4];
 

@@ -37,7 +37,7 @@ namespace UIHelpersWpf
         /// </summary>
         public AnalogConfig(int? ra, int? b, int? c, int sType)
         {
-            this.LoadViewFromUri("/UIHelpersWpf;component/SensorConfigControls/ConfigComponents/AnalogConfig.xaml");
+            this.LoadViewFromUri("/UIHelpersWpf;component/analogconfig.xaml");
 
             this.rate = ra;
             this.bandwidth = b;

@@ -34,7 +34,7 @@ namespace UIHelpersWpf
         /// </summary>
         public GoniConfig(int? ra, int? g, int sType)
         {
-            this.LoadViewFromUri("/UIHelpersWpf;component/SensorConfigControls/ConfigComponents/GoniConfig.xaml");
+            this.LoadViewFromUri("/UIHelpersWpf;component/goniconfig.xaml");
 
             this.rate = ra;
             this.gain = g;

@@ -41,7 +41,7 @@ namespace WPFControls
             GenerateOptionsFromConfigTable();
             PopulateUI();
 
-            SetMode(sampleMode, lowRange, highBandwidth);
+            SetMode(sampleMode, !highBandwidth, !lowRange);
             
             setupComplete = true;
         }
@@ -115,9 +115,7 @@ namespace WPFControls
         }
 
         /// <summary>
-        /// The parameter names are swapped compared with the constructor, which passes lowRange and
-        /// highBandwidth. Here the first flag picks the bandwidth text and the second picks the
-        /// range text.
+        /// The first flag picks the bandwidth text and the second picks the range text.
         /// </summary>
         void SetMode(int mode, bool lowBandwidth, bool highRange)
         {

@@ -136,6 +136,8 @@ namespace ZenveRen
                 mCommandStream = mCommandSocket.GetStream();
                 mCommandReader = new StreamReader(mCommandStream, Encoding.ASCII);
                 mCommandWriter = new StreamWriter(mCommandStream, Encoding.ASCII);
+                // The server ends a command at "\r\n\r\n", whatever the platform's own line end.
+                mCommandWriter.NewLine = "\r\n";
                 
                 //Handshake with the server
                 Trace.WriteLine(mCommandReader.ReadLine());

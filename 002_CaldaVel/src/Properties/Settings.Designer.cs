@@ -12,5 +12,12 @@ namespace CaldaVel.Properties
 		{
 			get { return defaultInstance; }
 		}
+
+		[ApplicationScopedSetting]
+		[DefaultSettingValue("127.0.0.1")]
+		public string ServerUrl
+		{
+			get { return (string)this["ServerUrl"]; }
+		}
 	}
 }

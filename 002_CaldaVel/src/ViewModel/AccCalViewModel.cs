@@ -447,7 +447,7 @@ public class AccCalViewModel : ViewModelBase
 			tempSess.Passed = true;
 			Messenger.Default.Send(new CheckTaskFinished
 			{
-				TaskStatus = CheckTaskFinished.Status.Finished
+				TaskStatus = CheckTaskFinished.Status.FINISHED
 			});
 		}
 
@@ -500,7 +500,7 @@ public class AccCalViewModel : ViewModelBase
 			{
 				CheckTaskFinished.Status status = progress.TaskStatus;
 
-				if (status == CheckTaskFinished.Status.Finished)
+				if (status == CheckTaskFinished.Status.FINISHED)
 				{
 					// Stord Data in the MeasurementGroup variables of the Sessions
 					StoreRawData();
@@ -548,7 +548,7 @@ public class AccCalViewModel : ViewModelBase
 
 			// Apply point to graph
 			((MyModel.Series[0] as LineSeries).Points)
-				.Add(new DataPoint(count++, sample.X));
+				.Add(new DataPoint(++count, sample.X));
 			((MyModel.Series[1] as LineSeries).Points)
 				.Add(new DataPoint(count, sample.Y));
 			((MyModel.Series[2] as LineSeries).Points)

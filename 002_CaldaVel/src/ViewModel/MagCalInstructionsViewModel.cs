@@ -20,10 +20,10 @@ internal class MagCalInstructionsViewModel : ViewModelBase
 		{
 			get
 			{
-				// Only sensors of type Avanti are counted. Zero sensors gives the plural text "0
+				// Only motion units are counted. Zero sensors gives the plural text "0
 				// IM sensor."
 				int size = Instances.SdkInstance.Get()
-					.Sensors.Count(x => x == SdkDataCollection.SensorTypes.Avanti);
+					.Sensors.Count(x => x == SdkDataCollection.SensorTypes.SENSOR_TRIGNO_IMU);
 				return "Calibrating " + size + " IM sensor" + (size > 1 ? "s" : "") + ".";
 			}
 

@@ -97,7 +97,7 @@ namespace ZenveRen.Scripting
             // first IMU found.
             for (int i = 0; i < DataCollection.ImuMagData.Length; i++)
             {
-                if (DataCollection.Sensors[i] != Sensors.SensorType.IMU)
+                if (DataCollection.Sensors[i] != SdkDataCollection.SensorTypes.SENSOR_TRIGNO_IMU)
                     continue;
 
                 foreach (Measurement<float> measurement in DataCollection.ImuMagData[i])

@@ -29,7 +29,7 @@ namespace UIHelpersWpf.SensorConfigControls.AvantiDEMGConfigBasic
         /// </summary>
         public AvantiDEMGConfigBasic(int sampleMode, bool DIO_1, bool DIO_2, DataTable options)
         {
-            this.LoadViewFromUri("/UIHelpersWpf;component/SensorConfigControls/AvantiDEMG/AvantiDEMGConfigBasic.xaml");
+            this.LoadViewFromUri("/UIHelpersWpf;component/SensorConfigControls/AvantiDEMGConfigBasic/AvantiDEMGConfigBasic.xaml");
             bandwidth = DIO_1 ? 1 : 0;
             range = DIO_2 ? 1 : 0;
 
@@ -123,7 +123,7 @@ namespace UIHelpersWpf.SensorConfigControls.AvantiDEMGConfigBasic
                 // Reports bandwidth as the first flag and range as the second, both true when the
                 // value is nonzero; the other two flags are null.
                 if (ConfigChanged != null)
-                    ConfigChanged(this, new SensorConfigs(mSampleMode, bandwidth!=0, range != 0, null, null));
+                    ConfigChanged(this, new SensorConfigs(mSampleMode, bandwidth!=0, range != 0, null, null, null));
             }
         }
 

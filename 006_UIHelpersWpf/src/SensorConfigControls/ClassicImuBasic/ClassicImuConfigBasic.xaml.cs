@@ -1,4 +1,3 @@
-using Data;
 using System;
 using System.Windows.Media;
 using System.Windows.Controls;
@@ -28,7 +27,7 @@ namespace UIHelpersWpf.SensorConfigControls.ClassicImuBasic
         {
             this.mSensorType = type;
             this.mSampleMode = sampleMode;
-            ExtensionClasses.LoadViewFromUri(this, @"/UIHelpersWpf;component/SensorConfigControls/ClassicImu/ClassicImuConfigBasic.xaml");
+            ExtensionClasses.LoadViewFromUri(this, "/UIHelpersWpf;component/SensorConfigControls/ClassicImuBasic/ClassicImuConfigBasic.xaml");
 
             sensorOptions = options;
             // Must run before the inertial control is built, because that control receives acc,
@@ -106,11 +105,11 @@ namespace UIHelpersWpf.SensorConfigControls.ClassicImuBasic
                 // Listeners get only the new sampling mode. The other flags are always sent as
                 // false.
                 ConfigChanged?.Invoke(this, new SensorConfigs(SamplingMode, 
-                                            InertialSetting: new bool?(false), 
-                                            orientation: new bool?(false),
-                                            sampleModeB: new bool?(false),
-                                            enableUART: new bool?(false),
-                                            enableLogging: new bool?(false)));
+                                            new bool?(false), 
+                                            new bool?(false),
+                                            new bool?(false),
+                                            new bool?(false),
+                                            new bool?(false)));
 
             }
         }

@@ -7,7 +7,6 @@ using System.Windows.Threading;
 
 using Xceed.Wpf.Toolkit;
 using System.Windows.Markup;
-using XamlAnimatedGif;
 
 namespace UIHelpersWpf.SensorConfigControls.DualRangeEmgBasic
 {
@@ -59,7 +58,7 @@ namespace UIHelpersWpf.SensorConfigControls.DualRangeEmgBasic
         /// <param name="options">The sensor options table.</param>
         public DualRangeEmgConfigBasic(int type, int sampleMode, DataTable options)
         {
-            ExtensionClasses.LoadViewFromUri(this, "/UIHelpersWpf;component/SensorConfigControls/DualRangeEmg/DualRangeEmgConfigBasic.xaml");
+            ExtensionClasses.LoadViewFromUri(this, "/UIHelpersWpf;component/SensorConfigControls/DualRangeEmgBasic/DualRangeEmgConfigBasic.xaml");
             mSensorType = type;
             mSampleMode = sampleMode;
             sensorOptions = options;

@@ -9,7 +9,6 @@ using System.Windows.Threading;
 
 using Xceed.Wpf.Toolkit;
 using System.Windows.Markup;
-using XamlAnimatedGif;
 
 namespace UIHelpersWpf.SensorConfigControls.FlexBasic
 {
@@ -48,7 +47,7 @@ namespace UIHelpersWpf.SensorConfigControls.FlexBasic
         /// <param name="options">The sensor options table.</param>
         public FlexConfigBasic(int sampleMode, bool DIO_1, bool DIO_2, DataTable options)
         {
-            ExtensionClasses.LoadViewFromUri(this, "/UIHelpersWpf;component/SensorConfigControls/Flex/FlexConfigBasic.xaml");
+            ExtensionClasses.LoadViewFromUri(this, "/UIHelpersWpf;component/SensorConfigControls/FlexBasic/FlexConfigBasic.xaml");
 
             // The line states become 0 or 1 here: line 1 sets the bandwidth and line 2 sets the
             // range.

@@ -6,7 +6,6 @@ using System.Windows.Threading;
 
 using Xceed.Wpf.Toolkit;
 using System.Windows.Markup;
-using XamlAnimatedGif;
 
 namespace UIHelpersWpf.SensorConfigControls.GoniometerBasic
 {
@@ -75,7 +74,7 @@ namespace UIHelpersWpf.SensorConfigControls.GoniometerBasic
         /// <param name="DIO_2">The state of digital line 2.</param>
         public GoniConfigControlBasic(int sampleMode, bool DIO_0, bool DIO_1, bool DIO_2)
         {
-            ExtensionClasses.LoadViewFromUri(this, "/UIHelpersWpf;component/SensorConfigControls/Goniometer/GoniConfigControlBasic.xaml");
+            ExtensionClasses.LoadViewFromUri(this, "/UIHelpersWpf;component/SensorConfigControls/GoniometerBasic/GoniConfigControlBasic.xaml");
 
             mSampleMode = sampleMode;
             // Four scale bounds per direction, all starting at zero.

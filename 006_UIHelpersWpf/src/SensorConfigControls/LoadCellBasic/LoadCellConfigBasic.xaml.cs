@@ -6,7 +6,6 @@ using System.Windows.Threading;
 
 using Xceed.Wpf.Toolkit;
 using System.Windows.Markup;
-using XamlAnimatedGif;
 
 namespace UIHelpersWpf.SensorConfigControls.LoadCellBasic
 {
@@ -49,7 +48,7 @@ namespace UIHelpersWpf.SensorConfigControls.LoadCellBasic
         /// <param name="sampleMode">The sample mode.</param>
         public LoadCellConfigBasic(int sampleMode)
         {
-            ExtensionClasses.LoadViewFromUri(this, "/UIHelpersWpf;component/SensorConfigControls/LoadCell/LoadCellConfigBasic.xaml");
+            ExtensionClasses.LoadViewFromUri(this, "/UIHelpersWpf;component/SensorConfigControls/LoadCellBasic/LoadCellConfigBasic.xaml");
 
             mSampleMode = sampleMode;
             

@@ -6,7 +6,6 @@ using System.Windows.Threading;
 
 using Xceed.Wpf.Toolkit;
 using System.Windows.Markup;
-using XamlAnimatedGif;
 
 namespace UIHelpersWpf.SensorConfigControls.QuadRangeEmgBasic
 {
@@ -78,7 +77,7 @@ namespace UIHelpersWpf.SensorConfigControls.QuadRangeEmgBasic
         {
             // The view has to be loaded before DoConfig or the handler touch the named radio
             // buttons and header label.
-            ExtensionClasses.LoadViewFromUri(this, "/UIHelpersWpf;component/SensorConfigControls/QuadRangeEmg/QuadRangeEmgConfigBasic.xaml");
+            ExtensionClasses.LoadViewFromUri(this, "/UIHelpersWpf;component/SensorConfigControls/QuadRangeEmgBasic/QuadRangeEmgConfigBasic.xaml");
             mDIO_0 = DIO_0;
             mDIO_1 = DIO_1;
             mDIO_2 = DIO_2;

@@ -75,7 +75,7 @@ namespace UIHelpersWpf.SensorConfigControls.Type14Basic
             mDIO_2 = DIO_2;
             sensorOptions = options;
 
-            this.LoadViewFromUri("/UIHelpersWpf;component/SensorConfigControls/Type14/Type14ConfigBasic.xaml");
+            this.LoadViewFromUri("/UIHelpersWpf;component/SensorConfigControls/Type14Basic/Type14ConfigBasic.xaml");
 
             // Must run before the child panels are built: it overwrites the EMG and inertial
             // fields that are passed to them.
@@ -84,7 +84,7 @@ namespace UIHelpersWpf.SensorConfigControls.Type14Basic
             Border emgBorder = new Border();
             Border inertialConfigBorder = new Border();
 
-            emgConfigControl = new EmgConfigBasic(bandwidth, range, aux, pry);
+            emgConfigControl = new EmgConfigBasic(b: bandwidth, r: range, pryEn: pry);
             emgBorder.Background = this.FindResource(SystemColors.ControlBrushKey) as Brush;
             emgBorder.Child = emgConfigControl;
 
@@ -174,7 +174,6 @@ namespace UIHelpersWpf.SensorConfigControls.Type14Basic
         {
             bandwidth = emgConfigControl.bandwidth;
             range = emgConfigControl.range;
-            aux = emgConfigControl.aux;
             acc = inertialConfigControl.acc.mode;
             gyro = inertialConfigControl.gyro.mode;
             mag = inertialConfigControl.mag.mode;
@@ -228,7 +227,7 @@ namespace UIHelpersWpf.SensorConfigControls.Type14Basic
                 mDIO_2 = sensorOption["D2"].ToString() == "1";
 
                 if (ConfigChanged != null)
-                    ConfigChanged(this, new SensorConfigs(SamplingMode, mDIO_0, mDIO_1, mDIO_2, pryEnabled));
+                    ConfigChanged(this, new SensorConfigs(SamplingMode, mDIO_0, mDIO_1, mDIO_2, orientationEnabled, pryEnabled));
             }
         }
 
@@ -239,7 +238,7 @@ namespace UIHelpersWpf.SensorConfigControls.Type14Basic
         void emgConfigChanged(Object sender, EventArgs e)
         {
             doingConfig = true;
-            inertialConfigControl.UpdateAuxMask(emgConfigControl.aux);
+            inertialConfigControl.UpdateAuxMask(aux);
             SaveConfig();
             doingConfig = false;
         }
