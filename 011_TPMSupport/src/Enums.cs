@@ -20,6 +20,7 @@ namespace TPMSupport
         BAD_DATA,
         DISABLED,
         CANNOT_PERFORM,
-        NOT_IMPLEMENTED
+        NOT_IMPLEMENTED,
+        EOk = COMPLETE
     }
 }

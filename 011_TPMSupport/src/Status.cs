@@ -30,6 +30,7 @@ namespace TPMSupport {
             this.ClientSize = clientSize;
             this.tpm = tpm;
             this.MainControl.tpm = tpm;
+            this.MainControl.RefreshTimer.Tick += new EventHandler(this.RefreshTimer_Tick);
             this.MainControl.Start();
        
 

@@ -199,6 +199,11 @@ namespace TPMSupport {
             return true;
         }
 
+        public bool Config(short nChannels, int nSensors, bool[] cm, bool startTrig, bool stopTrig, bool useGps, int AccMode, bool useConfigCheck) {
+            GPSEnabled = useGps;
+            return Config(nSensors, cm, startTrig, stopTrig, AccMode, useConfigCheck);
+        }
+
         public bool Start() {
             // Monitoring must stop before queues are flushed, or the old read thread could keep
             // filling them.

@@ -5,7 +5,6 @@ using System.Windows.Forms;
 using System.Drawing;
 using System.Diagnostics;
 using System.Threading;
-using NationalInstruments.Analysis.Conversion;
 using Utilities;
 
 namespace TPMSupport

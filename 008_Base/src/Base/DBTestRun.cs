@@ -14,7 +14,9 @@ namespace Base
             [Description("Unknown")] eUnknown = 1,
             [Description("Configuration done")] eConfigDone,
             [Description("OK")] eRunOK,
-            [Description("Aborted")] eAborted
+            [Description("Aborted")] eAborted,
+            [Description("Did not finish")] eDidNotFinish,
+            [Description("Force finished")] eForceFinished
         }
 
         // members

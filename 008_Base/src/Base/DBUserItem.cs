@@ -21,6 +21,13 @@ namespace Base
         private Image mPicture = Properties.Resources.users;
 
         // interface
+        public DBUserItem() : this("Default") {}
+
+        public DBUserItem(String inName)
+        {
+            this.Name = inName;
+        }
+
         public DBUserItem(String inName, String inFirst, String inLast, String inDescription,
             Boolean inIsSexMale, DateTime inDOB, int inWeightLbs, int inHeightInches,
             Boolean inIsOperator, String inAddressLine1, String inAddressLine2, Image inPicture)

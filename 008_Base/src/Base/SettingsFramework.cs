@@ -307,6 +307,16 @@ namespace Base
             mVersion = inVersion;
         }
 
+        public SnapInDescription(string inSnapinName, string inLongName, DisplayLocation inLocation)
+            : this(inSnapinName, inLongName)
+        {
+        }
+
+        public SnapInDescription(string inSnapinName, string inLongName, SensorSnapInType inType)
+            : this(inSnapinName, inLongName)
+        {
+        }
+
         /// <summary>
         /// The name of the snap-in
         /// </summary>

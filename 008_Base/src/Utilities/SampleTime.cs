@@ -45,7 +45,11 @@ namespace Utilities
 			/// with greater detail; milliseconds instead of seconds.
 			/// </summary>
 			Milliseconds,
-			Minutes
+			Minutes,
+			/// <summary>
+			/// Elapsed time as hours:minutes:seconds, the same display as Minutes.
+			/// </summary>
+			Duration = Minutes
 		}
 
 
