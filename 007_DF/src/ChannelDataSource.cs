@@ -65,16 +65,17 @@ namespace DF
 
         #region Let's use some native MMX/SSE code
 
-        [DllImport("NativeEW4Support.dll")]
-        public static extern void TestMMXFeatures(
+        public static void TestMMXFeatures(
             out bool pbMMX,
-            out bool pbSSE);
+            out bool pbSSE)
+        { pbMMX = false; pbSSE = false; }
         private EMinMaxCalculation mMinMaxCalculationType;
         private bool m_bSSESupport;
         
-        [DllImport("NativeEW4Support.dll")]
-        [System.Security.SuppressUnmanagedCodeSecurity]
-        public static extern void FastSubsample(
+        // NativeEW4Support.dll's min/max reduction, in managed code: point i of the subsample
+        // points takes the min and max of pfData[i * subsampleInt .. (i + 1) * subsampleInt),
+        // cut at maxTime, looking at every minmaxIncr-th sample.
+        public static void FastSubsample(
             float[] pfData,
             float[] minY,
             float[] maxY,
@@ -83,7 +84,24 @@ namespace DF
             int maxTime,
             int subsampleInt,
             int minmaxIncr,
-            bool bUseSSE);
+            bool bUseSSE)
+        {
+            int end = Math.Min(maxTime, pfData.Length);
+            int step = Math.Max(1, minmaxIncr);
+            for (int i = 0; i < subsample; i++)
+            {
+                int from = i * subsampleInt;
+                int to = Math.Min(from + subsampleInt, end);
+                float lo = float.MaxValue, hi = float.MinValue;
+                for (int j = from; j < to; j += step)
+                {
+                    lo = Math.Min(lo, pfData[j]);
+                    hi = Math.Max(hi, pfData[j]);
+                }
+                minY[i] = from < to ? lo : 0;
+                maxY[i] = from < to ? hi : 0;
+            }
+        }
 
         #endregion
 
@@ -191,7 +209,7 @@ namespace DF
                     (chan.OwnerCDPs[0].Sensor.VoltageToSensor(MaxY, chan)));
             }
 
-            DF.Trigno.Channel trignoChan = sensor.Chans[chan.OriginChannel.Number];
+            DF.Trigno.Channel trignoChan = sensor.Chans[sensor.OwnedCDPDs.FindIndexGivenChan(chan)];
             return Math.Min((float)
                 (chan.OwnerCDPs[0].Sensor.VoltageToSensor(trignoChan.GetScaledSample(MinY), chan)),
                 (float)
@@ -220,7 +238,7 @@ namespace DF
                     (chan.OwnerCDPs[0].Sensor.VoltageToSensor(MaxY, chan)));
             }
 
-            DF.Trigno.Channel trignoChan = sensor.Chans[chan.OriginChannel.Number];
+            DF.Trigno.Channel trignoChan = sensor.Chans[sensor.OwnedCDPDs.FindIndexGivenChan(chan)];
             return Math.Max((float)
                 (chan.OwnerCDPs[0].Sensor.VoltageToSensor(trignoChan.GetScaledSample(MinY), chan)),
                 (float)
@@ -775,7 +793,7 @@ namespace DF
                     // refreshes its LRU number from the shared counter.
                     if (lastGVAce.mLRUNumber != -1 && inT1 >= lastGVAce.T1 && inT1 < lastGVAce.T2)
                     {
-                        lastGVAce.mLRUNumber = SignalCache.CacheManager.mCacheEntryIndex++;
+                        lastGVAce.mLRUNumber = mCacheManager.mCacheEntryIndex++;
 
                         // Data is indexed from the entry start. Example: T1 = 1000 and inT1 = 1023
                         // read Data[23].

@@ -8,7 +8,6 @@ using System.Windows.Forms;
 
 using Base;
 using Utilities;
-using F2Params;
 
 namespace DF
 {

@@ -246,7 +246,7 @@ namespace DF
         }
 
         // hook up an input channel to a pipeline output
-        public void ConnectPOInput(ChannelCore.ChannelBase inChan, PipelineOutputBase inPO, POPort inPOPort, Base.DrawingParameters inDrawingParameters, OMStrip inSourceStrip)
+        public void ConnectPOInput(ChannelBase inChan, PipelineOutputBase inPO, POPort inPOPort, Base.DrawingParameters inDrawingParameters, OMStrip inSourceStrip)
         {
             OMStrip myStrip;
 
@@ -298,14 +298,14 @@ namespace DF
             Debug.WriteLine("OM: stripping binding");
 
             // create mapping in-channel to op-mgr channel
-            DFChannelList myInChannels = this.mInStream.InputBlock.InternalChannelList;
+            DFChannelList myInChannels = this.InStream.InputBlock.InternalChannelList;
 
             // First pass creates one output channel per input channel owned by each CDP; the
             // second pass needs these to exist before strips can bind by index.
             foreach (ChannelDataPath cdp in inChannelDataPathBaseList)
             {
                 // find the channels on this CDP
-                foreach (ChannelCore.ChannelBase thisIChan in myInChannels)
+                foreach (ChannelBase thisIChan in myInChannels)
                 {
                     // A channel owned by several CDPs is connected once per CDP, so it gets one
                     // output channel and one mapping per CDP.
@@ -329,7 +329,7 @@ namespace DF
                 foreach (OMStrip strip in channelDataPath.OutputManagerBlock.StripList)
                 {
                     // get the corresponding channel for the strip
-                    ChannelCore.ChannelBase myChan = InternalChannelList[strip.ChanIndex, channelDataPath];
+                    ChannelBase myChan = InternalChannelList[strip.ChanIndex, channelDataPath];
 
                     // create the pipeline output input
                     ConnectPOInput(myChan, strip.PO, strip.Port, strip.DrawingParameters, strip);
@@ -339,7 +339,7 @@ namespace DF
 
         // hook up an input channel and an CDP to the output manager using internal structures.  This makes the CDS
         // and the channel, but doesn't do the connectins
-        public override void ConnectInputChannel(ChannelCore.ChannelBase inFromChan, ChannelDataPath inCDP)
+        public override void ConnectInputChannel(ChannelBase inFromChan, ChannelDataPath inCDP)
         {
             base.ConnectInputChannel(inFromChan, inCDP);
 
@@ -355,7 +355,7 @@ namespace DF
             // Together with Configured, OwnerBlockNeedsDriver makes MakeOneCDS give this channel
             // an OutputManagerCDS.
             myChan.OwnerBlockNeedsDriver = true;
-            myChan.Creator = ChannelCore.EChannelCreator.eOutput;
+            myChan.Creator = EChannelCreator.eOutput;
             myChan.Configured = true;
             myChan.OwnerCDPs.Add(inCDP);
             this.InternalChannelList.Add(myChan);
@@ -370,7 +370,7 @@ namespace DF
         public override void RemoveAllCDSListeners()
         {
             // first, remove listeners on output channels
-            foreach (ChannelCore.ChannelBase thisChan in this.InternalChannelList)
+            foreach (ChannelBase thisChan in this.InternalChannelList)
             {
                 // Every internal channel is assumed to have a DataUser; only ConnectInputChannel
                 // attaches one.
@@ -382,7 +382,7 @@ namespace DF
             {
                 // A lookup by name can return null once the input block's channels are gone, so
                 // the null check skips those mappings.
-                ChannelCore.ChannelBase myChan = this.InStream.InputBlock.InternalChannelList[thisCP.mInChanName];
+                ChannelBase myChan = this.InStream.InputBlock.InternalChannelList[thisCP.mInChanName];
                 if (myChan != null)
                 {
                     myChan.ChannelDataSource.CDSNewTimeAvailable -= new ChannelDataSource.CDSTimeAvailableEventDelegate(ChannelDataSource_CDSNewTimeAvailable);
@@ -415,7 +415,7 @@ namespace DF
         // find the OM channel associated with a cdp
         public OutputManagerChannel GetOChanForCDP(ChannelDataPath inCDP)
         {
-            foreach (ChannelCore.ChannelBase thisChan in InternalChannelList)
+            foreach (ChannelBase thisChan in InternalChannelList)
             {
                 if (thisChan.OwnerCDPs.Contains(inCDP))
                 {
@@ -490,7 +490,7 @@ namespace DF
             base.MakeChannelDataSources();
         }
 
-        public override void MakeOneCDS(ChannelCore.ChannelBase inChannel)
+        public override void MakeOneCDS(ChannelBase inChannel)
         {
             if (inChannel.OwnerBlockNeedsDriver && inChannel.Configured)
             {
@@ -606,8 +606,8 @@ namespace DF
             {
                 // The input channel comes from InputBlock and the output channel from OutputBlock
                 // of the same stream; a missing name here throws.
-                ChannelDataSource myCDS = this.mInStream.InputBlock.InternalChannelList[thisCP.mInChanName].ChannelDataSource;
-                ChannelCore.ChannelBase myChan = this.mInStream.OutputBlock.InternalChannelList[thisCP.mOutChanName];
+                ChannelDataSource myCDS = this.InStream.InputBlock.InternalChannelList[thisCP.mInChanName].ChannelDataSource;
+                ChannelBase myChan = this.InStream.OutputBlock.InternalChannelList[thisCP.mOutChanName];
 
                 if (!myCDS.IsRegistered(cDSNewTimeAvailable))
                     myCDS.CDSNewTimeAvailable += cDSNewTimeAvailable;
@@ -652,7 +652,7 @@ namespace DF
                 return;
             // The event is raised again from the output channel's data source, so cache users see
             // this block as the sender.
-            ChannelCore.ChannelBase myOutputChan = InternalChannelList[mappedOutputChan.mOutChanName];
+            ChannelBase myOutputChan = InternalChannelList[mappedOutputChan.mOutChanName];
 
             OutputManagerCDS myOCDS = myOutputChan.LocalChannelDataSource as OutputManagerCDS;
             if (myOCDS != null)

@@ -3,7 +3,6 @@ using System.Diagnostics;
 using System.Threading;
 using System.Windows;
 using Base;
-using NationalInstruments.Analysis.Conversion;
 using NationalInstruments.DAQmx;
 using Utilities;
 using System.Drawing;

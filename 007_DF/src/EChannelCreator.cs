@@ -13,6 +13,7 @@ namespace DF
 		ePassThrough,
 		eAutoConfig,
 		eCDPConfig,
-		eManualAdd
+		eManualAdd,
+		ECC_StorageManagerWrapper
 	}
 }

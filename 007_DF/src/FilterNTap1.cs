@@ -5,11 +5,9 @@ using System.Runtime.InteropServices;
 using System.Security;
 using System.Windows.Forms;
 
-using NationalInstruments.Analysis.Conversion;
 using NationalInstruments.Analysis.Dsp;
 using NationalInstruments.Analysis.Dsp.Filters;
 using NationalInstruments.Analysis.Math;
-using NationalInstruments.Analysis.SpectralMeasurements;
 
 using Utilities;
 
@@ -862,28 +860,44 @@ namespace DF
         }
         #endregion
 
-        [DllImport("NativeEW4Support.dll")]
-        public static extern void TestMMXFeatures(out bool pbMMX, out bool pbSSE);
+        // NativeEW4Support.dll's kernel helpers, in managed code. The native blocks hold floats:
+        // AlignedMallocDouble stores the double kernel as floats for the float dot product.
+        public static void TestMMXFeatures(out bool pbMMX, out bool pbSSE) { pbMMX = false; pbSSE = false; }
 
-        [DllImport("NativeEW4Support.dll")]
-        [SuppressUnmanagedCodeSecurity]
-        public static extern float FastVectorizedDotProduct(IntPtr pfData1, IntPtr pfData2, int dataLength, [MarshalAs(UnmanagedType.Bool)] bool bUseSSE);
+        public static unsafe float FastVectorizedDotProduct(IntPtr pfData1, IntPtr pfData2, int dataLength, bool bUseSSE)
+        {
+            float* a = (float*)pfData1, b = (float*)pfData2;
+            float sum = 0;
+            for (int i = 0; i < dataLength; i++)
+                sum += a[i] * b[i];
+            return sum;
+        }
 
-        [DllImport("NativeEW4Support.dll")]
-        [SuppressUnmanagedCodeSecurity]
-        public static extern IntPtr AlignedMallocDouble(double[] pfData, int dataLength);
+        public static unsafe IntPtr AlignedMallocDouble(double[] pfData, int dataLength)
+        {
+            IntPtr block = Marshal.AllocHGlobal(Math.Max(1, dataLength) * sizeof(float));
+            for (int i = 0; i < dataLength; i++)
+                ((float*)block)[i] = (float)pfData[i];
+            return block;
+        }
 
-        [DllImport("NativeEW4Support.dll")]
-        [SuppressUnmanagedCodeSecurity]
-        public static extern IntPtr AlignedMallocFloat(float[] pfData, int dataLength);
+        public static IntPtr AlignedMallocFloat(float[] pfData, int dataLength)
+        {
+            IntPtr block = Marshal.AllocHGlobal(Math.Max(1, dataLength) * sizeof(float));
+            Marshal.Copy(pfData, 0, block, dataLength);
+            return block;
+        }
 
-        [DllImport("NativeEW4Support.dll")]
-        [SuppressUnmanagedCodeSecurity]
-        public static extern void AssignReverseOrder(IntPtr pfTarget, float[] pfData, int startIdx, int length);
+        public static unsafe void AssignReverseOrder(IntPtr pfTarget, float[] pfData, int startIdx, int length)
+        {
+            for (int i = 0; i < length; i++)
+                ((float*)pfTarget)[i] = pfData[startIdx + length - 1 - i];
+        }
 
-        [DllImport("NativeEW4Support.dll")]
-        [SuppressUnmanagedCodeSecurity]
-        public static extern void AlignedFree(IntPtr pfData);
+        public static void AlignedFree(IntPtr pfData)
+        {
+            Marshal.FreeHGlobal(pfData);
+        }
 
         /// <summary>
         /// Points to native aligned memory holding the kernel. It is replaced on each StartDF.

@@ -151,8 +151,7 @@ namespace DF
     }
 
     // Native helper reporting processor MMX/SSE support
-    [DllImport("NativeEW4Support.dll")]
-    public static extern void TestMMXFeatures(out bool pbMMX, out bool pbSSE);
+    public static void TestMMXFeatures(out bool pbMMX, out bool pbSSE) { pbMMX = false; pbSSE = false; }
 
     public object filterSync = new object();
 

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using ChannelCore;
 using DF.SignalCache;
 using DF;
 using Base;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Drawing.Drawing2D;
 
-using ChannelCore;
 using DF.SignalCache;
 using Utilities;
 
@@ -89,7 +88,7 @@ namespace DF
 
         public GraphicsPath GetDataCurve(SampleTime inT1, SampleTime inT2,
                                             double dzf, double fsDiv,
-                                            Base.TimeAxis timeAxis,
+                                            TimeAxis timeAxis,
                                             Point timeAxisPositionOffset,
                                             out Boolean foundAll)
         {
@@ -148,7 +147,7 @@ namespace DF
         }
 
         // load data into the CDS cache system
-        public override bool LoadData(ChannelCore.ChannelBase inChannel, SampleTime inT1, SampleTime inT2, int inZoomLevel)
+        public override bool LoadData(ChannelBase inChannel, SampleTime inT1, SampleTime inT2, int inZoomLevel)
         {
             if (!this.OwnerBlock.BlockEnabled)
                 return false;
@@ -171,7 +170,7 @@ namespace DF
 
             // do the load in chunks if it's too big
             if (inT2 - inT1 > maxAmt &&
-                ((inChannel.Type == ChannelCore.EDFChannelDataType.eTimeSeries)))
+                ((inChannel.Type == EDFChannelDataType.eTimeSeries)))
             {
                 SampleTime myT1 = inT1;
                 SampleTime myT2;
@@ -202,7 +201,7 @@ namespace DF
         }
 
         // do the actual data loading
-        bool LoadDataInternal(ChannelCore.ChannelBase inChannel, SampleTime inT1, SampleTime inT2, int inZoomLevel)
+        bool LoadDataInternal(ChannelBase inChannel, SampleTime inT1, SampleTime inT2, int inZoomLevel)
         {
             // pump out cache through DUs - this causes the cache to populate and notify the DU when done
             // !! note that it's assumed that this CDS does not split!
@@ -215,11 +214,11 @@ namespace DF
             ChannelPair myOutMap = OwnerOM.ChannelMapping.FindGivenRight(inChannel);
             // The output channel must have a mapping; with no pair for it, myOutMap is null and
             // this throws.
-            ChannelCore.ChannelBase myInChannel = this.OwnerBlock.InStream.InputBlock.InternalChannelList[myOutMap.mInChanName];
+            ChannelBase myInChannel = this.OwnerBlock.InStream.InputBlock.InternalChannelList[myOutMap.mInChanName];
             // get a handle the the data source channel
             bool noEndOfCache = true;
 
-            if (inChannel.Type == ChannelCore.EDFChannelDataType.eTimeSeries)
+            if (inChannel.Type == EDFChannelDataType.eTimeSeries)
             {
                 List<CacheEntry> retrievedCEs, readyToSendCEs;
                 // compute CEs and retrieved CEs
@@ -228,7 +227,7 @@ namespace DF
 
                 // notify DataUsers of cache entries we found after we've built the entire retrieved CE list (queued) 
                 // if the data user doesn't have data ready, we won't prepare entries for it either to save memory
-                foreach (DataUser du in this.mDataUsers)
+                foreach (DataUser du in this.DataUsers)
                 {
                     // Data users with no listeners get no entries, so memory is not spent
                     // preparing data nobody reads.
@@ -260,11 +259,11 @@ namespace DF
                     noEndOfCache = false;       // since we got something, go around until we don't
 
             }
-            else if (inChannel.Type == ChannelCore.EDFChannelDataType.eAudio
-               || inChannel.Type == ChannelCore.EDFChannelDataType.eVideo
-               || inChannel.Type == ChannelCore.EDFChannelDataType.eAudioVideo)
+            else if (inChannel.Type == EDFChannelDataType.eAudio
+               || inChannel.Type == EDFChannelDataType.eVideo
+               || inChannel.Type == EDFChannelDataType.eAudioVideo)
             {
-                foreach (DataUser du in this.mDataUsers)
+                foreach (DataUser du in this.DataUsers)
                 {
                     if (du.HasListeners())
                     {
@@ -334,7 +333,7 @@ namespace DF
                 plottingCe.IoPending = false;
             }
 
-            foreach (DataUser du in this.mDataUsers)
+            foreach (DataUser du in this.DataUsers)
             {
                 // Data users are notified outside the lock so their handlers cannot deadlock on
                 // this entry.

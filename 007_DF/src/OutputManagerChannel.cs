@@ -1,4 +1,3 @@
-using ChannelCore;
 using DF.SignalCache;
 using DF;
 

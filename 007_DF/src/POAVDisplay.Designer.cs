@@ -4,7 +4,6 @@ using System.Runtime.CompilerServices;
 using System.Windows.Forms;
 using Base;
 using DF;
-using WPFChart;
 
 namespace DF
 {

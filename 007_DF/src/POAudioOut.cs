@@ -12,7 +12,6 @@ using NationalInstruments.Analysis.Dsp;
 using NationalInstruments.Analysis.Math;
 
 using DF.SignalCache;
-using SharpDX.Multimedia;
 
 namespace DF
 {

@@ -334,7 +334,7 @@ namespace DF
             }
             else
             {
-                this.BandYAxis.ShowMarkers = Base.EShowYMarkers.eShowNone;
+                this.BandYAxis.ShowMarkers = EShowYMarkers.eShowNone;
             }
         }
 
@@ -1374,7 +1374,7 @@ namespace DF
             this.sampleValueAxis2.Name = "sampleValueAxis2";
             this.sampleValueAxis2.NominalOMChannel = null;
             this.sampleValueAxis2.NominalSensor = null;
-            this.sampleValueAxis2.ShowMarkers = Base.EShowYMarkers.eShowBoth;
+            this.sampleValueAxis2.ShowMarkers = EShowYMarkers.eShowBoth;
             this.sampleValueAxis2.ShowMarkersWhilePlotting = false;
             this.sampleValueAxis2.Size = new System.Drawing.Size(71, 326);
             this.sampleValueAxis2.TabIndex = 2;

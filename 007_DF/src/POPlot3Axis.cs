@@ -7,10 +7,8 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Forms;
 using Base;
-using DF.AppTools;
 using DF.SignalCache;
 using SlimDX.Direct3D9;
-using SlimDX.Windows;
 using SlimDX;
 using Utilities;
 

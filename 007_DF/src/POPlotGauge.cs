@@ -73,6 +73,7 @@ namespace DF
             MinHeight = 50;
             //doesn't need this for now -- we don't support View Markers
             SupportMarkerTails = false;
+            GaugePanel = new GaugesPanel();
         }
         #endregion
             #region Properties

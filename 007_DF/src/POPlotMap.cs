@@ -62,7 +62,7 @@ namespace DF
         private void CommonInit()
         {
             InitializeComponent();
-            MainPort = new POPort(ksPlotTimeSeries, EDFChannelDataType.eTimeSeries, DrawEventTypes.eDrawType_LatLong, DrawEventTypes.eDrawType_None);
+            MainPort = new POPort(ksPlotTimeSeries, EDFChannelDataType.eTimeSeries, (int)DrawEventTypes.eDrawType_LatLong, (int)DrawEventTypes.eDrawType_None);
             PortList.Add(MainPort);
             MinHeight = kMinHeight;
             ShowMarkersGradient = true;

@@ -8,7 +8,7 @@ using Infragistics.Win.UltraWinGauge;
 using Infragistics.UltraGauge.Resources;
 
 using Utilities;
-using Evrelix.LDA.DFUtilities;
+using Base;
 
 namespace DF
 {
@@ -758,7 +758,7 @@ namespace DF
             this.sampleValueAxis1.Name = "sampleValueAxis1";
             this.sampleValueAxis1.NominalOMChannel = null;
             this.sampleValueAxis1.NominalSensor = null;
-            this.sampleValueAxis1.ShowMarkers = Evrelix.LDA.DFUtilities.EShowYMarkers.eShowBoth;
+            this.sampleValueAxis1.ShowMarkers = EShowYMarkers.eShowBoth;
             this.sampleValueAxis1.ShowMarkersWhilePlotting = false;
             this.sampleValueAxis1.Size = new System.Drawing.Size(50, 341);
             this.sampleValueAxis1.TabIndex = 2;

@@ -4,11 +4,9 @@ using System.Drawing;
 using System.Linq;
 using System.Threading;
 using System.Windows.Forms;
-using DF.Caching;
 using DF.SignalCache;
-using DF.Utilities;
+using Utilities;
 using NationalInstruments.DAQmx;
-using NationalInstruments.Restricted;
 using Base;
 
 namespace DF

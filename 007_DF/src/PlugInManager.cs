@@ -388,9 +388,11 @@ namespace DF
             // the AppDomain.
             Assembly ass = Assembly.LoadFrom(path);
 
-            // GetTypes throws ReflectionTypeLoadException if any type fails to load, and then the
-            // whole DLL is skipped.
-            Type[] allTypes = ass.GetTypes();
+            // Types that fail to load (those built on WPF, under Mono) are left out, and the rest
+            // of the DLL is still searched.
+            Type[] allTypes;
+            try { allTypes = ass.GetTypes(); }
+            catch (ReflectionTypeLoadException e) { allTypes = Array.FindAll(e.Types, t => t != null); }
             for (int i = 0; i < allTypes.Length; i++)
             {
                 // The interface is matched by name only, so any interface named IEMGSnapIn

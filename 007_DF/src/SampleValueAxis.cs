@@ -5,8 +5,6 @@ using System.Windows.Forms;
 using System.IO;
 
 using Utilities;
-using SQLib;
-using Mct;
 using System.Drawing;
 using DF.Properties;
 

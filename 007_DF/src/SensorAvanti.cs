@@ -179,10 +179,10 @@ namespace DF
             chan.ExternalGain = GetGain(SensorSamplingMode, i, dio_1, dio_2, dio_3);
         }
 
-        public override bool GetDefaultYRange(out double min, out double max, ChannelBase chan, bool reset)
+        public override bool GetDefaultYRange(out double min, out double max, int chanIdx, bool reset)
         {
-            min = Chans[OwnedCDPDs.FindIndexGivenChan(chan)].MinValue;
-            max = Chans[OwnedCDPDs.FindIndexGivenChan(chan)].MaxValue;
+            min = Chans[chanIdx].MinValue;
+            max = Chans[chanIdx].MaxValue;
 
             return true;
         }

@@ -106,9 +106,9 @@ namespace DF
             chan.ExternalGain = GetGain( SensorSamplingMode, index, this.dio_1, this.dio_2, this.dio_3);
         }
 
-        public override bool GetDefaultYRange( out double min, out double max, ChannelBase chan, bool reset )
+        public override bool GetDefaultYRange( out double min, out double max, int chanIdx, bool reset )
         {
-            return SensorTrignoUtilities.GetDefaultYRange_AvantiDecomp( this, out min, out max, chan, reset );
+            return SensorTrignoUtilities.GetDefaultYRange_AvantiDecomp( this, out min, out max, chanIdx, reset );
         }
 
         public override string GetBareUnits( int chanIdx )
@@ -153,7 +153,7 @@ namespace DF
         
         public override System.Drawing.Color ColorForChannel( int chanIdx )
         {
-            return Utilities.Utilities.MakeImuColor( ColorFamily, chanIdx );
+            return Utilities.MakeImuColor( ColorFamily, chanIdx );
         }
 
         public override bool GetChannelNameByIndex( out string name, out string units, int index, int sensNum )

@@ -88,7 +88,7 @@ namespace DF
 
         public override Color ColorForChannel(int chanIdx)
         {
-            return Utilities.Utilities.MakeImuColor(ColorFamily, chanIdx);
+            return Utilities.MakeImuColor(ColorFamily, chanIdx);
         }
 
         public override StringList GetMatchingSubsystemList()
@@ -116,7 +116,7 @@ namespace DF
             chan.ExternalGain = GetGain(SensorSamplingMode, index, this.dio_1, this.dio_2, this.dio_3);
         }
 
-        public override bool GetDefaultYRange(out double min, out double max, ChannelBase chan, bool reset)
+        public override bool GetDefaultYRange(out double min, out double max, int chanIdx, bool reset)
         {
             // Unlike the Galileo sensor, the range does not depend on the sensor or channel, only
             // on reset.

@@ -134,18 +134,20 @@ namespace DF
 
         int mTemplateIndex = -1;
 
-        [DllImportAttribute("NativeEW4Support.dll", EntryPoint = "TestMMXFeatures")]
-        [SuppressUnmanagedCodeSecurityAttribute()]
-        public static extern void TestMMXFeatures(out bool pbMMX, out bool pbSSE);
+        // NativeEW4Support.dll's feature test and scaling, in managed code: no SIMD path is
+        // reported, and every sample becomes sample * scale + offset.
+        public static void TestMMXFeatures(out bool pbMMX, out bool pbSSE) { pbMMX = false; pbSSE = false; }
 
-        [DllImportAttribute("NativeEW4Support.dll", EntryPoint = "FastScaleOffset")]
-        [SuppressUnmanagedCodeSecurityAttribute()]
-        public static extern void FastScaleOffset(
-          [InAttribute()] [OutAttribute()] [MarshalAs(UnmanagedType.LPArray, ArraySubType = UnmanagedType.R4, SizeParamIndex = 1)] float[] pfData, 
-          [InAttribute()] int length, 
-                       [InAttribute()] bool bUseSSE, 
-                       [InAttribute()] float scale, 
-                       [InAttribute()] float offset);
+        public static void FastScaleOffset(
+          float[] pfData, 
+          int length, 
+                       bool bUseSSE, 
+                       float scale, 
+                       float offset)
+        {
+            for (int i = 0; i < length; i++)
+                pfData[i] = pfData[i] * scale + offset;
+        }
 
         private bool m_bSSESupport;
 
@@ -1371,7 +1373,7 @@ namespace DF
                 if (mCalibrationRecordKey != -1)
                 {
                     DBCalibrationItem lItem = new DBCalibrationItem(mCalibrationRecordKey);
-                    KnownPositions = lItem.CalibrationData;
+                    KnownPositions = (List<KnownPositionList>)lItem.CalibrationData;
                 }
                 else
                 {
@@ -1379,6 +1381,11 @@ namespace DF
                 }
             }
         }
+
+        /// <summary>
+        /// Whether the sensor takes part in the standard configuration; set by the sensor classes.
+        /// </summary>
+        public bool StandardConfig { get; set; }
 
         public int CalibrationRepDuration
         {

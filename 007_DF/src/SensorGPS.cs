@@ -117,9 +117,9 @@ namespace DF
 			chan.ExternalGain = 1.0;
 		}
 
-		public override bool GetDefaultYRange(out double min, out double max, ChannelBase chan)
+		public override bool GetDefaultYRange(out double min, out double max, int chanIdx, bool reset)
 		{
-			int num = OwnedCDPDs.FindIndexGivenChan(chan);
+			int num = chanIdx;
 			if (DefaultYMinList != null && DefaultYMaxList != null)
 			{
 				// User-set lists take priority, indexed by channel position; an unknown channel

@@ -82,7 +82,7 @@ namespace DF
             return "g";
         }
 
-        public override bool GetDefaultYRange(out double min, out double max, ChannelBase chan, bool reset)
+        public override bool GetDefaultYRange(out double min, out double max, int chanIdx, bool reset)
         {
             min = -10.0;
             max = 10.0;

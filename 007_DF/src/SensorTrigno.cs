@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Forms;
-using Shdw_FSD_Emulator;
 using System.ServiceModel;
 using System.Security.Policy;
 using DF.Trigno;

@@ -9,10 +9,7 @@ using System.Windows.Forms;
 
 #region Application using statements
 
-using UT;
 using Base;
-using Utilities = UT.Utilities;
-using SQProcessor;
 
 
 #endregion

@@ -35,7 +35,7 @@ namespace DF
 			mUnits = "Volts";
 			mUnitsShort = "V";
 			IsAvanti = true;
-			CalibrationRepDuration = 5.0;
+			CalibrationRepDuration = 5;
 
 			// Avanti is not a StandardConfig sensor, so set this to false.
 			StandardConfig = false;
@@ -105,7 +105,7 @@ namespace DF
 		/// <summary>
 		/// The default display range is always -5 V to 5 V, whatever the channel or reset flag.
 		/// </summary>
-		public override bool GetDefaultYRange(out double min, out double max, ChannelBase chan, bool reset)
+		public override bool GetDefaultYRange(out double min, out double max, int chanIdx, bool reset)
 		{
 			min = -5.0;
 			max = 5.0;

@@ -6,7 +6,6 @@ using System.Windows.Forms;
 using System.Xml.Serialization;
 
 using Base;
-using DFInterface;
 using Utilities;
 
 using RfDictionary = DF.Trigno.AvantiConfig.RfDictionary;

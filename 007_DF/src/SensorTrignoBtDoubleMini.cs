@@ -4,8 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 using DF.Trigno;
 using Utilities;
-using DF.Trigno.AvantiConfig;
-using DF.Base;
+using static DF.Trigno.AvantiConfig;
 using System.Drawing;
 using DF;
 
@@ -93,7 +92,7 @@ namespace DF
             List<Channel> activeChans = Chans.Where(x => x.Active).ToList();
             units = @"V";
             // Units are always reported as volts here, whatever the channel type.
-            name = SensorTrignoUtilities.FormatStringForChannelName(activeChans[index].Name, "", sensNum);
+            name = SensorTrignoUtilities.FormatStringForChannelName(activeChans[index].Name, "", sensNum, false);
             return true;
         }
 

@@ -1,13 +1,12 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Evrelix;
 using Base;
 using System.Drawing;
 using Utilities;
 using DF.Trigno;
 using System.Windows.Forms;
-using DF.Trigno.AvantiConfig;
+using ConfigLoader = DF.Trigno.AvantiConfig;
 
 namespace DF
 {

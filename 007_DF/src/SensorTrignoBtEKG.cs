@@ -8,7 +8,6 @@ using System.Drawing.Drawing2D;
 using System.Linq;
 using System.Windows.Forms;
 using Base;
-using SharpDX.Multimedia;
 using Utilities;
 
 #endregion
@@ -123,7 +122,7 @@ namespace DF
             }
 
             // The type byte is passed to every analog channel built below.
-            sensorType = (byte)DF.Trigno.SensorBase.GetTrignoSensorType(this);
+            sensorType = (byte)DF.SensorBase.GetTrignoSensorType(this);
 
             int channelIndex = 0;
 

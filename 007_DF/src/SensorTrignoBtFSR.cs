@@ -63,7 +63,7 @@ namespace DF
        new Base.SnapInDescription(
            "FSR Adapter",
            "FSR Adapter Wireless Sensor",
-           SensorSnapInType.EMG);
+           1);
 
         Base.SnapInDescription Base.IEMGSnapIn.Description
         {
@@ -124,7 +124,7 @@ namespace DF
             {
                 quadraticmean = true;
             }
-            sensorType = (byte)DF.Trigno.SensorBase.GetTrignoSensorType(this);
+            sensorType = (byte)DF.SensorBase.GetTrignoSensorType(this);
 
             // Calculate total bytes for one frame of data. This will be used to determine
             // position of each channel within the frame of data(e.g. in sample-mode 33, 

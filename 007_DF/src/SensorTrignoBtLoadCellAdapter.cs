@@ -2,8 +2,7 @@ using System;
 using System.Drawing;
 using Base;
 using DF.Trigno;
-using DF.Trigno.AvantiConfig;
-using SQProcessor;
+using static DF.Trigno.AvantiConfig;
 using Utilities;
 using static DF.Trigno.AvantiConfig.RfDictionary;
 using static Utilities.Utilities;
@@ -117,9 +116,9 @@ namespace DF
             myConfig.Attributes[RfDictionary.Sample_Size],
             myConfig.Attributes[RfDictionary.Op_Update_Rate],
             channelTrignoAnalog.OpType.None, 
-            dio: (dio_1 ? 1 : 0) + (dio_2 ? 2 : 0),
-            sensorType: sensorType,
-            IsRectified: isRms);
+            range: (dio_1 ? 1 : 0) + (dio_2 ? 2 : 0),
+            type: sensorType,
+            rms: isRms);
 
           chan.Name = "Force";
           chan.Type = ChannelTypes.ANALOG;
@@ -141,9 +140,9 @@ namespace DF
             myConfig.Attributes[RfDictionary.Sample_Size_1],
             myConfig.Attributes[RfDictionary.Op_Update_Rate_1],
             channelTrignoAnalog.OpType.None,
-            dio: (dio_1 ? 1 : 0) + (dio_2 ? 2 : 0),
-            sensorType: sensorType,
-            IsRectified: isRms);
+            range: (dio_1 ? 1 : 0) + (dio_2 ? 2 : 0),
+            type: sensorType,
+            rms: isRms);
 
           chan.Name = "Force.B";
           chan.Type = ChannelTypes.ANALOG;
@@ -169,9 +168,9 @@ namespace DF
             myConfig.Attributes[RfDictionary.Sample_Size_2],
             myConfig.Attributes[RfDictionary.Op_Update_Rate_2],
             channelTrignoAnalog.OpType.None,
-            dio: (dio_1 ? 1 : 0) + (dio_2 ? 2 : 0),
-            sensorType: sensorType,
-            IsRectified: isRms);
+            range: (dio_1 ? 1 : 0) + (dio_2 ? 2 : 0),
+            type: sensorType,
+            rms: isRms);
 
           chan.Name = "Force.C";
           chan.Type = ChannelTypes.ANALOG;
@@ -193,9 +192,9 @@ namespace DF
             myConfig.Attributes[RfDictionary.Sample_Size_3],
             myConfig.Attributes[RfDictionary.Op_Update_Rate_3],
             channelTrignoAnalog.OpType.None, 
-            dio: (dio_1 ? 1 : 0) + (dio_2 ? 2 : 0),
-            sensorType: sensorType,
-            IsRectified: isRms);
+            range: (dio_1 ? 1 : 0) + (dio_2 ? 2 : 0),
+            type: sensorType,
+            rms: isRms);
 
           chan.Name = "Force.D";
           chan.Type = ChannelTypes.ANALOG;

@@ -4,7 +4,6 @@ using System.ComponentModel;
 using System.Drawing;
 using System.Linq;
 using Base;
-using UIHelpers;
 using Utilities;
 
 using Trigno = DF.Trigno;

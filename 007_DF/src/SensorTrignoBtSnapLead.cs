@@ -1,8 +1,6 @@
 #region Using Directives
 using Base;
 using DF.Trigno;
-using DFMarshal;
-using DFResourceTransferInfo;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -70,6 +70,17 @@ namespace DF
 		#endregion  //Constructor and Initialize Methods
 
         private int mSensorType;
+
+        /// <summary>
+        /// The two sensor type codes this class serves: 0, EMG with a fixed accelerometer, and 3,
+        /// with a selectable range.
+        /// </summary>
+        public static class SensorTypeDef
+        {
+            public const int Emg = 0;
+            public const int Analog = 3;
+        }
+
         /// <summary>
         /// data must be the int 0 or 3. Any non-int gives type 0; any other int fails the assert.
         /// </summary>

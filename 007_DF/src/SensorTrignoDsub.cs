@@ -87,7 +87,7 @@ namespace DF
             chan.ExternalGain = GetGain(SensorSamplingMode, i);
         }
 
-        public override bool GetDefaultYRange(out double min, out double max, ChannelBase chan, bool reset)
+        public override bool GetDefaultYRange(out double min, out double max, int chanIdx, bool reset)
         {
             min = -5.0;
             max = 5.0;

@@ -5,7 +5,6 @@ using System.Drawing;
 using Utilities;
 using DF.Trigno;
 using DF.Properties;
-using Analysis;
 using RfDictionary = DF.Trigno.AvantiConfig.RfDictionary;
 
 namespace DF

@@ -134,9 +134,9 @@ namespace DF
             chan.ExternalGain = GetGain(SensorSamplingMode, i);
         }
 
-        public override bool GetDefaultYRange(out double min, out double max, ChannelBase chan, bool reset)
+        public override bool GetDefaultYRange(out double min, out double max, int chanIdx, bool reset)
         {
-            Int32 i = OwnedCDPDs.FindIndexGivenChan(chan);
+            Int32 i = chanIdx;
             // Stored ranges are used even on reset, because reset is not checked here.
             if (DefaultYMinList != null && DefaultYMaxList != null)
             {

@@ -1,10 +1,9 @@
 using Base;
+using Utilities;
 using DF.Properties;
-using SQProcessor;
 using System;
 using System.Collections.Generic;
 using System.Drawing;
-using Algorithms;
 
 namespace DF
 {

@@ -1,7 +1,6 @@
 using Base;
+using Utilities;
 using DF.Properties;
-using Evrelix.Framework;
-using Evrelix.PeriPort.Client.Detail;
 using System;
 using System.Collections.Generic;
 using System.Drawing;

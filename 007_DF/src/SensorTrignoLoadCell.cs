@@ -88,9 +88,9 @@ namespace DF
             chan.ExternalGain = GetGain(SensorSamplingMode, i);
         }
 
-        public override bool GetDefaultYRange(out double min, out double max, ChannelBase chan, bool reset)
+        public override bool GetDefaultYRange(out double min, out double max, int chanIdx, bool reset)
         {
-            Int32 i = OwnedCDPDs.FindIndexGivenChan(chan);
+            Int32 i = chanIdx;
 
             // Stored ranges win unless reset is requested.
             if (DefaultYMinList != null && DefaultYMaxList != null && !reset)

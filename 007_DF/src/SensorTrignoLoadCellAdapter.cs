@@ -1,9 +1,8 @@
 using Base;
+using Utilities;
 using DF.Properties;
-using SQProcessor;
 using System;
 using System.Drawing;
-using Algorithms;
 
 namespace DF
 {

@@ -1,11 +1,8 @@
 using Base;
+using Utilities;
 using DF.Properties;
-using Evrelix.Framework;
-using Evrelix.PeriPort.Client.Detail;
 using System;
-using SQProcessor;
 using System.Drawing;
-using Algorithms;
 
 namespace DF
 {

@@ -93,7 +93,7 @@ namespace DF
             chan.ExternalGain = GetGain(SensorSamplingMode, i);
         }
 
-        public override bool GetDefaultYRange(out double min, out double max, ChannelBase chan, bool reset)
+        public override bool GetDefaultYRange(out double min, out double max, int chanIdx, bool reset)
         {
             min = 0.0;
             max = 100.0;

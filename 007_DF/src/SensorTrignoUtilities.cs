@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using UT;
 using Base;
-using Utilities = UT.Utilities;
 
 namespace DF
 {
@@ -451,6 +449,41 @@ namespace DF
                     break;
             }
             return res;
+        }
+
+        /// <summary>
+        /// The sensor type codes the base reports for each sensor class (GetTrignoSensorType);
+        /// the same numbers select the class in SensorBase.ConfigSensor.
+        /// </summary>
+        public enum SensorTrignoType
+        {
+            Unknown = -1,
+            SpringContact = 1,
+            SnapLead = 2,
+            FSR = 4,
+            EKG = 5,
+            LoadCellAdapter = 6,
+            GoniometerAdapter = 7,
+            MiniHead = 9,
+            AnalogAdapter = 10,
+            IMU = 11,
+            DRAcc = 12,
+            TriggerAdapter = 13,
+            Avanti = 14,
+            Quattro = 16,
+            Galileo = 17,
+            SnapLeadBT = 18,
+            SpringContactBT = 19,
+            FSRBT = 20,
+            EKGBT = 21,
+            LoadCellAdapterBT = 22,
+            GoniometerAdapterBT = 23,
+            MiniHeadBT = 24,
+            AnalogAdapterBT = 25,
+            TriggerAdapterBT = 26,
+            DoubleMiniBT = 27,
+            DoubleSnapBT = 28,
+            MaizeBT = 29
         }
     }
 }

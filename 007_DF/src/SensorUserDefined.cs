@@ -4,7 +4,6 @@ using System.Windows.Forms;
 
 using Base;
 using Utilities;
-using DF.Messages;
 using DF.Trigno;
 
 namespace DF

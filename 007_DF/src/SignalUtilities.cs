@@ -9,8 +9,7 @@ namespace DF
 {
     public class SignalUtilities
     {
-        [DllImport("NativeEW4Support.dll")]
-        public static extern void TestMMXFeatures(out bool pbMMX, out bool pbSSE);
+        public static void TestMMXFeatures(out bool pbMMX, out bool pbSSE) { pbMMX = false; pbSSE = false; }
         private static bool? m_bSSESupport = null;
 
         #region data definitions

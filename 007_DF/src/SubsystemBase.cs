@@ -6,9 +6,7 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Base;
-using SharpDX.Multimedia;
-using SQ.SignalQualityProcessing;
-using SQ.SignalQualityProcessing.Processors;
+using SQ;
 
 using Utilities;
 
@@ -723,7 +721,7 @@ namespace DF
 
                 int chanIndex = chanSensor.OwnedCDPDs.FindIndexGivenChan(baseChan);
 
-                if (chanSensor.Chans[chanIndex].Type != EChannelType.EMG)
+                if (chanSensor.Chans[chanIndex].Type != DF.Trigno.ChannelTypes.EMG)
                 {
                     continue;
                 }
@@ -887,7 +885,7 @@ namespace DF
                 }
 
                 DialogSignalQuality dialogSignalQuality = LowerAppReadout.Get().DialogSq;
-                if (!sensor.Name.Contains("Synthesized waveform") && sensor.Chans[sensor.OwnedCDPDs.FindIndexGivenChan(chanBase)].Type == EChannelType.EMG)
+                if (!sensor.Name.Contains("Synthesized waveform") && sensor.Chans[sensor.OwnedCDPDs.FindIndexGivenChan(chanBase)].Type == DF.Trigno.ChannelTypes.EMG)
                 {
                      SQ_AnalogInputBlockChannel sqAnalogInputBlockChannel = new SQ_AnalogInputBlockChannel();
                     InputBlockChannel analogInputBlockChannel = chanBase.OriginChannel as InputBlockChannel;

@@ -67,7 +67,7 @@ namespace DF
                 mEvents[i] = eventGetter.RetrieveRawEvents();
             }
 
-            HPFInterface.HPFFileManager theHPFWriter = new HPFInterface.HPFFileManager(DFController.Get().DFStorageManagerBlock, EMMFileType.Standard);
+            HPFInterface.HPFFileManager theHPFWriter = new HPFInterface.HPFFileManager(DFController.Get().DFStorageManagerBlock, EMMFileType.eHpf);
             theHPFWriter.DSN = SaveLocation;
             List<ChannelBase> theChannelsForWriting = new List<ChannelBase>();
             for (int i = 0; i < ChannelList.Count; i++)

@@ -9,7 +9,7 @@ using System.Windows.Forms;
 using Base;
 using Utilities;
 using DF.Properties;
-using DFFeedback;
+using static DF.DFFeedback;
 
 namespace DF
 {
@@ -46,7 +46,7 @@ namespace DF
         private bool mScopeMode = true;
         private double mPlayheadRelativePosition = 0.85;
         private List<Control> mMarkerTailControls = null;
-        private SampleTime.SampleTimeDisplayFormat mSampleTimeFormat = SampleTime.SampleTimeDisplayFormat.eSTFZeroPad;
+        private SampleTime.SampleTimeDisplayFormat mSampleTimeFormat = SampleTime.SampleTimeDisplayFormat.Seconds;
         private TimeImagerInfo mTimeImagerInfo = null;
 
         private int mBaseLineY = 20;
@@ -1244,7 +1244,7 @@ namespace DF
 
             // Keeps RM at least one sample right of LM; the marker being dragged pushes the other
             // one.
-            if ((e.mState == XMarker.EXMarkerState.eDoingDrag) || e.mState == XMarker.EXMarkerState.eStart)
+            if ((e.mState == XMarker.EXMarkerState.eDoingDrag) || e.mState == XMarker.EXMarkerState.eTimeChanging)
             {
                 if ((tm == LM) && (RM.Time <= LM.Time + SampleTime.One))
                 {
@@ -1316,7 +1316,7 @@ namespace DF
             if (e.mState == XMarker.EXMarkerState.eDoingDrag
                 || e.mState == XMarker.EXMarkerState.eStartDrag
                 || e.mState == XMarker.EXMarkerState.eEndDrag
-                || e.mState == XMarker.EXMarkerState.eStart)
+                || e.mState == XMarker.EXMarkerState.eTimeChanging)
             {
                 RaiseTimeAxisMarkerChanged(tm);
             }
@@ -1755,7 +1755,7 @@ namespace DF
         public string FormatTimeStringRel(SampleTime inTime)
         {
             string tf;
-            if(SampleTimeFormat == SampleTime.SampleTimeDisplayFormat.eSTFSample)
+            if(SampleTimeFormat == SampleTime.SampleTimeDisplayFormat.SampleNumber)
             {
                 // A zero DateTime makes durations format from zero, not as times of day.
                 tf = inTime.ToString(new TimeImagerInfo((Math.Abs(DFController.Get().SampleRate - 2000) < 100) ? 2000 : DFController.Get().SampleRate, new DateTime(0)));
@@ -1858,7 +1858,7 @@ namespace DF
             // In unitless format only nice numbers that are whole tenths or hundredths of a second
             // are kept. Example at 2000 Hz: 20 samples is 0.01 s and kept, while 1 sample is
             // 0.0005 s and dropped.
-            if (SampleTimeFormat == SampleTime.SampleTimeDisplayFormat.eSTFFullScaleUnitless)
+            if (SampleTimeFormat == SampleTime.SampleTimeDisplayFormat.Seconds)
             {
                 foreach (double inum in nice_numbers)
                 {

@@ -3,7 +3,7 @@ using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
 using System.Drawing.Drawing2D;
-using DF.Utilities;
+using Utilities;
 using Base;
 
 namespace DF

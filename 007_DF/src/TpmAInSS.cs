@@ -7,9 +7,8 @@ using System.Threading;
 
 using NationalInstruments.Analysis.Dsp.Filters;
 
-using DF.Utilities;
+using Utilities;
 using TPMSupport;
-using DFConstantsAndEnums;
 
 namespace DF
 {
@@ -139,7 +138,7 @@ namespace DF
             }
         }
 
-        public override Tuple<Type, object>[] ConnectedSensors
+        public override Tuple<Type, object>[] ConnectedSensorType
         {
             get
             {
@@ -152,7 +151,7 @@ namespace DF
                 {
                     // x/4 is the pod index, so all four channels of a pod report that pod's sensor
                     // type.
-                    retType[x] = new Tuple<Type, object>(SensorBase.GetTrignoSensorType(x, m_hwControl.GetSensorType(x/4)), m_hwControl.GetSensorType(x/4));
+                    retType[x] = new Tuple<Type, object>(SensorBase.GetTrignoSensorType(x, m_hwControl.GetSensorType(x/4), 0), m_hwControl.GetSensorType(x/4));
                 }
                 // Internal accelerometer
                 retType[64] = new Tuple<Type, object>(typeof(SensorTpmAcc), null);
@@ -219,7 +218,7 @@ namespace DF
             // Open conneciton to base
             m_hwControl = new TPM();
             m_hwControl.DeviceDisconnected += m_hwControl_DeviceDisconnected;
-            m_hwControl.Init(((DFInputBlock)OwnerBlock).InRefresh);
+            m_hwControl.Init(((DFInputBlock)OwnerBlock).InRefresh, true);
 
             // Number of channels equals the number of pods. Current VC package only has capacity for 16, and UI to go with that.
             // Last accelerometer is port 15, software says 64 channels.
@@ -240,16 +239,16 @@ namespace DF
         void m_hwControl_DeviceDisconnected(object sender, TPM.DisconnectedEventArgs e)
         {
             // A disconnect the user asked for needs no list update here.
-            if (e.DisconnectReason == TPM.DisconnectedEventArgs.Reason.UserAction)
+            if (e.DisconnectReason == TPM.DisconnectedEventArgs.Reason.UserRequested)
             {
                 return;
             }
 
-            if (e.DisconnectReason == TPM.DisconnectedEventArgs.Reason.DeviceShutdown)
+            if (e.DisconnectReason == TPM.DisconnectedEventArgs.Reason.ProgramInternal)
             {
                 DFController.Get().DFHardwareInputBlock.RefreshSubsystemList(null);
             }
-            else if (e.DisconnectReason == TPM.DisconnectedEventArgs.Reason.DeviceRemoved)
+            else if (e.DisconnectReason == TPM.DisconnectedEventArgs.Reason.HardwareDisconnect)
             {
                 // Remove item from input device menu
                 DFController.Get().DFHardwareInputBlock.SubsystemList.Remove(this);
@@ -445,7 +444,7 @@ namespace DF
                 }
                 else
                 {
-                    tpmSensor.ConfigTrignoDigitalPins(tpmChannel, endpt, ref setPins, ref clrPins);
+                    tpmSensor.ConfigTrignoDigitalPinsForTpm(tpmChannel, endpt, ref setPins, ref clrPins);
                 }
             }
 
@@ -886,7 +885,7 @@ namespace DF
                         break;
 
                     default:
-                    case DFController.EFuzzyTimeInterval.Medium:
+                    case DFController.EFuzzyTimeInterval.Typical:
                         sleeptime = 150 - timer.ElapsedMilliseconds;
                         break;
 
@@ -956,7 +955,7 @@ namespace DF
                 stopNow = stopNow || !m_hwControl.GetACCData(mAccData);
 
             } else {
-                mOldFirmware = m_hwControl.GetDataloggerData(mFrameData, mGpsData, mAccData);
+                mOldFirmware = m_hwControl.GetDataloggerData(mFrameData, mAccData);
                 // Upsampling stays off for old firmware until SetupChannelList runs again.
                 if (mOldFirmware) {
                     mUpsampling = false;
@@ -1004,7 +1003,7 @@ namespace DF
                 // activeChannels and mFrameData are both indexed by ch, so they must list channels
                 // in the same order.
                 if (mUpsampling && activeChannels[ch] == 1) {
-                    Data[ch] = TPM.UpsampleEMG(Data[ch],filterUpsample[ch]);
+                    Data[ch] = TPM.UpsampleEMG(Data[ch],filterUpsample[ch], activeChannels[ch]);
                 }
             }
 

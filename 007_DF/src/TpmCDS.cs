@@ -1,4 +1,3 @@
-using DFConstantsAndEnums;
 
 namespace DF
 {
@@ -10,7 +9,7 @@ namespace DF
         public TpmCDS(DFBlockBase ownerBlock) : base(ownerBlock)
         {
             Name = "Trigno PM Channel Data Source";
-            logger = new DF.Utilities.Logger("TrignoPmCDS");
+            logger = new Utilities.Logger("TrignoPmCDS");
         }
     }
 }

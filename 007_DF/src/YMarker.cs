@@ -98,7 +98,7 @@ namespace DF
 				if (!Enabled)
 					return false;
 
-				mToolTip.Show(ID.ToString() + ": " + ParentYAxis.FormatValueStringFromVolts(Value), mParentControl, Location + (Size)mToolTipOffset);
+				mToolTip.Show(ID.ToString() + ": " + ParentYAxis.FormatValueStringFromVolts(Value, ParentYAxis.NominalOMChannel), mParentControl, Location + (Size)mToolTipOffset);
 
 				InDrag = true;
 				// Remembers where inside the box the grab happened, so the marker does not jump on
@@ -132,7 +132,7 @@ namespace DF
             else
             {
                 ParentYAxis.Cursor = Cursors.SizeNS;
-                mToolTip.Show(ID.ToString() + ": " + ParentYAxis.FormatValueStringFromVolts(Value), mParentControl, Location + (Size)mToolTipOffset);
+                mToolTip.Show(ID.ToString() + ": " + ParentYAxis.FormatValueStringFromVolts(Value, ParentYAxis.NominalOMChannel), mParentControl, Location + (Size)mToolTipOffset);
 
                 // Top of the box is mouse Y minus the grab offset; adding PositionValueOffset
                 // gives the value pixel. A 12 px box grabbed 4 px down at y 104 gives top 100 and

@@ -9,6 +9,7 @@ namespace DF.HPFInterface
 		Uint16,
 		Int32,
 		Float,
-		Double
+		Double,
+		BT
 	}
 }

@@ -4,6 +4,7 @@ namespace DF.HPFInterface
 	{
 		CalculatedTimeChannel,
 		randomDataChannel,
-		monotonicDataChannel
+		monotonicDataChannel,
+		EMG
 	}
 }

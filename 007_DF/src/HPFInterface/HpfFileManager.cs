@@ -1397,10 +1397,9 @@ namespace DF.HPFInterface
             }
             else
             {
-                // While a file is open but no write queue exists, the in-memory chunks are not
-                // usable. The caller is told the file is not open instead of getting a partial
-                // read.
-                if ((CurrentOpenState != DFFileManager.OpenState.NotOpen) && (mWriteDataQueue == null))
+                // With no file open and no write queue there is nothing to read from; the caller
+                // is told the file is not open.
+                if ((CurrentOpenState == DFFileManager.OpenState.NotOpen) && (mWriteDataQueue == null))
                 {
                     fileNotOpen = true;
                     return;

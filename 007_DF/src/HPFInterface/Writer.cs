@@ -311,8 +311,8 @@ namespace DF.HPFInterface
             bytesWritten += 8;
 
             //Need subject and operator
-            Base.DBUserItem subject = new Base.DBUserItem();
-            Base.DBUserItem user = new Base.DBUserItem();
+            Base.DBUserItem subject = new Base.DBUserItem("None", "", "", "", true, DateTime.Now, 0, 0, false, "", "", null);
+            Base.DBUserItem user = new Base.DBUserItem("None", "", "", "", true, DateTime.Now, 0, 0, true, "", "", null);
             // If either user lookup throws, the default DBUserItem created above is written in its
             // place, so the header is still produced.
             try

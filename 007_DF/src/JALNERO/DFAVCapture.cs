@@ -6,7 +6,7 @@ using Utilities;
 using System.Configuration;
 using System.Windows;
 
-namespace JALNERO
+namespace DF
 {
     public partial class DFAVCapture	{	
         #region Fields
@@ -185,7 +185,7 @@ namespace JALNERO
                     mDeviceName = value;
                 }
                 else
-                    throw new JALNERO.AVException("Unknown device : " + value);
+                    throw new DF.AVException("Unknown device : " + value);
             }
         }
 
@@ -403,7 +403,7 @@ namespace JALNERO
                 }
                 catch (System.Exception ex)
                 {
-                    throw new JALNERO.AVException("Unable to set UseVideoDeviceAudio to " + value.ToString() + ".  " + ex.Message);
+                    throw new DF.AVException("Unable to set UseVideoDeviceAudio to " + value.ToString() + ".  " + ex.Message);
                 }
                 mUseVideoDeviceAudio = value;
             }
@@ -417,7 +417,7 @@ namespace JALNERO
             }
             catch (System.Exception ex)
             {
-                throw new JALNERO.AVException("Unable to allocate media file.  " + ex.Message);
+                throw new DF.AVException("Unable to allocate media file.  " + ex.Message);
             }
         }
         #endregion Methods and Properties

@@ -6,7 +6,7 @@ using System.Configuration;
 using Utilities;
 using System.Windows;
 
-namespace JALNERO
+namespace DF
 {
 	public partial class DFAVPlayer 
 	{
@@ -192,7 +192,7 @@ namespace JALNERO
         {
             // Stop is forwarded only from the paused or playing state; in any other state it does
             // nothing.
-            if (mPlayer.State == (int)PlayState.paPaused || mPlayer.State == (int)PlayState.paPlaying)
+            if (mPlayer.State == (int)PlayState.Paused || mPlayer.State == (int)PlayState.Running)
             {
                 mPlayer.Stop();
             }

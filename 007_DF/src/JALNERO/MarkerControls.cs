@@ -6,7 +6,7 @@ using System.Windows.Forms;
 using Utilities;
 using EasyPNT;
 
-namespace JALNERO
+namespace DF
 {
 	/// <summary>
 	/// X-axis marker class, representing an indicator of a location on the X-axis
@@ -212,7 +212,7 @@ namespace JALNERO
 			mToolTip.Hide(this); // For some reason, the tooltip flickers at the top of the control, until then move/touch it the first time
 
 			// Load image from resources
-			mImageBM = JALNERO.Properties.Resources.CenterMarker;
+			mImageBM = DF.Properties.Resources.CenterMarker;
 			mImageSize = mImageBM.Size;
 			// The bottom-right pixel of the bitmap is taken as the background colour and made
 			// transparent.
@@ -557,7 +557,7 @@ namespace JALNERO
 	{
 		public LeftMarker(Control inParentControl) : base(inParentControl)
 		{
-			mImageBM = JALNERO.Properties.Resources.LeftMarker;
+			mImageBM = DF.Properties.Resources.LeftMarker;
 			mImageSize = mImageBM.Size;
 			// For the left marker, the top-left pixel is the background colour made transparent.
 			mImageBM.MakeTransparent(mImageBM.GetPixel(0, 0));
@@ -591,7 +591,7 @@ namespace JALNERO
 	{
 		public RightMarker(Control inParentControl) : base(inParentControl)
 		{
-			mImageBM = JALNERO.Properties.Resources.RightMarker;
+			mImageBM = DF.Properties.Resources.RightMarker;
 			mImageSize = mImageBM.Size;
 			mImageBM.MakeTransparent(mImageBM.GetPixel(mImageSize.Width - 1, mImageSize.Height - 1));
 

@@ -5,7 +5,7 @@ using System.Threading;
 using System.Windows.Forms;
 using Message = System.Windows.Forms.Message;
 
-namespace JALNERO
+namespace DF
 {
     /*
     *  Listen for user windows messages as standard .Net events 

@@ -1,7 +1,7 @@
 using System;
 using System.Xml.Serialization;
 
-namespace JALNERO
+namespace DF
 {
 	public class PccDeserializeException : Exception
 	{

@@ -7,9 +7,7 @@ using Debug = System.Diagnostics.Debug;
 using System.Threading;
 using Utilities;
 using MathNet.SignalProcessing.Filter;
-using Util;
 using System.IO;
-using DF.Device;
 
 namespace DF.Myo
 {
@@ -378,7 +376,7 @@ namespace DF.Myo
 					remaining = 300 - watch.ElapsedMilliseconds;
 					break;
 				default:
-				case DFController.EFuzzyTimeInterval.Normal:
+				case DFController.EFuzzyTimeInterval.Typical:
 					remaining = 150 - watch.ElapsedMilliseconds;
 					break;
 				case DFController.EFuzzyTimeInterval.Tiny:

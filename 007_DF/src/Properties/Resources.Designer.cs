@@ -491,6 +491,16 @@ namespace DF.Properties {
         }
         
         /// <summary>
+        ///   Looks up a localized resource of type System.Byte[].
+        /// </summary>
+        internal static byte[] ortho_arrows {
+            get {
+                object obj = ResourceManager.GetObject("ortho_arrows", resourceCulture);
+                return ((byte[])(obj));
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized resource of type System.Drawing.Bitmap.
         /// </summary>
         internal static System.Drawing.Bitmap pair {
@@ -1067,6 +1077,16 @@ namespace DF.Properties {
             get {
                 object obj = ResourceManager.GetObject("trigger_crossover", resourceCulture);
                 return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized resource of type System.Byte[].
+        /// </summary>
+        internal static byte[] trigno_directx {
+            get {
+                object obj = ResourceManager.GetObject("trigno_directx", resourceCulture);
+                return ((byte[])(obj));
             }
         }
         

@@ -2200,7 +2200,7 @@ namespace DF.Trigno
 
                         // for each channel
                         int samplesPerFrame = sensor.Chans[chanCounter].SamplesPerFrame;
-                        int frameInterval = sensor.Chans[chanCounter].FrameInterval;
+                        double frameInterval = sensor.Chans[chanCounter].FrameInterval;
                         int sampleCount = frameNum;
                         if (!(sensor.Chans[chanCounter] is channelTrignoADS))
                             sampleCount = samplesPerFrame;

@@ -4,14 +4,13 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Text;
 using System.Windows.Forms;
-using UIHelpers;
 
-namespace JALNERO.Trigno
+namespace DF.Trigno
 {
     /// <summary>
     /// Represents the Trigno base. Communication with the base could potentially block.
     /// </summary>
-    public class BaseComms
+    public partial class BaseComms
     {
         private int Status;
         private uint hUSBDevice;

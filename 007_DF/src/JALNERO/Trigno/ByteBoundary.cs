@@ -1,6 +1,6 @@
 using System;
 
-namespace JALNERO.Trigno
+namespace DF.Trigno
 {
     /// <summary>
     /// Describes where one channel's sample sits in a frame: begin and end byte index and offset,

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 
 
-namespace JALNERO.Trigno
+namespace DF.Trigno
 {
     [Serializable]
     public abstract class Channel

@@ -5,7 +5,7 @@ using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
 
-namespace JALNERO.Trigno
+namespace DF.Trigno
 {
     public partial class DialogTestPanel : Form
     {

@@ -1,4 +1,4 @@
-namespace JALNERO.Trigno
+namespace DF.Trigno
 {
     partial class PairingWait
     {

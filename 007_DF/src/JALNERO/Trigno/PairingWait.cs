@@ -3,7 +3,7 @@ using System.ComponentModel;
 using System.Windows.Forms;
 using System.Threading;
 
-namespace JALNERO.Trigno
+namespace DF.Trigno
 {
     public partial class PairingWait : System.Windows.Forms.Form
     {

@@ -3,7 +3,7 @@ using System.Drawing;
 using System.Windows.Forms;
 using System.Drawing.Drawing2D;
 
-namespace JALNERO.Trigno
+namespace DF.Trigno
 {
     public class SensorConnectControl : System.Windows.Forms.UserControl
     {
@@ -60,21 +60,21 @@ namespace JALNERO.Trigno
             {
                 // The LED sprite is a vertical strip of 12-pixel rows: state 1 uses y = 24, state
                 // 2 y = 12, state 3 y = 0.
-                canvas.DrawImage(JALNERO.Properties.Resources.led, new Rectangle(4, 4, 12, 12), 0, 24, 12, 12, GraphicsUnit.Pixel);
+                canvas.DrawImage(DF.Properties.Resources.led, new Rectangle(4, 4, 12, 12), 0, 24, 12, 12, GraphicsUnit.Pixel);
 
                 canvas.DrawString("Sensor " + number, SystemFonts.MessageBoxFont,
                               Brushes.Black, 20, 4);
             }
             else if (displayState == 2)
             {
-                canvas.DrawImage(JALNERO.Properties.Resources.led, new Rectangle(4, 4, 12, 12), 0, 12, 12, 12, GraphicsUnit.Pixel);
+                canvas.DrawImage(DF.Properties.Resources.led, new Rectangle(4, 4, 12, 12), 0, 12, 12, 12, GraphicsUnit.Pixel);
 
                 canvas.DrawString("Sensor " + number, SystemFonts.MessageBoxFont,
                               Brushes.Black, 20, 4);
             }
             else if (displayState == 3)
             {
-                canvas.DrawImage(JALNERO.Properties.Resources.led, new Rectangle(4, 4, 12, 12), 0, 0, 12, 12, GraphicsUnit.Pixel);
+                canvas.DrawImage(DF.Properties.Resources.led, new Rectangle(4, 4, 12, 12), 0, 0, 12, 12, GraphicsUnit.Pixel);
 
                 canvas.DrawString("Sensor " + number, SystemFonts.MessageBoxFont,
                               Brushes.Black, 20, 4);

@@ -12,7 +12,7 @@ using System.IO;
 using System.Windows.Media;
 using System.Windows.Forms.Integration;
 
-namespace JALNERO.Trigno
+namespace DF.Trigno
 {
     public partial class SensorSettingsAvanti : Form
     {
@@ -25,9 +25,7 @@ namespace JALNERO.Trigno
         public WS ws;
         public int sensorNumber, baseNum;
         public SensorBase sensorTypeClass;
-        public BaseConfigClass iConfig;
 
-        private System.Windows.Media.Color[] chanColors;
         private string[] chanUnits, chanNames, chanRates;
         public bool[] chanActiveFlags;
 
@@ -131,21 +129,21 @@ namespace JALNERO.Trigno
                     }
                 case 9:
                     {
-                        pictureBox_SensorTypeImage.Image = global::JALNERO.Properties.Resources.SensorTypeJ;
+                        pictureBox_SensorTypeImage.Image = global::DF.Properties.Resources.SensorTypeJ;
                         lbl_SensorTypeName.Text += "Mini";
                         tmpSensor = new SensorTrignoMiniHead();
                         break;
                     }
                 case 10:
                     {
-                        pictureBox_SensorTypeImage.Image = global::JALNERO.Properties.Resources.SensorTypeK;
+                        pictureBox_SensorTypeImage.Image = global::DF.Properties.Resources.SensorTypeK;
                         lbl_SensorTypeName.Text += "Analog Input Adapter";
                         tmpSensor = new SensorTrignoAnalogAdapter();
                         break;
                     }
                 case 11:
                     {
-                        this.pictureBox_SensorTypeImage.Image = global::JALNERO.Properties.Resources.SensorTypeL;
+                        this.pictureBox_SensorTypeImage.Image = global::DF.Properties.Resources.SensorTypeL;
                         lbl_SensorTypeName.Text += "IM";
                         tmpSensor = new SensorTrignoIMU();
                         break;
@@ -153,7 +151,7 @@ namespace JALNERO.Trigno
 
                 case 12:
                     {
-                        this.pictureBox_SensorTypeImage.Image = global::JALNERO.Properties.Resources.SensorTypeM;
+                        this.pictureBox_SensorTypeImage.Image = global::DF.Properties.Resources.SensorTypeM;
                         lbl_SensorTypeName.Text += "Flex";
                         tmpSensor = new SensorTrignoDR();
                         break;
@@ -161,7 +159,7 @@ namespace JALNERO.Trigno
 
                 case 13:
                     {
-                        this.pictureBox_SensorTypeImage.Image = global::JALNERO.Properties.Resources.SensorTypeN;
+                        this.pictureBox_SensorTypeImage.Image = global::DF.Properties.Resources.SensorTypeN;
                         lbl_SensorTypeName.Text += "Trigger Adapter";
                         tmpSensor = new SensorTrignoTriggerAdapter();
                         break;
@@ -169,7 +167,7 @@ namespace JALNERO.Trigno
 
                 case 14:
                     {
-                        this.pictureBox_SensorTypeImage.Image = global::JALNERO.Properties.Resources.SensorTypeO;
+                        this.pictureBox_SensorTypeImage.Image = global::DF.Properties.Resources.SensorTypeO;
                         lbl_SensorTypeName.Text += "Avanti";
                         // Settings arrays hold 16 slots per base, so the slot is the global sensor
                         // number minus baseNum * 16. For example, sensor 18 on base 1 uses slot 2.
@@ -178,7 +176,7 @@ namespace JALNERO.Trigno
                     }
                 case 16:
                     {
-                        this.pictureBox_SensorTypeImage.Image = global::JALNERO.Properties.Resources.SensorType16;
+                        this.pictureBox_SensorTypeImage.Image = global::DF.Properties.Resources.SensorType16;
                         lbl_SensorTypeName.Text += "Quattro";
                         tmpSensor = new SensorTrignoQuattro(wsSettings.SensorSampleMode[sensorNumber - baseNum * 16]);
                         break;
@@ -186,70 +184,70 @@ namespace JALNERO.Trigno
 
                 case 17:
                     {
-                        this.pictureBox_SensorTypeImage.Image = global::JALNERO.Properties.Resources.SensorType17;
+                        this.pictureBox_SensorTypeImage.Image = global::DF.Properties.Resources.SensorType17;
                         lbl_SensorTypeName.Text += "Galileo";
                         tmpSensor = new SensorTrignoGalileo();
                         break;
                     }
                 case 18:
                     {
-                        this.pictureBox_SensorTypeImage.Image = global::JALNERO.Properties.Resources.SensorType18;
+                        this.pictureBox_SensorTypeImage.Image = global::DF.Properties.Resources.SensorType18;
                         lbl_SensorTypeName.Text += "Snap-Lead";
                         tmpSensor = new SensorTrignoBtSnapLead(wsSettings.SensorSampleMode[sensorNumber - baseNum * 16]);
                         break;
                     }
                 case 19:
                     {
-                        this.pictureBox_SensorTypeImage.Image = global::JALNERO.Properties.Resources.SensorType19;
+                        this.pictureBox_SensorTypeImage.Image = global::DF.Properties.Resources.SensorType19;
                         lbl_SensorTypeName.Text += "Spring Contact";
                         tmpSensor = new SensorTrignoBtSpringContact(wsSettings.SensorSampleMode[sensorNumber - baseNum * 16]);
                         break;
                     }
                 case 20:
                     {
-                        this.pictureBox_SensorTypeImage.Image = global::JALNERO.Properties.Resources.SensorType20;
+                        this.pictureBox_SensorTypeImage.Image = global::DF.Properties.Resources.SensorType20;
                         lbl_SensorTypeName.Text += "FSR Adapter";
                         tmpSensor = new SensorTrignoBtFSR(wsSettings.SensorSampleMode[sensorNumber - baseNum * 16]);
                         break;
                     }
                 case 21:
                     {
-                        this.pictureBox_SensorTypeImage.Image = global::JALNERO.Properties.Resources.SensorType21;
+                        this.pictureBox_SensorTypeImage.Image = global::DF.Properties.Resources.SensorType21;
                         lbl_SensorTypeName.Text += "EKG";
                         tmpSensor = new SensorTrignoBtEKG(wsSettings.SensorSampleMode[sensorNumber - baseNum * 16]);
                         break;
                     }
                 case 22:
                     {
-                        this.pictureBox_SensorTypeImage.Image = global::JALNERO.Properties.Resources.SensorType22;
+                        this.pictureBox_SensorTypeImage.Image = global::DF.Properties.Resources.SensorType22;
                         lbl_SensorTypeName.Text += "Load Cell Adapter";
                         tmpSensor = new SensorTrignoBtLoadCellAdapter(wsSettings.SensorSampleMode[sensorNumber - baseNum * 16]);
                         break;
                     }
                 case 23:
                     {
-                        this.pictureBox_SensorTypeImage.Image = global::JALNERO.Properties.Resources.SensorType23;
+                        this.pictureBox_SensorTypeImage.Image = global::DF.Properties.Resources.SensorType23;
                         lbl_SensorTypeName.Text += "Goniometer";
                         tmpSensor = new SensorTrignoBtGoniometerAdapter(wsSettings.SensorSampleMode[sensorNumber - baseNum * 16]);
                         break;
                     }
                 case 24:
                     {
-                        this.pictureBox_SensorTypeImage.Image = global::JALNERO.Properties.Resources.SensorType24;
+                        this.pictureBox_SensorTypeImage.Image = global::DF.Properties.Resources.SensorType24;
                         lbl_SensorTypeName.Text += "Mini";
                         tmpSensor = new SensorTrignoBtMiniHead(wsSettings.SensorSampleMode[sensorNumber - baseNum * 16]);
                         break;
                     }
                 case 25:
                     {
-                        this.pictureBox_SensorTypeImage.Image = global::JALNERO.Properties.Resources.SensorType25;
+                        this.pictureBox_SensorTypeImage.Image = global::DF.Properties.Resources.SensorType25;
                         lbl_SensorTypeName.Text += "Analog Input Adapter";
                         tmpSensor = new SensorTrignoBtAnalogAdapter(wsSettings.SensorSampleMode[sensorNumber - baseNum * 16]);
                         break;
                     }
                 case 26:
                     {
-                        this.pictureBox_SensorTypeImage.Image = global::JALNERO.Properties.Resources.no_image;
+                        this.pictureBox_SensorTypeImage.Image = global::DF.Properties.Resources.no_image;
                         lbl_SensorTypeName.Text += "Trigger Adapter";
                         tmpSensor = new SensorTrignoBtTriggerAdapter(wsSettings.SensorSampleMode[sensorNumber - baseNum * 16]);
                         break;
@@ -257,7 +255,7 @@ namespace JALNERO.Trigno
                 //double mini
                 case 27:
                     {
-                        this.pictureBox_SensorTypeImage.Image = global::JALNERO.Properties.Resources.SensorType27;
+                        this.pictureBox_SensorTypeImage.Image = global::DF.Properties.Resources.SensorType27;
                         lbl_SensorTypeName.Text += "Double Mini";
                         tmpSensor = new SensorTrignoBtDoubleMini(wsSettings.SensorSampleMode[sensorNumber - baseNum * 16]);
                         break;
@@ -265,7 +263,7 @@ namespace JALNERO.Trigno
                 //double snap
                 case 28:
                     {
-                        this.pictureBox_SensorTypeImage.Image = global::JALNERO.Properties.Resources.no_image;
+                        this.pictureBox_SensorTypeImage.Image = global::DF.Properties.Resources.no_image;
                         lbl_SensorTypeName.Text += "Double Snap-Lead";
                         tmpSensor = new SensorTrignoBtDoubleSnap(wsSettings.SensorSampleMode[sensorNumber - baseNum * 16]);
                         break;
@@ -275,7 +273,7 @@ namespace JALNERO.Trigno
                 case 29:
                 case 30:
                     {
-                        this.pictureBox_SensorTypeImage.Image = global::JALNERO.Properties.Resources.no_image;
+                        this.pictureBox_SensorTypeImage.Image = global::DF.Properties.Resources.no_image;
                         lbl_SensorTypeName.Text += "Maize";
                         tmpSensor = new SensorTrignoMaize();
                         break;
@@ -573,7 +571,7 @@ namespace JALNERO.Trigno
         private void buttonApplyAndClose_Click(object sender, EventArgs e)
         {
             // The owner's active control must be a StatusControl, or this cast throws.
-            StatusControl statusControl = ((JALNERO.Trigno.StatusControl)Owner.ActiveControl);
+            StatusControl statusControl = ((DF.Trigno.StatusControl)Owner.ActiveControl);
             statusControl.ChangeSensorSamplingMode(baseNum, sensorNumber);
             // Acquisition is stopped before the digital gains are updated and restarted only after
             // that. The sampling mode change is handed to the status control first.
@@ -601,7 +599,7 @@ namespace JALNERO.Trigno
 
         private void buttonApplytoAll_Click(object sender, EventArgs e)
         {
-            StatusControl statusControl = ((JALNERO.Trigno.StatusControl)Owner.ActiveControl);
+            StatusControl statusControl = ((DF.Trigno.StatusControl)Owner.ActiveControl);
             // A sensor number of -1 is passed to UpdateDigitalGains for this base, in place of a
             // single sensor. The designer hides this button.
             ws.UpdateDigitalGains(baseNum, -1);

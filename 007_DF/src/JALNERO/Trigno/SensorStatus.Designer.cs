@@ -1,4 +1,4 @@
-namespace JALNERO.Trigno
+namespace DF.Trigno
 {
     partial class SensorStatus
     {
@@ -38,7 +38,7 @@ namespace JALNERO.Trigno
             // pairButton
             // 
             this.pairButton.FlatStyle = System.Windows.Forms.FlatStyle.Popup;
-            this.pairButton.Image = global::JALNERO.Properties.Resources.pair;
+            this.pairButton.Image = global::DF.Properties.Resources.pair;
             this.pairButton.Location = new System.Drawing.Point(60, 53);
             this.pairButton.Margin = new System.Windows.Forms.Padding(0);
             this.pairButton.Name = "pairButton";
@@ -51,7 +51,7 @@ namespace JALNERO.Trigno
             // buttonSensorSettings
             // 
             this.buttonSensorSettings.FlatStyle = System.Windows.Forms.FlatStyle.Popup;
-            this.buttonSensorSettings.Image = global::JALNERO.Properties.Resources.sensorSettings;
+            this.buttonSensorSettings.Image = global::DF.Properties.Resources.sensorSettings;
             this.buttonSensorSettings.Location = new System.Drawing.Point(34, 53);
             this.buttonSensorSettings.Margin = new System.Windows.Forms.Padding(0);
             this.buttonSensorSettings.Name = "buttonSensorSettings";
@@ -71,7 +71,7 @@ namespace JALNERO.Trigno
             // SensorStatus
             // 
             this.AutoScaleDimensions = new System.Drawing.SizeF(96F, 96F);
-            this.BackgroundImage = global::JALNERO.Properties.Resources.sensor;
+            this.BackgroundImage = global::DF.Properties.Resources.sensor;
             this.BackgroundImageLayout = System.Windows.Forms.ImageLayout.Center;
             this.Controls.Add(this.buttonSensorSettings);
             this.Controls.Add(this.pairButton);

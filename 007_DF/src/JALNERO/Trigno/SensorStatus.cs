@@ -5,16 +5,16 @@ using System.Windows.Forms;
 using System.Drawing.Drawing2D;
 using Base;
 
-namespace JALNERO.Trigno
+namespace DF.Trigno
 {
     public partial class SensorStatus : System.Windows.Forms.UserControl
     {
         Font  sfont     = new Font("Arial", 11, FontStyle.Bold);
-        Bitmap batt     = JALNERO.Properties.Resources.batt;
-        Bitmap signal   = JALNERO.Properties.Resources.signal;
-        Bitmap led      = JALNERO.Properties.Resources.led;
-        Bitmap typesprite = JALNERO.Properties.Resources.sensor_type_sprite;
-        Bitmap imuImg = JALNERO.Properties.Resources.SensorTypeLSmall; // Must have for IMU Sensor Support/Image
+        Bitmap batt     = DF.Properties.Resources.batt;
+        Bitmap signal   = DF.Properties.Resources.signal;
+        Bitmap led      = DF.Properties.Resources.led;
+        Bitmap typesprite = DF.Properties.Resources.sensor_type_sprite;
+        Bitmap imuImg = DF.Properties.Resources.SensorTypeLSmall; // Must have for IMU Sensor Support/Image
 
         private int     sensorNumber = 0;
         private int     battBar = 4;
@@ -49,7 +49,7 @@ namespace JALNERO.Trigno
             }
             else
             {
-                canvas.DrawImage(JALNERO.Properties.Resources.sensor_led_error, new Rectangle(15, 30, 16, 16), 0, 0, 16, 16, GraphicsUnit.Pixel);
+                canvas.DrawImage(DF.Properties.Resources.sensor_led_error, new Rectangle(15, 30, 16, 16), 0, 0, 16, 16, GraphicsUnit.Pixel);
             }
 
             //draw the batt icon
@@ -195,12 +195,12 @@ namespace JALNERO.Trigno
 
                 if(selfCheckPassed)
                 {
-                    this.BackgroundImage = JALNERO.Properties.Resources.sensor;
+                    this.BackgroundImage = DF.Properties.Resources.sensor;
                 }
                 else
                 {
                     ErrorConditionWarning.WarnSelfCheck(new ErrorConditionWarning.WarnCallback(IsFailSelfCheck));
-                    this.BackgroundImage = JALNERO.Properties.Resources.sensor_error;
+                    this.BackgroundImage = DF.Properties.Resources.sensor_error;
                 }
             }
         }

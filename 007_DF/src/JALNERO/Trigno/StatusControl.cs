@@ -5,9 +5,10 @@ using System.Drawing;
 using System.Windows.Forms;
 using System.Collections.Generic;
 using System.Globalization;
+using TPMSupport;
 
 
-namespace JALNERO.Trigno
+namespace DF.Trigno
 {
     /// <summary>
     /// Summary description for StatusControl.
@@ -400,7 +401,7 @@ namespace JALNERO.Trigno
                 // overrides the bars and LED and skips the normal status update for this tick.
                 if(si == null || (long)si.Serial != ws.GetSensorId(ix))
                 {
-                    if(si.Serial != 0)
+                    if(si != null && si.Serial != 0)
                     {
                         if (sig <= 30.0f)
                         {
@@ -1029,22 +1030,22 @@ namespace JALNERO.Trigno
             this.SensorsOff = new System.Windows.Forms.Button();
             this.ResetBase = new System.Windows.Forms.Button();
             this.panelBaseDivider = new System.Windows.Forms.Panel();
-            this.s16 = new JALNERO.Trigno.SensorStatus();
-            this.s15 = new JALNERO.Trigno.SensorStatus();
-            this.s14 = new JALNERO.Trigno.SensorStatus();
-            this.s13 = new JALNERO.Trigno.SensorStatus();
-            this.s12 = new JALNERO.Trigno.SensorStatus();
-            this.s11 = new JALNERO.Trigno.SensorStatus();
-            this.s10 = new JALNERO.Trigno.SensorStatus();
-            this.s9 = new JALNERO.Trigno.SensorStatus();
-            this.s8 = new JALNERO.Trigno.SensorStatus();
-            this.s7 = new JALNERO.Trigno.SensorStatus();
-            this.s6 = new JALNERO.Trigno.SensorStatus();
-            this.s5 = new JALNERO.Trigno.SensorStatus();
-            this.s4 = new JALNERO.Trigno.SensorStatus();
-            this.s3 = new JALNERO.Trigno.SensorStatus();
-            this.s2 = new JALNERO.Trigno.SensorStatus();
-            this.s1 = new JALNERO.Trigno.SensorStatus();
+            this.s16 = new DF.Trigno.SensorStatus();
+            this.s15 = new DF.Trigno.SensorStatus();
+            this.s14 = new DF.Trigno.SensorStatus();
+            this.s13 = new DF.Trigno.SensorStatus();
+            this.s12 = new DF.Trigno.SensorStatus();
+            this.s11 = new DF.Trigno.SensorStatus();
+            this.s10 = new DF.Trigno.SensorStatus();
+            this.s9 = new DF.Trigno.SensorStatus();
+            this.s8 = new DF.Trigno.SensorStatus();
+            this.s7 = new DF.Trigno.SensorStatus();
+            this.s6 = new DF.Trigno.SensorStatus();
+            this.s5 = new DF.Trigno.SensorStatus();
+            this.s4 = new DF.Trigno.SensorStatus();
+            this.s3 = new DF.Trigno.SensorStatus();
+            this.s2 = new DF.Trigno.SensorStatus();
+            this.s1 = new DF.Trigno.SensorStatus();
             this.SuspendLayout();
             // 
             // timer1
@@ -1054,7 +1055,7 @@ namespace JALNERO.Trigno
             // 
             // SensorsOff
             // 
-            this.SensorsOff.Image = global::JALNERO.Properties.Resources.turnoff;
+            this.SensorsOff.Image = global::DF.Properties.Resources.turnoff;
             this.SensorsOff.Location = new System.Drawing.Point(342, 3);
             this.SensorsOff.Name = "SensorsOff";
             this.SensorsOff.Size = new System.Drawing.Size(107, 42);
@@ -1067,7 +1068,7 @@ namespace JALNERO.Trigno
             // 
             // ResetBase
             // 
-            this.ResetBase.Image = global::JALNERO.Properties.Resources.refresh;
+            this.ResetBase.Image = global::DF.Properties.Resources.refresh;
             this.ResetBase.Location = new System.Drawing.Point(229, 3);
             this.ResetBase.Name = "ResetBase";
             this.ResetBase.Size = new System.Drawing.Size(107, 42);

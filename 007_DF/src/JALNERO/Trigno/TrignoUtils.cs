@@ -5,7 +5,7 @@ using System.Diagnostics;
 using System.Security.Cryptography;
 using System.Runtime.InteropServices;
 
-namespace JALNERO.Trigno
+namespace DF.Trigno
 {
     /// <summary>
     /// Static helpers that drive a BaseComms link; most open it, run a start or command exchange,

@@ -1,0 +1,8 @@
+using System.Collections.Generic;
+
+namespace DF
+{
+    public class ChannelDataPathList : List<ChannelDataPath>
+    {
+    }
+}

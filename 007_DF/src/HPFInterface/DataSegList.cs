@@ -1,0 +1,8 @@
+using System.Collections.Generic;
+
+namespace DF.HPFInterface
+{
+    public class DataSegList : List<DataSeg>
+    {
+    }
+}

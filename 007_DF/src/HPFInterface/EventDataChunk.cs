@@ -1,0 +1,11 @@
+using System.Collections.Generic;
+
+namespace DF.HPFInterface
+{
+    public class EventDataChunk
+    {
+        public long NumberOfEvents;
+
+        public List<EventOccurrenceData> Events = new List<EventOccurrenceData>();
+    }
+}

@@ -1,0 +1,9 @@
+namespace DF.HPFInterface
+{
+    public class EventDefinitionChunk
+    {
+        public long NumberOfDefinitions;
+
+        public EventDefinitionData[] EventDefinitions;
+    }
+}
