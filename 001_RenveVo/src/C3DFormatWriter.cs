@@ -321,7 +321,7 @@ namespace RenveVo
                         //technically only emg is upsampled
                         //0.0135 denotes the time in seconds between when trigno 2 emg sensors report data
                     
-                        data[channel] = DF.Trigno.WS.UpsampleEMG(inputHpfManager.ChannelInfo[realChannel].PerChannelSampleRate*0.0135f, data[channel].ToList(), filterArray[realChannel]).ToArray();                            
+                        data[channel] = DF.Trigno.WS.UpsampleEMG((float)(inputHpfManager.ChannelInfo[realChannel].PerChannelSampleRate*0.0135f), data[channel].ToList(), filterArray[realChannel]).ToArray();                            
                             
                         
                         

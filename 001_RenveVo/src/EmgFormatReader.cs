@@ -155,7 +155,10 @@ namespace RenveVo
           r.ReadDouble();
         }
 
-        writer.StartWrite(labels, (int)EMGRate, (int)count);
+        if (fwtype.Equals(typeof(CsvFormatWriter)))
+          writer.StartWriteEmgToCsv(labels, (int)EMGRate, (int)count);
+        else
+          writer.StartWrite(labels, (int)EMGRate, (int)count);
 
         for (int start = 0; start < count;)
         {
@@ -177,7 +180,10 @@ namespace RenveVo
             k++;
           }
 
-          writer.WriteBuffer(temp);
+          if (fwtype.Equals(typeof(MatFormatWriter)))
+            writer.WriteBuffer_CsvToMat(temp);
+          else
+            writer.WriteBuffer(temp);
 
           start = end;
           parent.DoProgress((int)(100.0 * start / count));

@@ -226,9 +226,8 @@ namespace RenveVo
 
             for (int ch = 0; ch < numCh; ch++)
             {
-                // This loop runs numSamples+1 times per channel, which matches the size of
-                // time_double.
-                for (int samp=0; samp <= numSamples;samp++)
+                // One time value per sample; time_double has room for one more column.
+                for (int samp=0; samp < numSamples;samp++)
                 {
                     // Each channel's time is (its running sample count + 1) / its own rate. For
                     // example, at 100 Hz the first value is 0.01. This needs mSamplesWrittenArray
@@ -276,14 +275,14 @@ namespace RenveVo
             CheckDataCapacity(double_data.Length);
             Marshal.Copy(double_data, 0, Offset(dataArrayPtr, 8 * samplesWritten), double_data.Length);
 
-            // The first entry is always 0, and later entries are (running count + 1) / mFs. For
-            // example, at 50 Hz a buffer yields 0, 0.02, 0.04 and so on. mFs is set only by
-            // StartWrite.
+            // The first entry is the time reached so far (0 for the first buffer), and later
+            // entries are (running count + 1) / mFs. For example, at 50 Hz the first buffer
+            // yields 0, 0.02, 0.04 and so on. mFs is set only by StartWrite.
             for (int samp= 0; samp < numSamples+1; samp++)
             {
                 if(samp == 0)
                 {
-                    double_time[samp] = 0;
+                    double_time[samp] = samplesWritten_time / mFs;
                 }
                 else
                 {
@@ -294,7 +293,7 @@ namespace RenveVo
             CopyTimeValues(double_time, timeArrayPtr, samplesWritten_timeArray);
 
             // This column offset advances by numSamples, not numSamples+1, so the next buffer
-            // starts one entry before this buffer's last value.
+            // starts on this buffer's last value, which it writes again.
             samplesWritten_timeArray += numSamples;
             samplesWritten += numCh * numSamples;
 

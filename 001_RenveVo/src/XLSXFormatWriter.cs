@@ -42,6 +42,42 @@ namespace RenveVo
                 System.IO.File.Delete(filePath);
         }
 
+        /// <summary>
+        /// The single-rate layout of the .xls writer: "Time (s)" in A1, one column per channel
+        /// after it, data from row 2.
+        /// </summary>
+        public override void StartWrite(string[] channels, float Fs, int totalSamples)
+        {
+            mFs = Fs;
+            samplesWritten = 0;
+
+            if (totalSamples + 1 > XLSX_MAXIMUM_ROW || channels.Length + 1 > XLSX_MAXIMUM_COL)
+            {
+                throw new Exception("Input File Exceeds Xlsx Maximum Row or Col Limit");
+            }
+
+            package = new ExcelPackage(new FileInfo(mFilePath));
+            worksheet = package.Workbook.Worksheets.Add("Sheet1");
+            worksheet.Cells[1, 1].Value = "Time (s)";
+            for (int i = 0; i < channels.Length; i++)
+            {
+                worksheet.Cells[1, i + 2].Value = channels[i];
+            }
+        }
+
+        public override void WriteBuffer(float[][] data)
+        {
+            for (int r = 0; r < data[0].Length; r++)
+            {
+                worksheet.Cells[(int)(samplesWritten + 2), 1].Value = (samplesWritten + 1) / mFs;
+                for (int c = 0; c < data.Length; c++)
+                {
+                    worksheet.Cells[(int)(samplesWritten + 2), c + 2].Value = data[c][r];
+                }
+                samplesWritten++;
+            }
+        }
+
         // For sensor with multiple sample rates
         public override void StartWriteAllSampleRates(string[] channels, float[] Fs, int totalSamples)
         {
@@ -160,7 +196,7 @@ namespace RenveVo
         {
             // The EPPlus row index is 1-based. The cast to int is valid because the row limit was
             // checked at start.
-            long rowToWriteExtraInfo = samplesWritten + gap;
+            long rowToWriteExtraInfo = samplesWritten + gap + (isInitialZeroSample ? 0 : 1);
 
             // Calculate how much time passed at each channel to determine the end of recording for sensor with lower sampling rate
             float[] cumSumTime = new float[data.Length];
@@ -227,7 +263,7 @@ namespace RenveVo
         // For sensor with multiple sample rates
         public override void WriteBufferAllSampleRates_Header(float[][] data, int index)
         {
-            long rowToWriteExtraInfo = samplesWritten + gap;
+            long rowToWriteExtraInfo = samplesWritten + gap + (isInitialZeroSample ? 0 : 1);
 
             // Calculate how much time passed at each channel to determine the end of recording for sensor with lower sampling rate
             float[] cumSumTime = new float[data.Length];
