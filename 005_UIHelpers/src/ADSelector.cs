@@ -84,8 +84,8 @@ namespace UIHelpers
 
             foreach (InputSubsystemBase subsys in DFController.Get().DFHardwareInputBlock.SubsystemList)
             {
-                // Only amplitude and phase subsystems are listed; others are skipped.
-                if (subsys.ChannelType == EDFChannelDataType.AmpPhase)                   
+                // Only time-series (A/D) subsystems are listed; others are skipped.
+                if (subsys.ChannelType == EDFChannelDataType.eTimeSeries)                   
                 {
                     double msr = subsys.MaximumSamplingRate;
                     // A rate of -1 means no rate suffix. The aggregate is the per-channel rate

@@ -91,9 +91,7 @@ namespace UIHelpers
             // pointer has already been seen over the crumb.
             if (BackClick != null && firstSelectedIndex > 0 && Breadcrumbs[firstSelectedIndex - 1].HotTracked)
                 BackClick(this, new EventArgs());
-            // Next also needs lastSelectedIndex above zero, so when only the first crumb is
-            // selected no next click is raised.
-            if (NextClick != null && lastSelectedIndex < Breadcrumbs.Count - 1 && lastSelectedIndex > 0 && Breadcrumbs[lastSelectedIndex + 1].HotTracked)
+            if (NextClick != null && lastSelectedIndex < Breadcrumbs.Count - 1 && Breadcrumbs[lastSelectedIndex + 1].HotTracked)
                 NextClick(this, new EventArgs());
         }
 
@@ -147,7 +145,7 @@ namespace UIHelpers
                 }
 
             }
-            if (null != NextClick && lastSelectedIndex < Breadcrumbs.Count - 1 && lastSelectedIndex > 0)
+            if (null != NextClick && lastSelectedIndex < Breadcrumbs.Count - 1)
             {
                 //Check the mouse coords for hot tracking of next button
                 bool hotTrack = Breadcrumbs[lastSelectedIndex + 1].Bounds.Contains(e.Location);

@@ -9,8 +9,4 @@ namespace UIHelpers
     {
         CheckBox, RadioButton
     }
-
-    public delegate void ItemDetailsEventHandler(object sender, ItemDetailsEventArgs args);
-
-    public delegate void ItemExpandedEventHandler(object sender, ItemExpandedEventArgs args);
 }

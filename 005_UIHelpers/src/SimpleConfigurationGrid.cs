@@ -6,7 +6,6 @@ using System.Windows.Forms;
 using DF;
 using Base;
 using Utilities;
-using Infragistics.Win.UltraWinDock;
 using System.Drawing.Drawing2D;
 
 namespace UIHelpers
@@ -262,12 +261,12 @@ namespace UIHelpers
             inputSubsystemComboBox.Items.Clear();
             foreach (InputSubsystemBase item in DFController.Get().DFHardwareInputBlock.SubsystemList)
             {   // this puts those which support all Signals like Wires and EMGs at the top of the list
-                if (item.ChannelType == EDFChannelDataType.eUnknown)
+                if (item.ChannelType == (EDFChannelDataType)0)
                     this.inputSubsystemComboBox.Items.Add(item.Name);
             }
             foreach (InputSubsystemBase item in DFController.Get().DFHardwareInputBlock.SubsystemList)
             {   // this puts in the rest 
-                if (item.ChannelType != EDFChannelDataType.eUnknown)
+                if (item.ChannelType != (EDFChannelDataType)0)
                     this.inputSubsystemComboBox.Items.Add(item.Name);
             }
             inputSubsystemComboBox.SelectedIndex = 0;
@@ -560,7 +559,7 @@ namespace UIHelpers
                 SensorBase aSensor = this.SelectedSensor;
                 if ((aSensor != null) && (aSensor.FilterForAllSensorChansPBII != null))
                 {
-                    ParameterizedBlockInstance pbi = aSensor.FilterForAllSensorChansPBII.ParameterizedBlockInstance;
+                    IParameterizedBlock pbi = aSensor.FilterForAllSensorChansPBII.ParameterizedBlockInstance;
                     // The host panel is cleared so the filter's DisplayParametersUI can fill it
                     // with its own controls, with this control acting as host.
                     this.HostPanel.Controls.Clear();

@@ -39,7 +39,11 @@ namespace UIHelpers
             // Close must run on the UI thread, so calls from the countdown thread go through
             // Invoke.
             if (InvokeRequired)
-                this.Invoke(new CloseDelegate(() => { this.Close(); }));
+            {
+                // After Skip the dialog is closed and its window gone: nothing is left to close.
+                if (IsHandleCreated)
+                    this.Invoke(new CloseDelegate(() => { this.Close(); }));
+            }
             else
                 Close();
         }

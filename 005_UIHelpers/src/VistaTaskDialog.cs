@@ -4,12 +4,6 @@ using System.Windows.Forms;
 namespace UIHelpers
 {
   /// <summary>
-  /// Returns a bool so the handler can answer each dialog notification.
-  /// </summary>
-  public delegate bool VistaTaskDialogCallback(VistaActiveTaskDialog taskDialog,
-    VistaTaskDialogNotificationArgs args, object callbackData);
-
-  /// <summary>
   /// Icon values count down from 0xFFFF; None is zero, meaning no icon.
   /// </summary>
   public enum VistaTaskDialogIcon : uint

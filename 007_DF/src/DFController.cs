@@ -583,6 +583,9 @@ namespace DF
         protected void ConnectPipelineTopology()
         {
             // Get things hooked up in this order:
+            // feedback, first: the time axes of the output containers made below draw its user
+            // marks when they paint
+            mDFFeedbackBlock = new DFFeedback();
             // hardware input block
             mDFHardwareInputBlock = new DFInputBlock();
             // Each block is wired in both directions before the next block is created. The block
@@ -631,8 +634,6 @@ namespace DF
             mOutputFSToOutputStream.OutputBlock = mDFOutputManagerBlock;
             mDFOutputManagerBlock.FirstInit(this);
 
-            // feedback
-            mDFFeedbackBlock = new DFFeedback();
         }
 
         /// <summary>

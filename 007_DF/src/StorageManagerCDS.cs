@@ -79,7 +79,9 @@ namespace DF
                 while (reQueueList.Count > failureCount)
                 {
                     ce = reQueueList.Dequeue();
-                    if(ce != null && !CopyDataInternal(ce))
+                    // CopyDataInternal returns true when it requeued the entry, which is a
+                    // failure of this pass.
+                    if(ce != null && CopyDataInternal(ce))
                       ++failureCount;
                 }
             }

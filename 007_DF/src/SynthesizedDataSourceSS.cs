@@ -281,6 +281,8 @@ namespace DF
 		{
 			base.AllocResources();
 
+			// Whether to stream is a parameter kept with the UI fields, like the waveform below.
+			StreamData = mSynthUI.StreamData;
 			if (StreamData)
 			{
 				// The 100 ms interval matches the 0.1 s of samples that each tick adds to
@@ -457,7 +459,13 @@ namespace DF
                 Trace.WriteLine("Synth ss outputting from " + idxStart + " to " + idxEnd);
 
                 if (howManySamples <= 0)
+                {
+                    // The end check below is not reached from here, so a streamed run whose
+                    // cache is used up ends here once its time is up.
+                    if (CurrentTime > DFController.Get().LastAvailableTime)
+                        DFController.Get().StopDF();
                     return;
+                }
 
                 float[][] data = new float[howManySensors][];
 

@@ -3,7 +3,7 @@
 // TRIGNO_BASES, else SimulatedBases.xml next to the program, else one base with three sensors:
 //
 // <SimulatedBases>
-//   <Base Serial="F0F4D9" Name="Trigno" Slots="16" Firmware="2906,1502,0801,2003,0900" CrossoverCable="true">
+//   <Base Serial="F0F4D9" Name="Trigno" Slots="16" Firmware="2906,1502,0801,2003,0900" CrossoverCable="true" StopTrigger="0">
 //     <Sensor Slot="1" Type="0" Serial="1001" Firmware="3020" Frequency="10" Amplitude="2000" Battery="4.1" />
 //     <PairSensor Type="0" Serial="2001" Firmware="3020" />
 //   </Base>
@@ -11,7 +11,8 @@
 //
 // Base: Serial is the 24-bit serial address in hex (the program shows it less F0F0F0 as BID-nnnn),
 // Slots the sensor count written to flash, Firmware five groups of two hex bytes, CrossoverCable
-// whether a trigger cable joins the two bases. Sensor: slot 1-16, type code, serial (shown as
+// whether a trigger cable joins the two bases, StopTrigger the seconds after a start with the stop
+// trigger armed at which its input fires (0: never). Sensor: slot 1-16, type code, serial (shown as
 // SID-nnnn), firmware as four hex digits, and the sine it sends (Hz, counts). PairSensor is the
 // sensor that answers a pair request. Every attribute may be left out.
 using System;
@@ -59,6 +60,7 @@ namespace SLUSBXpress
                 sb.WritePairedRecords();
                 XElement p = b.Element("PairSensor");
                 sb.PairCandidate = MakeSensor(p ?? new XElement("PairSensor"), 9000 + 100 * index, 0);
+                sb.StopTriggerAfter = Double(b, "StopTrigger", 0);
                 bases.Add(sb);
             }
             return bases;

@@ -5,18 +5,14 @@ using System.Windows.Forms;
 namespace DF.Trigno
 {
     /// <summary>
-    /// A small borderless "please wait" window shown while the caller blocks (base reset, sensor
-    /// wake-up). The calls come from the UI thread or from worker threads; a worker's call is
-    /// carried over to the thread that owns the open forms.
+    /// A small "please wait" window shown while the calling thread blocks (base reset, sensor
+    /// wake-up). It is made and painted on the calling thread, which may be a worker, and closed
+    /// from there again.
     /// </summary>
     internal static class NoticeWindow
     {
         public static Form Show(string text)
         {
-            Form owner = Application.OpenForms.Count > 0 ? Application.OpenForms[0] : null;
-            if (owner != null && owner.InvokeRequired)
-                return (Form)owner.Invoke(new Func<string, Form>(Show), text);
-
             Form f = new Form();
             f.FormBorderStyle = FormBorderStyle.FixedToolWindow;
             f.ControlBox = false;
@@ -39,11 +35,6 @@ namespace DF.Trigno
         {
             if (f == null || f.IsDisposed)
                 return;
-            if (f.InvokeRequired)
-            {
-                f.Invoke(new Action<Form>(Close), f);
-                return;
-            }
             f.Close();
             f.Dispose();
         }

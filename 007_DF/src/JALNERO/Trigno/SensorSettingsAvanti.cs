@@ -576,7 +576,7 @@ namespace DF.Trigno
             // Acquisition is stopped before the digital gains are updated and restarted only after
             // that. The sampling mode change is handed to the status control first.
             ws.StopBase();
-            ws.UpdateDigitalGains(baseNum, sensorNumber);
+            ws.UpdateDigitalGains(baseNum, sensorNumber - baseNum * 16);
             Close();
             // Runs after Close. It uses only the ws field, not any control on the form.
             ws.Start();

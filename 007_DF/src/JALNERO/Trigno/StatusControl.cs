@@ -314,8 +314,8 @@ namespace DF.Trigno
         /// </summary>
         public void ChangeSensorSamplingMode(int bn, int sn)
         {
-            ws.sensorInfo[bn][sn].mode = WSSettings.GetSensorSamplingMode(sn, bn);
-            ws.sensors[sn].SensorSamplingMode = WSSettings.GetSensorSamplingMode(sn, bn);
+            ws.sensorInfo[bn][sn - bn * 16].mode = WSSettings.GetSensorSamplingMode(sn - bn * 16, bn);
+            ws.sensors[sn].SensorSamplingMode = WSSettings.GetSensorSamplingMode(sn - bn * 16, bn);
         }
         /// <summary>
         /// Slots are matched on the icon type each one shows. The base is stopped before each
@@ -599,6 +599,7 @@ namespace DF.Trigno
             // Every call builds a new dialog that replaces the previous one.
             si = ws.GetSensorInfo((n-1) / 16, (n-1) % 16);
             sSettingsDlg = new SensorSettingsAvanti(si, n - 1, (n-1)/16);
+            sSettingsDlg.ws = ws;
             sSettingsDlg.StartPosition = FormStartPosition.CenterParent;
             sSettingsDlg.ShowDialog(this);
 
