@@ -13,7 +13,7 @@ namespace Base.Tests
         private static bool sOpened;
 
         /// <summary>Points the user's application folders at an emptied temporary one and starts the database there once.</summary>
-        private static string Open()
+        internal static string Open()
         {
             if (!sOpened)
             {

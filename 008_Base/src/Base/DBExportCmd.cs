@@ -117,6 +117,7 @@ namespace Base
 			TestRunExport ret = new TestRunExport();
 			ret.TestRun = tr;
 			ret.TestDescription = DB.Get().TestDescriptionCollection.FindItemByKey(tr.ForTestLink);
+			ret.TestSubject = DB.Get().UserCollection.FindItemByKey(tr.TestSubjectLink);
 
 			foreach (DBSetRun sr in DB.Get().SetRunCollection.FindForTestRun(tr))
 			{

@@ -158,6 +158,7 @@ namespace Base
             get { return mAddressLine2; }
             set { mAddressLine2 = value; }
         }
+        [System.Xml.Serialization.XmlIgnore]
         public Image Picture
         {
             get { return mPicture; }
