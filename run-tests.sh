@@ -6,12 +6,17 @@ export MONO_IOMAP=all
 dotnet build SensorAcquisition.slnx -c Debug -nologo -v q
 packages=$(dotnet nuget locals global-packages -l | sed 's/^global-packages: //')
 runner="$packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe"
-dlls=$(grep -o 'tests/[^"]*\.csproj' SensorAcquisition.slnx | sed -E 's#([^/]*)\.csproj$#bin/Debug/\1.dll#')
-# one runner process per test assembly: each loads the native stand-ins from its own folder
+projects=$(grep -o 'tests/[^"]*\.csproj' SensorAcquisition.slnx)
+# One runner process per test class: the program's singletons (database, controller, bases) are
+# process-wide, and each process loads the native stand-ins from its own test folder.
 rc=0
 : > /tmp/xunit-out.txt
-for dll in $dlls; do
-  xvfb-run -a mono "$runner" "$dll" -parallel none -noshadow 2>&1 | tee -a /tmp/xunit-out.txt || rc=1
+for project in $projects; do
+  dir=$(dirname "$project")
+  dll="$dir/bin/Debug/$(basename "$project" .csproj).dll"
+  for class in $(grep -l -E '\[(Fact|Theory)' "$dir"/*.cs | xargs awk '/^namespace /{ns=$2} /^    public (sealed )?class /{for(i=1;i<=NF;i++) if($i=="class"){n=$(i+1); sub(/[^A-Za-z0-9_].*/,"",n); print ns"."n}}'); do
+    xvfb-run -a mono "$runner" "$dll" -class "$class" -parallel none -noshadow 2>&1 | tee -a /tmp/xunit-out.txt || rc=1
+  done
 done
 awk '/Total:/ { for (i = 1; i <= NF; i++) { if ($i == "Total:") t += $(i+1); if ($i == "Failed:" || $i == "Errors:") f += $(i+1) } }
      END { printf "Tests: %d passed, %d failed\n", t - f, f }' /tmp/xunit-out.txt
