@@ -16,7 +16,6 @@ using DF.Trigno;
 using MathNet.SignalProcessing.Filter;
 using NationalInstruments.Analysis.Dsp.Filters;
 using OrientationFilter;
-using WPFChart;
 using SensorBaseControl;
 
 namespace SensorBaseControl
@@ -731,7 +730,7 @@ namespace SensorBaseControl
                 {
                     sensorIndex = sensorNum;
                 }
-                if (sensorIndex < 0 || sensorIndex > 15)
+                if (sensorIndex < 0 || sensorIndex > 15 || baseIndex >= m_ws.BaseCount)
                     return ("INVALID SENSOR NUMBER.");
                 int sensType = m_ws.sensorInfo[baseIndex][sensorIndex].Type;
                 if (m_ws.sensors[sensorNum].sensorID == 0 && m_ws.sensors[sensorNum].sensorFw == 0 && tokens[2] != "PAIR" && tokens[2] != "PAIRED?") // This tests if a sensor is not paired and removes the sensor info if the sensor is not paired
@@ -904,8 +903,8 @@ namespace SensorBaseControl
             {
                 WSSettings baseSettings = DF.Trigno.WSSettingsManager.Get().Settings[0];
                 StringWriter m_Response = new StringWriter();
-                m_Response.WriteLine("Firmware: MA{0:x2}{1:x2}-BE{0:x2}{1:x2}-DS{0:x2}{1:x2}-US{0:x2}{1:x2}-DA{0:x2}{1:x2}",
-                                        baseSettings.FirmwareVersion[0], baseSettings.FirmwareVersion[1], baseSettings.FirmwareVersion[3], baseSettings.FirmwareVersion[5], baseSettings.FirmwareVersion[7], baseSettings.FirmwareVersion[9]);
+                m_Response.WriteLine("Firmware: MA{0:x2}{1:x2}-BE{2:x2}{3:x2}-DS{4:x2}{5:x2}-US{6:x2}{7:x2}-DA{8:x2}{9:x2}",
+                                        baseSettings.FirmwareVersion.Cast<object>().ToArray());
                 return (m_Response.ToString());
             }
 
@@ -1082,12 +1081,10 @@ namespace SensorBaseControl
             {
                 if ((SdkConfigParams.Status.DISCONNECTED) == config.RunStatus)
                     return COMMAND_ERR;
-                if ((SdkConfigParams.Status.CONNECTED) == config.RunStatus)
-                    return COMMAND_ERR;
                 if (config.Master)
                 {
                     config.RunStatus = SdkConfigParams.Status.DISCONNECTED;
-                    config.sendDataThread.Join();
+                    config.sendDataThread?.Join();
                 }
                 else
                     return PRIVILEGE_ERR;
@@ -1136,19 +1133,19 @@ namespace SensorBaseControl
                     case "ZERO":
                         for (int i = 0; i < mCoordinateSys.Length; i++)
                         {
-                            mCoordinateSys[i].Zero();
+                            mCoordinateSys[i]?.Zero();
                         }
                         return ("ZERO");
                     case "RESET":
                         for (int i = 0; i < mCoordinateSys.Length; i++)
                         {
-                            mCoordinateSys[i].Reset();
+                            mCoordinateSys[i]?.Reset();
                         }
                         var orientationFilters = mOrientationFilters;
                         for (var i = 0; i < orientationFilters.Length; i++)
                         {
                             var t = orientationFilters[i];
-                            t.Reset();
+                            t?.Reset();
                         }
 
                         return ("RESET");
@@ -1221,7 +1218,7 @@ namespace SensorBaseControl
                 var sensor = m_ws.sensors[s];
                 int parentSensorNumber = m_ws.GetParentSlot(s, sensor.SlotCount);
 
-                m_ws.GetStatus(parentSensorNumber, ref status);
+                m_ws.GetStatus(parentSensorNumber, out status);
 
                 if (sensor.batteryVoltage > 3.3 &&
                             sensor.sensorFw != 0 && sensor.sensorID != 0 && s == sensorNumber)
@@ -1262,7 +1259,7 @@ namespace SensorBaseControl
                 int parentSensorNumber = m_ws.GetParentSlot(s, sensor.SlotCount);
                 var psensor = m_ws.sensors[parentSensorNumber];
 
-                m_ws.GetStatus(parentSensorNumber, ref status);
+                m_ws.GetStatus(parentSensorNumber, out status);
 
                 if (sensor.batteryVoltage > 3.3 &&
                             sensor.sensorFw != 0 && sensor.sensorID != 0)
@@ -1544,7 +1541,7 @@ namespace SensorBaseControl
                 int parentSensorNumber = m_ws.GetParentSlot(sensorNumber, sensor.SlotCount);
                 var psensor = m_ws.sensors[parentSensorNumber];
 
-                m_ws.GetStatus(parentSensorNumber, ref status);
+                m_ws.GetStatus(parentSensorNumber, out status);
 
                 if (sensor.batteryVoltage > 3.3 &&
                             sensor.sensorFw != 0 && sensor.sensorID != 0)

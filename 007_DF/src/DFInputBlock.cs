@@ -167,6 +167,15 @@ namespace DF
                 Sysout.Get().DisplayUserMessage(EMessageSeverity.eMsgCritical, "Error acquiring NI hardware: " + ex.Message);
                 Trace.WriteLine(ex.StackTrace.ToString());
             }
+            try
+            {
+                EnumerateAVSystems();
+            }
+            catch (Exception ex)
+            {
+                Sysout.Get().DisplayUserMessage(EMessageSeverity.eMsgCritical, "Error acquiring audio/video hardware: " + ex.Message);
+                Trace.WriteLine(ex.StackTrace.ToString());
+            }
         }
 
         private void EnumerateNISystems()

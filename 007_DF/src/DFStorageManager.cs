@@ -263,6 +263,7 @@ namespace DF
         /// </summary>
         public override void MakeCDPConnections(ChannelDataPathList channelDataPathBaseList)
         {
+            mInputSignalFileManager = null;
             mOutputSignalFileManagers = new FileManagerList();
             mAVFileManagers = new FileManagerList();
             AVController.Get().ClearCaptureChannelMap();
@@ -408,8 +409,8 @@ namespace DF
         }
         /// <summary>
         /// Only time series files are opened; other file types are ignored. Channels are bound by
-        /// position, so the nth requested name uses the nth channel in the file regardless of its
-        /// name. Open errors are shown and rethrown.
+        /// position from the file channel the first requested name matches, so the nth requested
+        /// name uses the channel n-1 places after it. Open errors are shown and rethrown.
         /// </summary>
         public void ConnectInputFile(FileAccessRequest inFile, ChannelDataPath inCDP)
         {
@@ -421,7 +422,10 @@ namespace DF
                     fm.DSN = inFile.FileMapping.FullFilePath;
                     fm.OpenFileForRead();
                     OutputSignalFileManagers.Add(fm);
-                    int j = 0;
+                    // MakeOneCDS hands out the file indices from the first requested channel on,
+                    // which a one-channel request (CDPDescription.MakeCDP) names.
+                    int j = Math.Max(0, fm.ChannelInfo.FindIndex(ci => ci.Name.Contains(inFile.ChannelNames[0])));
+                    fm.CurrentFileManagerIndex = j;
                     foreach (string channelName in inFile.ChannelNames)
                     {
                         ChannelInformation ci = fm.GetChannelInformation(j);
@@ -438,8 +442,8 @@ namespace DF
 
         }
         /// <summary>
-        /// Makes a stand-alone dataset channel for one channel of a stored file; it is its own
-        /// origin and has an empty left side in the mapping, so HookInputCDSs skips it.
+        /// Makes a stand-alone dataset channel for one channel of a stored file; it has an empty
+        /// left side in the mapping, so HookInputCDSs skips it.
         /// </summary>
         public StorageManagerChannel ConnectInputChannel(ChannelInformation inCi, ChannelDataPath inCDP, string inFileName)
         {
@@ -455,7 +459,15 @@ namespace DF
             channel.HardwareChannel = inCi.PhysicalChannelNumber;
             channel.Unit = inCi.Unit;
             channel.Type = EDFChannelDataType.eTimeSeries;
-            channel.OriginChannel = channel;
+            // The outputs take a channel's sample rate and range from its origin, an input
+            // channel, so a file channel's origin is one with those the file gives.
+            AnalogInputBlockChannel origin = new AnalogInputBlockChannel(null);
+            origin.Name = channel.Name;
+            origin.PerChannelSampleRate = inCi.PerChannelSampleRate;
+            origin.RangeMin = inCi.RangeMin;
+            origin.RangeMax = inCi.RangeMax;
+            origin.OriginChannel = origin;
+            channel.OriginChannel = origin;
             InternalChannelList.Add(channel);
             ChannelMapping.Add(new ChannelPair(null, channel, null));
          
@@ -751,6 +763,9 @@ namespace DF
             if (stmChan.Type == EDFChannelDataType.eTimeSeries)
             {
                 ((HPFFileManager)stmChan.FileManager).HandleDataReady(sender, e);
+                // Reads of this channel that waited for data are retried, apart from this chain.
+                StorageManagerCDS stmCDS = (StorageManagerCDS)stmChan.LocalChannelDataSource;
+                System.Threading.ThreadPool.QueueUserWorkItem(o => stmCDS.RetryQueuedReads());
                 stmChan.LocalChannelDataSource.RaiseTimeAvailable(stmChan, e.mT1, e.mT2);
             }
             else if (stmChan.Type == EDFChannelDataType.eAudio

@@ -362,7 +362,13 @@ namespace DF
                 foreach (OMStrip os in MainPort.Strips)
                 {
                     chan = DFController.Get().DFOutputManagerBlock.GetChanForStrip(os);
-                    BandYAxis.NominalSensor.GetDefaultYRange(out bandMin, out bandMax, os.SenChanIndex, false);
+                    // A sensor without a default range (a synthesized waveform) lies in the range
+                    // of its input channel.
+                    if (!BandYAxis.NominalSensor.GetDefaultYRange(out bandMin, out bandMax, os.SenChanIndex, false))
+                    {
+                        bandMin = ((InputBlockChannel)chan.OriginChannel).RangeMin;
+                        bandMax = ((InputBlockChannel)chan.OriginChannel).RangeMax;
+                    }
 
                     // The unmodified minimum is kept because bandMin is overwritten before bandMax
                     // is computed from the same span.

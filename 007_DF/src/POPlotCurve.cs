@@ -426,19 +426,24 @@ namespace DF
 			foreach (OMStrip str in MainPort.Strips)
 			{
 				OutputManagerChannel ch = DFController.Get().DFOutputManagerBlock.GetChanForStrip(str);
-				// Synthesized waveform don't have limits
+				// Synthesized waveforms have no calibrated limits
 				if (!(ch.OwnerCDPs[0].Sensor is SensorSynthesizedWaveform))
 				{
 					int physChanNum = ch.OriginChannel.Number;
 					double tmp0, tmp1;
 					double factor0, factor1;
 					// Each strip's calibrated range overwrites lMin/lMax rather than widening
-					// them, so the last non-synthesized strip decides the axis range. If every
-					// strip is synthesized, the axis keeps Double.MaxValue and Double.MinValue.
+					// them, so the last strip decides the axis range.
 					BandYAxis.NominalSensor.GetCalibrationFactor(BandYAxis.NominalSensor.Chans[physChanNum].MinValue, ch.Number, out factor0, out tmp0);
 					BandYAxis.NominalSensor.GetCalibrationFactor(BandYAxis.NominalSensor.Chans[physChanNum].MaxValue, ch.Number, out factor1, out tmp1);
 					lMin = BandYAxis.NominalSensor.Chans[physChanNum].MinValue * factor0;
 					lMax = BandYAxis.NominalSensor.Chans[physChanNum].MaxValue * factor1;
+				}
+				else
+				{
+					// A synthesized waveform lies in the range of its input channel.
+					lMin = ((InputBlockChannel)ch.OriginChannel).RangeMin;
+					lMax = ((InputBlockChannel)ch.OriginChannel).RangeMax;
 				}
 
 			}
@@ -451,6 +456,9 @@ namespace DF
 		
 		public override void FinalInit()
 		{
+			// Stored data (a file played back) can be ready while the band is laid out below,
+			// before StartDF.
+			mLoadedSpans = new SignalCache.TimeSpanLoadedList(MainPort.Strips.Count);
 			SetupYAxis();
 
             SetStyle(ControlStyles.UserPaint | ControlStyles.Selectable | ControlStyles.AllPaintingInWmPaint | ControlStyles.DoubleBuffer, true);
@@ -972,7 +980,8 @@ namespace DF
 			g.ResetTransform();
 			g.TranslateTransform(0.0f, 4.0f, MatrixOrder.Prepend);	// alignment from varying line thicknesses
 			g.TranslateTransform(0.0f, lYOffset, MatrixOrder.Prepend);
-			g.ScaleTransform(1.0f, (float)(-lYFactor));
+			// The path takes the Y scale, not the Graphics, so the pen is not scaled with it.
+			gp.Transform(new Matrix(1.0f, 0.0f, 0.0f, (float)(-lYFactor), 0.0f, 0.0f));
 			// Line thickness is faked by redrawing the path once per pixel row, offset from -half
 			// to +half, and then once per pixel column. For example, thickness 3 gives half 1.5,
 			// so rows -1.5, -0.5 and 0.5 are drawn.

@@ -659,7 +659,13 @@ namespace DF
             foreach (OMStrip strip in MainPort.Strips)
             {
                 OutputManagerChannel omChan = DF.DFController.Get().DFOutputManagerBlock.GetChanForStrip(strip);
-                BandYAxis.NominalSensor.GetDefaultYRange(out minSampleValue, out maxSampleValue, strip.SenChanIndex, false);
+                // A sensor without a default range (a synthesized waveform) lies in the range of
+                // its input channel.
+                if (!BandYAxis.NominalSensor.GetDefaultYRange(out minSampleValue, out maxSampleValue, strip.SenChanIndex, false))
+                {
+                    minSampleValue = ((InputBlockChannel)omChan.OriginChannel).RangeMin;
+                    maxSampleValue = ((InputBlockChannel)omChan.OriginChannel).RangeMax;
+                }
                 // Holds the original minimum, since minSampleValue has changed by the time the
                 // maximum is widened.
                 double ms = minSampleValue;

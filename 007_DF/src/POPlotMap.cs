@@ -85,7 +85,7 @@ namespace DF
             try
             {
                 Ping ipsentry = new Ping();
-                status = ipsentry.Send("google.com").Status;
+                status = ipsentry.Send(Properties.Settings.Default.MapPingHost).Status;
             }
             catch {}
             if (status == IPStatus.Success)

@@ -288,6 +288,7 @@ namespace DF
 					om.DP.FGColor = Utilities.Utilities.GetFamilyColor(sb.ColorForChannel(cd), sensorColorLevel, sb.OwnedCDPDs.Count);
 					om.DP.FGLineColor = om.DP.FGColor;
 					om.DP.FGFontColor = om.DP.FGColor;
+					om.DP.FGLineThickness = 1;
 					usedSoFar++;
 					sensorColorLevel++;
 				}
@@ -978,11 +979,12 @@ namespace DF
 			newSensor.UserAssignedName = "Recorded: " + newSensor.Name;
 			newSensor.SSName = "";
 			newSensor.FileMappingKey = chosenDBFM.Key;
+			CDPDescription[] oldCDPDs = inOldSensor.OwnedCDPDs.ToArray();
 			newSensor.OwnedCDPDs.Clear();
 			newSensor.NumChannels = 0;
 			Sensors.Add(newSensor);
-			// This loop runs over the descriptors just cleared, so no channels are added here.
-			foreach (CDPDescription cd in inOldSensor.OwnedCDPDs)
+			// Each recorded channel gets a descriptor reading it from the file.
+			foreach (CDPDescription cd in oldCDPDs)
 			{
 				CDPDescription newCd = new CDPDescription(newSensor, chosenDBFM, cd.ChanName, this);
 				CDPDescriptions.Add(newCd);

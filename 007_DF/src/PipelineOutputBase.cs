@@ -383,8 +383,13 @@ namespace DF
                 return;
             }
 
-            //We can do this here b/c this CDS is likely running on the UI thread since it was
-            // triggered by the output manager, which is run from the UI thread.
+            //The output manager resamples on pool threads, so the data can come in off the UI
+            // thread: it is handed to the UI thread, where the band draws.
+            if (InvokeRequired)
+            {
+                BeginInvoke(new ChannelDataSource_DataReadyEventCallback(ChannelDataSource_CDSDataReady), sender, e);
+                return;
+            }
             DataUser du = ((DataUser)sender);
             ChannelDataSource cds = du.ChannelDataSource;
             HandleDataReady(e, cds, du);

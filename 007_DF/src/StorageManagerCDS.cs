@@ -88,6 +88,23 @@ namespace DF
             mIoPending = false;
         }
         /// <summary>
+        /// A pass over the reads queued for a retry, for when new data has come in: an entry the
+        /// file manager could not yet fill is otherwise retried only when another read starts.
+        /// </summary>
+        public void RetryQueuedReads()
+        {
+            lock (reQueueList)
+            {
+                int failureCount = 0;
+                while (reQueueList.Count > failureCount)
+                {
+                    CacheEntry ce = reQueueList.Dequeue();
+                    if (ce != null && CopyDataInternal(ce))
+                        ++failureCount;
+                }
+            }
+        }
+        /// <summary>
         /// Returns true when the entry was requeued or needs no retry from this caller, false when
         /// it loaded or the read may be retried later. A read exception is only traced and returns
         /// true, leaving the entry pending.

@@ -99,7 +99,7 @@ namespace ZenveRen
         //Constructor
         public SdkDataCollection()
         {
-            // Only "L" counts as a motion unit, so only those slots are picked up by calibration
+            // Only "L" and "23" count as motion units, so only those slots are picked up by calibration
             // sessions.
             mSensorList.Add("AF", SensorTypes.NO_SENSOR);  
             mSensorList.Add("A", SensorTypes.OTHER_TRIGNO);
@@ -114,6 +114,8 @@ namespace ZenveRen
             mSensorList.Add("J", SensorTypes.OTHER_TRIGNO);
             mSensorList.Add("K", SensorTypes.OTHER_TRIGNO);
             mSensorList.Add("L", SensorTypes.SENSOR_TRIGNO_IMU);
+            // The IMU type the server runs its orientation filter for, answered as a number.
+            mSensorList.Add("23", SensorTypes.SENSOR_TRIGNO_IMU);
         }
 
         /// <summary>

@@ -14,7 +14,9 @@
 // whether a trigger cable joins the two bases, StopTrigger the seconds after a start with the stop
 // trigger armed at which its input fires (0: never). Sensor: slot 1-16, type code, serial (shown as
 // SID-nnnn), firmware as four hex digits, and the sine it sends (Hz, counts). PairSensor is the
-// sensor that answers a pair request. Every attribute may be left out.
+// sensor that answers a pair request, two seconds after it, with its serial one higher at each
+// pairing. Every attribute may be left out. "Sensors off" takes the sensors off the air for ten
+// seconds, as if the user then switched them on again.
 using System;
 using System.Collections.Generic;
 using System.Globalization;

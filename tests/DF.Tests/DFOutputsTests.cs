@@ -16,6 +16,12 @@ namespace DF.Tests
         const double kRate = 2000;
         const double kRange = 0.005;   // input range ±5 mV
 
+        public DFOutputsTests()
+        {
+            // User messages go to the main window's message bar, as in the program.
+            Sysout.Get().MessageBar = new MessageBar();
+        }
+
         // EMG-like test signal: a 5 uV noise floor with 300 uV bursts in the second half of every
         // second, plus inLine volts of 60 Hz; inGain scales the EMG, and the sum is clipped to the
         // input range.

@@ -55,9 +55,11 @@ namespace DF.HPFInterface
         {
             // Two independent handles are opened on the same path so reading and writing keep
             // separate positions. FileShare.ReadWrite is always used, and the share argument is
-            // ignored, so the second open does not conflict with the first.
-            mWriteStream = new System.IO.FileStream(path, mode, acc, System.IO.FileShare.ReadWrite, blockSize, (async ? FileOptions.Asynchronous : 0) | (sequential ? FileOptions.SequentialScan : 0));
-            mReadStream = new System.IO.FileStream(path, mode, acc, System.IO.FileShare.ReadWrite, blockSize, (async ? FileOptions.Asynchronous : 0) | (sequential ? FileOptions.SequentialScan : 0));
+            // ignored, so the second open does not conflict with the first. Neither is buffered
+            // (blockSize is the file's alignment, not a buffer size), so what one writes the other
+            // reads at once.
+            mWriteStream = new System.IO.FileStream(path, mode, acc, System.IO.FileShare.ReadWrite, 1, (async ? FileOptions.Asynchronous : 0) | (sequential ? FileOptions.SequentialScan : 0));
+            mReadStream = new System.IO.FileStream(path, mode, acc, System.IO.FileShare.ReadWrite, 1, (async ? FileOptions.Asynchronous : 0) | (sequential ? FileOptions.SequentialScan : 0));
         }
 
         public void closeWriteStream()

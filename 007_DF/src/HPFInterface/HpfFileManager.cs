@@ -1377,7 +1377,9 @@ namespace DF.HPFInterface
                         Utilities.Utilities.FindTimeOverlap(dsInTime, dsOutTime, inTimeInFile, outTimeInFile,
                             out insertIndex, out insertLengthAfterIndex, out numSamplesToMove);
 
-                        if (numSamplesToMove>0)
+                        // Only samples already written into the segment are taken; the rest of
+                        // its map is still zero.
+                        if (numSamplesToMove>0 && ds.TimeSpans[cds.FileManagerIndex].IsSpanLoaded(dsInTime + insertIndex, dsInTime + insertIndex + numSamplesToMove))
                         {
                             var accessor = data.CreateViewAccessor(insertIndex * 4, numSamplesToMove * 4);
                             accessor.ReadArray(0, cacheEntry.Data, insertLengthAfterIndex, numSamplesToMove);

@@ -3,7 +3,8 @@ namespace DF.Properties {
     
     /// <summary>
     /// Application settings of the DF assembly. The web service that receives the sensor usage
-    /// reports is looked for on this machine.
+    /// reports is looked for on this machine, and so is the host the map pings to tell whether it
+    /// is online.
     /// </summary>
     internal sealed partial class Settings : global::System.Configuration.ApplicationSettingsBase {
         
@@ -21,6 +22,14 @@ namespace DF.Properties {
         public string DataFlowStuff_com_evrelix_data_WebService {
             get {
                 return ((string)(this["DataFlowStuff_com_evrelix_data_WebService"]));
+            }
+        }
+        
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("127.0.0.1")]
+        public string MapPingHost {
+            get {
+                return ((string)(this["MapPingHost"]));
             }
         }
     }

@@ -1,0 +1,204 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+using Base;
+using CommandManagement;
+using DF.HPFInterface;
+using DF.Trigno;
+using Utilities;
+using Xunit;
+
+namespace DF.Tests
+{
+    /// <summary>
+    /// The input subsystems the hardware input block finds, each recorded and plotted through the
+    /// pipeline as the acquisition application's test runs it.
+    /// </summary>
+    [Collection("Simulated bases")]
+    public class InputSubsystemTests
+    {
+        class Sequencer : SequencerBase
+        {
+        }
+
+        /// <summary>
+        /// Starts the pipeline as the program's sequencer does (the database, then the controller)
+        /// in a new home, with the stand-in bases inBases describes; once started, the subsystems
+        /// are found again, as the subsystem list's refresh does.
+        /// </summary>
+        static DFInputBlock Start(string inBases)
+        {
+            string home = Path.Combine(Path.GetTempPath(), "InputSubsystemTests-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(home);
+            File.WriteAllText(Path.Combine(home, "bases.xml"), inBases);
+            Environment.SetEnvironmentVariable("TRIGNO_BASES", Path.Combine(home, "bases.xml"));
+            Sysout.Get().MessageBar = new MessageBar();
+            if (Sysout.MF == null)
+                Sysout.MF = new Form();
+            LowerAppReadout.Set(new LowerAppReadout());
+            // The main window's commands, which the output containers bind to.
+            CommandManager cm = CommandManager.Get();
+            foreach (string name in new[] { "POCMaximizeSelf", "POCEqualSizeSelf", "ZoomInTime", "ZoomOutTime" })
+                cm.Commands.Add(new Command(name, cm.DispatchCommandExecute, cm.DispatchCommandUpdate));
+            DFController c = DFController.Get();
+            c.ThisRunSampleDataPath = home;
+            if (DB.Get().TestRunCollection == null)
+            {
+                Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", home);
+                Environment.SetEnvironmentVariable("XDG_DATA_HOME", home);
+                // A test that reached the database before any was set up left a connection to no
+                // file; the start opens the new database.
+                typeof(DB).GetField("mSqlCeConnection", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(DB.Get(), null);
+                ((IOwnedBySequencer)DB.Get()).InitPhase1(new Sequencer());
+            }
+            // A test that put a storage manager of its own into the controller left it out of the
+            // pipeline; the start wires a new one.
+            if (c.DFHardwareInputBlock == null || c.DFStorageManagerBlock.InStream == null)
+            {
+                if (c.DFHardwareInputBlock != null)
+                    c.DFHardwareInputBlock.ReleaseResources();
+                ((IOwnedBySequencer)c).InitPhase1(new Sequencer());
+                ((IOwnedBySequencer)c).InitPhase3();
+            }
+            else
+                c.DFHardwareInputBlock.RefreshSubsystemList(null);
+            // As a test does before it makes a configuration.
+            c.DFHardwareInputBlock.ConfigAllSubsystemChans();
+            return c.DFHardwareInputBlock;
+        }
+
+        /// <summary>
+        /// Records the sensors of inPCC for inSeconds as the program's test does: a channel data
+        /// path for each channel, each plotted by a POPlotCurve, to a new dataset's HPF file. Gives
+        /// the file's channels and the plots' channels.
+        /// </summary>
+        static float[][] Record(PipelineConfigurationCollection inPCC, double inRate, double inSeconds, out ChannelBase[] outPlotted)
+        {
+            DFController c = DFController.Get();
+            c.CleanupAfterPrepForRun();
+            c.ClearConfigurationLists();
+            c.SampleRate = inRate;
+            c.RequestPlayDuration = inSeconds;
+            DFOutputManager outputs = c.DFOutputManagerBlock;
+            PipelineOutputContainerBase poc = outputs.CreateAndAddPOCInstance(new ScrollingPOC());
+            foreach (SensorBase sensor in inPCC.Sensors)
+                foreach (CDPDescription cd in sensor.OwnedCDPDs)
+                {
+                    ChannelDataPath cdp = cd.MakeCDP();
+                    PipelineOutputBase po = outputs.CloneAndAddPipelineOutput(sensor.UserAssignedName + " " + cd.Name, new POPlotCurve(), poc);
+                    cdp.OutputManagerBlock.StripList.Add(new OMStrip(0, 0, po, po.MainPort, new DrawingParameters()));
+                    c.AddCDP(cdp);
+                }
+            c.PrepForRun();
+
+            DBTestRun tr = new DBTestRun("Run");
+            DB.Get().TestRunCollection.Add(tr);
+            DBSetRun sr = new DBSetRun("Set 1", "", tr.Key, 1, DBSetRun.ECompletionCode.eSetStarted);
+            DB.Get().SetRunCollection.Add(sr);
+            DBRepRun rr = new DBRepRun("Rep 1", "", sr.Key, 1, DBRepRun.ECompletionCode.eRepStarted);
+            DB.Get().RepRunCollection.Add(rr);
+            DBDataset ds = new DBDataset(tr, sr, rr);
+            DB.Get().DatasetCollection.Add(ds);
+            c.DFStorageManagerBlock.CurrentDataset = ds;
+
+            c.EnterChartPlotterMode();
+            Assert.True(c.StartDF());
+            Stopwatch watch = Stopwatch.StartNew();
+            while (c.DataFlowing && watch.Elapsed.TotalSeconds < inSeconds + 20)
+            {
+                Application.DoEvents();
+                Thread.Sleep(10);
+            }
+            Assert.False(c.DataFlowing);
+
+            outPlotted = outputs.StripList.Cast<OMStrip>().Select(s => outputs.GetChanForStrip(s)).ToArray();
+            HPFFileManager reader = new HPFFileManager(c.DFStorageManagerBlock, EMMFileType.eHpf);
+            reader.DSN = DB.Get().FileMappingCollection.FindForDataset(ds).Single().FullFilePath;
+            reader.OpenFileForRead();
+            try
+            {
+                return Enumerable.Range(0, reader.ChannelInfo.Count)
+                    .Select(i => reader.ReadDataMerge(i, 0, (int)reader.ChannelInfo[i].RequestedNumberOfSamples)).ToArray();
+            }
+            finally
+            {
+                reader.ForceCloseFile();
+            }
+        }
+
+        /// <summary>
+        /// The samples the plots show are those the file holds.
+        /// </summary>
+        static void AssertPlotted(ChannelBase[] inPlotted, float[][] inRecorded)
+        {
+            Assert.Equal(inRecorded.Length, inPlotted.Length);
+            for (int c = 0; c < inPlotted.Length; c++)
+                Assert.Equal(inRecorded[c], new SynchronousDataGetter(inPlotted[c], new SampleTime(0), new SampleTime(inRecorded[c].Length)).RetrieveData());
+        }
+
+        // Each sensor sends Amplitude sin(2 pi Frequency t) counts in the 30 words of a 13.5 ms
+        // frame; the EMG channel takes the first words of each frame, 3.3 V over 16 bits divided by
+        // the sensor's gain. At 1926 Hz (the rate a test gives a Trigno system) nothing is
+        // upsampled.
+        [Fact]
+        public void TrignoBaseSensorsAreRecordedAndPlotted()
+        {
+            double[] hz = { 10, 25 }, counts = { 2000, 1000 };
+            DFInputBlock input = Start("<SimulatedBases><Base><Sensor Slot=\"1\" Frequency=\"10\" Amplitude=\"2000\" /><Sensor Slot=\"2\" Frequency=\"25\" Amplitude=\"1000\" /></Base></SimulatedBases>");
+            // The LEADTOOLS stand-in has no capture devices, so no audio/video subsystem is listed.
+            Assert.Equal(new[] { typeof(TrignoAInSS), typeof(DaqMxAInSS), typeof(SynthesizedDataSourceSS) }, input.SubsystemList.Select(ss => ss.GetType()));
+            PipelineConfigurationCollection pcc = new PipelineConfigurationCollection();
+            for (int s = 0; s < 2; s++)
+                pcc.AddSensor(new SensorTrignoDefault(), input.SubsystemList[0].Name, 4);
+
+            ChannelBase[] plotted;
+            float[][] data = Record(pcc, 1926, 2, out plotted);
+
+            Assert.Equal(8, data.Length);
+            for (int s = 0; s < 2; s++)
+            {
+                Channel emg = pcc.Sensors[s].Chans[0];
+                float[] recorded = data[4 * s];
+                Assert.Equal(2 * 1926, recorded.Length);
+                for (int n = 0; n < recorded.Length; n++)
+                {
+                    double t = (30 * (n / emg.SamplesPerFrame) + n % emg.SamplesPerFrame) * 0.0135 / 30;
+                    Assert.Equal(Math.Round(counts[s] * Math.Sin(2 * Math.PI * hz[s] * t)) * 3.3 / 65535 / emg.scaleFactor, recorded[n], 1e-8);
+                }
+            }
+            AssertPlotted(plotted, data);
+            // The base is let go as a refresh of the list does, which closes its status window
+            // (and tray icon) before the process ends.
+            input.ReleaseResources();
+        }
+
+        // Input aiN of the stand-in board reads a 1 V sine of N+1 Hz; "User defined" sensors take
+        // the inputs in turn and keep volts.
+        [Fact]
+        public void DaqMxBoardInputsAreRecordedAndPlotted()
+        {
+            DFInputBlock input = Start("<SimulatedBases />");
+            DaqMxAInSS daq = input.SubsystemList.OfType<DaqMxAInSS>().Single();
+            Assert.Equal("Simulated DAQ (Dev1)", daq.Name);
+            PipelineConfigurationCollection pcc = new PipelineConfigurationCollection();
+            for (int i = 0; i < 3; i++)
+                pcc.AddSensor(new SensorUserDefined(), daq.Name, 1);
+
+            ChannelBase[] plotted;
+            float[][] data = Record(pcc, 1000, 2, out plotted);
+
+            Assert.Equal(3, data.Length);
+            for (int c = 0; c < 3; c++)
+            {
+                Assert.Equal(2000, data[c].Length);
+                for (int n = 0; n < 2000; n++)
+                    Assert.Equal(Math.Sin(2 * Math.PI * (c + 1) * n / 1000.0), data[c][n], 1e-6);
+            }
+            AssertPlotted(plotted, data);
+        }
+    }
+}
