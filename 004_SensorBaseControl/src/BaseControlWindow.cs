@@ -301,6 +301,7 @@ namespace SensorBaseControl
         protected override void OnClosing(System.ComponentModel.CancelEventArgs e)
         {
             ws.StopBase();
+            ws.CloseStatusWindow();
             ws.WriteFlashSensorData();
             // save the usage
             ws.SaveSensorUsageInfo();

@@ -106,14 +106,6 @@ namespace SensorBaseControl.Tests
             return w;
         }
 
-        // The base's status window (a tray icon) is closed with the window, as the process would
-        // at its end.
-        static void Close(BaseControlWindow w)
-        {
-            Get<WS>(w, "ws").CloseStatusWindow();
-            w.Close();
-        }
-
         [Fact]
         public void OneBaseShowsEachPairedSensorOnItsTile()
         {
@@ -129,7 +121,7 @@ namespace SensorBaseControl.Tests
                 Assert.Equal("No sensor", main.SensorStatus[1].defaultToolTip);
                 Assert.Equal(0, main.SensorStatus[2].LedColor);
                 Assert.Contains("BID-1001", Get<Label>(w, "labelBaseID").Text);
-                Close(w);
+                w.Close();
             }
         }
 
@@ -148,7 +140,7 @@ namespace SensorBaseControl.Tests
                 Assert.Equal(0, main.SensorStatus[17].LedColor);
                 Assert.StartsWith("Current sensor: SID-2002", main.SensorStatus[17].defaultToolTip);
                 Assert.Equal("No sensor", main.SensorStatus[16].defaultToolTip);
-                Close(w);
+                w.Close();
             }
         }
 
@@ -167,7 +159,7 @@ namespace SensorBaseControl.Tests
                 Assert.True(main.ws.FlashModified);
                 Assert.Equal(0, main.SensorStatus[3].LedColor);
                 Assert.True(main.ws.InMonitorMode());
-                Close(w);
+                w.Close();
             }
         }
 
@@ -188,7 +180,7 @@ namespace SensorBaseControl.Tests
                 Pump(500);
                 Assert.Equal("Stopped", Get<Label>(w, "labelRunning").Text);
                 Assert.True(ws.InMonitorMode());
-                Close(w);
+                w.Close();
             }
         }
 
@@ -213,7 +205,7 @@ namespace SensorBaseControl.Tests
                 {
                     settings.EnableDigitalOutput = false;
                 }
-                Close(w);
+                w.Close();
             }
         }
 
@@ -235,7 +227,7 @@ namespace SensorBaseControl.Tests
                 Assert.DoesNotContain("Error", d.Captions);
                 Pump(1500);
                 Assert.True(main.ws.InMonitorMode());
-                Close(w);
+                w.Close();
             }
         }
 
@@ -252,7 +244,7 @@ namespace SensorBaseControl.Tests
                 Assert.Contains("Confirmation.", d.Captions);
                 Pump(4000);
                 Assert.Equal(1, main.SensorStatus[0].LedColor);
-                Close(w);
+                w.Close();
             }
         }
     }

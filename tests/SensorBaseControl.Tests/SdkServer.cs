@@ -68,13 +68,7 @@ namespace SensorBaseControl.Tests
 
         public void Dispose()
         {
-            // The base's status window (a tray icon) goes with it, on its own thread.
-            WS ws = (WS)typeof(BaseControlWindow).GetField("ws", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(Window);
-            Window.Invoke(new Action(() =>
-            {
-                ws.CloseStatusWindow();
-                Window.Close();
-            }));
+            Window.Invoke(new Action(() => Window.Close()));
             ui.Join(10000);
             // A warning the program showed (a sensor out of range) left a tray icon, which must not
             // outlive the display connection.

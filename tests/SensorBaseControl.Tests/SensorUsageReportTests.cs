@@ -29,9 +29,6 @@ namespace SensorBaseControl.Tests
                 Thread.Sleep(10);
             }
             window.Close();
-            // The program leaves its status window and tray icon to the end of the process, where
-            // under Mono their finalizer fails once the display is gone.
-            ((DF.Trigno.WS)windowType.GetField("ws", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(window)).CloseStatusWindow();
         }
 
         static int[] Ints(XElement report, string name)
