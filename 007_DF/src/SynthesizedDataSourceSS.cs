@@ -483,9 +483,9 @@ namespace DF
                 // note there is no hardware, so there is no interrupt to drive
                 // time forward, so the Timebar graphics will not have its hand
                 // driven hand incremented.
-                mLastOutputTime = (MasterTimeSubsystem != null && StreamData)
-                    ? MasterTimeSubsystem.CurrentTime
-                    : CurrentTime;
+                // The next slice starts where this one ended: the timer may have moved the time
+                // on while this slice was handed out.
+                mLastOutputTime = new SampleTime(idxEnd);
 
                 if (null == this.MasterTimeSubsystem)
                     DFController.Get().RaiseTimeAdvancedRunning(

@@ -621,6 +621,8 @@ namespace DF.HPFInterface
 
         foreach (var dataSeg in dataSegs)
         {
+            // Two reads of one channel can reach a new segment at once; only one makes its map.
+            lock (dataSeg)
             if (dataSeg.DataMap[cds.FileManagerIndex] == null)
             {
                 var instance = Interlocked.Increment(ref DataSeg.InstanceNumber);
