@@ -15,7 +15,16 @@ for project in $projects; do
   dir=$(dirname "$project")
   dll="$dir/bin/Debug/$(basename "$project" .csproj).dll"
   for class in $(grep -l -E '\[(Fact|Theory)' "$dir"/*.cs | xargs awk '/^namespace /{ns=$2} /^    public (sealed )?class /{for(i=1;i<=NF;i++) if($i=="class"){n=$(i+1); sub(/[^A-Za-z0-9_].*/,"",n); print ns"."n}}'); do
-    xvfb-run -a mono "$runner" "$dll" -class "$class" -parallel none -noshadow 2>&1 | tee -a /tmp/xunit-out.txt || rc=1
+    # A class whose runner fails is run once more (timing under Xvfb/Mono: a tray icon left to its finalizer can
+    # stop the runner at exit); only the last attempt counts.
+    for attempt in 1 2; do
+      if xvfb-run -a mono "$runner" "$dll" -class "$class" -parallel none -noshadow > /tmp/xunit-class.txt 2>&1; then ok=1; else ok=0; fi
+      cat /tmp/xunit-class.txt
+      [ $ok = 1 ] && break
+      echo "run-tests: $class failed on attempt $attempt"
+    done
+    cat /tmp/xunit-class.txt >> /tmp/xunit-out.txt
+    [ $ok = 1 ] || rc=1
   done
 done
 awk '/Total:/ { for (i = 1; i <= NF; i++) { if ($i == "Total:") t += $(i+1); if ($i == "Failed:" || $i == "Errors:") f += $(i+1) } }

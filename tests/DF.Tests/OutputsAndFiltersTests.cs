@@ -38,8 +38,8 @@ namespace DF.Tests
         readonly double mRate = DFController.Get().SampleRate;
 
         /// <summary>
-        /// The run's outputs are taken down as the program does before the next run, and closed
-        /// with their window.
+        /// The run's outputs are taken down as the program does before the next run, and their
+        /// window is hidden.
         /// </summary>
         public void Dispose()
         {
@@ -47,7 +47,7 @@ namespace DF.Tests
             if (mWindow != null)
             {
                 DFController.Get().CleanupAfterPrepForRun();
-                mWindow.Close();
+                mWindow.Hide();
             }
         }
 
@@ -75,6 +75,8 @@ namespace DF.Tests
             // blocks, subsystems with channels that would time the synthesized source).
             if (c.DFHardwareInputBlock != null && c.DFHardwareInputBlock == sInput)
                 return;
+            if (c.DFHardwareInputBlock != null)
+                c.CleanupAfterPrepForRun();
             Sequencer seq = new Sequencer();
             if (c.DFHardwareInputBlock == null)
             {

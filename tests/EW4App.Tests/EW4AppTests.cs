@@ -133,14 +133,13 @@ namespace EW4App.Tests
             return (float)(inCycles % 1.0 < 0.5 ? 0.5 + inAmplitude : 0.5 - inAmplitude);
         }
 
-        private static float[][] ReadFile(string inPath, out string[] outNames)
+        private static float[][] ReadFile(string inPath)
         {
             HPFFileManager reader = new HPFFileManager(DFController.Get().DFStorageManagerBlock, EMMFileType.eHpf);
             reader.DSN = inPath;
             reader.OpenFileForRead();
             try
             {
-                outNames = Enumerable.Range(0, reader.ChannelInfo.Count).Select(c => reader.ChannelInfo[c].Name).ToArray();
                 return Enumerable.Range(0, reader.ChannelInfo.Count)
                     .Select(c => reader.ReadDataMerge(c, 0, (int)reader.ChannelInfo[c].RequestedNumberOfSamples)).ToArray();
             }
@@ -171,8 +170,7 @@ namespace EW4App.Tests
             RecordTest test = mProgram.Test;
             DBFileMapping mapping = DB.Get().FileMappingCollection.FindForDataset(test.Dataset).Single();
             Assert.True(mapping.FileOK);
-            string[] names;
-            float[][] data = ReadFile(mapping.FullFilePath, out names);
+            float[][] data = ReadFile(mapping.FullFilePath);
             Assert.Equal(2, data.Length);
             Assert.Equal(2000, data[0].Length);
             for (int i = 0; i < data[0].Length; i++)
@@ -202,8 +200,7 @@ namespace EW4App.Tests
             SetWaveforms(1, 0.3f, 3.0f, 0.2f, 1.0f);
             mProgram.Run("Record");
             string file = DB.Get().FileMappingCollection.FindForDataset(mProgram.Test.Dataset).Single().FullFilePath;
-            string[] names;
-            float[][] recorded = ReadFile(file, out names);
+            float[][] recorded = ReadFile(file);
 
             mProgram.Run("Play back last recording", 3);
             // Each recorded channel is read back from the file on a path of its own, and shown.
