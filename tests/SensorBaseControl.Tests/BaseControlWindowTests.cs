@@ -26,6 +26,9 @@ namespace SensorBaseControl.Tests
             // The base settings file goes to a scratch folder, not the user's.
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Dir);
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", Dir);
+            // The base's warnings (Sysout) go to a message bar rather than a tray balloon, whose icon
+            // Mono's finalizer fails to remove at the end of the test process.
+            Base.Sysout.Get().MessageBar = new Base.MessageBar();
         }
 
         // Each test plugs in its own bases, so pairings of one test do not carry over.
