@@ -625,6 +625,9 @@ namespace DF
                 }
 
                 DFController.Get().DFFilterBusy = true;
+                // The history the entry's raw buffer holds is the one its own start time needs,
+                // whichever data event fills it.
+                leftOffset = GetDesiredHistoryTimeInt(e.mChannel, filterCe.T1, e.mZoomLevel);
                 SampleTime inT1 = filterCe.T1 - leftOffset;
                 SampleTime inT2 = filterCe.T2;
                 filterCe.mLRUNumber = CacheManager.mCacheEntryIndex++;

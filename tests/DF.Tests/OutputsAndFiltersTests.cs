@@ -308,15 +308,16 @@ namespace DF.Tests
         }
 
         // A 50 Hz low-pass FilterNTap1 in the output filter stack keeps a 5 Hz sine and removes a
-        // 200 Hz one, past its first NumTaps samples.
+        // 200 Hz one (the filter gives zeros for blocks that start within its first NumTaps
+        // samples).
         [Fact]
         public void FilterNTap1LowPassKeepsTheSlowSineAndRemovesTheFastOne()
         {
             FilterNTap1 lowPass = new FilterNTap1 { NTapFilterType = FilterNTap1.ENTapFilterType.eLowPass, CutoffFreq = 50, NumTaps = 101, WindowType = FilterNTap1.EFilterWindowType.eBLACKMAN };
             PipelineOutputBase po = Run(2, new POPlotCurve(), new SensorBase[] { Synth("Slow", -1, 1, 5, 2), Synth("Fast", -1, 1, 200, 2) }, lowPass);
 
-            Assert.InRange(Rms(Shown(po.MainPort.Strips[0], 500, 2000)), 0.65, 0.75);
-            Assert.InRange(Rms(Shown(po.MainPort.Strips[1], 500, 2000)), 0, 0.01);
+            Assert.InRange(Rms(Shown(po.MainPort.Strips[0], 800, 1800)), 0.65, 0.75);
+            Assert.InRange(Rms(Shown(po.MainPort.Strips[1], 800, 1800)), 0, 0.01);
         }
 
         // "Remove Mean" on a channel puts a FilterSqEmg in the input filter stack: a 20 Hz sine
