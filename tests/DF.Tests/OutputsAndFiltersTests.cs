@@ -213,7 +213,7 @@ namespace DF.Tests
         /// <summary>
         /// The values an output shows for its strips while the data flows: the bar heights, the
         /// readout, the gauges' needles, the last point of the map's route (latitude and longitude
-        /// from the first two strips).
+        /// from the first two strips) and of the X-Y plot (X from the first strip, Y from the second).
         /// </summary>
         static double[] ShownValues(PipelineOutputBase inPO)
         {
@@ -230,19 +230,23 @@ namespace DF.Tests
                 case POPlotMap map:
                     List<GMap.NET.PointLatLng> route = ((GMapControl)map.BandPlotArea.Controls[0]).Overlays[0].Routes[0].Points;
                     return route.Count == 0 ? new double[0] : new[] { route.Last().Lat, route.Last().Lng };
+                case POPlotXY xy:
+                    List<System.Drawing.PointF>[] points = (List<System.Drawing.PointF>[])typeof(POPlotXY).GetField("mPoints", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(xy);
+                    return points.Length < 2 || points[1].Count == 0 ? new double[0] : new double[] { points[1].Last().X, points[1].Last().Y };
             }
             return null;
         }
 
         // Two ramps, 0 to 1 and 0 to 2 over the run: while the data flows, each output shows for
         // each strip a value its channel has had (the bar heights, the readout's one display
-        // showing either channel, the gauges' needles), the map's points pair the two channels'
-        // values of one time, and the last values shown are those of the run's end.
+        // showing either channel, the gauges' needles), the map's and the X-Y plot's points pair
+        // the two channels' values of one time, and the last values shown are those of the run's end.
         [Theory]
         [InlineData("POBarGraph")]
         [InlineData("POPlotReadout")]
         [InlineData("POPlotGauge")]
         [InlineData("POPlotMap")]
+        [InlineData("POPlotXY")]
         public void OutputShowsItsChannelsValuesAsTheyCome(string inPO)
         {
             const double seconds = 2;
@@ -259,7 +263,7 @@ namespace DF.Tests
                 // The outputs may show data a little ahead of the controller's time.
                 for (int i = 0; i < shown.Length; i++)
                     Assert.InRange(shown[i], 0, ((po is POPlotReadout) ? 2 : i + 1) * (now + 0.2) / seconds);
-                if (po is POPlotMap)
+                if (po is POPlotMap || po is POPlotXY)
                     Assert.Equal(2 * shown[0], shown[1], 3);
                 last = shown.Max();
             });
