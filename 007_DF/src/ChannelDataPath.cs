@@ -48,6 +48,7 @@ namespace DF
         {
             mName = name;
             mNumChannels = numChannels;
+            mChannelType = ss.ChannelType;
             InputBlock.SS = ss;
         }
 

@@ -1,8 +1,13 @@
 // Stand-in for Interop.LTMMLib, the COM interop of the LEADTOOLS Multimedia capture and play objects
-// (ltmmCapture, ltmmPlay, ltmmMediaInfo). This machine has no capture devices, compressors or
-// processors: the lists are empty, Find returns -1. The objects keep every value set on them and a
-// player moves through its states (not ready, stopped, playing, paused) but decodes nothing.
+// (ltmmCapture, ltmmPlay, ltmmMediaInfo). It offers one capture device, a camera with a microphone,
+// and no compressors or processors. A capture in save mode writes to its target file the length of
+// the capture, its frame rate and picture size (one line of text, no pictures); the player and the
+// media info read those back. The objects keep every value set on them and a player moves through
+// its states (not ready, stopped, playing, paused) and frames but decodes nothing.
 using System.Collections.Generic;
+using System.Diagnostics;
+using System.Globalization;
+using System.IO;
 using Interop.LMDSKernelLib2;
 
 namespace Interop.LTMMLib
@@ -75,7 +80,14 @@ namespace Interop.LTMMLib
             VideoCompressors = new ltmmCompressors();
             VideoProcessors = new ltmmProcessors();
             SelectedVideoProcessors = new ltmmProcessors();
+            VideoDevices.Items.Add(new ltmmDevice { Name = StandInMedia.kDeviceName, FriendlyName = "Stand-in camera" });
+            AudioDevices.Items.Add(new ltmmDevice { Name = StandInMedia.kDeviceName, FriendlyName = "Stand-in camera microphone" });
+            VideoWidth = 640;
+            VideoHeight = 480;
+            FrameRate = 30;
         }
+
+        Stopwatch mCapturing;
 
         public ltmmDevices VideoDevices { get; private set; }
         public ltmmDevices AudioDevices { get; private set; }
@@ -99,8 +111,20 @@ namespace Interop.LTMMLib
         public bool HasDialog(int dialog) { return false; }
         public void ShowDialog(int dialog, int parentHwnd) { }
         public void ReadyCapture(int mode) { }
-        public void StartCapture(int mode) { }
-        public void StopCapture() { }
+        public void StartCapture(int mode)
+        {
+            if (mode != (int)ltmmCapture_Mode.paMODE_PASSTHROUGH && !string.IsNullOrEmpty(TargetFile))
+                mCapturing = Stopwatch.StartNew();
+        }
+
+        public void StopCapture()
+        {
+            if (mCapturing == null)
+                return;
+            File.WriteAllText(TargetFile, string.Format(CultureInfo.InvariantCulture, "{0} {1} {2} {3}",
+                mCapturing.Elapsed.TotalSeconds, FrameRate, VideoWidth, VideoHeight));
+            mCapturing = null;
+        }
         public void AllocTarget(int size) { }
     }
 
@@ -128,8 +152,8 @@ namespace Interop.LTMMLib
         public int VideoWidth { get; set; }
         public int VideoWindowFrame { get; set; }
         public int State { get; private set; }
-        public double Duration { get { return 0; } }
-        public int FrameDuration { get { return 0; } }
+        public double Duration { get; private set; }
+        public int FrameDuration { get; private set; }
 
         public string sourcefile
         {
@@ -137,6 +161,11 @@ namespace Interop.LTMMLib
             set
             {
                 mSourceFile = value;
+                double[] media = StandInMedia.Read(value);
+                Duration = media[0];
+                FrameDuration = (int)(media[0] * media[1]);
+                VideoWidth = (int)media[2];
+                VideoHeight = (int)media[3];
                 State = (int)(string.IsNullOrEmpty(value) ? PlayState.paNotReady : AutoStart ? PlayState.paPlaying : PlayState.paStopped);
             }
         }
@@ -173,13 +202,45 @@ namespace Interop.LTMMLib
     {
     }
 
-    // Media details of a file; this stand-in reads no media, so all are zero.
+    // Media details of a file written by the stand-in capture; all are zero for any other file.
     public class ltmmMediaInfo
     {
-        public string sourcefile { get; set; }
+        string mSourceFile;
+
+        public string sourcefile
+        {
+            get { return mSourceFile; }
+            set
+            {
+                mSourceFile = value;
+                double[] media = StandInMedia.Read(value);
+                VideoFrameRate = media[1];
+                VideoWidth = (int)media[2];
+                VideoHeight = (int)media[3];
+            }
+        }
+
         public double VideoFrameRate { get; set; }
         public int VideoHeight { get; set; }
         public int VideoWidth { get; set; }
+    }
+
+    static class StandInMedia
+    {
+        public const string kDeviceName = "StandInCamera";
+
+        // Seconds, frame rate, width and height of a file the stand-in capture wrote, else zeros.
+        public static double[] Read(string inPath)
+        {
+            double[] media = new double[4];
+            if (!string.IsNullOrEmpty(inPath) && File.Exists(inPath))
+            {
+                string[] parts = File.ReadAllText(inPath).Split(' ');
+                for (int i = 0; i < media.Length && i < parts.Length; i++)
+                    double.TryParse(parts[i], NumberStyles.Float, CultureInfo.InvariantCulture, out media[i]);
+            }
+            return media;
+        }
     }
 
     public class ltmmMediaInfoClass : ltmmMediaInfo

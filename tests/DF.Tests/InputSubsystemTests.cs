@@ -73,8 +73,9 @@ namespace DF.Tests
 
         /// <summary>
         /// Records the sensors of inPCC for inSeconds as the program's test does: a channel data
-        /// path for each channel, each plotted by a POPlotCurve, to a new dataset's HPF file. Gives
-        /// the file's channels and the plots' channels.
+        /// path for each channel, each plotted by a POPlotCurve (an audio/video channel shown by a
+        /// POAVDisplay), to a new dataset's HPF file. Gives the file's channels and the plots'
+        /// channels.
         /// </summary>
         static float[][] Record(PipelineConfigurationCollection inPCC, double inRate, double inSeconds, out ChannelBase[] outPlotted)
         {
@@ -89,7 +90,8 @@ namespace DF.Tests
                 foreach (CDPDescription cd in sensor.OwnedCDPDs)
                 {
                     ChannelDataPath cdp = cd.MakeCDP();
-                    PipelineOutputBase po = outputs.CloneAndAddPipelineOutput(sensor.UserAssignedName + " " + cd.Name, new POPlotCurve(), poc);
+                    PipelineOutputBase template = sensor.SensorChannelType == EDFChannelDataType.eTimeSeries ? new POPlotCurve() : (PipelineOutputBase)new POAVDisplay();
+                    PipelineOutputBase po = outputs.CloneAndAddPipelineOutput(sensor.UserAssignedName + " " + cd.Name, template, poc);
                     cdp.OutputManagerBlock.StripList.Add(new OMStrip(0, 0, po, po.MainPort, new DrawingParameters()));
                     c.AddCDP(cdp);
                 }
@@ -117,7 +119,7 @@ namespace DF.Tests
 
             outPlotted = outputs.StripList.Cast<OMStrip>().Select(s => outputs.GetChanForStrip(s)).ToArray();
             HPFFileManager reader = new HPFFileManager(c.DFStorageManagerBlock, EMMFileType.eHpf);
-            reader.DSN = DB.Get().FileMappingCollection.FindForDataset(ds).Single().FullFilePath;
+            reader.DSN = DB.Get().FileMappingCollection.FindForDataset(ds).Single(m => m.FullFilePath.EndsWith(".hpf")).FullFilePath;
             reader.OpenFileForRead();
             try
             {
@@ -149,8 +151,8 @@ namespace DF.Tests
         {
             double[] hz = { 10, 25 }, counts = { 2000, 1000 };
             DFInputBlock input = Start("<SimulatedBases><Base><Sensor Slot=\"1\" Frequency=\"10\" Amplitude=\"2000\" /><Sensor Slot=\"2\" Frequency=\"25\" Amplitude=\"1000\" /></Base></SimulatedBases>");
-            // The LEADTOOLS stand-in has no capture devices, so no audio/video subsystem is listed.
-            Assert.Equal(new[] { typeof(TrignoAInSS), typeof(DaqMxAInSS), typeof(SynthesizedDataSourceSS) }, input.SubsystemList.Select(ss => ss.GetType()));
+            // The LEADTOOLS stand-in's camera is listed as an audio/video device and as a microphone.
+            Assert.Equal(new[] { typeof(TrignoAInSS), typeof(DaqMxAInSS), typeof(AVInputSS), typeof(AVInputSS), typeof(SynthesizedDataSourceSS) }, input.SubsystemList.Select(ss => ss.GetType()));
             PipelineConfigurationCollection pcc = new PipelineConfigurationCollection();
             for (int s = 0; s < 2; s++)
                 pcc.AddSensor(new SensorTrignoDefault(), input.SubsystemList[0].Name, 4);
@@ -199,6 +201,29 @@ namespace DF.Tests
                     Assert.Equal(Math.Sin(2 * Math.PI * (c + 1) * n / 1000.0), data[c][n], 1e-6);
             }
             AssertPlotted(plotted, data);
+        }
+
+        // The stand-in camera, taken as an audio/video sensor beside a board input: its output
+        // shows the camera's picture while the run records, and the capture of the run is the
+        // dataset's multimedia file (the stand-in writes the capture's length in seconds first).
+        [Fact]
+        public void CameraIsCapturedToTheDatasetWithTheRun()
+        {
+            DFInputBlock input = Start("<SimulatedBases />");
+            AVInputSS camera = input.SubsystemList.OfType<AVInputSS>().First();
+            Assert.Equal("Stand-in camera", camera.Name);
+            PipelineConfigurationCollection pcc = new PipelineConfigurationCollection();
+            pcc.AddSensor(new SensorUserDefined(), input.SubsystemList.OfType<DaqMxAInSS>().Single().Name, 1);
+            pcc.AddSensor(new SensorAudioVideo(), camera.Name, 1);
+
+            ChannelBase[] plotted;
+            float[][] data = Record(pcc, 1000, 2, out plotted);
+
+            Assert.Equal(2000, data.Single().Length);
+            POAVDisplay display = DFController.Get().DFOutputManagerBlock.POInstanceList.OfType<POAVDisplay>().Single();
+            Assert.True(display.Capture.Preview);
+            DBFileMapping media = DB.Get().FileMappingCollection.FindForDataset(DFController.Get().DFStorageManagerBlock.CurrentDataset).Single(m => m.FullFilePath.EndsWith(".avi"));
+            Assert.InRange(double.Parse(File.ReadAllText(media.FullFilePath).Split(' ')[0], System.Globalization.CultureInfo.InvariantCulture), 1.5, 5);
         }
     }
 }

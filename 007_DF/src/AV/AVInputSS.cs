@@ -12,11 +12,15 @@ namespace DF
             : base(inType == EInputSubsystemType.eAudioIn ? EDFChannelDataType.eAudio
                  : inType == EInputSubsystemType.eVideoIn ? EDFChannelDataType.eVideo : EDFChannelDataType.eAudioVideo, inOwnerBlock)
         {
-            DeviceName = inDeviceName;
+            // Kept for the capture only: a subsystem with a DeviceName has its sensors' channels
+            // named as a wireless base's (PipelineConfigurationCollection.AddSensor).
+            mCaptureDeviceName = inDeviceName;
             Name = inFriendlyName;
             SubsystemType = inType;
             NumAvailableChannels = 1;
         }
+
+        readonly string mCaptureDeviceName;
 
         public DFAVCapture Capture { get; set; }
 
@@ -26,8 +30,52 @@ namespace DF
             Description = Name + " capture";
             // An audio device is looked up among the audio devices (passthrough), others among
             // the video devices.
-            Capture = new DFAVCapture(DeviceName, SubsystemType == EInputSubsystemType.eAudioIn
+            Capture = new DFAVCapture(mCaptureDeviceName, SubsystemType == EInputSubsystemType.eAudioIn
                 ? ltmmCapture_Mode.paMODE_PASSTHROUGH : ltmmCapture_Mode.paMODE_SAVE);
+        }
+
+        // The device's one channel, of the subsystem's channel type. The capture, not the channel,
+        // carries the pictures and sound.
+        public override void ConfigChannelsAndCDS()
+        {
+            base.ConfigChannelsAndCDS();
+            InputChannelDataSource cds = new InputChannelDataSource(OwnerBlock);
+            cds.Name = Name + " (data source)";
+            OwnerBlock.InternalCDSList.Add(cds);
+
+            InputBlockChannel blockChan = new InputBlockChannel(this);
+            blockChan.Description = Description;
+            blockChan.Creator = EChannelCreator.eSourceChan;
+            blockChan.Enabled = true;
+            blockChan.Configured = true;
+            blockChan.FlowType = EChannelFlowType.eContinuous;
+            blockChan.HardwareChannel = 0;
+            blockChan.LocalChannelDataSource = cds;
+            blockChan.Name = Name;
+            blockChan.Number = OwnerBlock.InternalChannelList.Count;
+            blockChan.Type = ChannelType;
+            blockChan.OriginChannel = blockChan;
+            OwnerBlock.InternalChannelList.Add(blockChan);
+        }
+
+        // The capture is readied with every subsystem's clock, before any starts, and runs with
+        // the run.
+        public override void PreStartSS()
+        {
+            base.PreStartSS();
+            Capture.ReadyCapture(Capture.CaptureMode);
+        }
+
+        public override void StartSS()
+        {
+            base.StartSS();
+            Capture.StartCapture(Capture.CaptureMode);
+        }
+
+        public override void StopSS()
+        {
+            base.StopSS();
+            Capture.StopCapture();
         }
     }
 }
