@@ -341,8 +341,8 @@ namespace DF
                 SensorBase theSensor = inChan.OwnerCDPs[0].Sensor;
 
                 // note default, typically sine, utlimately might not be used, since
-                // the individual sensor may specify its own swd.
-                if (theSensor is SensorSynthesizedWaveform)
+                // the individual sensor may specify its own swd (one added in the grid has none).
+                if (theSensor is SensorSynthesizedWaveform && ((SensorSynthesizedWaveform)theSensor).SWD != null)
                     MakeSingleChannelCache(curChanIdx, ((SensorSynthesizedWaveform)theSensor).SWD);
                 else
                     MakeSingleChannelCache(curChanIdx, SWD);

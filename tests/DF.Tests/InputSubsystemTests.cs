@@ -30,7 +30,7 @@ namespace DF.Tests
         /// in a new home, with the stand-in bases inBases describes; once started, the subsystems
         /// are found again, as the subsystem list's refresh does.
         /// </summary>
-        static DFInputBlock Start(string inBases)
+        internal static DFInputBlock Start(string inBases)
         {
             string home = Path.Combine(Path.GetTempPath(), "InputSubsystemTests-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(home);
@@ -77,7 +77,7 @@ namespace DF.Tests
         /// POAVDisplay), to a new dataset's HPF file. Gives the file's channels and the plots'
         /// channels.
         /// </summary>
-        static float[][] Record(PipelineConfigurationCollection inPCC, double inRate, double inSeconds, out ChannelBase[] outPlotted)
+        internal static float[][] Record(PipelineConfigurationCollection inPCC, double inRate, double inSeconds, out ChannelBase[] outPlotted)
         {
             DFController c = DFController.Get();
             c.CleanupAfterPrepForRun();
@@ -202,28 +202,44 @@ namespace DF.Tests
             }
             AssertPlotted(plotted, data);
         }
+    }
 
-        // The stand-in camera, taken as an audio/video sensor beside a board input: its output
-        // shows the camera's picture while the run records, and the capture of the run is the
-        // dataset's multimedia file (the stand-in writes the capture's length in seconds first).
+    /// <summary>
+    /// The audio/video input, in a process of its own: the wireless base's driver, once started,
+    /// leaves the test runner's domain without the program's settings, which the capture reads.
+    /// </summary>
+    [Collection("Simulated bases")]
+    public class CameraInputTests
+    {
+        // The stand-in camera, taken as an audio/video sensor beside a synthesized ramp: the
+        // capture's clock times the run (the synthesized source follows it), the camera's output
+        // shows its picture while the run records, and the capture of the run is the dataset's
+        // multimedia file (the stand-in writes the capture's length in seconds first).
         [Fact]
-        public void CameraIsCapturedToTheDatasetWithTheRun()
+        public void CameraIsCapturedToTheDatasetAndTimesTheRun()
         {
-            DFInputBlock input = Start("<SimulatedBases />");
+            DFInputBlock input = InputSubsystemTests.Start("<SimulatedBases />");
             AVInputSS camera = input.SubsystemList.OfType<AVInputSS>().First();
             Assert.Equal("Stand-in camera", camera.Name);
+            SynthesizedDataSourceSS synth = input.SubsystemList.OfType<SynthesizedDataSourceSS>().Single();
+            ObjectList parameters = synth.GetParameters();
+            parameters[parameters.Count - 1] = true;
+            synth.SetParameters(parameters);
+            SensorSynthesizedWaveform ramp = new SensorSynthesizedWaveform { SWD = new SyntheticWaveformDescriptor("Ramp") };
+            ramp.SWD.MakeRemainingSegment().V2 = 1;
             PipelineConfigurationCollection pcc = new PipelineConfigurationCollection();
-            pcc.AddSensor(new SensorUserDefined(), input.SubsystemList.OfType<DaqMxAInSS>().Single().Name, 1);
+            pcc.AddSensor(ramp, synth.Name, 1);
             pcc.AddSensor(new SensorAudioVideo(), camera.Name, 1);
 
             ChannelBase[] plotted;
-            float[][] data = Record(pcc, 1000, 2, out plotted);
+            float[] data = InputSubsystemTests.Record(pcc, 1000, 2, out plotted).Single();
 
-            Assert.Equal(2000, data.Single().Length);
+            // The source hands out its samples at its own 100 ms ticks, up to the capture's time.
+            Assert.InRange(data.TakeWhile((v, n) => Math.Abs(v - n / 1999.0) < 1e-5).Count(), 1800, 2000);
             POAVDisplay display = DFController.Get().DFOutputManagerBlock.POInstanceList.OfType<POAVDisplay>().Single();
             Assert.True(display.Capture.Preview);
             DBFileMapping media = DB.Get().FileMappingCollection.FindForDataset(DFController.Get().DFStorageManagerBlock.CurrentDataset).Single(m => m.FullFilePath.EndsWith(".avi"));
-            Assert.InRange(double.Parse(File.ReadAllText(media.FullFilePath).Split(' ')[0], System.Globalization.CultureInfo.InvariantCulture), 1.5, 5);
+            Assert.InRange(double.Parse(File.ReadAllText(media.FullFilePath).Split(' ')[0], System.Globalization.CultureInfo.InvariantCulture), 1.9, 3);
         }
     }
 }

@@ -1,4 +1,8 @@
+using System;
+using System.Diagnostics;
+using System.Timers;
 using Interop.LTMMLib;
+using Utilities;
 
 namespace DF
 {
@@ -6,7 +10,7 @@ namespace DF
     /// An audio, video or audio/video capture device as an input subsystem. Its capture writes
     /// the run's media file (see DFStorageManager).
     /// </summary>
-    public class AVInputSS : InputSubsystemBase
+    public class AVInputSS : InputSubsystemBase, ITimeProvider
     {
         public AVInputSS(string inDeviceName, string inFriendlyName, DFInputBlock inOwnerBlock, EInputSubsystemType inType)
             : base(inType == EInputSubsystemType.eAudioIn ? EDFChannelDataType.eAudio
@@ -66,15 +70,41 @@ namespace DF
             Capture.ReadyCapture(Capture.CaptureMode);
         }
 
+        // Like any acquiring subsystem, it moves the run's time on (the capture's clock, every
+        // 100 ms; the synthesized source follows it when it is the first subsystem with channels)
+        // and ends the run at its last available time.
+        Stopwatch mCaptureClock;
+        Timer mTimer;
+
         public override void StartSS()
         {
             base.StartSS();
+            CurrentTime = SampleTime.Zero;
             Capture.StartCapture(Capture.CaptureMode);
+            mCaptureClock = Stopwatch.StartNew();
+            mTimer = new Timer(100);
+            mTimer.Elapsed += mTimer_Elapsed;
+            mTimer.Start();
+        }
+
+        void mTimer_Elapsed(object sender, ElapsedEventArgs e)
+        {
+            CurrentTime = new SampleTime(mCaptureClock.Elapsed.TotalSeconds * DFController.Get().SampleRate);
+            DFController.Get().RaiseTimeAdvancedRunning(this, CurrentTime);
+            if (CurrentTime > DFController.Get().LastAvailableTime)
+                DFController.Get().StopDF();
+        }
+
+        public void TimeProviderName()
+        {
+            throw new Exception("The method or operation is not implemented.");
         }
 
         public override void StopSS()
         {
             base.StopSS();
+            if (mTimer != null)
+                mTimer.Stop();
             Capture.StopCapture();
         }
     }
