@@ -1,9 +1,9 @@
 // Stand-in for Interop.LTMMLib, the COM interop of the LEADTOOLS Multimedia capture and play objects
 // (ltmmCapture, ltmmPlay, ltmmMediaInfo). It offers one capture device, a camera with a microphone,
 // and no compressors or processors. A capture in save mode writes to its target file the length of
-// the capture, its frame rate and picture size (one line of text, no pictures); the player and the
-// media info read those back. The objects keep every value set on them and a player moves through
-// its states (not ready, stopped, playing, paused) and frames but decodes nothing.
+// the capture, its frame rate and picture size (one line of text, no pictures). The objects keep
+// every value set on them and a player moves through its states (not ready, stopped, playing,
+// paused) but decodes nothing.
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Globalization;
@@ -80,13 +80,14 @@ namespace Interop.LTMMLib
             VideoCompressors = new ltmmCompressors();
             VideoProcessors = new ltmmProcessors();
             SelectedVideoProcessors = new ltmmProcessors();
-            VideoDevices.Items.Add(new ltmmDevice { Name = StandInMedia.kDeviceName, FriendlyName = "Stand-in camera" });
-            AudioDevices.Items.Add(new ltmmDevice { Name = StandInMedia.kDeviceName, FriendlyName = "Stand-in camera microphone" });
+            VideoDevices.Items.Add(new ltmmDevice { Name = kDeviceName, FriendlyName = "Stand-in camera" });
+            AudioDevices.Items.Add(new ltmmDevice { Name = kDeviceName, FriendlyName = "Stand-in camera microphone" });
             VideoWidth = 640;
             VideoHeight = 480;
             FrameRate = 30;
         }
 
+        const string kDeviceName = "StandInCamera";
         Stopwatch mCapturing;
 
         public ltmmDevices VideoDevices { get; private set; }
@@ -152,8 +153,8 @@ namespace Interop.LTMMLib
         public int VideoWidth { get; set; }
         public int VideoWindowFrame { get; set; }
         public int State { get; private set; }
-        public double Duration { get; private set; }
-        public int FrameDuration { get; private set; }
+        public double Duration { get { return 0; } }
+        public int FrameDuration { get { return 0; } }
 
         public string sourcefile
         {
@@ -161,11 +162,6 @@ namespace Interop.LTMMLib
             set
             {
                 mSourceFile = value;
-                double[] media = StandInMedia.Read(value);
-                Duration = media[0];
-                FrameDuration = (int)(media[0] * media[1]);
-                VideoWidth = (int)media[2];
-                VideoHeight = (int)media[3];
                 State = (int)(string.IsNullOrEmpty(value) ? PlayState.paNotReady : AutoStart ? PlayState.paPlaying : PlayState.paStopped);
             }
         }
@@ -202,45 +198,13 @@ namespace Interop.LTMMLib
     {
     }
 
-    // Media details of a file written by the stand-in capture; all are zero for any other file.
+    // Media details of a file; this stand-in reads no media, so all are zero.
     public class ltmmMediaInfo
     {
-        string mSourceFile;
-
-        public string sourcefile
-        {
-            get { return mSourceFile; }
-            set
-            {
-                mSourceFile = value;
-                double[] media = StandInMedia.Read(value);
-                VideoFrameRate = media[1];
-                VideoWidth = (int)media[2];
-                VideoHeight = (int)media[3];
-            }
-        }
-
+        public string sourcefile { get; set; }
         public double VideoFrameRate { get; set; }
         public int VideoHeight { get; set; }
         public int VideoWidth { get; set; }
-    }
-
-    static class StandInMedia
-    {
-        public const string kDeviceName = "StandInCamera";
-
-        // Seconds, frame rate, width and height of a file the stand-in capture wrote, else zeros.
-        public static double[] Read(string inPath)
-        {
-            double[] media = new double[4];
-            if (!string.IsNullOrEmpty(inPath) && File.Exists(inPath))
-            {
-                string[] parts = File.ReadAllText(inPath).Split(' ');
-                for (int i = 0; i < media.Length && i < parts.Length; i++)
-                    double.TryParse(parts[i], NumberStyles.Float, CultureInfo.InvariantCulture, out media[i]);
-            }
-            return media;
-        }
     }
 
     public class ltmmMediaInfoClass : ltmmMediaInfo
