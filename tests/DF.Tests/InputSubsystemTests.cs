@@ -46,6 +46,7 @@ namespace DF.Tests
                 cm.Commands.Add(new Command(name, cm.DispatchCommandExecute, cm.DispatchCommandUpdate));
             DFController c = DFController.Get();
             c.ThisRunSampleDataPath = home;
+            c.ThisRunAVDataPath = home;
             if (DB.Get().TestRunCollection == null)
             {
                 Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", home);
