@@ -1,6 +1,7 @@
 namespace CaldaVel.ViewModel
 {
 	using System;
+	using System.Collections.ObjectModel;
 	using System.Threading;
 	using System.Windows;
 	using System.Windows.Controls;
@@ -35,6 +36,31 @@ public class MagCalResultsViewModel : ViewModelBase
 		/// </summary>
 		private int mPosition;
 
+		private string mAccuracy, mCalibrationAccuracyMsg, mSpread, mSpreadMsg, mInterference, mInterferenceMsg, mOutlier, mOutlierMsg;
+
+		/// <summary>
+		/// The session's motion units, as the page's list shows them.
+		/// </summary>
+		public ObservableCollection<string> Sensors { get; } = new ObservableCollection<string>();
+
+		public int Position { get { return mPosition; } private set { Set(ref mPosition, value); } }
+
+		public string Accuracy { get { return mAccuracy; } private set { Set(ref mAccuracy, value); } }
+
+		public string CalibrationAccuracyMsg { get { return mCalibrationAccuracyMsg; } private set { Set(ref mCalibrationAccuracyMsg, value); } }
+
+		public string Spread { get { return mSpread; } private set { Set(ref mSpread, value); } }
+
+		public string SpreadMsg { get { return mSpreadMsg; } private set { Set(ref mSpreadMsg, value); } }
+
+		public string Interference { get { return mInterference; } private set { Set(ref mInterference, value); } }
+
+		public string InterferenceMsg { get { return mInterferenceMsg; } private set { Set(ref mInterferenceMsg, value); } }
+
+		public string Outlier { get { return mOutlier; } private set { Set(ref mOutlier, value); } }
+
+		public string OutlierMsg { get { return mOutlierMsg; } private set { Set(ref mOutlierMsg, value); } }
+
 		/// <summary>
 		/// Ties the view model to its page and starts recording the first sensor.
 		/// </summary>
@@ -44,7 +70,7 @@ public class MagCalResultsViewModel : ViewModelBase
 			mSession = (MagCalSession)Instances.SessionInstance.Get().TaskList["MagCalSession"];
 
 			foreach (int sensor in mSession.SensorsInSessionIdx)
-				mCtrl.verticalListBox.Items.Add("Sensor" + (sensor + 1));
+				Sensors.Add("Sensor" + (sensor + 1));
 
 			mCtrl.MagCollectionResultsHome.Click += (s, e) => ShowPage(new HomePageCtrl());
 			mCtrl.MagCollectionResultsRedo.Click += (s, e) => RunCalibration();
@@ -63,7 +89,6 @@ public class MagCalResultsViewModel : ViewModelBase
 				return;
 
 			int sensor = mSession.SensorsInSessionIdx[mPosition];
-			mCtrl.verticalListBox.SelectedIndex = mPosition;
 			SetButtons(false);
 
 			new Thread(() =>
@@ -81,21 +106,21 @@ public class MagCalResultsViewModel : ViewModelBase
 			double spikes = mSession.SpikeCount[mPosition];
 			bool outliers = mSession.OutlierDetected[mPosition];
 
-			mCtrl.AccuracyTextBlock.Text = fitError.ToString("F1") + " %";
-			mCtrl.CalibrationAccuracyMsgTextBlock.Text = fitError <= MaxFitError ? "Good fit." : "Poor fit, please redo the calibration.";
-			mCtrl.SpreadTextBlock.Text = spread.ToString("F0") + " %";
-			mCtrl.SpreadMsgTextBlock.Text = spread >= MinDataSpread ? "Good coverage." : "Turn the sensor through more orientations.";
-			mCtrl.InterferenceTextBlock.Text = spikes.ToString("F0");
-			mCtrl.InterferenceMsgTextBlock.Text = spikes == 0 ? "No interference." : "Magnetic interference, move away from metal.";
-			mCtrl.OutlierTextBlock.Text = outliers ? "Yes" : "No";
-			mCtrl.OutlierMsgTextBlock.Text = outliers ? "Outliers found." : "No outliers.";
+			Accuracy = fitError.ToString("F1") + " %";
+			CalibrationAccuracyMsg = fitError <= MaxFitError ? "Good fit." : "Poor fit, please redo the calibration.";
+			Spread = spread.ToString("F0") + " %";
+			SpreadMsg = spread >= MinDataSpread ? "Good coverage." : "Turn the sensor through more orientations.";
+			Interference = spikes.ToString("F0");
+			InterferenceMsg = spikes == 0 ? "No interference." : "Magnetic interference, move away from metal.";
+			Outlier = outliers ? "Yes" : "No";
+			OutlierMsg = outliers ? "Outliers found." : "No outliers.";
 
 			SetButtons(true);
 		}
 
 		private void Next()
 		{
-			mPosition++;
+			Position++;
 			if (mPosition < mSession.SensorsInSessionIdx.Count)
 			{
 				RunCalibration();
