@@ -210,6 +210,13 @@ namespace Base.Tests
             string ps = File.ReadAllText(file);
             Assert.StartsWith("%!PS", ps);
             Assert.Contains("%%Pages: 2", ps);
+            // The texts drawn into layout rectangles are on the pages: the header's title, the
+            // items and the footer (read back by ghostscript's ps2ascii).
+            Process reader = Process.Start(new ProcessStartInfo("ps2ascii", file) { UseShellExecute = false, RedirectStandardOutput = true });
+            string text = reader.StandardOutput.ReadToEnd();
+            reader.WaitForExit();
+            foreach (string drawn in new[] { "Test report", "Sensor 60      EMG, 2000 Hz", "Page 2" })
+                Assert.Contains(drawn, text);
         }
     }
 }

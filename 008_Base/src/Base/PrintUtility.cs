@@ -72,6 +72,16 @@ namespace Base
             int y = e.MarginBounds.Top;
             bool nextPageFlag = false;
 
+            // On a printer's PostScript page, libgdiplus draws text in points, unconverted from
+            // the page unit (1/100 inch), but clips it to its layout rectangle converted, so text
+            // drawn into a rectangle fell outside it and was lost. In points, scaled to 1/100
+            // inch, both agree.
+            if (Type.GetType("Mono.Runtime") != null && !((PrintDocument)sender).PrintController.IsPreview)
+            {
+                e.Graphics.PageUnit = GraphicsUnit.Point;
+                e.Graphics.Transform = new Matrix(0.72f, 0, 0, 0.72f, 0, 0);
+            }
+
             // The footer sits below MarginBounds.Bottom, in the bottom margin, so it takes no
             // space from y.
             Footer.Draw(e, mPageNumber);
