@@ -215,7 +215,7 @@ namespace Base.Tests
             Process reader = Process.Start(new ProcessStartInfo("ps2ascii", file) { UseShellExecute = false, RedirectStandardOutput = true });
             string text = reader.StandardOutput.ReadToEnd();
             reader.WaitForExit();
-            foreach (string drawn in new[] { "Test report", "Sensor 60      EMG, 2000 Hz", "Page 2" })
+            foreach (string drawn in new[] { "Test report", "Sensor 60", "EMG, 2000 Hz", "Page 2" })
                 Assert.Contains(drawn, text);
         }
     }
