@@ -1183,6 +1183,8 @@ namespace DF
 					{
 						cd.IChan = DFController.Get().DFHardwareInputBlock.InternalChannelList[cd.ChanName] as InputBlockChannel;
 						cd.IChan.DeserializeParameters(cd.InChanPBII.SerializedParameters);
+						// The sensor gives its channel its rate, as when it was added (AddSensor).
+						sen.UpdateInputChanSampleRate(cd.IChan);
 
 						underlyingHardware.SetChannelAllocated(cd.IChan);
 					}

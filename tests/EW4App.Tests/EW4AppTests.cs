@@ -192,6 +192,15 @@ namespace EW4App.Tests
             Assert.Equal(DBRepRun.ECompletionCode.eRepOK, rep.FinalStatus);
             DBDataset dataset = DB.Get().DatasetCollection.FindForRepRun(rep).Single();
             Assert.Equal(mapping.FullFilePath, DB.Get().FileMappingCollection.FindForDataset(dataset).Single().FullFilePath);
+
+            // The start restores the configuration last used on the subsystems' channels made
+            // anew (RecordTest.InitTestOnCall); it records as the one made in the grid did.
+            test.PrepForConfig();
+            test.TCD = test.RestoreConfigFromDB(long.Parse(test.TestDescription.Props["LastUsedConfig"]));
+            test.ConfigurationGrid.LoadPCC(test.TCD.PCC);
+            SetWaveforms(2, 0.4f, 5.0f, 0.25f, 2.0f);
+            mProgram.Run("Record");
+            Assert.Equal(data, ReadFile(DB.Get().FileMappingCollection.FindForDataset(test.Dataset).Single().FullFilePath));
         }
 
         [Fact]
