@@ -669,7 +669,23 @@ namespace DF
             {
                 (mgr as HPFFileManager).PropagateTimeAvailable();
             }
+            // A playback (files read, none written) is timed by the controller's ticks, and ends
+            // at its files' last time as a recording ends at its duration.
+            if (mInputSignalFileManager == null && OutputSignalFileManagers.Count > 0)
+                DFController.Get().TimeTick += PlaybackTimeTick;
             base.StartDF();
+        }
+
+        private void PlaybackTimeTick(object sender, DFController.TimeTickEventArgs e)
+        {
+            if (e.mTickType != DFController.ETimeTickFunction.eTTTick)
+                return;
+            SampleTime last = SampleTime.Zero;
+            foreach (DFFileManager mgr in OutputSignalFileManagers)
+                last = SampleTime.Max(last, mgr.LastAvailableTime);
+            DFController.Get().RaiseTimeAdvancedRunning(null, SampleTime.Min(e.mNewCurrentTickTime, last));
+            if (e.mNewCurrentTickTime > last)
+                DFController.Get().StopDF();
         }
         
         /// <summary>

@@ -211,9 +211,11 @@ namespace EW4App.Tests
             string file = DB.Get().FileMappingCollection.FindForDataset(mProgram.Test.Dataset).Single().FullFilePath;
             float[][] recorded = ReadFile(file);
 
-            mProgram.Run("Play back last recording", 3);
-            // Each recorded channel is read back from the file on a path of its own, and shown.
+            // The playback ends by itself at the recording's end, its time shown as it runs.
+            mProgram.Run("Play back last recording");
             DFController controller = DFController.Get();
+            Assert.Equal(1000L, (long)controller.CurrentDFTime);
+            // Each recorded channel is read back from the file on a path of its own, and shown.
             Assert.Equal(2, controller.CDPList.Count);
             for (int c = 0; c < 2; c++)
             {
