@@ -648,6 +648,7 @@ namespace DF
                     fileMapping.Name = "multimedia file";
                     fileMapping.CommitModifications();
                     Base.DB.Get().FileMappingCollection.Add(fileMapping);
+                    mAVFileMappings.Add(fileMapping);
 
                     if (DFController.Get().ThisIsPreviewRun == true)
                     {
@@ -709,6 +710,14 @@ namespace DF
                     mInputSignalFileManager.WriteIndexAndCloseFile();
                 }
             }
+            // The captures have stopped with the input block, which stops first: a file each
+            // wrote is marked OK as the hpf's is once closed.
+            if (AVFileManagers.Count > 0)
+                foreach (DBFileMapping fileMapping in mAVFileMappings)
+                {
+                    fileMapping.FileOK = File.Exists(fileMapping.FullFilePath);
+                    Base.DB.Get().FileMappingCollection.CommitModifications(fileMapping);
+                }
         }
         public override void CancelDF()
         {

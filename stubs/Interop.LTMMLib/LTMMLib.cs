@@ -1,7 +1,9 @@
 // Stand-in for Interop.LTMMLib, the COM interop of the LEADTOOLS Multimedia capture and play objects
 // (ltmmCapture, ltmmPlay, ltmmMediaInfo). It offers one capture device, a camera with a microphone,
-// and no compressors or processors. A capture in save mode writes to its target file the length of
-// the capture, its frame rate and picture size (one line of text, no pictures). The objects keep
+// and no compressors or processors. A capture started in save mode records to the target file set
+// then (a second start, to another target, records beside it); when the capture stops, each
+// recording's file gets the length of the recording, the frame rate and picture size (one line of
+// text, no pictures or sound). The objects keep
 // every value set on them and a player moves through its states (not ready, stopped, playing,
 // paused) but decodes nothing.
 using System.Collections.Generic;
@@ -88,7 +90,7 @@ namespace Interop.LTMMLib
         }
 
         const string kDeviceName = "StandInCamera";
-        Stopwatch mCapturing;
+        readonly Dictionary<string, Stopwatch> mRecordings = new Dictionary<string, Stopwatch>();
 
         public ltmmDevices VideoDevices { get; private set; }
         public ltmmDevices AudioDevices { get; private set; }
@@ -115,16 +117,15 @@ namespace Interop.LTMMLib
         public void StartCapture(int mode)
         {
             if (mode != (int)ltmmCapture_Mode.paMODE_PASSTHROUGH && !string.IsNullOrEmpty(TargetFile))
-                mCapturing = Stopwatch.StartNew();
+                mRecordings[TargetFile] = Stopwatch.StartNew();
         }
 
         public void StopCapture()
         {
-            if (mCapturing == null)
-                return;
-            File.WriteAllText(TargetFile, string.Format(CultureInfo.InvariantCulture, "{0} {1} {2} {3}",
-                mCapturing.Elapsed.TotalSeconds, FrameRate, VideoWidth, VideoHeight));
-            mCapturing = null;
+            foreach (KeyValuePair<string, Stopwatch> recording in mRecordings)
+                File.WriteAllText(recording.Key, string.Format(CultureInfo.InvariantCulture, "{0} {1} {2} {3}",
+                    recording.Value.Elapsed.TotalSeconds, FrameRate, VideoWidth, VideoHeight));
+            mRecordings.Clear();
         }
         public void AllocTarget(int size) { }
     }

@@ -212,10 +212,11 @@ namespace DF.Tests
     [Collection("Simulated bases")]
     public class CameraInputTests
     {
-        // The stand-in camera, taken as an audio/video sensor beside a synthesized ramp: the
-        // capture's clock times the run (the synthesized source follows it), the camera's output
-        // shows its picture while the run records, and the capture of the run is the dataset's
-        // multimedia file (the stand-in writes the capture's length in seconds first).
+        // The stand-in camera, taken as an audio/video sensor beside a synthesized ramp, and its
+        // microphone as an audio sensor: the capture's clock times the run (the synthesized source
+        // follows it), the camera's output shows its picture while the run records, and each
+        // capture of the run is a multimedia file of the dataset, marked OK once written (the
+        // stand-in writes the capture's length in seconds first).
         [Fact]
         public void CameraIsCapturedToTheDatasetAndTimesTheRun()
         {
@@ -231,16 +232,23 @@ namespace DF.Tests
             PipelineConfigurationCollection pcc = new PipelineConfigurationCollection();
             pcc.AddSensor(ramp, synth.Name, 1);
             pcc.AddSensor(new SensorAudioVideo(), camera.Name, 1);
+            AVInputSS microphone = input.SubsystemList.OfType<AVInputSS>().Last();
+            Assert.Equal("Stand-in camera microphone", microphone.Name);
+            pcc.AddSensor(new SensorAudio(), microphone.Name, 1);
 
             ChannelBase[] plotted;
             float[] data = InputSubsystemTests.Record(pcc, 1000, 2, out plotted).Single();
 
             // The source hands out its samples at its own 100 ms ticks, up to the capture's time.
             Assert.InRange(data.TakeWhile((v, n) => Math.Abs(v - n / 1999.0) < 1e-5).Count(), 1800, 2000);
-            POAVDisplay display = DFController.Get().DFOutputManagerBlock.POInstanceList.OfType<POAVDisplay>().Single();
+            POAVDisplay display = DFController.Get().DFOutputManagerBlock.POInstanceList.OfType<POAVDisplay>().First();
             Assert.True(display.Capture.Preview);
-            DBFileMapping media = DB.Get().FileMappingCollection.FindForDataset(DFController.Get().DFStorageManagerBlock.CurrentDataset).Single(m => m.FullFilePath.EndsWith(".avi"));
-            Assert.InRange(double.Parse(File.ReadAllText(media.FullFilePath).Split(' ')[0], System.Globalization.CultureInfo.InvariantCulture), 1.9, 3);
+            foreach (string extension in new[] { ".avi", ".wav" })
+            {
+                DBFileMapping media = DB.Get().FileMappingCollection.FindForDataset(DFController.Get().DFStorageManagerBlock.CurrentDataset).Single(m => m.FullFilePath.EndsWith(extension));
+                Assert.True(media.FileOK);
+                Assert.InRange(double.Parse(File.ReadAllText(media.FullFilePath).Split(' ')[0], System.Globalization.CultureInfo.InvariantCulture), 1.9, 3);
+            }
         }
     }
 }

@@ -63,11 +63,12 @@ namespace DF
         }
 
         // The capture is readied with every subsystem's clock, before any starts, and runs with
-        // the run.
+        // the run, saving to its file (an audio device's capture was made in passthrough mode,
+        // which finds it among the audio devices).
         public override void PreStartSS()
         {
             base.PreStartSS();
-            Capture.ReadyCapture(Capture.CaptureMode);
+            Capture.ReadyCapture(ltmmCapture_Mode.paMODE_SAVE);
         }
 
         // Like any acquiring subsystem, it moves the run's time on (the capture's clock, every
@@ -80,7 +81,9 @@ namespace DF
         {
             base.StartSS();
             CurrentTime = SampleTime.Zero;
-            Capture.StartCapture(Capture.CaptureMode);
+            // The devices' captures share one capture object: this one records to its own file.
+            Capture.Capture.TargetFile = Capture.TargetFileName;
+            Capture.StartCapture(ltmmCapture_Mode.paMODE_SAVE);
             mCaptureClock = Stopwatch.StartNew();
             mTimer = new Timer(100);
             mTimer.Elapsed += mTimer_Elapsed;
