@@ -648,6 +648,7 @@ namespace DF
                     fileMapping.Name = "multimedia file";
                     fileMapping.CommitModifications();
                     Base.DB.Get().FileMappingCollection.Add(fileMapping);
+                    mAVFileMappings.Add(fileMapping);
 
                     if (DFController.Get().ThisIsPreviewRun == true)
                     {
@@ -669,7 +670,23 @@ namespace DF
             {
                 (mgr as HPFFileManager).PropagateTimeAvailable();
             }
+            // A playback (files read, none written) is timed by the controller's ticks, and ends
+            // at its files' last time as a recording ends at its duration.
+            if (mInputSignalFileManager == null && OutputSignalFileManagers.Count > 0)
+                DFController.Get().TimeTick += PlaybackTimeTick;
             base.StartDF();
+        }
+
+        private void PlaybackTimeTick(object sender, DFController.TimeTickEventArgs e)
+        {
+            if (e.mTickType != DFController.ETimeTickFunction.eTTTick)
+                return;
+            SampleTime last = SampleTime.Zero;
+            foreach (DFFileManager mgr in OutputSignalFileManagers)
+                last = SampleTime.Max(last, mgr.LastAvailableTime);
+            DFController.Get().RaiseTimeAdvancedRunning(null, SampleTime.Min(e.mNewCurrentTickTime, last));
+            if (e.mNewCurrentTickTime > last)
+                DFController.Get().StopDF();
         }
         
         /// <summary>
@@ -693,6 +710,14 @@ namespace DF
                     mInputSignalFileManager.WriteIndexAndCloseFile();
                 }
             }
+            // The captures have stopped with the input block, which stops first: a file each
+            // wrote is marked OK as the hpf's is once closed.
+            if (AVFileManagers.Count > 0)
+                foreach (DBFileMapping fileMapping in mAVFileMappings)
+                {
+                    fileMapping.FileOK = File.Exists(fileMapping.FullFilePath);
+                    Base.DB.Get().FileMappingCollection.CommitModifications(fileMapping);
+                }
         }
         public override void CancelDF()
         {

@@ -192,6 +192,15 @@ namespace EW4App.Tests
             Assert.Equal(DBRepRun.ECompletionCode.eRepOK, rep.FinalStatus);
             DBDataset dataset = DB.Get().DatasetCollection.FindForRepRun(rep).Single();
             Assert.Equal(mapping.FullFilePath, DB.Get().FileMappingCollection.FindForDataset(dataset).Single().FullFilePath);
+
+            // The start restores the configuration last used on the subsystems' channels made
+            // anew (RecordTest.InitTestOnCall); it records as the one made in the grid did.
+            test.PrepForConfig();
+            test.TCD = test.RestoreConfigFromDB(long.Parse(test.TestDescription.Props["LastUsedConfig"]));
+            test.ConfigurationGrid.LoadPCC(test.TCD.PCC);
+            SetWaveforms(2, 0.4f, 5.0f, 0.25f, 2.0f);
+            mProgram.Run("Record");
+            Assert.Equal(data, ReadFile(DB.Get().FileMappingCollection.FindForDataset(test.Dataset).Single().FullFilePath));
         }
 
         [Fact]
@@ -202,9 +211,11 @@ namespace EW4App.Tests
             string file = DB.Get().FileMappingCollection.FindForDataset(mProgram.Test.Dataset).Single().FullFilePath;
             float[][] recorded = ReadFile(file);
 
-            mProgram.Run("Play back last recording", 3);
-            // Each recorded channel is read back from the file on a path of its own, and shown.
+            // The playback ends by itself at the recording's end, its time shown as it runs.
+            mProgram.Run("Play back last recording");
             DFController controller = DFController.Get();
+            Assert.Equal(1000L, (long)controller.CurrentDFTime);
+            // Each recorded channel is read back from the file on a path of its own, and shown.
             Assert.Equal(2, controller.CDPList.Count);
             for (int c = 0; c < 2; c++)
             {
