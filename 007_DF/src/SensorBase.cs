@@ -693,6 +693,9 @@ namespace DF
             // derives from. The default sensor reports its own stored type.
             if (sensor is SensorTrignoDefault)
                 return ((SensorTrignoDefault)sensor).SensorType;
+            // The EMG-only choice of the default sensor (its type 0, whose EMG gain is 300).
+            else if (sensor is SensorTrignoEmg)
+                return (int)SensorTypes.EmgAdapterNormal;
             else if (sensor is SensorTrignoSpringContact)
                 return (int)SensorTrignoUtilities.SensorTrignoType.SpringContact;
             else if (sensor is SensorTrignoSnapLead)

@@ -156,7 +156,7 @@ namespace DF
                             sensor.OwnedCDPDs[i].IChan.PerChannelSampleRate = 2000;
                         else
                             sensor.OwnedCDPDs[i].IChan.PerChannelSampleRate = sensor.Chans[i].SamplesPerFrame / 0.0135;
-                        sensor.OwnedCDPDs[i].IChan.RequestedPerChannelSampleRate = DFController.Get().SampleRate;
+                        sensor.OwnedCDPDs[i].IChan.RequestedPerChannelSampleRate = sensor.OwnedCDPDs[i].IChan.PerChannelSampleRate;
                         maxPerChannelSampleRate = Math.Max(sensor.OwnedCDPDs[i].IChan.PerChannelSampleRate, maxPerChannelSampleRate);
                     }
                 }
@@ -168,7 +168,7 @@ namespace DF
                             sensor.OwnedCDPDs[i].IChan.PerChannelSampleRate = 2000;
                         else
                             sensor.OwnedCDPDs[i].IChan.PerChannelSampleRate = sensor.Chans[i].SamplesPerFrame / 0.0135;
-                        sensor.OwnedCDPDs[i].IChan.RequestedPerChannelSampleRate = DFController.Get().SampleRate;
+                        sensor.OwnedCDPDs[i].IChan.RequestedPerChannelSampleRate = sensor.OwnedCDPDs[i].IChan.PerChannelSampleRate;
                         maxPerChannelSampleRate = Math.Max(sensor.OwnedCDPDs[i].IChan.PerChannelSampleRate, maxPerChannelSampleRate);
                     }
                 }
