@@ -108,10 +108,10 @@ namespace DF
         }
 
         /// <summary>
-        /// Builds the plot path of inT1..inT2 (global sample times) from the min/max pairs of the
-        /// entries at zoom dzf (channel samples per pixel). X is the time axis position less
-        /// inOffset.X; Y is the sample value, scaled by the caller. A gap in the cache starts a new
-        /// figure and clears foundAll.
+        /// Builds the plot path of inT1..inT2 (channel sample times; fsDiv is the channel's rate
+        /// over the pipeline's) from the min/max pairs of the entries at zoom dzf (channel samples
+        /// per pixel). X is the time axis position less inOffset.X; Y is the sample value, scaled
+        /// by the caller. A gap in the cache starts a new figure and clears foundAll.
         /// </summary>
         public GraphicsPath BuildDataCurve(SampleTime inT1, SampleTime inT2, double dzf, double fsDiv,
             TimeAxis timeAxis, Point inOffset, out bool foundAll)
@@ -119,8 +119,8 @@ namespace DF
             GraphicsPath gp = new GraphicsPath();
             foundAll = true;
             int zoom = Math.Max(1, (int)dzf);
-            long t = (long)(inT1 * fsDiv);
-            long tEnd = (long)(inT2 * fsDiv);
+            long t = (long)inT1;
+            long tEnd = (long)inT2;
             List<PointF> run = new List<PointF>();
 
             while (t < tEnd)

@@ -445,12 +445,10 @@ namespace DF
             lock(synthSync)
             {
                 int howManySensors = dataCache.GetUpperBound(0) + 1;
-                // Times are used directly as cache indexes. At 1000 per second, the first tick
-                // brings CurrentTime to 100 and emits samples 0 to 99.
+                // Times are in samples at the pipeline's rate, cache indexes at the source's: at
+                // 1000 per second in a 2000 Hz pipeline, a time of 200 emits samples 0 to 99.
                 int idxStart = (int)mLastOutputTime;
-                int idxEnd = (MasterTimeSubsystem != null && StreamData)
-                    ? (int)MasterTimeSubsystem.CurrentTime
-                    : (int)CurrentTime;
+                int idxEnd = (int)(CurrentTime * (PerChannelSampleRate / DFController.Get().SampleRate));
 
                 // Once the cache end is reached, no samples remain and nothing more is emitted.
                 idxEnd = Math.Min(idxEnd, dataCache.GetUpperBound(1) + 1);
@@ -502,8 +500,10 @@ namespace DF
 
 		void mTimer_Elapsed(object sender, ElapsedEventArgs e)
 		{	// NOTE: auto fires Synth DoBuffer which does polling sampling
-			// Each tick adds 0.1 s of samples, for example 200 at 2000 per second.
-			CurrentTime += new SampleTime(0.1 * PerChannelSampleRate);
+			// Each tick adds 0.1 s at the pipeline's rate, for example 200 at 2000 per second; a
+			// source timed by another subsystem takes that one's time, which also ends the run.
+			CurrentTime = (MasterTimeSubsystem != null) ? MasterTimeSubsystem.CurrentTime
+				: CurrentTime + new SampleTime(0.1 * DFController.Get().SampleRate);
 			SynthesizedBufferDone();
 		}
 
