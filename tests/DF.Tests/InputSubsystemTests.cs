@@ -1,5 +1,7 @@
 using System;
 using System.Diagnostics;
+using System.Drawing;
+using System.Drawing.Drawing2D;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -144,36 +146,70 @@ namespace DF.Tests
         }
 
         // Each sensor sends Amplitude sin(2 pi Frequency t) counts in the 30 words of a 13.5 ms
-        // frame; the EMG channel takes the first words of each frame, 3.3 V over 16 bits divided by
-        // the sensor's gain. At 1926 Hz (the rate a test gives a Trigno system) nothing is
-        // upsampled.
+        // frame; an EMG channel takes its words of each frame (the duo's EMG A the first 13, EMG B
+        // the next 13), 3.3 V over 16 bits divided by its gain. The run is asked at the 1000 Hz of
+        // the program's first configuration: the base takes its own fastest rate (1926 Hz), every
+        // channel records the whole run at its rate, and a synthesized ramp (1000 Hz) beside the
+        // base records the whole run too, each plotted at its time.
         [Fact]
         public void TrignoBaseSensorsAreRecordedAndPlotted()
         {
-            double[] hz = { 10, 25 }, counts = { 2000, 1000 };
-            DFInputBlock input = Start("<SimulatedBases><Base><Sensor Slot=\"1\" Frequency=\"10\" Amplitude=\"2000\" /><Sensor Slot=\"2\" Frequency=\"25\" Amplitude=\"1000\" /></Base></SimulatedBases>");
+            double[] hz = { 10, 25, 7 }, counts = { 2000, 1000, 3000 };
+            DFInputBlock input = Start("<SimulatedBases><Base><Sensor Slot=\"1\" Frequency=\"10\" Amplitude=\"2000\" /><Sensor Slot=\"2\" Frequency=\"25\" Amplitude=\"1000\" />"
+                + "<Sensor Slot=\"3\" Type=\"27\" Frequency=\"7\" Amplitude=\"3000\" /></Base></SimulatedBases>");
             // The LEADTOOLS stand-in's camera is listed as an audio/video device and as a microphone.
             Assert.Equal(new[] { typeof(TrignoAInSS), typeof(DaqMxAInSS), typeof(AVInputSS), typeof(AVInputSS), typeof(SynthesizedDataSourceSS) }, input.SubsystemList.Select(ss => ss.GetType()));
+            SynthesizedDataSourceSS synth = (SynthesizedDataSourceSS)input.SubsystemList[4];
+            ObjectList parameters = synth.GetParameters();
+            parameters[parameters.Count - 1] = true;
+            synth.SetParameters(parameters);
             PipelineConfigurationCollection pcc = new PipelineConfigurationCollection();
-            for (int s = 0; s < 2; s++)
-                pcc.AddSensor(new SensorTrignoDefault(), input.SubsystemList[0].Name, 4);
+            pcc.AddSensor(new SensorTrignoEmg(), input.SubsystemList[0].Name, 4);
+            pcc.AddSensor(new SensorTrignoDefault(), input.SubsystemList[0].Name, 4);
+            pcc.AddSensor(new SensorTrignoBtDoubleMini(), input.SubsystemList[0].Name, 2);
+            SensorSynthesizedWaveform ramp = new SensorSynthesizedWaveform { SWD = new SyntheticWaveformDescriptor("Ramp") };
+            ramp.SWD.MakeRemainingSegment().V2 = 1;
+            pcc.AddSensor(ramp, synth.Name, 1);
 
             ChannelBase[] plotted;
-            float[][] data = Record(pcc, 1926, 2, out plotted);
+            float[][] data = Record(pcc, 1000, 2, out plotted);
 
-            Assert.Equal(8, data.Length);
-            for (int s = 0; s < 2; s++)
+            Assert.Equal(1926, DFController.Get().SampleRate, 0);
+            Assert.Equal(11, data.Length);
+            int[] emgChannels = { 0, 4, 8, 9 }, firstWord = { 0, 0, 0, 13 };
+            for (int c = 0; c < emgChannels.Length; c++)
             {
-                Channel emg = pcc.Sensors[s].Chans[0];
-                float[] recorded = data[4 * s];
-                Assert.Equal(2 * 1926, recorded.Length);
+                int s = Math.Min(c, 2);
+                Channel emg = pcc.Sensors[s].Chans[c == 3 ? 1 : 0];
+                // The EMG-only sensor's gain is the one it gives its channel.
+                double gain = s == 0 ? ((SensorTrignoEmg)pcc.Sensors[0]).GetGain(0, 0) : emg.scaleFactor;
+                float[] recorded = data[emgChannels[c]];
+                Assert.Equal((int)(2 * emg.SamplesPerFrame / 0.0135), recorded.Length);
                 for (int n = 0; n < recorded.Length; n++)
                 {
-                    double t = (30 * (n / emg.SamplesPerFrame) + n % emg.SamplesPerFrame) * 0.0135 / 30;
-                    Assert.Equal(Math.Round(counts[s] * Math.Sin(2 * Math.PI * hz[s] * t)) * 3.3 / 65535 / emg.scaleFactor, recorded[n], 1e-8);
+                    double t = (30 * (n / emg.SamplesPerFrame) + firstWord[c] + n % emg.SamplesPerFrame) * 0.0135 / 30;
+                    Assert.Equal(Math.Round(counts[s] * Math.Sin(2 * Math.PI * hz[s] * t)) * 3.3 / 65535 / gain, recorded[n], 1e-8);
                 }
             }
+            // An accelerometer axis: one word a frame, 74 Hz.
+            Assert.Equal(148, data[5].Length);
+            Assert.Equal(2000, data[10].Length);
+            for (int n = 0; n < 2000; n++)
+                Assert.Equal(n / 1999.0, data[10][n], 1e-5);
             AssertPlotted(plotted, data);
+            // The plot's curve of a channel slower than the pipeline reaches its last samples.
+            DFOutputManager outputs = DFController.Get().DFOutputManagerBlock;
+            TimeAxis axis = outputs.POInstanceList.Cast<PipelineOutputBase>().First().ThisTimeAxis;
+            foreach (int c in new[] { 5, 10 })
+            {
+                OutputManagerChannel omc = outputs.GetChanForStrip(outputs.StripList.Cast<OMStrip>().ElementAt(c));
+                double factor = ((InputBlockChannel)omc.OriginChannel).PerChannelSampleRate / DFController.Get().SampleRate;
+                int zoom = Math.Max(1, (int)(axis.DataZoomFactor * factor));
+                bool found;
+                using (GraphicsPath curve = ((OutputManagerCDS)omc.ChannelDataSource).GetDataCurve(new SampleTime(0), new SampleTime(data[c].Length),
+                    axis.DataZoomFactor * factor, factor, axis, Point.Empty, out found))
+                    Assert.True(curve.GetBounds().Right >= axis.TimeToXPos(new SampleTime((long)((data[c].Length - 2 * zoom) / factor))));
+            }
             // The base is let go as a refresh of the list does, which closes its status window
             // (and tray icon) before the process ends.
             input.ReleaseResources();
