@@ -308,10 +308,12 @@ namespace UIHelpers
             // the current position. It is restored below by object identity.
             SensorBase currentSensor = SelectedSensor;
             this.PCC.RefreshSensorRefs();
-            // Setting the source to null first forces the grid to rebind to the possibly changed
-            // sensor list.
-            sensorListBindingSource.DataSource = null;
+            // Setting the grid's source to null first forces the grid to rebind to the possibly
+            // changed sensor list, so that each column reads its property from the sensors now
+            // listed.
             sensorListBindingSource.DataSource = PCC.Sensors;
+            dataGridView1.DataSource = null;
+            dataGridView1.DataSource = sensorListBindingSource;
 
             FilterForAll.DataSource = null;
             // With no approved list, every plug-in filter is offered. Otherwise only the approved
@@ -423,6 +425,10 @@ namespace UIHelpers
         
             try
             {
+                // The sensor type's sensor is added once: a second Add would rename and add the
+                // sensor already in the configuration.
+                if (PCC.Sensors.Contains(SensorToAdd))
+                    throw new Exception("Duplicate sensors not allowed: " + SensorToAdd.UserAssignedName + " is already configured");
                 SensorToAdd.UserAssignedName = this.nameTextBox.Text;
                 PCC.AddSensor(SensorToAdd, subsystemName, channelCount);
                 // The position is reset before the lists are reloaded, so the grids are not left
@@ -454,8 +460,10 @@ namespace UIHelpers
             if (sensorListBindingSource.Current != null)
             {
                 SensorBase selectedSensor = this.SelectedSensor;
-                PCC.RemoveSensor(selectedSensor);
+                // The position goes back to the first row while the removed sensor is still in
+                // the list: it would otherwise point past the end of the shortened list.
                 sensorListBindingSource.Position = 0;
+                PCC.RemoveSensor(selectedSensor);
                 UpdateUIFromPCC();
                 Dirty = true;
             }
@@ -598,6 +606,10 @@ namespace UIHelpers
                     inputBlockChannelBindingSource.Add(ibc);
                 }
             }
+            // The grid is bound again, so that each column reads its property from the channels
+            // now listed, as the sensor grid is in LoadSensorGrid.
+            channelDataGridView.DataSource = null;
+            channelDataGridView.DataSource = inputBlockChannelBindingSource;
         }
         #endregion LoadChannelGrid()
         #region Application_Idle(object sender, EventArgs e)
