@@ -597,8 +597,9 @@ namespace DF
             FilterCDS filtCDS = (FilterCDS)inChannel.LocalChannelDataSource;
 
             // Two cache entries can need this block: the one at T1 plus the history offset and the
-            // one at T1. Both get the new samples.
-            SampleTime leftOffset = GetDesiredHistoryTimeInt(e.mChannel, e.mT1, e.mZoomLevel);
+            // one at T1. Both get the new samples. The offset is the history of an entry starting
+            // after the block (near the signal's start, up to the block's end, not its start).
+            SampleTime leftOffset = GetDesiredHistoryTimeInt(e.mChannel, e.mT2, e.mZoomLevel);
 
             CacheEntry myEntryEnd = filtCDS.FindCacheEntryAtTime(e.mT1 + leftOffset, e.mZoomLevel);
             CacheEntry myEntryBeg = filtCDS.FindCacheEntryAtTime(e.mT1, e.mZoomLevel);

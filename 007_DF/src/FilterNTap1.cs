@@ -426,9 +426,9 @@ namespace DF
 
         protected void ProcessBuffer(float[] rawData, SignalCache.CacheEntry filteredCe)
         {
-            // With fewer than NumTaps samples of history the full kernel cannot be applied, so the
-            // whole destination is written as zeros.
-            if (filteredCe.T1 < mNumTaps)
+            // Before NumTaps samples of the signal the full kernel cannot be applied: a block that
+            // ends there is written as zeros.
+            if (filteredCe.T2 <= mNumTaps)
             {
                 for (int i = 0; i < filteredCe.Data.Length; i++)
                 {
@@ -443,10 +443,12 @@ namespace DF
 
                 double netConvolutionValue = 0.0f;
 
-                // rawData holds NumTaps history samples before the samples to be produced, so
-                // output index = input index - NumTaps. Example: N = 1001 and rawData.Length =
-                // 1501 write outData[0..499]. outData must hold at least rawData.Length - NumTaps
-                // values.
+                // rawData holds the history before the samples to be produced: NumTaps samples, or
+                // all the signal has before a block that starts within its first NumTaps samples,
+                // where the outputs without a full history stay zero. So output index = input
+                // index - history. Example: N = 1001 and rawData.Length = 1501 with a history of
+                // 1001 write outData[0..499].
+                int history = inSensorData.Length - outData.Length;
                 for (int sampleIdx = mNumTaps; sampleIdx < inSensorData.Length; sampleIdx++)
                 {
                     // Copies the NumTaps samples just before sampleIdx in reverse, so a plain dot
@@ -456,7 +458,7 @@ namespace DF
                     netConvolutionValue = FastVectorizedDotProduct(mCoefs, inDataSubsetPtr,
                                                                        mNumTaps, m_bSSESupport);
 
-                    outData[sampleIdx - mNumTaps] = (float) netConvolutionValue;
+                    outData[sampleIdx - history] = (float) netConvolutionValue;
 				} // for
 			} // else
 		} // ProcessBuffer

@@ -312,16 +312,24 @@ namespace DF.Tests
         }
 
         // A 50 Hz low-pass FilterNTap1 in the output filter stack keeps a 5 Hz sine and removes a
-        // 200 Hz one (the filter gives zeros for blocks that start within its first NumTaps
-        // samples).
+        // 200 Hz one; a 1 Hz square comes out from the filter's NumTaps-th sample on (before, the
+        // filter gives zeros), its edges late by the filter's group delay, (NumTaps + 1) / 2
+        // samples.
         [Fact]
         public void FilterNTap1LowPassKeepsTheSlowSineAndRemovesTheFastOne()
         {
             FilterNTap1 lowPass = new FilterNTap1 { NTapFilterType = FilterNTap1.ENTapFilterType.eLowPass, CutoffFreq = 50, NumTaps = 101, WindowType = FilterNTap1.EFilterWindowType.eBLACKMAN };
-            PipelineOutputBase po = Run(2, new POPlotCurve(), new SensorBase[] { Synth("Slow", -1, 1, 5, 2), Synth("Fast", -1, 1, 200, 2) }, lowPass);
+            SensorSynthesizedWaveform square = Synth("Square", -1, 1, 1, 2);
+            square.SWD.Segments[0].WaveformType = ESynthesizedWaveformType.eSquare;
+            PipelineOutputBase po = Run(2, new POPlotCurve(), new SensorBase[] { Synth("Slow", -1, 1, 5, 2), Synth("Fast", -1, 1, 200, 2), square }, lowPass);
 
             Assert.InRange(Rms(Shown(po.MainPort.Strips[0], 800, 1800)), 0.65, 0.75);
             Assert.InRange(Rms(Shown(po.MainPort.Strips[1], 800, 1800)), 0, 0.01);
+            float[] filtered = Shown(po.MainPort.Strips[2], 0, 1500);
+            Assert.All(filtered.Take(101), v => Assert.Equal(0, v));
+            Assert.All(filtered.Skip(101).Take(400), v => Assert.InRange(v, 0.99, 1.01));
+            int[] edges = Enumerable.Range(102, 1398).Where(i => Math.Sign(filtered[i]) != Math.Sign(filtered[i - 1])).ToArray();
+            Assert.Equal(new[] { 551, 1051 }, edges);
         }
 
         // "Remove Mean" on a channel puts a FilterSqEmg in the input filter stack: a 20 Hz sine

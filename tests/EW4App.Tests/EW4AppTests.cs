@@ -217,6 +217,30 @@ namespace EW4App.Tests
         }
 
         [Fact]
+        public void AFilterSetOnOneSensorFiltersItsChannelAlone()
+        {
+            SetWaveforms(1, 0.3f, 3.0f, 0.2f, 1.0f);
+            SensorBase square = mProgram.Test.TCD.PCC.Sensors["Square"];
+            mProgram.Test.TCD.PCC.SetSensorFilter(square, "FilterSqEmg");
+            try
+            {
+                mProgram.Run("Record");
+            }
+            finally
+            {
+                mProgram.Test.TCD.PCC.SetSensorFilter(square, "None");
+            }
+            float[][] recorded = ReadFile(DB.Get().FileMappingCollection.FindForDataset(mProgram.Test.Dataset).Single().FullFilePath);
+
+            // The sine is shown as recorded; the square comes through the filter.
+            DFController controller = DFController.Get();
+            float[][] shown = controller.CDPList.Select(path => new SynchronousDataGetter(
+                controller.DFOutputManagerBlock.GetOChanForCDP(path), new SampleTime(0), new SampleTime(1000)).RetrieveData()).ToArray();
+            Assert.Equal(recorded[0], shown[0]);
+            Assert.NotEqual(recorded[1], shown[1]);
+        }
+
+        [Fact]
         public void CancelledRunIsMarkedAbortedAndStops()
         {
             SetWaveforms(5, 0.3f, 1.0f, 0.3f, 1.0f);
