@@ -124,6 +124,8 @@ namespace SensorBaseControl.Tests
                 Assert.Equal("No sensor", main.SensorStatus[1].defaultToolTip);
                 Assert.Equal(0, main.SensorStatus[2].LedColor);
                 Assert.Contains("BID-1001", Get<Label>(w, "labelBaseID").Text);
+                // About shows the program's version, which the title gives.
+                Assert.Equal(w.version, typeof(BaseControlWindow).Assembly.GetName().Version.ToString(3));
                 w.Close();
             }
         }
@@ -151,13 +153,16 @@ namespace SensorBaseControl.Tests
         public void PairingPutsTheAnsweringSensorIntoAnEmptySlot()
         {
             UseBases("1");
-            using (Dialogs d = new Dialogs())
+            bool buttonsInside = false;
+            using (Dialogs d = new Dialogs().On<PairComplete>(f =>
+                buttonsInside = FindAll(f).OfType<Button>().Where(b => b.Visible).All(b => f.ClientRectangle.Contains(b.Bounds))))
             using (BaseControlWindow w = Open())
             {
                 StatusControl main = Get<StatusControl>(w, "MainControl");
                 main.SensorStatus[3].pairButton.PerformClick();
                 Pump(6000);
                 Assert.Contains("Pairing Completed", d.Captions);
+                Assert.True(buttonsInside);
                 Assert.Equal(9000u, main.ws.sensorInfo[0][3].Serial);
                 Assert.True(main.ws.FlashModified);
                 Assert.Equal(0, main.SensorStatus[3].LedColor);

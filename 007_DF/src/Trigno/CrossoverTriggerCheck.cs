@@ -67,6 +67,9 @@ namespace DF.Trigno
             // CrossoverTriggerCheck
             // 
             this.AcceptButton = this.buttonOK;
+            // The caption comes before the client size: Mono sizes the window for the caption the
+            // form has when its client size is set.
+            this.Text = "Two Wireless Bases";
             this.ClientSize = new System.Drawing.Size(360, 123);
             this.ControlBox = false;
             this.Controls.Add(this.labelMessage);
@@ -74,7 +77,6 @@ namespace DF.Trigno
             this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.FixedDialog;
             this.Name = "CrossoverTriggerCheck";
             this.StartPosition = System.Windows.Forms.FormStartPosition.CenterScreen;
-            this.Text = "Two Wireless Bases";
             this.Shown += new System.EventHandler(this.CrossoverTriggerCheck_Shown);
             this.ResumeLayout(false);
         }

@@ -372,6 +372,9 @@ namespace DF.Trigno
             // 
             // PairComplete
             // 
+            // The caption comes before the client size: Mono sizes the window for the caption the
+            // form has when its client size is set.
+            this.Text = "Pairing Completed";
             this.ClientSize = new System.Drawing.Size(502, 183);
             this.ControlBox = false;
             this.Controls.Add(this.Info);
@@ -385,7 +388,6 @@ namespace DF.Trigno
             this.Name = "PairComplete";
             this.ShowInTaskbar = false;
             this.StartPosition = System.Windows.Forms.FormStartPosition.CenterScreen;
-            this.Text = "Pairing Completed";
             this.Load += new System.EventHandler(this.PairComplete_Load);
             ((System.ComponentModel.ISupportInitialize)(this.pictureBox1)).EndInit();
             this.ResumeLayout(false);
