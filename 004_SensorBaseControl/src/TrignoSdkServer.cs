@@ -53,13 +53,13 @@ namespace SensorBaseControl
         private IirFilterBase[] filterUpsample;
         private IirFilterBase[] filterUpsampleImu;
 
-        private readonly ImFilterBase[] mOrientationFilters = new ImFilterBase[CHANNEL_COUNT/4];
+        private readonly ImFilterBase[] mOrientationFilters;
         private OnlineFilter[] lowpassImX;
         private OnlineFilter[] lowpassImY;
         private OnlineFilter[] lowpassImZ;
         private OnlineFilter[] lowpassImQ;
 
-        private readonly CoordinateConversion[] mCoordinateSys = new CoordinateConversion[CHANNEL_COUNT / 4];
+        private readonly CoordinateConversion[] mCoordinateSys;
 
         private AutoResetEvent baseStartSync = new AutoResetEvent(false);
 
@@ -80,10 +80,10 @@ namespace SensorBaseControl
         private WS m_ws;
         private WSSettings[] settings;
 
-        private RollingAverage[] mOutputX = new RollingAverage[CHANNEL_COUNT / 4];
-        private RollingAverage[] mOutputY = new RollingAverage[CHANNEL_COUNT / 4];
-        private RollingAverage[] mOutputZ = new RollingAverage[CHANNEL_COUNT / 4];
-        private RollingAverage[] mOutputQ = new RollingAverage[CHANNEL_COUNT / 4];
+        private RollingAverage[] mOutputX;
+        private RollingAverage[] mOutputY;
+        private RollingAverage[] mOutputZ;
+        private RollingAverage[] mOutputQ;
 
         public bool selected = false;
 
@@ -91,6 +91,12 @@ namespace SensorBaseControl
         {
             userTmpPath = Path.GetTempPath();
             m_ws = ws;
+            mOrientationFilters = new ImFilterBase[CHANNEL_COUNT * m_ws.BaseCount / 4];
+            mCoordinateSys = new CoordinateConversion[mOrientationFilters.Length];
+            mOutputX = new RollingAverage[mOrientationFilters.Length];
+            mOutputY = new RollingAverage[mOrientationFilters.Length];
+            mOutputZ = new RollingAverage[mOrientationFilters.Length];
+            mOutputQ = new RollingAverage[mOrientationFilters.Length];
             settings = new WSSettings[2];
             for(int i = 0; i < DF.Trigno.WSSettingsManager.Get().Settings.Count; i++)
             {
@@ -730,7 +736,7 @@ namespace SensorBaseControl
                 {
                     sensorIndex = sensorNum;
                 }
-                if (sensorIndex < 0 || sensorIndex > 15 || baseIndex >= m_ws.BaseCount)
+                if (sensorIndex < 0 || sensorIndex > 15 || baseIndex >= m_ws.BaseCount || sensorIndex >= m_ws.sensorInfo[baseIndex].Length)
                     return ("INVALID SENSOR NUMBER.");
                 int sensType = m_ws.sensorInfo[baseIndex][sensorIndex].Type;
                 if (m_ws.sensors[sensorNum].sensorID == 0 && m_ws.sensors[sensorNum].sensorFw == 0 && tokens[2] != "PAIR" && tokens[2] != "PAIRED?") // This tests if a sensor is not paired and removes the sensor info if the sensor is not paired
@@ -739,7 +745,7 @@ namespace SensorBaseControl
                 switch (tokens[2])
                 {
                     case "FIRMWARE?":
-                        ushort m_sFw = m_ws.sensorInfo[0][sensorIndex].Firmware;
+                        ushort m_sFw = m_ws.sensorInfo[baseIndex][sensorIndex].Firmware;
                         return (String.Format("{0:x2}-{1:x2}", m_sFw >> 8, m_sFw & 0x00FF));
                     case "PAIRED?":
                         return ((m_ws.sensors[sensorNum].sensorID == 0 && m_ws.sensors[sensorNum].sensorFw == 0) ? "NO" : "YES");
@@ -751,29 +757,29 @@ namespace SensorBaseControl
                         PairSensor(sensorIndex);
                         return ("SENSOR " + (sensorNum + 1) + " PAIR COMPLETE");
                     case "EMGCHANNELCOUNT?":
-                        getChannelCounts(sensorIndex, out sensorChannels, out auxChannels);
+                        getChannelCounts(sensorNum, out sensorChannels, out auxChannels);
                         return (sensorChannels + "");
                     case "AUXCHANNELCOUNT?":
-                        getChannelCounts(sensorIndex, out sensorChannels, out auxChannels);
+                        getChannelCounts(sensorNum, out sensorChannels, out auxChannels);
                         return (auxChannels + "");
                     case "STARTINDEX?":
-                        return getEMGChannelIndex(sensorIndex);
+                        return getEMGChannelIndex(sensorNum);
                     case "CHANNELCOUNT?":
-                        if (m_ws.sensors[sensorIndex].sensorType == (int)DF.Trigno.TrignoSensorTypes.IM_PLUS_EMG ||
-                            m_ws.sensors[sensorIndex].sensorType == (int)DF.Trigno.TrignoSensorTypes.FLEX ||
-                            m_ws.sensors[sensorIndex].sensorType == (int)DF.Trigno.TrignoSensorTypes.ADAPT_TRAIN)
+                        if (m_ws.sensors[sensorNum].sensorType == (int)DF.Trigno.TrignoSensorTypes.IM_PLUS_EMG ||
+                            m_ws.sensors[sensorNum].sensorType == (int)DF.Trigno.TrignoSensorTypes.FLEX ||
+                            m_ws.sensors[sensorNum].sensorType == (int)DF.Trigno.TrignoSensorTypes.ADAPT_TRAIN)
                             return "1";
-                        if (m_ws.sensors[sensorIndex].sensorType == (int)DF.Trigno.TrignoSensorTypes.FAV_EMG_IM)
+                        if (m_ws.sensors[sensorNum].sensorType == (int)DF.Trigno.TrignoSensorTypes.FAV_EMG_IM)
                             return "2";
-                        int count = m_ws.sensors[sensorIndex].Chans.Where(x => x.Active).Count();
+                        int count = m_ws.sensors[sensorNum].Chans.Where(x => x.Active).Count();
                         return count.ToString();
                     case "TYPE?":
-                        if (m_ws.sensorInfo[baseIndex][sensorIndex].Type >= FIRST_NUMERIC_SENSOR_TYPE)  return m_ws.sensorInfo[0][sensorIndex].Type.ToString();
+                        if (m_ws.sensorInfo[baseIndex][sensorIndex].Type >= FIRST_NUMERIC_SENSOR_TYPE)  return m_ws.sensorInfo[baseIndex][sensorIndex].Type.ToString();
                         
                         return (((char)(m_ws.sensorInfo[baseIndex][sensorIndex].Type + 65)).ToString());
                     case "SERIAL?":
 
-                        return (String.Format("SID-{0:0000}", m_ws.sensorInfo[0][sensorIndex].Serial));
+                        return (String.Format("SID-{0:0000}", m_ws.sensorInfo[baseIndex][sensorIndex].Serial));
                     case "SETRANGE":
                         if (sensType == (int)DF.Trigno.TrignoSensorTypes.FLEX)
                             return "PLEASE USE MODE TO SET FLEX SENSOR RANGE";
@@ -796,14 +802,14 @@ namespace SensorBaseControl
                         DF.Trigno.WSSettingsManager.Get().SaveSettings(true, baseIndex);
                         m_ws.UpdateDigitalGains(baseIndex, sensorIndex);
 
-                        return "SENSOR " + (sensorNum + 1) + " RANGE SET TO " + (settings[0].DigitalOutput2[sensorIndex] ? "LOW" : "HIGH");
+                        return "SENSOR " + (sensorNum + 1) + " RANGE SET TO " + (settings[baseIndex].DigitalOutput2[sensorIndex] ? "LOW" : "HIGH");
 
                     case "RANGE?":
                         if (sensType == (int)DF.Trigno.TrignoSensorTypes.FLEX)
                             return ("PLEASE USE MODE TO QUERY RANGE OF FLEX SENSOR");
                         if (sensType < FIRST_SETTABLE_SENSOR_TYPE)
                             return ("SETTABLE RANGE NOT SUPPORTED FOR SENSOR TYPE" + sensType);
-                        return ("SENSOR " + (sensorNum + 1) + " SET TO " + (settings[0].DigitalOutput2[sensorIndex] ? "LOW" : "HIGH") + " RANGE");
+                        return ("SENSOR " + (sensorNum + 1) + " SET TO " + (settings[baseIndex].DigitalOutput2[sensorIndex] ? "LOW" : "HIGH") + " RANGE");
                     case "SETBANDWIDTH":
                         if (sensType == (int)DF.Trigno.TrignoSensorTypes.FLEX)
                             return "PLEASE USE MODE TO SET FLEX SENSOR BANDWIDTH";
@@ -843,7 +849,7 @@ namespace SensorBaseControl
                                 return ("INVALID MODE (MUST BE MODE 1-4)");
                             bool d0, d1, d2;
                             int m_samplingMode;
-                            ConvertModeToNew(sampleMode, sensType, sensorIndex, out d0, out d1, out d2, out m_samplingMode, out m_message);
+                            ConvertModeToNew(sampleMode, sensType, sensorNum, out d0, out d1, out d2, out m_samplingMode, out m_message);
                             settings[baseIndex].DigitalOutput1[sensorIndex] = d0;
                             settings[baseIndex].DigitalOutput2[sensorIndex] = d1;
                             settings[baseIndex].DigitalOutput3[sensorIndex] = d2;
@@ -853,8 +859,8 @@ namespace SensorBaseControl
                         else
                         {
                             settings[baseIndex].SensorSampleMode[sensorIndex] = sampleMode + 1;
-                            m_ws.sensors[sensorIndex].SensorSamplingMode = sampleMode + 1;
-                            m_ws.sensors[sensorIndex].ConfigSensor();
+                            m_ws.sensors[sensorNum].SensorSamplingMode = sampleMode + 1;
+                            m_ws.sensors[sensorNum].ConfigSensor();
                             m_message = "SENSOR " + (sensorNum + 1) + " SET TO MODE " + ((sampleMode + 1));
                         }
                         DF.Trigno.WSSettingsManager.Get().SaveSensorSettingsFile(true, baseIndex);
@@ -871,7 +877,7 @@ namespace SensorBaseControl
                         return (settings[baseIndex].SensorSampleMode[sensorIndex] + "");
                     case "CHANNEL":
                         int channel = (Int32.Parse(tokens[3])) - 1;
-                        var tmpChans = new List<Channel>(m_ws.sensors[sensorIndex].Chans.Where(i => i.Active));
+                        var tmpChans = new List<Channel>(m_ws.sensors[sensorNum].Chans.Where(i => i.Active));
                         if (channel > tmpChans.Count - 1)
                         {
                             return "INVALID CHANNEL NUMBER";
@@ -1527,9 +1533,9 @@ namespace SensorBaseControl
             List<TrignoSDKChannel> channels = new List<TrignoSDKChannel>();
             int emgChannelIndex = 0;
 
-            bool[] sensorActive = new bool[16];
-            double[] inputSamplingFreqAnalog = new double[CHANNEL_COUNT];
-            double[] inputSamplingFreqImu = new double[CHANNEL_COUNT_IMU];
+            bool[] sensorActive = new bool[m_ws.sensors.Length];
+            double[] inputSamplingFreqAnalog = new double[CHANNEL_COUNT * m_ws.BaseCount];
+            double[] inputSamplingFreqImu = new double[CHANNEL_COUNT_IMU * m_ws.BaseCount];
 
             DF.SensorBase status = null;
             for (int sensorNumber = 0; sensorNumber < m_ws.sensors.Length; sensorNumber++)
@@ -1600,7 +1606,7 @@ namespace SensorBaseControl
 
             for (int i = 0; i < inputSamplingFreqImu.Count(); i++)
             {
-                if (i < CHANNEL_COUNT)
+                if (i < inputSamplingFreqAnalog.Length)
                 {
                     if (i % 4 == 0)
                     {
@@ -1700,11 +1706,11 @@ namespace SensorBaseControl
                     mOutputQ[i] = new RollingAverage(5);
 
                 }
-                MxCal = Enumerable.Range(0, 16).Select(i => new List<double>()).ToArray();
-                MyCal = Enumerable.Range(0, 16).Select(i => new List<double>()).ToArray();
-                MzCal = Enumerable.Range(0, 16).Select(i => new List<double>()).ToArray();
+                MxCal = Enumerable.Range(0, mOrientationFilters.Length).Select(i => new List<double>()).ToArray();
+                MyCal = Enumerable.Range(0, mOrientationFilters.Length).Select(i => new List<double>()).ToArray();
+                MzCal = Enumerable.Range(0, mOrientationFilters.Length).Select(i => new List<double>()).ToArray();
 
-                double[] ax = new double[16], ay = new double[16], az = new double[16];
+                double[] ax = new double[mOrientationFilters.Length], ay = new double[mOrientationFilters.Length], az = new double[mOrientationFilters.Length];
                 if (!CsvLoaders.LoadCalCsv(odFilterSettings.CalibrationFileName, ref MxCal, ref MyCal, ref MzCal, ref ax, ref ay, ref az))
                 {
                     MessageBox.Show("Error in Calibration File");
@@ -1715,7 +1721,7 @@ namespace SensorBaseControl
                 {
                     if (m_ws.sensors[i].sensorID != 0 || m_ws.sensors[i].sensorFw != 0)
                     {
-                        if (m_ws.sensorInfo[0][i].Type == (int)DF.Trigno.TrignoSensorTypes.ZZZ_IM)
+                        if (m_ws.sensorInfo[i / 16][i % 16].Type == (int)DF.Trigno.TrignoSensorTypes.ZZZ_IM)
                         {
                             mOrientationFilters[i].Enabled = true;
 
@@ -1731,6 +1737,7 @@ namespace SensorBaseControl
             List<float>[] mChannelFrameImu = Enumerable.Range(0, CHANNEL_COUNT_IMU * m_ws.BaseCount).Select(i => new List<float>()).ToArray();
             List<double>[] mOrientationResult = Enumerable.Range(0, CHANNEL_COUNT_FILT * m_ws.BaseCount).Select(i => new List<double>()).ToArray();
             List<Frame>[] m_rawFrames = Enumerable.Range(0, (CHANNEL_COUNT * m_ws.BaseCount) / 4).Select(i => new List<Frame>()).ToArray();
+            List<Frame>[] heldFrames = Enumerable.Range(0, m_rawFrames.Length).Select(i => new List<Frame>()).ToArray();
 
             lock (m_ws)
             {
@@ -1750,7 +1757,7 @@ namespace SensorBaseControl
 
                 for (int i = 0; i < m_rawFrames.Length; i++)
                 {
-                    m_rawFrames[i] = new List<Frame>();
+                    m_rawFrames[i] = heldFrames[i];
                 }
 
                 for (int i = 0; i < mOrientationResult.Length; i++)
@@ -1759,8 +1766,16 @@ namespace SensorBaseControl
                 }
 
                 bool gotData = m_ws.GetRawData(m_rawFrames);
+                // Each base's frames come as far as that base has read: what one base has beyond
+                // the others waits for the next round, so that every slot gives as many samples.
+                int commonFrames = Enumerable.Range(0, m_rawFrames.Length).Where(i => sensorActive[i]).Select(i => m_rawFrames[i].Count).DefaultIfEmpty(0).Min();
+                for (int i = 0; i < m_rawFrames.Length; i++)
+                {
+                    heldFrames[i] = sensorActive[i] ? m_rawFrames[i].GetRange(commonFrames, m_rawFrames[i].Count - commonFrames) : new List<Frame>();
+                    m_rawFrames[i].RemoveRange(m_rawFrames[i].Count - heldFrames[i].Count, heldFrames[i].Count);
+                }
 
-                for (int i = 0; i < 16; i++)
+                for (int i = 0; i < CHANNEL_COUNT * m_ws.BaseCount / 4; i++)
                 {
                     mChannelFrameImu[i * 10] = (Enumerable.Repeat(0.0f, m_rawFrames[0].Count * iRBP).Select((e) => (float)e).ToList());
                     mChannelFrameImu[i * 10 + 1] = (Enumerable.Repeat(0.0f, m_rawFrames[0].Count * iRBP2).Select((e) => (float)e).ToList());

@@ -38,8 +38,8 @@ namespace ZenveRen
             CONNECTED_AND_WAITING
         };
         /// <summary>
-        /// Maps the reply to a TYPE? query to a sensor kind; an unknown reply throws in Connect and
-        /// makes it disconnect.
+        /// Maps the reply to a TYPE? query to a sensor kind; a reply not in it is a sensor that
+        /// calibration does not use.
         /// </summary>
         private readonly Dictionary<string, SensorTypes> mSensorList = new Dictionary<string, SensorTypes>();
         private TcpClient mCommandSocket;
@@ -99,7 +99,7 @@ namespace ZenveRen
         //Constructor
         public SdkDataCollection()
         {
-            // Only "L" and "23" count as motion units, so only those slots are picked up by calibration
+            // Only "L" counts as a motion unit, so only those slots are picked up by calibration
             // sessions.
             mSensorList.Add("AF", SensorTypes.NO_SENSOR);  
             mSensorList.Add("A", SensorTypes.OTHER_TRIGNO);
@@ -114,8 +114,6 @@ namespace ZenveRen
             mSensorList.Add("J", SensorTypes.OTHER_TRIGNO);
             mSensorList.Add("K", SensorTypes.OTHER_TRIGNO);
             mSensorList.Add("L", SensorTypes.SENSOR_TRIGNO_IMU);
-            // The IMU type the server runs its orientation filter for, answered as a number.
-            mSensorList.Add("23", SensorTypes.SENSOR_TRIGNO_IMU);
         }
 
         /// <summary>
@@ -165,7 +163,8 @@ namespace ZenveRen
                 {
                     String cmd = "SENSOR " + i + " TYPE?";
                     String res = DataComms.SendCommand(mConnected, cmd, mCommandWriter, mCommandReader);
-                    Sensors.Add(res.Contains("INVALID") ? SensorTypes.NO_SENSOR : mSensorList[res]);
+                    SensorTypes type;
+                    Sensors.Add(res.Contains("INVALID") ? SensorTypes.NO_SENSOR : mSensorList.TryGetValue(res, out type) ? type : SensorTypes.OTHER_TRIGNO);
                 }
             }
             catch (Exception)

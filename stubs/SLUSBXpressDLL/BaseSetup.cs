@@ -13,7 +13,8 @@
 // Slots the sensor count written to flash, Firmware five groups of two hex bytes, CrossoverCable
 // whether a trigger cable joins the two bases, StopTrigger the seconds after a start with the stop
 // trigger armed at which its input fires (0: never). Sensor: slot 1-16, type code, serial (shown as
-// SID-nnnn), firmware as four hex digits, and the sine it sends (Hz, counts). PairSensor is the
+// SID-nnnn), firmware as four hex digits, and the sine it sends (Hz, counts); an IMU (type 11) in its
+// 9-axis mode sends its motion instead (SimulatedBase.ImuPayload). PairSensor is the
 // sensor that answers a pair request, two seconds after it, with its serial one higher at each
 // pairing. Every attribute may be left out. "Sensors off" takes the sensors off the air for ten
 // seconds, as if the user then switched them on again.

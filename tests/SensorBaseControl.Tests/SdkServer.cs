@@ -9,6 +9,7 @@ using System.Reflection;
 using System.Text;
 using System.Threading;
 using System.Windows.Forms;
+using System.Xml.Linq;
 using DF.Trigno;
 
 namespace SensorBaseControl.Tests
@@ -16,8 +17,9 @@ namespace SensorBaseControl.Tests
     /// <summary>
     /// The base control program as a user runs it with "Stream sensor data" set: its window on a
     /// thread of its own, on the stand-in bases described by the given XML, so it starts the SDK
-    /// server on 127.0.0.1:50040-50044. The slots given as IMU slots are set to the IMU sample mode
-    /// 23 in the base settings. A process can hold one such server: its listeners stay bound.
+    /// server on 127.0.0.1:50040-50044. The sensors given as IMU sensors (17 and on for the second
+    /// base) are set to the IMU sample mode 23 in the base settings. With two bases, the trigger cable
+    /// check is accepted. A process can hold one such server: its listeners stay bound.
     /// </summary>
     public class SdkServer : IDisposable
     {
@@ -41,12 +43,19 @@ namespace SensorBaseControl.Tests
 
             settings = WSSettingsManager.Get().Settings[0];
             settings.EnableDigitalOutput = true;
-            foreach (int slot in imuSlots)
-                settings.SensorSampleMode[slot - 1] = 23;
+            foreach (int n in imuSlots)
+                WSSettingsManager.Get().Settings[(n - 1) / 16].SensorSampleMode[(n - 1) % 16] = 23;
 
             ManualResetEvent shown = new ManualResetEvent(false);
             ui = new Thread(() =>
             {
+                System.Windows.Forms.Timer accept = new System.Windows.Forms.Timer { Interval = 200, Enabled = true };
+                accept.Tick += (s, e) =>
+                {
+                    foreach (CrossoverTriggerCheck f in Application.OpenForms.OfType<CrossoverTriggerCheck>().ToList())
+                        if (((Control)f.AcceptButton).Enabled)
+                            f.DialogResult = DialogResult.OK;
+                };
                 Window = new BaseControlWindow();
                 Window.Shown += (s, e) => shown.Set();
                 Application.Run(Window);
@@ -59,9 +68,8 @@ namespace SensorBaseControl.Tests
             // first status frames are in.
             using (SdkClient c = new SdkClient())
             {
-                for (int n = 1; n <= 16; n++)
-                    if (basesXml.Contains("Slot=\"" + n + "\""))
-                        c.WaitFor("SENSOR " + n + " ACTIVE?", "YES");
+                foreach (int n in XDocument.Parse(basesXml).Root.Elements("Base").SelectMany((b, i) => b.Elements("Sensor").Select(x => 16 * i + (int)x.Attribute("Slot"))))
+                    c.WaitFor("SENSOR " + n + " ACTIVE?", "YES");
                 c.Send("QUIT");
             }
         }

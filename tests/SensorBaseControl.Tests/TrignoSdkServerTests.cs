@@ -14,8 +14,8 @@ namespace SensorBaseControl.Tests
     /// <summary>
     /// The SDK server of the base control program, driven over TCP on 127.0.0.1 as a client program
     /// does, with the program itself running on one stand-in base: slot 1 an EMG sensor (type 0,
-    /// 10 Hz sine), slot 2 an IMU sensor at rest (type 23, a flat signal), slot 3 an IMU sensor
-    /// sending a 2 Hz sine; both IMU sensors in the IMU sample mode. The base's stop trigger input
+    /// 10 Hz sine), slot 2 an IMU sensor at rest (type 11), slot 3 an IMU sensor turning, its EMG
+    /// a 2 Hz sine; both IMU sensors in the IMU sample mode. The base's stop trigger input
     /// fires 1.5 s into a run that arms it.
     /// </summary>
     public class TrignoSdkServerTests : IClassFixture<TrignoSdkServerTests.Base>
@@ -23,7 +23,7 @@ namespace SensorBaseControl.Tests
         public class Base : SdkServer
         {
             public Base() : base("<SimulatedBases><Base StopTrigger=\"1.5\"><Sensor Slot=\"1\" Type=\"0\" />" +
-                "<Sensor Slot=\"2\" Type=\"23\" Amplitude=\"0\" /><Sensor Slot=\"3\" Type=\"23\" Frequency=\"2\" /></Base></SimulatedBases>", 2, 3)
+                "<Sensor Slot=\"2\" Type=\"11\" Amplitude=\"0\" /><Sensor Slot=\"3\" Type=\"11\" Frequency=\"2\" /></Base></SimulatedBases>", 2, 3)
             {
             }
         }
@@ -38,8 +38,8 @@ namespace SensorBaseControl.Tests
                 string[,] replies =
                 {
                     { "VERSION?", "3.5.9" }, { "BASES?", "1" }, { "FRAME INTERVAL?", "0.0135" },
-                    { "SENSOR 1 TYPE?", "A" }, { "SENSOR 2 TYPE?", "23" }, { "SENSOR 3 SERIAL?", "SID-1003" },
-                    { "SENSOR 1 FIRMWARE?", "30-20" }, { "SENSOR 2 FIRMWARE?", "28-22" },
+                    { "SENSOR 1 TYPE?", "A" }, { "SENSOR 2 TYPE?", "L" }, { "SENSOR 3 SERIAL?", "SID-1003" },
+                    { "SENSOR 1 FIRMWARE?", "30-20" }, 
                     { "SENSOR 1 PAIRED?", "YES" }, { "SENSOR 5 PAIRED?", "NO" }, { "SENSOR 1 ACTIVE?", "YES" },
                     { "SENSOR 5 TYPE?", "INVALID SENSOR NUMBER. INFORMATION ONLY AVAILABLE FOR SENSORS THAT ARE CURRENTLY PAIRED" },
                     { "SENSOR 17 TYPE?", "INVALID SENSOR NUMBER." },
@@ -48,13 +48,10 @@ namespace SensorBaseControl.Tests
                     { "SENSOR 1 CHANNEL 1 SAMPLES?", "26" }, { "SENSOR 2 CHANNEL 1 SAMPLES?", "15" },
                     { "SENSOR 2 CHANNEL 2 UNITS?", "g" }, { "SENSOR 2 CHANNEL 10 UNITS?", "uT" },
                     { "SENSOR 2 CHANNEL 11 UNITS?", "INVALID CHANNEL NUMBER" },
-                    { "SENSOR 2 MODE?", "23" }, { "SENSOR 3 SETMODE 23", "SENSOR 3 SET TO MODE 23" },
+                    // The old SDK's modes 1-4 of a sensor type below 14, kept as its sampling mode.
+                    { "SENSOR 1 SETMODE 1", "Sensor 1 set to MODE 1" }, { "SENSOR 1 MODE?", "1" },
+                    { "SENSOR 1 SETMODE 2", "Sensor 1 set to MODE 2" }, { "SENSOR 1 MODE?", "2" },
                     { "SENSOR 1 SETRANGE LOW", "SENSOR TYPE 0 DOES NOT SUPPORT SETTING RANGE" },
-                    { "SENSOR 3 SETRANGE LOW", "SENSOR 3 RANGE SET TO LOW" }, { "SENSOR 3 RANGE?", "SENSOR 3 SET TO LOW RANGE" },
-                    { "SENSOR 3 SETRANGE HIGH", "SENSOR 3 RANGE SET TO HIGH" },
-                    { "SENSOR 3 SETBANDWIDTH WIDE", "SENSOR 3 BANDWIDTH SET TO WIDE" },
-                    { "SENSOR 3 BANDWIDTH?", "SENSOR 3 SET TO WIDE BANDWIDTH" },
-                    { "SENSOR 3 SETBANDWIDTH NARROW", "SENSOR 3 BANDWIDTH SET TO NARROW" },
                     { "BASE FIRMWARE?", "Firmware: MA2906-BE1502-DS0801-US2003-DA0900" + Environment.NewLine },
                     { "BASE SERIAL?", "BID: 1001" + Environment.NewLine },
                     { "TRIGGER START ON", "OK" }, { "TRIGGER?", "START ON STOP OFF" }, { "TRIGGER START OFF", "OK" },
@@ -96,7 +93,7 @@ namespace SensorBaseControl.Tests
 
         // A sine of the given frequency and amplitude, sampled at the given rate: its extremes,
         // once the upsampling filter has settled, and how often it swings from one half to the other.
-        static void AssertSine(IEnumerable<float> samples, double rate, double hz, double amplitude)
+        internal static void AssertSine(IEnumerable<float> samples, double rate, double hz, double amplitude)
         {
             float[] s = samples.Skip((int)(rate / 4)).ToArray();
             Assert.InRange(s.Max(), amplitude * 0.95, amplitude * 1.05);
@@ -142,12 +139,12 @@ namespace SensorBaseControl.Tests
                 AssertSine(imEmgRows.Select(r => r[2]), 2000, 2, imEmg);
                 // Unpaired slots send zeros; an IMU sensor has no place on the classic ports.
                 Assert.All(emgRows, r => Assert.All(r.Skip(1).Take(14), v => Assert.Equal(0f, v)));
-                // The sensor at rest sends 32768, which its IMU channels read as -32768:
-                // -16 g, -2000 deg/s full scale and -4900 uT (the magnetometer upsampled).
+                // The sensor at rest feels 1 g along Z, does not turn, and reads the field
+                // (20, 0, -40) uT, which its channel decodes in whole uT towards zero (the
+                // magnetometer upsampled).
                 float[] rest = imAuxRows.Last().Skip(9).Take(9).ToArray();
-                Assert.Equal(new[] { -16f, -16f, -16f }, rest.Take(3));
-                Assert.All(rest.Skip(3).Take(3), v => Assert.Equal(-32768 / 16.4f, v, 2));
-                Assert.All(rest.Skip(6), v => Assert.InRange(v, -4905, -4895));
+                Assert.Equal(new[] { 0f, 0f, 1f, 0f, 0f, 0f }, rest.Take(6));
+                Assert.Equal(new[] { 20.0, 0, -39 }, rest.Skip(6).Select(v => Math.Round(v)));
 
                 using (SdkData d = new SdkData())
                 {
@@ -163,13 +160,13 @@ namespace SensorBaseControl.Tests
 
         /// <summary>
         /// A calibration file as the calibration wizard saves it (CaldaVel's FileManagement): for
-        /// slot 2 a magnetometer recording turned all round an ellipsoid, and its accelerometer
-        /// offsets in the first row.
+        /// the given sensor (slot 2 by default) a magnetometer recording turned all round an
+        /// ellipsoid, and its accelerometer offsets in the first row.
         /// </summary>
-        static string CalibrationFile()
+        internal static string CalibrationFile(int sensor = 2)
         {
             string sep = CultureInfo.CurrentCulture.TextInfo.ListSeparator;
-            StringBuilder csv = new StringBuilder("MAGX_1" + sep + "MAGY_1" + sep + "MAGZ_1" + sep + "ACCOFFSETX_1" + sep + "ACCOFFSETY_1" + sep + "ACCOFFSETZ_1" + Environment.NewLine);
+            StringBuilder csv = new StringBuilder(string.Join(sep, new[] { "MAGX_", "MAGY_", "MAGZ_", "ACCOFFSETX_", "ACCOFFSETY_", "ACCOFFSETZ_" }.Select(h => h + (sensor - 1))) + Environment.NewLine);
             for (int i = 0; i < 200; i++)
             {
                 double th = Math.Acos(1 - 2 * (i + 0.5) / 200), ph = i * 2.4;
@@ -225,6 +222,100 @@ namespace SensorBaseControl.Tests
                 {
                     c.Send("ORIENTATION FILTER OFF");
                     c.Send("ORIENTATION DATA QUAT");
+                }
+                Assert.Equal("BYE", c.Send("QUIT"));
+            }
+        }
+    }
+
+    /// <summary>
+    /// The SDK server on two stand-in bases of eight slots each, joined by the trigger cable. Base 1
+    /// (sensors 1-8): an EMG sensor in slot 1 (10 Hz) and an Avanti sensor in slot 3; base 2
+    /// (sensors 17-24): an EMG sensor in slot 1 (5 Hz, firmware 30-21), an IMU sensor at rest in
+    /// slot 2, in the IMU sample mode, and an Avanti sensor in slot 3.
+    /// </summary>
+    public class TwoBaseSdkServerTests : IClassFixture<TwoBaseSdkServerTests.Bases>
+    {
+        public class Bases : SdkServer
+        {
+            public Bases() : base("<SimulatedBases><Base Slots=\"8\"><Sensor Slot=\"1\" Type=\"0\" /><Sensor Slot=\"3\" Type=\"14\" /></Base>" +
+                "<Base Slots=\"8\"><Sensor Slot=\"1\" Type=\"0\" Frequency=\"5\" Firmware=\"3021\" /><Sensor Slot=\"2\" Type=\"11\" Amplitude=\"0\" />" +
+                "<Sensor Slot=\"3\" Type=\"14\" /></Base></SimulatedBases>", 18)
+            {
+            }
+        }
+
+        [Fact]
+        public void SensorCommandsAnswerForTheSensorOfTheirBase()
+        {
+            using (SdkClient c = new SdkClient())
+            {
+                string[,] replies =
+                {
+                    { "BASES?", "2" }, { "SENSOR 17 SERIAL?", "SID-2001" }, { "SENSOR 17 FIRMWARE?", "30-21" },
+                    { "SENSOR 18 TYPE?", "L" }, { "SENSOR 18 CHANNELCOUNT?", "10" }, { "SENSOR 18 AUXCHANNELCOUNT?", "9" },
+                    { "SENSOR 18 CHANNEL 10 UNITS?", "uT" }, { "SENSOR 18 STARTINDEX?", "18" },
+                    { "SENSOR 9 PAIRED?", "INVALID SENSOR NUMBER." },
+                    { "SENSOR 17 SETMODE 1", "Sensor 17 set to MODE 1" }, { "SENSOR 17 MODE?", "1" },
+                    { "SENSOR 17 SETMODE 2", "Sensor 17 set to MODE 2" }, { "SENSOR 17 MODE?", "2" },
+                    { "SENSOR 19 SETMODE 2", "SENSOR 19 SET TO MODE 2" }, { "SENSOR 19 MODE?", "2" },
+                    { "SENSOR 19 SETRANGE LOW", "SENSOR 19 RANGE SET TO LOW" }, { "SENSOR 19 RANGE?", "SENSOR 19 SET TO LOW RANGE" },
+                    { "SENSOR 19 SETRANGE HIGH", "SENSOR 19 RANGE SET TO HIGH" },
+                    { "SENSOR 19 SETBANDWIDTH WIDE", "SENSOR 19 BANDWIDTH SET TO WIDE" },
+                    { "SENSOR 19 BANDWIDTH?", "SENSOR 19 SET TO WIDE BANDWIDTH" },
+                    { "SENSOR 19 SETBANDWIDTH NARROW", "SENSOR 19 BANDWIDTH SET TO NARROW" },
+                };
+                for (int i = 0; i < replies.GetLength(0); i++)
+                    Assert.Equal(replies[i, 0] + " -> " + replies[i, 1], replies[i, 0] + " -> " + c.Send(replies[i, 0]));
+                Assert.Equal("BYE", c.Send("QUIT"));
+            }
+        }
+
+        [Fact]
+        public void StartStreamsTheSensorsOfBothBasesAndFiltersTheOrientationOfEach()
+        {
+            using (SdkClient c = new SdkClient())
+            {
+                Func<int, double> volts = n => 2000 * 3.3 / 65535 / double.Parse(c.Send("SENSOR " + n + " CHANNEL 1 GAIN?"));
+                double emg1 = volts(1), emg17 = volts(17);
+                float[][] emgRows, imAuxRows;
+                using (SdkData d = new SdkData())
+                {
+                    Assert.Equal("OK", c.Send("START"));
+                    Thread.Sleep(2500);
+                    Assert.Equal("OK", c.Send("STOP"));
+                    Thread.Sleep(500);
+                    emgRows = d.Rows(0, 32);
+                    imAuxRows = d.Rows(3, 288);
+                }
+
+                // Sixteen columns a base: base 2's first sensor in column 17, its IMU sensor on the
+                // IMU port after 17 others, all at their rates.
+                TrignoSdkServerTests.AssertSine(emgRows.Select(r => r[0]), 2000, 10, emg1);
+                TrignoSdkServerTests.AssertSine(emgRows.Select(r => r[16]), 2000, 5, emg17);
+                Assert.Equal(new[] { 0f, 0f, 1f, 0f, 0f, 0f }, imAuxRows.Last().Skip(17 * 9).Take(6));
+
+                using (SdkData d = new SdkData())
+                {
+                    try
+                    {
+                        Assert.Equal("OK", c.Send("ORIENTATION PATH '" + TrignoSdkServerTests.CalibrationFile(18) + "'"));
+                        Assert.Equal("ON", c.Send("ORIENTATION FILTER ON"));
+                        Assert.Equal("OK", c.Send("START"));
+                        Thread.Sleep(3000);
+                        Assert.Equal("OK", c.Send("STOP"));
+                        Thread.Sleep(500);
+                    }
+                    finally
+                    {
+                        c.Send("ORIENTATION FILTER OFF");
+                    }
+                    // Five values a slot: the IMU sensor of base 2 turned away from the identity,
+                    // the EMG sensor beside it kept there.
+                    float[] row = d.Rows(3, 160).Last();
+                    Assert.Equal(1, Math.Sqrt(row.Skip(17 * 5).Take(4).Sum(v => v * v)), 3);
+                    Assert.InRange(Math.Abs(row[17 * 5]), 0, 0.99);
+                    Assert.Equal(new[] { 1f, 0, 0, 0 }, row.Skip(16 * 5).Take(4));
                 }
                 Assert.Equal("BYE", c.Send("QUIT"));
             }

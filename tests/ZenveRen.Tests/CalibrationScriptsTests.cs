@@ -16,15 +16,16 @@ namespace ZenveRen.Tests
     /// <summary>
     /// The calibration scripts, run as the calibration wizard runs them, against the SDK server of
     /// the base control program running on one stand-in base: slot 1 an EMG sensor, slot 2 an IMU
-    /// sensor (type 23) at rest, which sends a flat signal, slot 3 an IMU sensor sending a sine. The
-    /// timed recordings are shortened to 3 s.
+    /// sensor (type 11) at rest, slot 3 an IMU sensor turning about two axes, slot 4 an Avanti
+    /// sensor (type 14), which the server names by a letter the client does not know. The timed
+    /// recordings are shortened to 3 s.
     /// </summary>
     public class CalibrationScriptsTests : IClassFixture<CalibrationScriptsTests.Base>
     {
         public class Base : SdkServer
         {
-            public Base() : base("<SimulatedBases><Base><Sensor Slot=\"1\" Type=\"0\" /><Sensor Slot=\"2\" Type=\"23\" Amplitude=\"0\" />" +
-                "<Sensor Slot=\"3\" Type=\"23\" /></Base></SimulatedBases>", 2, 3)
+            public Base() : base("<SimulatedBases><Base><Sensor Slot=\"1\" Type=\"0\" /><Sensor Slot=\"2\" Type=\"11\" Amplitude=\"0\" />" +
+                "<Sensor Slot=\"3\" Type=\"11\" /><Sensor Slot=\"4\" Type=\"14\" /></Base></SimulatedBases>", 2, 3)
             {
             }
         }
@@ -43,7 +44,7 @@ namespace ZenveRen.Tests
             try
             {
                 Assert.Equal(new[] { SdkDataCollection.SensorTypes.OTHER_TRIGNO, SdkDataCollection.SensorTypes.SENSOR_TRIGNO_IMU,
-                    SdkDataCollection.SensorTypes.SENSOR_TRIGNO_IMU, SdkDataCollection.SensorTypes.NO_SENSOR }, sdk.Sensors.Take(4).ToArray());
+                    SdkDataCollection.SensorTypes.SENSOR_TRIGNO_IMU, SdkDataCollection.SensorTypes.OTHER_TRIGNO, SdkDataCollection.SensorTypes.NO_SENSOR }, sdk.Sensors.Take(5).ToArray());
                 AccCalSession session = new AccCalSession { SessionProgress = new Progress(3, 500) };
                 session.UpdateSessionSensors(sdk);
                 Assert.Equal(new[] { 1, 2 }, session.SensorsInSessionIdx);
@@ -51,10 +52,9 @@ namespace ZenveRen.Tests
                 new CalibrateAcc(sdk, session).RunCalibration(1);
                 sdk.GetAccData(ref session.MeasurementGroup[1], 1);
 
-                // Some 3.5 to 4.5 s at 148 Hz. The flat word 32768 reads as -32768 counts on the +/-16 g
-                // accelerometer.
+                // Some 3.5 to 4.5 s at 148 Hz, gravity along Z.
                 Assert.InRange(session.MeasurementGroup[1].Count(), 450, 750);
-                Assert.Equal(new[] { -16f, -16f, -16f }, CalculateAccOffsets.Calculate(session.MeasurementGroup[1]));
+                Assert.Equal(new[] { 0f, 0f, 1f }, CalculateAccOffsets.Calculate(session.MeasurementGroup[1]));
             }
             finally
             {
@@ -72,16 +72,16 @@ namespace ZenveRen.Tests
                 session.UpdateSessionSensors(sdk);
                 new CalibrateMag(sdk, session).RunCalibration(2);
 
-                // The scores are those of what the server streamed for slot 3: its sine words, which
-                // its magnetometer reads near +/-4900 uT. The stand-in turns no sensor round, and one
-                // sine on all three axes fits no ellipsoid: a fit of 100 %, no spread.
+                // The scores are those of what the server streamed for slot 3, which turned the
+                // field of some 45 uT all round: a close fit, and a wide spread.
                 MeasurementSet<float> recording = sdk.ImuMagData[2];
                 Assert.InRange(recording.Count(), 450, 750);
-                Assert.True(recording.Min(m => m.X) < -4000 && recording.Max(m => m.X) > 4000);
+                Assert.True(recording.Min(m => m.Z) < -30 && recording.Max(m => m.Z) > 30);
                 MagCalibration expected = new MagCalibration(recording.Select(m => (double)m.X).ToArray(),
                     recording.Select(m => (double)m.Y).ToArray(), recording.Select(m => (double)m.Z).ToArray());
                 Assert.Equal(new[] { false, true }, session.HasData);
-                Assert.Equal(100, session.FitGoodness[1]);
+                Assert.InRange(session.FitGoodness[1], 0, 10);
+                Assert.InRange(session.DataSpread[1], 50, 100);
                 Assert.Equal(expected.GetFitGoodness(), session.FitGoodness[1]);
                 Assert.Equal(expected.GetDataSpread(), session.DataSpread[1]);
                 Assert.Equal(expected.SpikeDetector(), session.SpikeCount[1]);

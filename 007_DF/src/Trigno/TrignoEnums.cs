@@ -39,25 +39,29 @@ namespace DF.Trigno
     }
 
     /// <summary>
-    /// Sensor kinds of the types from FIRST_SETTABLE_SENSOR_TYPE (14) on, as the SDK server groups
-    /// them for modes and channel counts. FAV is the Avanti (14) and EMG the quad EMG (16); 31 is
-    /// the empty slot.
+    /// The sensor type codes below FIRST_SETTABLE_SENSOR_TYPE (14), as the SDK server groups them
+    /// for the old SDK's modes and channel counts (ConvertModeToNew/ConvertModeToOld, CHANNELCOUNT?):
+    /// EMG the standard EMG sensor (0), IM its variant with a selectable range (3), ZZZ_IM the
+    /// inertial sensor (11, SensorTrignoIMU, the one the orientation filter runs for), FLEX the flex
+    /// sensor (12), FAV_EMG_IM the goniometer (7) and IM_PLUS_EMG the load cell adapter (6), the
+    /// adapters without a settable mode (FSR 4, analog input 10, trigger 13), and the two-mode
+    /// sensors (spring contact 1, snap lead 2, EKG 5, mini 9). 31 is the empty slot.
     /// </summary>
     public enum TrignoSensorTypes
     {
-        FAV = 14,
-        FAV_IM = 15,
-        EMG = 16,
-        FAV_EMG_IM = 17,
-        LEGACY_ANALOG = 18,
-        ANALOG = 19,
-        IM = 20,
-        IM_PLUS_EMG = 21,
-        FLEX = 22,
-        ZZZ_IM = 23,
-        ADAPT_MON = 24,
-        ADAPT_PLUS_IM = 25,
-        ADAPT_TRAIN = 26,
+        EMG = 0,
+        FAV = 1,
+        FAV_IM = 2,
+        IM = 3,
+        ADAPT_MON = 4,
+        LEGACY_ANALOG = 5,
+        IM_PLUS_EMG = 6,
+        FAV_EMG_IM = 7,
+        ANALOG = 9,
+        ADAPT_PLUS_IM = 10,
+        ZZZ_IM = 11,
+        FLEX = 12,
+        ADAPT_TRAIN = 13,
         VOID = 31
     }
 

@@ -136,70 +136,68 @@ namespace DF.Trigno
                     switch (sensorInfo[i][j].Type)
                     {
                         case 0: // Hexagonal active sensor
-                            sensors[j] = new SensorTrignoDefault(0);
+                            sensors[i * 16 + j] = new SensorTrignoDefault(0);
                             break;
                         case 1: // Snap
-                            sensors[j] = new SensorTrignoSpringContact(); break;
+                            sensors[i * 16 + j] = new SensorTrignoSpringContact(); break;
                         case 2: // Mini
-                            sensors[j] = new SensorTrignoSnapLead(); break;
+                            sensors[i * 16 + j] = new SensorTrignoSnapLead(); break;
                         case 3:
-                            sensors[j] = new SensorTrignoDefault(3); break;
+                            sensors[i * 16 + j] = new SensorTrignoDefault(3); break;
                         case 4:
-                            sensors[j] = new SensorTrignoFSR(); break;
+                            sensors[i * 16 + j] = new SensorTrignoFSR(); break;
                         case 5:
-                            sensors[j] = new SensorTrignoEKG(); break;
+                            sensors[i * 16 + j] = new SensorTrignoEKG(); break;
                         case 6:
-                            sensors[j] = new SensorTrignoLoadCellAdapter(); break;
+                            sensors[i * 16 + j] = new SensorTrignoLoadCellAdapter(); break;
                         case 7:
-                            sensors[j] = new SensorTrignoGoniometerAdapter(); break;
+                            sensors[i * 16 + j] = new SensorTrignoGoniometerAdapter(); break;
                         case 9:
-                            sensors[j] = new SensorTrignoMiniHead(); break;
+                            sensors[i * 16 + j] = new SensorTrignoMiniHead(); break;
                         case 10:
-                            sensors[j] = new SensorTrignoAnalogAdapter(); break;
+                            sensors[i * 16 + j] = new SensorTrignoAnalogAdapter(); break;
                         case 11:
-                            sensors[j] = new SensorTrignoIMU(); break;
+                            sensors[i * 16 + j] = new SensorTrignoIMU(); break;
                         case 12:
-                            sensors[j] = new SensorTrignoTriggerAdapter(); break;
+                            sensors[i * 16 + j] = new SensorTrignoDR(); break;
                         case 13:
-                            sensors[j] = new SensorTrignoDR(); break;
+                            sensors[i * 16 + j] = new SensorTrignoTriggerAdapter(); break;
                         case 14:
-                            sensors[j] = new SensorTrignoAvanti(); break;
+                            sensors[i * 16 + j] = new SensorTrignoAvanti(); break;
                         case 16:
-                            sensors[j] = new SensorTrignoQuattro(); break;
+                            sensors[i * 16 + j] = new SensorTrignoQuattro(); break;
                         case 17:
-                            sensors[j] = new SensorTrignoGalileo(); break;
+                            sensors[i * 16 + j] = new SensorTrignoGalileo(); break;
                         case 18:
-                            sensors[j] = new SensorTrignoBtSnapLead(); break;
+                            sensors[i * 16 + j] = new SensorTrignoBtSnapLead(); break;
                         case 19:
-                            sensors[j] = new SensorTrignoBtSpringContact();
+                            sensors[i * 16 + j] = new SensorTrignoBtSpringContact();
                             break;
                         case 20:
-                            sensors[j] = new SensorTrignoBtFSR(); break;
+                            sensors[i * 16 + j] = new SensorTrignoBtFSR(); break;
                         case 21:
-                            sensors[j] = new SensorTrignoBtEKG(); break;
+                            sensors[i * 16 + j] = new SensorTrignoBtEKG(); break;
                         case 22:
-                            sensors[j] = new SensorTrignoBtLoadCellAdapter(); break;
+                            sensors[i * 16 + j] = new SensorTrignoBtLoadCellAdapter(); break;
                         case 23:
-                            sensors[j] = new SensorTrignoBtGoniometerAdapter(); break;
+                            sensors[i * 16 + j] = new SensorTrignoBtGoniometerAdapter(); break;
                         case 24:
-                            sensors[j] = new SensorTrignoBtMiniHead(); break;
+                            sensors[i * 16 + j] = new SensorTrignoBtMiniHead(); break;
                         case 25:
-                            sensors[j] = new SensorTrignoBtAnalogAdapter(); break;
+                            sensors[i * 16 + j] = new SensorTrignoBtAnalogAdapter(); break;
                         case 26:
-                            sensors[j] = new SensorTrignoBtTriggerAdapter(); break;
+                            sensors[i * 16 + j] = new SensorTrignoBtTriggerAdapter(); break;
                         case 27:
-                            sensors[j] = new SensorTrignoBtDoubleMini(); break;
+                            sensors[i * 16 + j] = new SensorTrignoBtDoubleMini(); break;
                         case 28:
-                            sensors[j] = new SensorTrignoBtDoubleSnap(); break;
+                            sensors[i * 16 + j] = new SensorTrignoBtDoubleSnap(); break;
                         case 29:
-                            sensors[j] = new SensorTrignoMaize(); break;
+                            sensors[i * 16 + j] = new SensorTrignoMaize(); break;
                         case 30:
-                            sensors[j] = new SensorTrignoMaize(); break;
+                            sensors[i * 16 + j] = new SensorTrignoMaize(); break;
                         
                     }
 
-                    // Gains are copied to i * 16 + j, but the switch above writes sensors[j]. For
-                    // base 1 the typed object and the calibrated object are at different indices.
                     for (int k = 0; k < 4; k++)
                     {
                         sensors[i * 16 + j].gain[k] = sensorInfo[i][j].Gain[k];
@@ -579,7 +577,7 @@ namespace DF.Trigno
             // overwrites bits set for the first. Type 13 is not special-cased here, unlike the
             // constructor.
             for (int baseID = 0; baseID < BaseCount; baseID++)
-                for (int i = 0; i < 16; i++)
+                for (int i = 0; i < sensorInfo[baseID].Length; i++)
                     if (sensorInfo[baseID][i].Type == 11)
                     {
                         s.AoHf = SetBit(s.AoHf, i, false);
