@@ -159,9 +159,9 @@ namespace DF.Trigno
                         case 11:
                             sensors[i * 16 + j] = new SensorTrignoIMU(); break;
                         case 12:
-                            sensors[i * 16 + j] = new SensorTrignoDR(); break;
-                        case 13:
                             sensors[i * 16 + j] = new SensorTrignoTriggerAdapter(); break;
+                        case 13:
+                            sensors[i * 16 + j] = new SensorTrignoDR(); break;
                         case 14:
                             sensors[i * 16 + j] = new SensorTrignoAvanti(); break;
                         case 16:
