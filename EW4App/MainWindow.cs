@@ -156,6 +156,9 @@ namespace EW4App
         protected override void OnFormClosing(FormClosingEventArgs e)
         {
             DFController.Get().StopDF();
+            // The hardware is let go as the program ends (the PM base's threads and status window
+            // with it).
+            DFController.Get().DFHardwareInputBlock.ReleaseResources();
             base.OnFormClosing(e);
         }
     }

@@ -176,6 +176,24 @@ namespace DF
                 Sysout.Get().DisplayUserMessage(EMessageSeverity.eMsgCritical, "Error acquiring audio/video hardware: " + ex.Message);
                 Trace.WriteLine(ex.StackTrace.ToString());
             }
+            try
+            {
+                EnumerateTpmSystems();
+            }
+            catch (Exception ex)
+            {
+                Sysout.Get().DisplayUserMessage(EMessageSeverity.eMsgCritical, "Error acquiring Trigno PM hardware: " + ex.Message);
+                Trace.WriteLine(ex.StackTrace.ToString());
+            }
+            try
+            {
+                EnumerateMyoSystems();
+            }
+            catch (Exception ex)
+            {
+                Sysout.Get().DisplayUserMessage(EMessageSeverity.eMsgCritical, "Error acquiring Myomonitor hardware: " + ex.Message);
+                Trace.WriteLine(ex.StackTrace.ToString());
+            }
         }
 
         private void EnumerateNISystems()
@@ -208,6 +226,27 @@ namespace DF
                 // channels are not offered.
                 if (!newss.HWControl.needFirmwareUpdate)
                     SubsystemList.Add(newss);
+            }
+        }
+
+        private void EnumerateTpmSystems()
+        {
+            // The PM base is listed only when its TPM connected.
+            TpmAInSS newss = new TpmAInSS(this);
+            if (newss.HWControl.IsConnected())
+            {
+                newss.OneTimeInitSS();
+                SubsystemList.Add(newss);
+            }
+        }
+
+        private void EnumerateMyoSystems()
+        {
+            if (Myo.MyoManager.IsDlinkPresent())
+            {
+                Myo.MyoAInSS newss = new Myo.MyoAInSS(this);
+                newss.OneTimeInitSS();
+                SubsystemList.Add(newss);
             }
         }
 

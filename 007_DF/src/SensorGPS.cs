@@ -38,6 +38,21 @@ namespace DF
 			UserAssignedName = "GPS sensor";
 			CalibrationRepDuration = 5;
 			CalibrationSampleRate = 2000f;
+
+			// The six values of a fix, passed on as the PM base gives them.
+			string[] names = { "Latitude", "Longitude", "Altitude", "Error (Lat.)", "Error (Long.)", "Error (Alt.)" };
+			for (int i = 0; i < names.Length; i++)
+			{
+				Trigno.ChannelTrignoLegacyAnalog tc = new Trigno.ChannelTrignoLegacyAnalog(0, 16, 0, Trigno.ChannelTrignoLegacyAnalog.OpType.None, 0, 0);
+				tc.Name = names[i];
+				tc.Type = Trigno.ChannelTypes.ANALOG;
+				tc.Unit = (i < 2) ? "degrees" : "meters";
+				double min, max;
+				GetDefaultYRange(out min, out max, i, false);
+				tc.MinValue = min;
+				tc.MaxValue = max;
+				Chans.Add(tc);
+			}
 		}
 
 		public override StringList GetMatchingFilterList()

@@ -34,6 +34,18 @@ namespace DF
             UserAssignedName = "Trigno Personal Monitor ACC";
             SensorDataType = ESensorDataType.OTHER;
             CalibrationRepDuration = 5;
+
+            // The three axes, passed on as the PM base gives them.
+            foreach (string axis in new[] { "X", "Y", "Z" })
+            {
+                Trigno.ChannelTrignoLegacyAnalog tc = new Trigno.ChannelTrignoLegacyAnalog(0, 16, 0, Trigno.ChannelTrignoLegacyAnalog.OpType.None, 0, 0);
+                tc.Name = "ACC " + axis;
+                tc.Type = Trigno.ChannelTypes.ACC;
+                tc.Unit = "g";
+                tc.MinValue = -10.0;
+                tc.MaxValue = +10.0;
+                Chans.Add(tc);
+            }
         }
 
         #endregion
@@ -50,12 +62,12 @@ namespace DF
 
         public override StringList GetMatchingSubsystemList()
         {
-            // Adds every TrignoAInSS subsystem to the base list so this sensor can be placed on
+            // Adds every TpmAInSS subsystem to the base list so this sensor can be placed on
             // those inputs.
             var sslist = base.GetMatchingSubsystemList();
             foreach (var ss in DFController.Get().DFHardwareInputBlock.SubsystemList)
             {
-                if (ss is TrignoAInSS)
+                if (ss is TpmAInSS)
                     sslist.Add(ss.Name);
             }
 
@@ -92,7 +104,7 @@ namespace DF
        
         /// <summary>
         /// Allocation is valid only when the lowest requested hardware channel, counting the new
-        /// one, is exactly 225; hwChans is collected but not used.
+        /// one, is exactly 65, the PM base's internal ACC X; hwChans is collected but not used.
         /// </summary>
         public override bool CheckChannelAllocation(DFChannelList chans, InputBlockChannel chan)
         {
@@ -104,8 +116,8 @@ namespace DF
                 hwChans.Add(item.HardwareChannel);
             }
 
-            // Is the startingChannel 225?
-            return (startingChannel == 225);
+            // Is the startingChannel 65?
+            return (startingChannel == 65);
         }
 
         public override string[] GetSensorModes()

@@ -315,7 +315,8 @@ namespace DF
             HasChannelsAllocated = true;
 
             bool TrignoSensors = false;
-            if (this.DeviceName != null && DeviceName.Contains("Trigno"))
+            // The wireless base; the PM base has 4 channels per pod.
+            if (this.DeviceName != null && DeviceName.Contains("Trigno") && !(this is TpmAInSS))
             {
                 TrignoSensors = true;
             }
@@ -829,9 +830,9 @@ namespace DF
             {
                 foreach (var chan in chanList)
                 {
-                    if (chan.Name.Contains("TPM Internal ACC X")) { chan.HardwareChannel = 225; }
-                    if (chan.Name.Contains("TPM Internal ACC Y")) { chan.HardwareChannel = 226; }
-                    if (chan.Name.Contains("TPM Internal ACC Z")) { chan.HardwareChannel = 227; }
+                    if (chan.Name.Contains("TPM Internal ACC X")) { chan.HardwareChannel = 65; }
+                    if (chan.Name.Contains("TPM Internal ACC Y")) { chan.HardwareChannel = 66; }
+                    if (chan.Name.Contains("TPM Internal ACC Z")) { chan.HardwareChannel = 67; }
                 }
             }
 

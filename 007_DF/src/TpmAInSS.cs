@@ -44,6 +44,8 @@ namespace DF
         private bool mStartTrigger;
         private bool mStopTrigger;
         private List<Frame>[] mFrameData;
+        private List<Frame> mGpsData;
+        private List<AccFrame> mAccData;
 
         private bool mUseDataloggerData;
 
@@ -299,11 +301,13 @@ namespace DF
             {
                 mFrameData[x] = new List<Frame>();
             }
+            mGpsData = new List<Frame>();
+            mAccData = new List<AccFrame>();
 
-            // Rounds up to whole pods. For example, index 5 gives (5/4+1)*4 = 8 mask entries,
-            // which covers pods 1 and 2. Config is passed Length/4 as the pod count.
+            // Rounds up to whole pods. For example, index 5 gives (5/4+1)*4 = 8, which covers
+            // pods 1 and 2. The mask itself covers all 16 pods, as the TPM reads it.
             multiChMax = (multiChMax / 4 + 1) * 4;
-            mChannelMask = new bool[multiChMax];
+            mChannelMask = new bool[16 * 4];
             for (int x = 0; x < multiChMax; x++)
             {
                 mChannelMask[x] = false;
@@ -775,6 +779,9 @@ namespace DF
             {
                 throw new Exception("The Trigno Personal Monitor subsystem can only contain Trigno sensors.");
             }
+            // The GPS channels follow the 16 pods and the internal accelerometer.
+            if (forSensor is SensorGPS)
+                inStartingChannel = Math.Max(inStartingChannel, 68);
             return base.AllocChannels(inCount, inStartingChannel, forSensor);
         }
 
@@ -924,8 +931,6 @@ namespace DF
 
             // Polls the hardware, packs EMG, internal ACC and GPS into one jagged array in that
             // order, hands it on, and advances CurrentTime.
-            List<Frame> mGpsData = new List<Frame>();
-            List<AccFrame> mAccData = new List<AccFrame>();
 
             // Even while paused the hardware is still drained, so stale samples do not pile up and
             // play out after resume.
@@ -939,6 +944,8 @@ namespace DF
                 foreach (List<Frame> frameData in mFrameData) {
                     frameData.Clear();
                 }
+                mGpsData.Clear();
+                mAccData.Clear();
 
                 return;
             }
@@ -973,7 +980,7 @@ namespace DF
                 longest = Math.Max(longest, lenData[ch]);
             }
             // Returns early when there is no data for any enabled stream. Frames already fetched
-            // stay in mFrameData and go out with the next batch.
+            // stay in mFrameData, mAccData and mGpsData and go out with the next batch.
             if ((longest == 0 && mInternalAccMode == 0 && !mUseGps) ||
                 (mAccData.Count == 0 && mInternalAccMode > 0) ||
                 (mGpsData.Count == 0 && mUseGps)
@@ -993,9 +1000,8 @@ namespace DF
                 int i = 0;
                 foreach (Frame frame in mFrameData[ch]) {
                     for (int j = 0; j < frame.data.Length; j++) {
-                        // Unsigned 16-bit counts scaled to 0-3.3 V. For example, 32768 gives about
-                        // 1.65 V.
-                        Data[ch][i + j] = (float)frame.data[j] * 3.3f / 65535.0f;
+                        // The TPM gives the pods' samples in volts already.
+                        Data[ch][i + j] = frame.data[j];
                     }
                     i += frame.data.Length;
                 }
@@ -1065,6 +1071,8 @@ namespace DF
             {
                 CurrentTime += new Utilities.SampleTime(mGpsData.Count * (DFController.Get().SampleRate / PerChannelSampleRate));
             }
+            mGpsData.Clear();
+            mAccData.Clear();
 
 
             DFController.Get().RaiseTimeAdvancedRunning(this, CurrentTime);

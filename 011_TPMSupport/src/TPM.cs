@@ -215,6 +215,9 @@ namespace TPMSupport {
             GPSFrames.Clear();
             mParser.CommandResponseReports.Clear();
             mParser.SensorFrames.Clear();
+            // Frames of the monitor stream still waiting to be parsed go too.
+            lock(mParser.SensorFramesCompleteSync)
+                mParser.SensorFramesCompletePendingProcessing.Clear();
             mParser.SensorFramesComplete.Clear();
 
             firstSensor = false;
@@ -647,6 +650,7 @@ namespace TPMSupport {
                     SendCommand(cmdStr);
                 }
                 comms.CloseHidDevice();
+                connected = false;
             }
         }
 

@@ -16,7 +16,8 @@
 //  - aux channels c = 1..3 (two 10-bit samples j per frame): code 512 + 100*c + 10*j;
 //  - IMU channels c = 1..6: 1000*c + j; channels 7..9: 100*c;
 //  - battery byte 210, signal 98; the unit: internal battery 80 %, no external battery, charged (1), USB (1);
-//  - GPS: 45.0 N, 7.5 E, 250 m, accuracy 3.5 m, track 90, speed 1.25; internal ACC (mode > 0): two samples
+//  - GPS, once a second (frame 0 and the first frame of each later second): 45.0 N, 7.5 E, 250 m,
+//    accuracy 3.5 m, track 90, speed 1.25; internal ACC (mode > 0): two samples
 //    per axis per frame, 10-bit codes X 600, Y 512, Z 424.
 using System;
 using System.Collections.Generic;
@@ -359,11 +360,15 @@ namespace TPMComms
                     p.AddRange(sensor.Type == 11 ? ImuGroup(s, frameNo, dio) : SensorGroup(s, sensor.Type, frameNo, dio));
             }
             p.AddRange(new byte[] { GroupHipModules, 4, 80, 0, 1, 1 });
-            p.AddRange(new byte[] { GroupGPS, 33, 3 });
-            p.AddRange(BigEndian(BitConverter.GetBytes(45.0)));
-            p.AddRange(BigEndian(BitConverter.GetBytes(7.5)));
-            foreach (float value in new float[] { 250f, 3.5f, 90f, 1.25f })
-                p.AddRange(BigEndian(BitConverter.GetBytes(value)));
+            // One fix a second: in the frame that opens each second (13.5 ms = 27/2000 s).
+            if (frameNo * 27 % 2000 < 27)
+            {
+                p.AddRange(new byte[] { GroupGPS, 33, 3 });
+                p.AddRange(BigEndian(BitConverter.GetBytes(45.0)));
+                p.AddRange(BigEndian(BitConverter.GetBytes(7.5)));
+                foreach (float value in new float[] { 250f, 3.5f, 90f, 1.25f })
+                    p.AddRange(BigEndian(BitConverter.GetBytes(value)));
+            }
             if (accMode > 0)
             {
                 p.AddRange(new byte[] { GroupTPMAcc, 19, 1, (byte)(frameNo >> 8), (byte)frameNo, 0 });

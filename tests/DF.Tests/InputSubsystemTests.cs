@@ -38,7 +38,12 @@ namespace DF.Tests
             Environment.SetEnvironmentVariable("TRIGNO_BASES", Path.Combine(home, "bases.xml"));
             Sysout.Get().MessageBar = new MessageBar();
             if (Sysout.MF == null)
+            {
                 Sysout.MF = new Form();
+                // The PM base's start shows its status through the main window, once it has a
+                // handle.
+                IntPtr handle = Sysout.MF.Handle;
+            }
             LowerAppReadout.Set(new LowerAppReadout());
             // The main window's commands, which the output containers bind to.
             CommandManager cm = CommandManager.Get();
@@ -50,6 +55,8 @@ namespace DF.Tests
             {
                 Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", home);
                 Environment.SetEnvironmentVariable("XDG_DATA_HOME", home);
+                // The program's folder, where the PM base keeps its settings and sensor cache.
+                Directory.CreateDirectory(Path.Combine(home, "EW4App", "EW4App", "4.0.0.0"));
                 // A test that reached the database before any was set up left a connection to no
                 // file; the start opens the new database.
                 typeof(DB).GetField("mSqlCeConnection", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(DB.Get(), null);
@@ -152,7 +159,9 @@ namespace DF.Tests
             double[] hz = { 10, 25 }, counts = { 2000, 1000 };
             DFInputBlock input = Start("<SimulatedBases><Base><Sensor Slot=\"1\" Frequency=\"10\" Amplitude=\"2000\" /><Sensor Slot=\"2\" Frequency=\"25\" Amplitude=\"1000\" /></Base></SimulatedBases>");
             // The LEADTOOLS stand-in's camera is listed as an audio/video device and as a microphone.
-            Assert.Equal(new[] { typeof(TrignoAInSS), typeof(DaqMxAInSS), typeof(AVInputSS), typeof(AVInputSS), typeof(SynthesizedDataSourceSS) }, input.SubsystemList.Select(ss => ss.GetType()));
+            // The stand-in TPM answers, so the PM base is listed; no network adapter of the
+            // Myomonitor's maker is, so the Myomonitor is not.
+            Assert.Equal(new[] { typeof(TrignoAInSS), typeof(DaqMxAInSS), typeof(AVInputSS), typeof(AVInputSS), typeof(TpmAInSS), typeof(SynthesizedDataSourceSS) }, input.SubsystemList.Select(ss => ss.GetType()));
             PipelineConfigurationCollection pcc = new PipelineConfigurationCollection();
             for (int s = 0; s < 2; s++)
                 pcc.AddSensor(new SensorTrignoDefault(), input.SubsystemList[0].Name, 4);
@@ -201,6 +210,87 @@ namespace DF.Tests
                     Assert.Equal(Math.Sin(2 * Math.PI * (c + 1) * n / 1000.0), data[c][n], 1e-6);
             }
             AssertPlotted(plotted, data);
+        }
+
+        // The stand-in TPM (stubs/TPMComms), which the PM base's subsystem reads: pod 1's EMG is
+        // 0.01 sin(2 pi k / 20) V at sample k (26 a frame of 13.5 ms), its aux channels c = 1..3
+        // carry the 10-bit codes 512 + 100 c + 10 j (sample j of 2 a frame), the internal
+        // accelerometer X 600, Y 512, Z 424 (2 a frame, after a first frame of zeros), both given
+        // in volts as (code * 64 - 32768) * 3.3 / 65535; a GPS fix comes once a second.
+        [Fact]
+        public void TpmBaseSensorsAreRecordedAndPlotted()
+        {
+            DFInputBlock input = Start("<SimulatedBases />");
+            TpmAInSS tpm = input.SubsystemList.OfType<TpmAInSS>().Single();
+            Assert.Equal("Trigno Personal Monitor", tpm.Name);
+            // The TPM's start ends in monitor mode, on the main window's thread.
+            Stopwatch watch = Stopwatch.StartNew();
+            while (!tpm.HWControl.InMonitorMode() && watch.Elapsed.TotalSeconds < 30)
+            {
+                Application.DoEvents();
+                Thread.Sleep(10);
+            }
+            // The PM base's own sensors are offered on it.
+            Assert.Equal(new[] { tpm.Name }, new SensorTpmAcc().GetMatchingSubsystemList());
+            Assert.Equal(new[] { tpm.Name }, new SensorGPS().GetMatchingSubsystemList());
+            PipelineConfigurationCollection pcc = new PipelineConfigurationCollection();
+            pcc.AddSensor(new SensorTrignoDefault(), tpm.Name, 4);
+            pcc.AddSensor(new SensorTpmAcc(), tpm.Name, 3);
+            pcc.AddSensor(new SensorGPS(), tpm.Name, 6);
+
+            ChannelBase[] plotted;
+            float[][] data = Record(pcc, 1926, 2, out plotted);
+
+            Assert.Equal(13, data.Length);
+            Assert.Equal(3851, data[0].Length);
+            for (int n = 0; n < data[0].Length; n++)
+                Assert.Equal(0.01 * Math.Sin(2 * Math.PI * n / 20), data[0][n], 3e-5);
+            // The aux channels and the internal accelerometer run at 148 Hz, the GPS at 1 Hz.
+            int[] samples = { 3851, 296, 296, 296, 296, 296, 296, 2, 2, 2, 2, 2, 2 };
+            Func<int, double> volts = code => (code * 64 - 32768) * 3.3 / 65535;
+            for (int n = 0; n < samples[1]; n++)
+            {
+                for (int c = 1; c <= 3; c++)
+                    Assert.Equal(volts(512 + 100 * c + 10 * (n % 2)), data[c][n], 1e-5);
+                int[] codes = (n < 2) ? new[] { 512, 512, 512 } : new[] { 600, 512, 424 };
+                for (int axis = 0; axis < 3; axis++)
+                    Assert.Equal(volts(codes[axis]), data[4 + axis][n], 1e-5);
+            }
+            // Latitude, longitude, altitude, accuracy, track and speed, at 1 Hz.
+            float[] fix = { 45f, 7.5f, 250f, 3.5f, 90f, 1.25f };
+            for (int g = 0; g < 6; g++)
+                Assert.Equal(new[] { fix[g], fix[g] }, data[7 + g].Take(samples[7]));
+            AssertPlotted(plotted, data.Select((d, c) => d.Take(samples[c]).ToArray()).ToArray());
+            input.ReleaseResources();
+        }
+
+        // The Myomonitor, which is listed only where a network adapter of its maker is found (none
+        // here), taken as the input block takes it: channel N of the WL stand-in reads a 1 mV sine
+        // of N+1 Hz.
+        [Fact]
+        public void MyomonitorInputsAreRecordedAndPlotted()
+        {
+            DFInputBlock input = Start("<SimulatedBases />");
+            Myo.MyoAInSS myo = new Myo.MyoAInSS(input);
+            myo.OneTimeInitSS();
+            input.SubsystemList.Add(myo);
+            input.ConfigAllSubsystemChans();
+            PipelineConfigurationCollection pcc = new PipelineConfigurationCollection();
+            for (int i = 0; i < 2; i++)
+                pcc.AddSensor(new SensorUserDefined(), myo.Name, 1);
+
+            ChannelBase[] plotted;
+            float[][] data = Record(pcc, 1000, 2, out plotted);
+
+            Assert.Equal(2, data.Length);
+            for (int c = 0; c < 2; c++)
+            {
+                Assert.Equal(2000, data[c].Length);
+                for (int n = 0; n < 2000; n++)
+                    Assert.Equal(0.001 * Math.Sin(2 * Math.PI * (c + 1) * n / 1000.0), data[c][n], 1e-7);
+            }
+            AssertPlotted(plotted, data);
+            input.ReleaseResources();
         }
     }
 

@@ -17,7 +17,7 @@ namespace EW4App.Tests
     /// <summary>
     /// The program started once, as Main starts it, on a new database in a temporary home.
     /// </summary>
-    public class ProgramFixture
+    public class ProgramFixture : IDisposable
     {
         public static readonly string Home = Path.Combine(Path.GetTempPath(), "EW4AppTests-" + Guid.NewGuid().ToString("N"));
         public readonly TestSequencer Sequencer;
@@ -45,6 +45,14 @@ namespace EW4App.Tests
             Sequencer.InitPhase3();
             Window.LoadTest();
             Window.Show();
+        }
+
+        /// <summary>
+        /// The program ends as its window is closed.
+        /// </summary>
+        public void Dispose()
+        {
+            Window.Close();
         }
 
         public static string DatabaseFile

@@ -24,6 +24,8 @@ namespace CommandManagement
     {
         private CommandsList mCommands;
         private List<IUICommandHandler> mHandlers = new List<IUICommandHandler>();
+        // The thread whose message loop runs the updates, the one that made the commands.
+        private System.Threading.Thread mThread = System.Threading.Thread.CurrentThread;
 
         CommandManager()
         {
@@ -96,6 +98,10 @@ namespace CommandManagement
 
         void Application_Idle(object sender, EventArgs e)
         {
+            // Mono raises Idle in every thread's message loop (the PM base's TPM runs forms on
+            // threads of its own), where .NET raises it in the adding thread's only.
+            if (System.Threading.Thread.CurrentThread != mThread)
+                return;
             foreach (Command c in mCommands.ToArray())
                 c.UpdateUIControls();
             foreach (IUICommandHandler h in mHandlers.ToArray())
