@@ -690,6 +690,7 @@ namespace DF
                         System.Threading.Thread.Sleep(10);
                     } while (mInputSignalFileManager.WriteDataQueue.Count > 0);
                     mInputSignalFileManager.FlushWdc(true);
+                    mInputSignalFileManager.WriteDataChunks();
                     mInputSignalFileManager.WriteIndexAndCloseFile();
                 }
             }
