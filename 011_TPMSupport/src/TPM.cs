@@ -527,10 +527,14 @@ namespace TPMSupport {
             // their own message loop thread.
             initForm.ThreadSafeClose();
 
-            new Thread(new ThreadStart(delegate () {
-                mDeviceNotificationForm = new DeviceNotificationForm(this);
-                Application.Run(mDeviceNotificationForm);
-            })).Start();
+            // Mono's WinForms has no WM_DEVICECHANGE, and a second message loop there takes the X
+            // expose events a scroll on the main window waits for, which then hangs: the loop runs
+            // on Windows only.
+            if(Type.GetType("Mono.Runtime") == null)
+                new Thread(new ThreadStart(delegate () {
+                    mDeviceNotificationForm = new DeviceNotificationForm(this);
+                    Application.Run(mDeviceNotificationForm);
+                })).Start();
         }
 
         private void initForm_FormClosed(object sender, FormClosedEventArgs e) {
@@ -1251,7 +1255,7 @@ namespace TPMSupport {
             EnterUI(true);
             connected = true;
             SendCommandWithReply(sendCmd);
-            mDeviceNotificationForm.ThreadSafeClose();
+            mDeviceNotificationForm?.ThreadSafeClose();
             // Init runs the full initialization again and waits for it, including reading the
             // calibration data again.
             Init(true, true);
@@ -1263,7 +1267,7 @@ namespace TPMSupport {
             // ProgramInternal.
             mInInternalDisconnectOperation = true;
             StopMonitorMode();
-            mDeviceNotificationForm.ThreadSafeClose();
+            mDeviceNotificationForm?.ThreadSafeClose();
             EnterUI(true);
             byte[] cmdStr = { 0x01, 0xEC };
             SendCommand(cmdStr);
