@@ -86,9 +86,9 @@ namespace DF
         }
 
         /// <summary>
-        /// The lowest channel must satisfy (channel - 1) % 4 == 1, so 2, 6 and 10 pass. The run
-        /// must also be consecutive and must not start above the available count minus 2; with 16
-        /// channels, the start must be 14 or lower.
+        /// The lowest channel must start a slot's 25 channels on the wireless base, so 1, 26 and 51
+        /// pass. The run must also be consecutive and must not start above the available count
+        /// minus 2.
         /// </summary>
         public override bool CheckChannelAllocation(DFChannelList chans, InputBlockChannel chan)
         {
@@ -101,7 +101,7 @@ namespace DF
                 chanList.Add(c.HardwareChannel);
             }
 
-            bool f = (testHardwareChannel - 1) % 4 == 1;
+            bool f = (testHardwareChannel - 1) % TrignoAInSS.MAX_CHANS_PER_SEN == 0;
             bool c2 = Utilities.Utilities.IsConsecutive(chanList);
             bool c3 = testHardwareChannel > (chan.OwnerSubsystem.NumAvailableChannels - 2) ;
 

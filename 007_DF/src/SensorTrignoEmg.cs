@@ -132,18 +132,7 @@ namespace DF
         /// <returns></returns>
         public override bool CheckChannelAllocation(DFChannelList chans, InputBlockChannel chan)
         {
-            // Hardware channels are 1-based and each sensor takes a block of four starting at 1,
-            // 5, 9 and so on; for example, channel 5 passes because (5-1)%4 is 0.
-            int chanNum = chan.HardwareChannel;
-
-            //make a quick check... first channel of sensor...
-            if ((chanNum - 1) % 4 != 0)
-                return false;
-
-            //the sensor's channels must fit within the available channels
-            if (chanNum > chan.OwnerSubsystem.NumAvailableChannels - 3)
-                return false;
-            return true;
+            return SensorTrignoUtilities.CheckChannelAllocation(chans, chan);
         }
 
         public override float GetGain(int mode, int chan)

@@ -157,7 +157,8 @@ namespace DF.Tests
         // the next 13), 3.3 V over 16 bits divided by its gain. The run is asked at the 1000 Hz of
         // the program's first configuration: the base takes its own fastest rate (1926 Hz), every
         // channel records the whole run at its rate, and a synthesized ramp (1000 Hz) beside the
-        // base records the whole run too, each plotted at its time.
+        // base records the whole run too, each plotted at its time. Each sensor takes the next slot
+        // in the order added, as the grid adds them: the EMG-only sensor, after another, slot 2.
         [Fact]
         public void TrignoBaseSensorsAreRecordedAndPlotted()
         {
@@ -173,8 +174,8 @@ namespace DF.Tests
             parameters[parameters.Count - 1] = true;
             synth.SetParameters(parameters);
             PipelineConfigurationCollection pcc = new PipelineConfigurationCollection();
-            pcc.AddSensor(new SensorTrignoEmg(), input.SubsystemList[0].Name, 4);
             pcc.AddSensor(new SensorTrignoDefault(), input.SubsystemList[0].Name, 4);
+            pcc.AddSensor(new SensorTrignoEmg(), input.SubsystemList[0].Name, 4);
             pcc.AddSensor(new SensorTrignoBtDoubleMini(), input.SubsystemList[0].Name, 2);
             SensorSynthesizedWaveform ramp = new SensorSynthesizedWaveform { SWD = new SyntheticWaveformDescriptor("Ramp") };
             ramp.SWD.MakeRemainingSegment().V2 = 1;
@@ -191,7 +192,7 @@ namespace DF.Tests
                 int s = Math.Min(c, 2);
                 Channel emg = pcc.Sensors[s].Chans[c == 3 ? 1 : 0];
                 // The EMG-only sensor's gain is the one it gives its channel.
-                double gain = s == 0 ? ((SensorTrignoEmg)pcc.Sensors[0]).GetGain(0, 0) : emg.scaleFactor;
+                double gain = s == 1 ? ((SensorTrignoEmg)pcc.Sensors[1]).GetGain(0, 0) : emg.scaleFactor;
                 float[] recorded = data[emgChannels[c]];
                 Assert.Equal((int)(2 * emg.SamplesPerFrame / 0.0135), recorded.Length);
                 for (int n = 0; n < recorded.Length; n++)
