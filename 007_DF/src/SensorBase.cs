@@ -1881,9 +1881,9 @@ namespace DF
 
             int chanIdx = 0;
 
-            // For sensors with this name, naming starts at index 1, which skips the EMG name and
-            // starts at Acc X.
-            if (this.Name.Contains("Personal Monitor ACC")) // weird case, first index is odd
+            // For sensors with this name, and the accelerometer-only Trigno sensor, naming starts
+            // at index 1, which skips the EMG name and starts at Acc X.
+            if (this.Name.Contains("Personal Monitor ACC") || this is SensorTrignoAcc) // weird case, first index is odd
             {
                 chanIdx = 1;
             }

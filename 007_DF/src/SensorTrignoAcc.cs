@@ -2,6 +2,7 @@
 
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Drawing;
 using System.Drawing.Drawing2D;
 using System.Windows.Forms;
@@ -11,6 +12,7 @@ using System.Windows.Forms;
 #region Application using statements
 
 using Base;
+using DF.Trigno;
 
 
 #endregion
@@ -54,6 +56,40 @@ namespace DF
             UserAssignedName = "Trigno (ACC) sensor 1";
             SensorDataType = ESensorDataType.OTHER;
             CalibrationRepDuration = 5;
+            SensorSamplingMode = 0;
+        }
+
+        public override int SensorSamplingMode
+        {
+            get
+            {
+                return base.SensorSamplingMode;
+            }
+            set
+            {
+                if (value != base.SensorSamplingMode || !Init)
+                {
+                    Init = true;
+                    base.SensorSamplingMode = value;
+                    SlotCount = SetConfig(base.SensorSamplingMode);
+                    NumChannels = MaxNumChannels = ConfigSensor();
+                }
+            }
+        }
+
+        /// <summary>
+        /// The mode's frame holds the EMG words first and then one word of each accelerometer
+        /// axis, as the default sensor's does; this sensor keeps only the three axes, read from
+        /// those same words.
+        /// </summary>
+        public override int ConfigSensor()
+        {
+            base.ConfigSensor();
+            int emgWords = Chans[0].SamplesPerFrame;
+            Chans.RemoveAt(0);
+            mBoundary = mBoundary.Skip(emgWords).Select(b => new ByteBoundary(b.BeginIndex, b.BeginOffset, b.EndIndex, b.EndOffset,
+                b.SampleSize, (NativeSize)b.NativeSize, (NativeOffset)b.NativeOffset, b.ChannelIndex - 1)).ToList();
+            return Chans.Count;
         }
         public override Utilities.StringList GetMatchingFilterList()
         {

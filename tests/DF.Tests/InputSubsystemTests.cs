@@ -158,13 +158,14 @@ namespace DF.Tests
         // the program's first configuration: the base takes its own fastest rate (1926 Hz), every
         // channel records the whole run at its rate, and a synthesized ramp (1000 Hz) beside the
         // base records the whole run too, each plotted at its time. Each sensor takes the next slot
-        // in the order added, as the grid adds them: the EMG-only sensor, after another, slot 2.
+        // in the order added, as the grid adds them: the EMG-only sensor, after another, slot 2;
+        // the ACC-only sensor, slot 4, whose axes are the words after the 26 EMG words of a frame.
         [Fact]
         public void TrignoBaseSensorsAreRecordedAndPlotted()
         {
             double[] hz = { 10, 25, 7 }, counts = { 2000, 1000, 3000 };
             DFInputBlock input = Start("<SimulatedBases><Base><Sensor Slot=\"1\" Frequency=\"10\" Amplitude=\"2000\" /><Sensor Slot=\"2\" Frequency=\"25\" Amplitude=\"1000\" />"
-                + "<Sensor Slot=\"3\" Type=\"27\" Frequency=\"7\" Amplitude=\"3000\" /></Base></SimulatedBases>");
+                + "<Sensor Slot=\"3\" Type=\"27\" Frequency=\"7\" Amplitude=\"3000\" /><Sensor Slot=\"4\" Frequency=\"5\" Amplitude=\"4000\" /></Base></SimulatedBases>");
             // The LEADTOOLS stand-in's camera is listed as an audio/video device and as a microphone.
             // The stand-in TPM answers, so the PM base is listed; no network adapter of the
             // Myomonitor's maker is, so the Myomonitor is not.
@@ -177,6 +178,7 @@ namespace DF.Tests
             pcc.AddSensor(new SensorTrignoDefault(), input.SubsystemList[0].Name, 4);
             pcc.AddSensor(new SensorTrignoEmg(), input.SubsystemList[0].Name, 4);
             pcc.AddSensor(new SensorTrignoBtDoubleMini(), input.SubsystemList[0].Name, 2);
+            pcc.AddSensor(new SensorTrignoAcc(), input.SubsystemList[0].Name, 3);
             SensorSynthesizedWaveform ramp = new SensorSynthesizedWaveform { SWD = new SyntheticWaveformDescriptor("Ramp") };
             ramp.SWD.MakeRemainingSegment().V2 = 1;
             pcc.AddSensor(ramp, synth.Name, 1);
@@ -185,7 +187,7 @@ namespace DF.Tests
             float[][] data = Record(pcc, 1000, 2, out plotted);
 
             Assert.Equal(1926, DFController.Get().SampleRate, 0);
-            Assert.Equal(11, data.Length);
+            Assert.Equal(14, data.Length);
             int[] emgChannels = { 0, 4, 8, 9 }, firstWord = { 0, 0, 0, 13 };
             for (int c = 0; c < emgChannels.Length; c++)
             {
@@ -203,14 +205,24 @@ namespace DF.Tests
             }
             // An accelerometer axis: one word a frame, 74 Hz.
             Assert.Equal(148, data[5].Length);
-            Assert.Equal(2000, data[10].Length);
+            Assert.Equal(new[] { "Acc 4.X", "Acc 4.Y", "Acc 4.Z" }, pcc.Sensors[3].OwnedCDPDs.Select(d => d.Name));
+            for (int a = 0; a < 3; a++)
+            {
+                float[] recorded = data[10 + a];
+                Assert.Equal(148, recorded.Length);
+                // Its +/- 1.5 g mode's gain.
+                double gain = ((SensorTrignoAcc)pcc.Sensors[3]).GetGain(0, a);
+                for (int n = 0; n < recorded.Length; n++)
+                    Assert.Equal(Math.Round(4000 * Math.Sin(2 * Math.PI * 5 * (30 * n + 26 + a) * 0.0135 / 30)) * 3.3 / 65535 / gain, recorded[n], 1e-6);
+            }
+            Assert.Equal(2000, data[13].Length);
             for (int n = 0; n < 2000; n++)
-                Assert.Equal(n / 1999.0, data[10][n], 1e-5);
+                Assert.Equal(n / 1999.0, data[13][n], 1e-5);
             AssertPlotted(plotted, data);
             // The plot's curve of a channel slower than the pipeline reaches its last samples.
             DFOutputManager outputs = DFController.Get().DFOutputManagerBlock;
             TimeAxis axis = outputs.POInstanceList.Cast<PipelineOutputBase>().First().ThisTimeAxis;
-            foreach (int c in new[] { 5, 10 })
+            foreach (int c in new[] { 5, 13 })
             {
                 OutputManagerChannel omc = outputs.GetChanForStrip(outputs.StripList.Cast<OMStrip>().ElementAt(c));
                 double factor = ((InputBlockChannel)omc.OriginChannel).PerChannelSampleRate / DFController.Get().SampleRate;
