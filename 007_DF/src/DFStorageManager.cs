@@ -459,10 +459,12 @@ namespace DF
             channel.HardwareChannel = inCi.PhysicalChannelNumber;
             channel.Unit = inCi.Unit;
             channel.Type = EDFChannelDataType.eTimeSeries;
-            // The outputs take a channel's sample rate and range from its origin, an input
-            // channel, so a file channel's origin is one with those the file gives.
+            // The outputs take a channel's name, sample rate and range from its origin, an input
+            // channel, and its place in its sensor from the origin's number (as the allocation
+            // numbers a live one), so a file channel's origin is one with those the file gives.
             AnalogInputBlockChannel origin = new AnalogInputBlockChannel(null);
-            origin.Name = channel.Name;
+            origin.Name = inCDP.Name;
+            origin.Number = inCDP.Sensor.OwnedCDPDs.FindIndex(cd => cd.ChanName == inCDP.Name);
             origin.PerChannelSampleRate = inCi.PerChannelSampleRate;
             origin.RangeMin = inCi.RangeMin;
             origin.RangeMax = inCi.RangeMax;

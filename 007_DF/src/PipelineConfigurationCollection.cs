@@ -976,7 +976,9 @@ namespace DF
 			// The old sensor object itself is reused, not copied, so its state changes in place.
 			// It is added to Sensors again as a file-backed sensor.
 			newSensor = inOldSensor;
-			newSensor.UserAssignedName = "Recorded: " + newSensor.Name;
+			// The recorded sensor keeps its own name, under which its channels find it (MakeCDP):
+			// two sensors of one type would otherwise share one name.
+			newSensor.UserAssignedName = "Recorded: " + newSensor.UserAssignedName;
 			newSensor.SSName = "";
 			newSensor.FileMappingKey = chosenDBFM.Key;
 			CDPDescription[] oldCDPDs = inOldSensor.OwnedCDPDs.ToArray();

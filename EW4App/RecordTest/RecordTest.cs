@@ -34,6 +34,13 @@ namespace EW4App
         /// </summary>
         private PipelineConfigurationCollection mPlaybackPCC;
 
+        /// <summary>
+        /// The pipeline's rate while the recording played back ran (its inputs may replace the
+        /// configuration's rate), kept with its dataset.
+        /// </summary>
+        private const string kPropSampleRate = "SampleRate";
+        private double mPlaybackSampleRate;
+
         private DBDataset mDataset;
         private bool mCanceled;
 
@@ -245,9 +252,14 @@ namespace EW4App
                 }
             }
 
+            // A playback reads its files alone: the subsystems whose channels the configuration
+            // takes are prepared and started for a recording only.
+            foreach (InputSubsystemBase ss in DFController.Get().DFHardwareInputBlock.SubsystemList)
+                ss.HasChannelsAllocated = mPlaybackPCC == null && ss.CountMyAllocatedChannels() > 0;
             // The outputs made for the run take their time scale from the pipeline's rate.
-            DFController.Get().SampleRate = TCD.SampleRate;
-            DFController.Get().FirstAvailableDateTime = new Utilities.TimeImagerInfo(TCD.SampleRate, DateTime.Now);
+            double rate = mPlaybackPCC == null ? TCD.SampleRate : mPlaybackSampleRate;
+            DFController.Get().SampleRate = rate;
+            DFController.Get().FirstAvailableDateTime = new Utilities.TimeImagerInfo(rate, DateTime.Now);
             ConfigTestForRun();
             DFController.Get().PrepForRun();
             if (mPlaybackPCC == null)
@@ -286,6 +298,7 @@ namespace EW4App
             long configKey = TCD.PCC.DBKey;
             TCD.PCC.DBKey = -1;
             mDataset.Props[kPropPCCInDatasetKey] = SavePCCToDB(TCD.PCC).Key.ToString();
+            mDataset.Props[kPropSampleRate] = DFController.Get().SampleRate.ToString("R", System.Globalization.CultureInfo.InvariantCulture);
             TCD.PCC.DBKey = configKey;
             DB.Get().DatasetCollection.Add(mDataset);
 
@@ -358,6 +371,8 @@ namespace EW4App
             pcc.MakeDefaultOutputMappings(TCD.NumPlotColumns);
 
             mPlaybackPCC = pcc;
+            string rate;
+            mPlaybackSampleRate = inDataset.Props.TryGetValue(kPropSampleRate, out rate) ? double.Parse(rate, System.Globalization.CultureInfo.InvariantCulture) : TCD.SampleRate;
             IsPreviewRun = false;
             StartDF();
         }

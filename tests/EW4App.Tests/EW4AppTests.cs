@@ -211,27 +211,49 @@ namespace EW4App.Tests
             Assert.Equal(data, ReadFile(DB.Get().FileMappingCollection.FindForDataset(test.Dataset).Single().FullFilePath));
         }
 
+        // The recording holds two EMG sensors on the stand-in DAQmx board (its input aiN reads a
+        // 1 V sine of N+1 Hz, which the sensor's gain of 1000 takes to 1 mV), a sensor on the
+        // stand-in wireless base, which sets the pipeline's rate, and the synthesized sine and
+        // square.
         [Fact]
         public void RecordingPlaysBackIntoThePlots()
         {
             SetWaveforms(1, 0.3f, 3.0f, 0.2f, 1.0f);
-            mProgram.Run("Record");
-            string file = DB.Get().FileMappingCollection.FindForDataset(mProgram.Test.Dataset).Single().FullFilePath;
-            float[][] recorded = ReadFile(file);
-
-            // The playback ends by itself at the recording's end, its time shown as it runs.
-            mProgram.Run("Play back last recording");
-            DFController controller = DFController.Get();
-            Assert.Equal(1000L, (long)controller.CurrentDFTime);
-            // Each recorded channel is read back from the file on a path of its own, and shown.
-            Assert.Equal(2, controller.CDPList.Count);
-            for (int c = 0; c < 2; c++)
+            PipelineConfigurationCollection pcc = mProgram.Test.TCD.PCC;
+            SensorBase[] added = { new SensorEMG(), new SensorEMG(), new SensorTrignoDefault() };
+            try
             {
-                ChannelDataPath path = controller.CDPList[c];
-                StorageManagerChannel fromFile = controller.DFStorageManagerBlock.GetSTMChanForCDP(path);
-                Assert.Equal(recorded[c], new SynchronousDataGetter(fromFile, new SampleTime(0), new SampleTime(1000)).RetrieveData());
-                CacheEntry shown = controller.DFOutputManagerBlock.GetOChanForCDP(path).ChannelDataSource.FindCacheEntryAtTime(new SampleTime(0), false);
-                Assert.True(shown != null && shown.mPointCount > 0);
+                pcc.AddSensor(added[0], "Simulated DAQ (Dev1)", 1);
+                pcc.AddSensor(added[1], "Simulated DAQ (Dev1)", 1);
+                pcc.AddSensor(added[2], "Trigno Wireless System", 4);
+                mProgram.Run("Record");
+                DFController controller = DFController.Get();
+                double rate = controller.SampleRate;
+                float[][] recorded = ReadFile(DB.Get().FileMappingCollection.FindForDataset(mProgram.Test.Dataset).Single().FullFilePath);
+
+                // The playback runs at the recording's rate and ends by itself at its file's last
+                // time, its time shown as it runs.
+                mProgram.Run("Play back last recording");
+                Assert.Equal(rate, controller.SampleRate);
+                Assert.Equal(controller.DFStorageManagerBlock.OutputSignalFileManagers.Max(m => (long)m.LastAvailableTime), (long)controller.CurrentDFTime);
+                Assert.DoesNotContain("Exception", Sysout.Get().MessageBar.TextControl.Text);
+                // Each recorded channel is read back from the file on a path of its own, and shown.
+                Assert.Equal(8, controller.CDPList.Count);
+                foreach (ChannelDataPath path in controller.CDPList)
+                {
+                    StorageManagerChannel fromFile = controller.DFStorageManagerBlock.GetSTMChanForCDP(path);
+                    float[] inFile = recorded[((HPFFileManager)fromFile.FileManager).ChannelInfo.FindIndex(ci => ci.Name.Contains(path.Name))];
+                    Assert.Equal(inFile, new SynchronousDataGetter(fromFile, new SampleTime(0), new SampleTime(inFile.Length)).RetrieveData());
+                    if (path.Name == "Ch2 (Dev1)")
+                        Assert.Equal(Math.Sin(2 * Math.PI * 2 * 100 / rate) / 1000, inFile[100], 1e-6);
+                    CacheEntry shown = controller.DFOutputManagerBlock.GetOChanForCDP(path).ChannelDataSource.FindCacheEntryAtTime(new SampleTime(0), false);
+                    Assert.True(shown != null && shown.mPointCount > 0);
+                }
+            }
+            finally
+            {
+                foreach (SensorBase sensor in added)
+                    pcc.RemoveSensor(sensor);
             }
         }
 
