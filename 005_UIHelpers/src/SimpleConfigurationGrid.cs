@@ -615,6 +615,10 @@ namespace UIHelpers
         #region Application_Idle(object sender, EventArgs e)
         void Application_Idle(object sender, EventArgs e)
         {
+            // Mono raises Idle in every thread's message loop (the PM base's TPM runs a form on a
+            // thread of its own), where .NET raises it in the subscribing thread's only.
+            if (InvokeRequired)
+                return;
             SensorBase currentSensor = SelectedSensor;
             // Adding a sensor needs a non-empty name, at least one sensor type and at least one
             // subsystem.

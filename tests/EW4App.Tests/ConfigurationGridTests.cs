@@ -42,11 +42,13 @@ namespace EW4App.Tests
         }
 
         /// <summary>
-        /// Clicks a button of the grid, closing the message box it may show, and lets the window
-        /// go idle (the grid updates its buttons when idle).
+        /// Lets the window go idle (the grid updates its buttons when idle), clicks a button of the
+        /// grid, closing the message box it may show, and lets the window go idle again. Under Mono
+        /// DoEvents raises no Idle, so it is raised here as the program's message loop does.
         /// </summary>
         private void Click(string inButton)
         {
+            Application.RaiseIdle(EventArgs.Empty);
             Timer closer = new Timer { Interval = 100 };
             closer.Tick += delegate
             {
@@ -58,6 +60,7 @@ namespace EW4App.Tests
             closer.Stop();
             for (int i = 0; i < 5; i++)
                 Application.DoEvents();
+            Application.RaiseIdle(EventArgs.Empty);
         }
 
         private void SelectRow(int inRow)
