@@ -684,8 +684,15 @@ namespace DF
             if (e.mTickType != DFController.ETimeTickFunction.eTTTick)
                 return;
             SampleTime last = SampleTime.Zero;
-            foreach (DFFileManager mgr in OutputSignalFileManagers)
-                last = SampleTime.Max(last, mgr.LastAvailableTime);
+            // A file's times count its fastest channel's samples, which can outrun the pipeline's
+            // (a 1000 Hz synthesized source beside the PM base's 148 Hz).
+            foreach (HPFFileManager mgr in OutputSignalFileManagers)
+            {
+                double fastest = 0;
+                foreach (ChannelInformation ci in mgr.ChannelInfo)
+                    fastest = Math.Max(fastest, ci.PerChannelSampleRate);
+                last = SampleTime.Max(last, mgr.LastAvailableTime * (DFController.Get().SampleRate / fastest));
+            }
             DFController.Get().RaiseTimeAdvancedRunning(null, SampleTime.Min(e.mNewCurrentTickTime, last));
             if (e.mNewCurrentTickTime > last)
                 DFController.Get().StopDF();

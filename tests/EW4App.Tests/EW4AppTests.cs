@@ -257,6 +257,30 @@ namespace EW4App.Tests
             }
         }
 
+        // Beside the PM base's accelerometer (148 Hz, the pipeline's rate) the synthesized
+        // channels run at 1000 Hz, and the file's times count their samples: the playback still
+        // ends with the recording's length.
+        [Fact]
+        public void PlaybackOfChannelsFasterThanThePipelineEndsWithTheRecording()
+        {
+            SetWaveforms(5, 0.3f, 1.0f, 0.3f, 1.0f);
+            SensorBase acc = new SensorTpmAcc();
+            mProgram.Test.TCD.PCC.AddSensor(acc, "Trigno Personal Monitor", 3);
+            try
+            {
+                mProgram.Run("Record");
+                DFController controller = DFController.Get();
+                Assert.Equal(1000, controller.CDPList.Max(p => ((InputBlockChannel)controller.DFStorageManagerBlock.GetSTMChanForCDP(p).OriginChannel).PerChannelSampleRate));
+                double seconds = (long)controller.CurrentDFTime / controller.SampleRate;
+                mProgram.Run("Play back last recording");
+                Assert.Equal(seconds, (long)controller.CurrentDFTime / controller.SampleRate, 0);
+            }
+            finally
+            {
+                mProgram.Test.TCD.PCC.RemoveSensor(acc);
+            }
+        }
+
         [Fact]
         public void AFilterSetOnOneSensorFiltersItsChannelAlone()
         {
