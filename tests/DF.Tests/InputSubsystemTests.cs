@@ -311,6 +311,15 @@ namespace DF.Tests
             for (int g = 0; g < 6; g++)
                 Assert.Equal(new[] { fix[g], fix[g] }, data[7 + g].Take(samples[7]));
             AssertPlotted(plotted, data.Select((d, c) => d.Take(samples[c]).ToArray()).ToArray());
+
+            // The GPS alone runs the pipeline at its own 1 Hz.
+            foreach (SensorBase sensor in pcc.Sensors.ToArray())
+                pcc.RemoveSensor(sensor);
+            pcc.AddSensor(new SensorGPS(), tpm.Name, 6);
+            data = Record(pcc, 1926, 3, out plotted);
+            Assert.Equal(1, DFController.Get().SampleRate);
+            for (int g = 0; g < 6; g++)
+                Assert.Equal(new[] { fix[g], fix[g], fix[g] }, data[g]);
             input.ReleaseResources();
         }
 

@@ -901,9 +901,10 @@ namespace DF.HPFInterface
             if (!hitAny)
             {
                 // A gap with no existing segment is covered by a new segment about half a second
-                // long, at the controller sample rate. It is cut short at the next existing
-                // segment that starts later, so segments never overlap.
-                SampleTime newOut = curLoc + (int)(DFController.Get().SampleRate / 2);
+                // long, at the controller sample rate, and at least one sample (the PM base's GPS
+                // alone runs at 1 Hz). It is cut short at the next existing segment that starts
+                // later, so segments never overlap.
+                SampleTime newOut = curLoc + Math.Max(1, (int)(DFController.Get().SampleRate / 2));
                 foreach (var dataSeg in DataSegs)
                 {
                     if (dataSeg.inT > curLoc)
