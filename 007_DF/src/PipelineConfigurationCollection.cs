@@ -1122,6 +1122,12 @@ namespace DF
 				pbii.ParameterizedBlockInstance = filter;
 				filter.TemplateID = pbii.UID;
 			}
+			foreach (SensorBase sb in Sensors)
+			{
+				InputSubsystemBase ss = DFController.Get().DFHardwareInputBlock.SSForName(sb.SSName);
+				if (ss != null && sb.SSName != "" && sb.SubsystemParameters != null)
+					ss.DeserializeParameters(sb.SubsystemParameters);
+			}
 			foreach (InputSubsystemBase iss in DFController.Get().DFHardwareInputBlock.SubsystemList)
 			{
 				foreach (InputBlockChannel ibc in iss.MyChannels())

@@ -202,13 +202,23 @@ namespace EW4App.Tests
             Assert.Equal(mapping.FullFilePath, DB.Get().FileMappingCollection.FindForDataset(dataset).Single().FullFilePath);
 
             // The start restores the configuration last used on the subsystems' channels made
-            // anew (RecordTest.InitTestOnCall); it records as the one made in the grid did.
-            test.PrepForConfig();
-            test.TCD = test.RestoreConfigFromDB(long.Parse(test.TestDescription.Props["LastUsedConfig"]));
-            test.ConfigurationGrid.LoadPCC(test.TCD.PCC);
-            SetWaveforms(2, 0.4f, 5.0f, 0.25f, 2.0f);
-            mProgram.Run("Record");
-            Assert.Equal(data, ReadFile(DB.Get().FileMappingCollection.FindForDataset(test.Dataset).Single().FullFilePath));
+            // anew (RecordTest.InitTestOnCall), with the synthesized source's own defaults (it does
+            // not stream); edited, it is saved at Record and records as the one made in the grid did,
+            // and so again after one more start.
+            for (int start = 0; start < 2; start++)
+            {
+                InputSubsystemBase synth = DFController.Get().DFHardwareInputBlock.SSForName("Synthesized Samples");
+                ObjectList defaults = synth.GetParameters();
+                defaults[defaults.Count - 1] = false;
+                synth.SetParameters(defaults);
+                test.PrepForConfig();
+                test.TCD = test.RestoreConfigFromDB(long.Parse(test.TestDescription.Props["LastUsedConfig"]));
+                test.ConfigurationGrid.LoadPCC(test.TCD.PCC);
+                test.ConfigurationGrid.SetDirty();
+                SetWaveforms(2, 0.4f, 5.0f, 0.25f, 2.0f);
+                mProgram.Run("Record");
+                Assert.Equal(data, ReadFile(DB.Get().FileMappingCollection.FindForDataset(test.Dataset).Single().FullFilePath));
+            }
         }
 
         // The recording holds two EMG sensors on the stand-in DAQmx board (its input aiN reads a
