@@ -23,7 +23,6 @@ namespace UIHelpers
         private PipelineConfigurationCollection mPCC;
         private StringList mApprovedFilterList;
         private SensorBase mSensorToAdd;
-        private bool mHookedCombo = false;
         private string mCurrentSensorName = "";
         /// <summary>
         /// Indicates this control has changed its content such that the owner might want to issue a save;
@@ -474,6 +473,10 @@ namespace UIHelpers
         // In order to handle the filter panel well we need this almost all the time we are loaded
         private void dataGridView1_SelectionChanged(object sender, EventArgs e)
         {
+            // Under Mono a row-header click selects the row without making it current: the
+            // selected row is made current, as a click on one of its cells does.
+            if (IsOneSensorSelected)
+                sensorListBindingSource.Position = dataGridView1.SelectedRows[0].Index;
             // The name shown before any edit is remembered here, so the rename check in
             // CurrentItemChanged can compare the old and new names.
             DataGridViewRow selRow = this.dataGridView1.CurrentRow;
@@ -532,13 +535,10 @@ namespace UIHelpers
                 ComboBox comboControl = (ComboBox)e.Control;
                 SensorBase currentSensor = this.SelectedSensor;
 
-                // The grid reuses the same combo editing control, so the handler is attached only
-                // once to avoid duplicate filter changes.
-                if (!mHookedCombo)
-                {
-                    comboControl.SelectionChangeCommitted += new EventHandler(c_SelectionChangeCommitted);
-                    mHookedCombo = true;
-                }
+                // The handler is taken off before it is attached, so each editing control is hooked
+                // once, whether the grid reuses one (.NET) or makes one for each edit (Mono).
+                comboControl.SelectionChangeCommitted -= new EventHandler(c_SelectionChangeCommitted);
+                comboControl.SelectionChangeCommitted += new EventHandler(c_SelectionChangeCommitted);
                 // The filter choices are narrowed per sensor to its matching filters, replacing
                 // the column-wide list while the cell is edited.
                 comboControl.DataSource = null;

@@ -63,10 +63,39 @@ namespace EW4App.Tests
             Application.RaiseIdle(EventArgs.Empty);
         }
 
+        /// <summary>
+        /// Clicks a cell of the sensor grid (column -1: the row's header) through the grid's
+        /// mouse handlers, as Mono's message loop calls them, and lets the window go idle.
+        /// </summary>
+        private void ClickCell(int inColumn, int inRow)
+        {
+            System.Drawing.Rectangle cell = Sensors.GetCellDisplayRectangle(inColumn, inRow, false);
+            MouseEventArgs e = new MouseEventArgs(MouseButtons.Left, 1, cell.X + cell.Width / 2, cell.Y + cell.Height / 2, 0);
+            foreach (string handler in new[] { "OnMouseDown", "OnMouseUp" })
+                typeof(DataGridView).GetMethod(handler, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(Sensors, new object[] { e });
+            Application.DoEvents();
+            Application.RaiseIdle(EventArgs.Empty);
+        }
+
         private void SelectRow(int inRow)
         {
-            Sensors.CurrentCell = Sensors.Rows[inRow].Cells[0];
-            Application.DoEvents();
+            ClickCell(-1, inRow);
+        }
+
+        /// <summary>
+        /// Chooses a filter in a row's filter cell as a user does: the cell is edited and the
+        /// choice committed in its combo box.
+        /// </summary>
+        private void ChooseFilter(int inRow, string inFilter)
+        {
+            ClickCell(Sensors.Columns["FilterForAll"].Index, inRow);
+            Sensors.BeginEdit(true);
+            ComboBox combo = (ComboBox)Sensors.EditingControl;
+            combo.SelectedItem = inFilter;
+            typeof(ComboBox).GetMethod("OnSelectionChangeCommitted", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(combo, new object[] { EventArgs.Empty });
+            Sensors.EndEdit();
+            Assert.Equal(inFilter, PCC.Sensors[inRow].FilterForAllName);
+            Assert.Equal(inFilter, Sensors.Rows[inRow].Cells["FilterForAll"].Value);
         }
 
         /// <summary>
@@ -77,6 +106,8 @@ namespace EW4App.Tests
         {
             DataGridView channels = Control<DataGridView>("channelDataGridView");
             SensorBase selected = mProgram.Test.ConfigurationGrid.SelectedSensor;
+            // The highlighted row is the current one, the sensor whose channels are shown.
+            Assert.Equal(Sensors.SelectedRows.Cast<DataGridViewRow>().Select(r => r.DataBoundItem), Sensors.CurrentRow == null ? new object[0] : new[] { selected });
             Assert.Equal(PCC.Sensors.ToArray(), Sensors.Rows.Cast<DataGridViewRow>().Select(r => r.DataBoundItem).ToArray());
             Assert.Equal(selected == null ? new object[0] : selected.OwnedCDPDs.Select(c => c.IChan).ToArray(),
                 channels.Rows.Cast<DataGridViewRow>().Select(r => r.DataBoundItem).ToArray());
@@ -115,9 +146,20 @@ namespace EW4App.Tests
             Assert.Equal(PCC.Sensors.Sum(s => s.OwnedCDPDs.Count), DFController.Get().CDPList.Count);
         }
 
-        // With an audio/video sensor added, each sensor's channels are shown in their columns;
-        // removing the last row, then the first, then the rest down to the only one leaves the
-        // program running with the remaining sensors shown in their columns.
+        // Each filter chosen in a sensor's filter cell is applied and shown: two in a row on the
+        // first sensor, then one on the second.
+        [Fact]
+        public void EachFilterChosenInTheGridIsApplied()
+        {
+            ChooseFilter(0, "FilterSqEmg");
+            ChooseFilter(0, "FilterNTap1");
+            ChooseFilter(1, "FilterSqEmg");
+        }
+
+        // With an audio/video sensor added, a row selected by its header is the current one, its
+        // sensor's channels shown in their columns; removing the last row, then the first, then
+        // the rest down to the only one, each selected by its header, removes that sensor alone
+        // and leaves the program running with the remaining sensors shown in their columns.
         [Fact]
         public void RemovingTheLastTheFirstAndTheOnlyRowShowsTheRemainingSensors()
         {
@@ -131,22 +173,24 @@ namespace EW4App.Tests
                 AssertShowsTheSensors();
             }
 
-            SensorBase last = PCC.Sensors.Last();
+            SensorBase[] sensors = PCC.Sensors.ToArray();
             SelectRow(Sensors.Rows.Count - 1);
             Click("removeSensorButton");
-            Assert.DoesNotContain(last, PCC.Sensors);
+            Assert.Equal(sensors.Take(sensors.Length - 1), PCC.Sensors);
             AssertShowsTheSensors();
 
-            SensorBase first = PCC.Sensors.First();
+            sensors = PCC.Sensors.ToArray();
             SelectRow(0);
             Click("removeSensorButton");
-            Assert.DoesNotContain(first, PCC.Sensors);
+            Assert.Equal(sensors.Skip(1), PCC.Sensors);
             AssertShowsTheSensors();
 
             while (PCC.Sensors.Count > 0)
             {
+                sensors = PCC.Sensors.ToArray();
                 SelectRow(Sensors.Rows.Count - 1);
                 Click("removeSensorButton");
+                Assert.Equal(sensors.Take(sensors.Length - 1), PCC.Sensors);
                 AssertShowsTheSensors();
             }
             Assert.Empty(Sensors.Rows);
