@@ -84,7 +84,8 @@ namespace DF.Tests
         /// <summary>
         /// Records the sensors of inPCC for inSeconds as the program's test does: a channel data
         /// path for each channel, each plotted by a POPlotCurve (an audio/video channel shown by a
-        /// POAVDisplay), to a new dataset's HPF file. Gives the file's channels and the plots'
+        /// POAVDisplay), to a new dataset's HPF file. Gives the file's channels, each read whole
+        /// (its rate's share of the file's length, as the converter reads it), and the plots'
         /// channels.
         /// </summary>
         internal static float[][] Record(PipelineConfigurationCollection inPCC, double inRate, double inSeconds, out ChannelBase[] outPlotted)
@@ -134,7 +135,7 @@ namespace DF.Tests
             try
             {
                 return Enumerable.Range(0, reader.ChannelInfo.Count)
-                    .Select(i => reader.ReadDataMerge(i, 0, (int)reader.ChannelInfo[i].RequestedNumberOfSamples)).ToArray();
+                    .Select(i => reader.ReadDataMerge(i, 0, (int)(reader.ChannelInfo[i].PerChannelBaseFrequencyDivider * reader.LastAvailableTime))).ToArray();
             }
             finally
             {
@@ -196,7 +197,8 @@ namespace DF.Tests
                 // The EMG-only sensor's gain is the one it gives its channel.
                 double gain = s == 1 ? ((SensorTrignoEmg)pcc.Sensors[1]).GetGain(0, 0) : emg.scaleFactor;
                 float[] recorded = data[emgChannels[c]];
-                Assert.Equal((int)(2 * emg.SamplesPerFrame / 0.0135), recorded.Length);
+                // The file read whole: the run's samples, the last of them the sine's.
+                Assert.Equal(Math.Round(2 * emg.SamplesPerFrame / 0.0135), recorded.Length);
                 for (int n = 0; n < recorded.Length; n++)
                 {
                     double t = (30 * (n / emg.SamplesPerFrame) + firstWord[c] + n % emg.SamplesPerFrame) * 0.0135 / 30;
@@ -292,11 +294,11 @@ namespace DF.Tests
             float[][] data = Record(pcc, 1926, 2, out plotted);
 
             Assert.Equal(13, data.Length);
-            Assert.Equal(3851, data[0].Length);
+            Assert.Equal(3852, data[0].Length);
             for (int n = 0; n < data[0].Length; n++)
                 Assert.Equal(0.01 * Math.Sin(2 * Math.PI * n / 20), data[0][n], 3e-5);
             // The aux channels and the internal accelerometer run at 148 Hz, the GPS at 1 Hz.
-            int[] samples = { 3851, 296, 296, 296, 296, 296, 296, 2, 2, 2, 2, 2, 2 };
+            int[] samples = { 3852, 296, 296, 296, 296, 296, 296, 2, 2, 2, 2, 2, 2 };
             Func<int, double> volts = code => (code * 64 - 32768) * 3.3 / 65535;
             for (int n = 0; n < samples[1]; n++)
             {

@@ -942,6 +942,12 @@ namespace DF.HPFInterface
     public static int gWriteQueueHits = 0;
     public void HandleBufferDone(MemoryMappedFile[] newChannelData, int[] newChannelDataLengths, EventOccuranceList[] newChannelEvents, long startOfData, int inValidPerChannelSamples)
     {
+        // A segment is logged as far as the run's end, taken to the file's times, which count its
+        // fastest channel's samples. Past it lie the samples of a source's last read beyond the
+        // run (the base's, a read every 150 ms or so) and the unfilled rest of the last segment,
+        // which the stop's flush would log as zeros.
+        SampleTime end = DFController.Get().LastAvailableTime * (ChannelInfo.Max(ci => ci.PerChannelSampleRate) / DFController.Get().SampleRate);
+        inValidPerChannelSamples = (int)Math.Max(0, Math.Min(inValidPerChannelSamples, end - startOfData));
         float[][] data = new float[newChannelData.Length][];
         Parallel.For(0, newChannelData.Length, i =>
         {
