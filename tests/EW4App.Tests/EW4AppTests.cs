@@ -149,7 +149,7 @@ namespace EW4App.Tests
             try
             {
                 return Enumerable.Range(0, reader.ChannelInfo.Count)
-                    .Select(c => reader.ReadDataMerge(c, 0, (int)reader.ChannelInfo[c].RequestedNumberOfSamples)).ToArray();
+                    .Select(c => reader.ReadDataMerge(c, 0, (int)(reader.ChannelInfo[c].PerChannelBaseFrequencyDivider * reader.LastAvailableTime))).ToArray();
             }
             finally
             {
@@ -313,6 +313,19 @@ namespace EW4App.Tests
                 controller.DFOutputManagerBlock.GetOChanForCDP(path), new SampleTime(0), new SampleTime(1000)).RetrieveData()).ToArray();
             Assert.Equal(recorded[0], shown[0]);
             Assert.NotEqual(recorded[1], shown[1]);
+        }
+
+        // A run stopped early holds the samples that came in up to the stop, the last of them the
+        // sine's, and no others.
+        [Fact]
+        public void RunStoppedEarlyHoldsTheSamplesThatCameIn()
+        {
+            SetWaveforms(5, 0.4f, 5.0f, 0.25f, 2.0f);
+            mProgram.Run("Record", 1.3);
+            float[] sine = ReadFile(DB.Get().FileMappingCollection.FindForDataset(mProgram.Test.Dataset).Single().FullFilePath)[0];
+            Assert.InRange(sine.Length, 1000, 4999);
+            for (int i = 0; i < sine.Length; i++)
+                Assert.Equal(Sine(0.4, Cycles(5.0, 5000, i)), sine[i], 1e-3);
         }
 
         [Fact]

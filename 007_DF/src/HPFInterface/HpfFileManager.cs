@@ -755,8 +755,16 @@ namespace DF.HPFInterface
 
         }
 
-        // flushAlways treats the segment as complete even when spans are missing. Unloaded samples
-        // stay at their initial memory-mapped contents.
+        // flushAlways treats the segment as complete even when spans are missing. It is logged as
+        // far as its channels have loaded it: unloaded samples within stay at their initial
+        // memory-mapped contents, and an unloaded rest (a stop's last segment) is left out.
+        SampleTime loadedEnd = ds.outT;
+        if (flushAlways && !dataSegFinished)
+        {
+            loadedEnd = ds.inT;
+            foreach (TimeSpanLoaded span in ds.TimeSpans)
+                loadedEnd = SampleTime.Max(loadedEnd, SampleTime.Min(ds.outT, span.LoadedEnd));
+        }
         if (flushAlways)
         {
             dataSegFinished = true;
@@ -781,7 +789,7 @@ namespace DF.HPFInterface
             else
             {
 
-                HandleBufferDone(ds.DataMap,ds.DataMapLengths, ds.Events, (long) (ds.inT), (int) (ds.outT - ds.inT));
+                HandleBufferDone(ds.DataMap,ds.DataMapLengths, ds.Events, (long) (ds.inT), (int) (loadedEnd - ds.inT));
                 currentDRTime = SampleTime.Max(ds.outT, currentDRTime);
                 DataSegs.Remove(ds);
                 retVal = true;

@@ -206,6 +206,20 @@ namespace DF.SignalCache
             //return true if curT1 is greater than inT2
             return (curT1 >= inT2);
         }
+        ////////////////////////////////////////////
+        // The end of the latest loaded span (zero when none is)
+        public SampleTime LoadedEnd
+        {
+            get
+            {
+                SampleTime end = SampleTime.Zero;
+                mReadWriteLock.AcquireReaderLock(Int32.MaxValue);
+                foreach (SampleTime t in mEndTimes)
+                    end = SampleTime.Max(end, t);
+                mReadWriteLock.ReleaseReaderLock();
+                return end;
+            }
+        }
         public void Clear()
         {
             mReadWriteLock.AcquireWriterLock(Int32.MaxValue);
