@@ -402,6 +402,11 @@ namespace DF
             if (inFromChan.Type != this.ReqChannelType)
                 throw new Exception("Filter mismatch in filter " + Name + " between " + inFromChan.Type.ToString() + " and " + this.ReqChannelType.ToString());
 
+            // The input is attached first, so a channel read from a file has its data source
+            // before the filtered channel copies it (MakeOneCDS takes its range).
+            DataUser myDataUser = new DataUser();
+            myDataUser.Attach(inFromChan, InStream.InputBlock);
+
             // The filtered channel gets a driver of its own (see MakeOneCDS) and is tied only to
             // this path, not to every path of its input.
             ChannelBase myChan = new ChannelBase(inFromChan);
@@ -413,9 +418,6 @@ namespace DF
             this.InternalChannelList.Add(myChan);
 
             this.ChannelMapping.Add(new ChannelPair(inFromChan, myChan, null));
-
-            DataUser myDataUser = new DataUser();
-            myDataUser.Attach(inFromChan, InStream.InputBlock);
             myChan.DataUser = myDataUser;
 
 
@@ -606,6 +608,9 @@ namespace DF
 
             FillCacheEntry(sender, e, myEntryEnd, leftOffset);
             FillCacheEntry(sender, e, myEntryBeg, leftOffset);
+            // An entry longer than the history, starting at the block's end, takes the block as
+            // its history.
+            FillCacheEntry(sender, e, filtCDS.FindCacheEntryAtTime(e.mT2, e.mZoomLevel), leftOffset);
         }
 
         /// <summary>
@@ -687,7 +692,8 @@ namespace DF
                 } while (goodData && inT2 > inT1);
 
                 //------------Check if all data is loaded to launch filter thread-------------
-                bool isLoaded = filterCe.DataLoaded.IsSpanLoaded(filterCe.T1, filterCe.T2);
+                // The history counts too: a file played back can deliver it after the span.
+                bool isLoaded = filterCe.DataLoaded.IsSpanLoaded(filterCe.T1 - leftOffset, filterCe.T2);
                 // The Contains check keeps an entry from being queued twice when both entries
                 // resolve to the same one or when a later block completes it again.
                 if (!mDataToProcessQueue.Contains(filterCe) && isLoaded)
@@ -864,14 +870,12 @@ namespace DF
             {
                 ce.DataLoaded.Clear();//passing the filtered DataLoaded corrupt data
 
-                inCDS.LoadData(outChan, ce.T1, ce.T2, inZoomLevel);
-            }
-
-            foreach (CacheEntry ce in leftOverCes)
-            {
                 // Only the entry that starts at the widened T1 is moved forward by the offset, so
-                // entry bounds match what the caller asked for.
+                // entry bounds match what the caller asked for. It is moved before its input is
+                // asked for: stored input can arrive before LoadData returns.
+                SampleTime inputT1 = ce.T1;
                 if (ce.T1 == myInT1 - offsetT1) ce.T1 += offsetT1;
+                inCDS.LoadData(outChan, inputT1, ce.T2, inZoomLevel);
             }
             if (leftOverCes.Count>0) retVal = false;
 

@@ -1113,7 +1113,7 @@ namespace DF
 		// descriptor, find the referred to input channel
 
 		//------------------------------
-		public bool CompleteDeserialization(bool promptOnError)
+		public void CompleteFilterDeserialization()
 		{
 			foreach (ParameterizedBlockInstanceInfo pbii in FilterPBIIs)
 			{
@@ -1122,6 +1122,12 @@ namespace DF
 				pbii.ParameterizedBlockInstance = filter;
 				filter.TemplateID = pbii.UID;
 			}
+		}
+
+		//------------------------------
+		public bool CompleteDeserialization(bool promptOnError)
+		{
+			CompleteFilterDeserialization();
 			foreach (SensorBase sb in Sensors)
 			{
 				InputSubsystemBase ss = DFController.Get().DFHardwareInputBlock.SSForName(sb.SSName);

@@ -260,6 +260,9 @@ namespace EW4App
             double rate = mPlaybackPCC == null ? TCD.SampleRate : mPlaybackSampleRate;
             DFController.Get().SampleRate = rate;
             DFController.Get().FirstAvailableDateTime = new Utilities.TimeImagerInfo(rate, DateTime.Now);
+            // The outputs are laid out from the run's start, not the last run's end: a playback's
+            // file could otherwise be read into them before the filters are started.
+            DFController.Get().CurrentDFTime = Utilities.SampleTime.Zero;
             ConfigTestForRun();
             DFController.Get().PrepForRun();
             if (mPlaybackPCC == null)
@@ -364,6 +367,8 @@ namespace EW4App
             DBPipelineConfiguration recorded = DB.Get().PipelineConfigurationCollection.FindItemByKey(
                 long.Parse(inDataset.Props[kPropPCCInDatasetKey]));
             PipelineConfigurationCollection recordedPCC = (PipelineConfigurationCollection)recorded.PipelineConfigurationData;
+            // The sensors' filters are kept as their parameters alone.
+            recordedPCC.CompleteFilterDeserialization();
             PipelineConfigurationCollection pcc = new PipelineConfigurationCollection();
             pcc.Name = "Playback of " + inDataset.Name;
             foreach (SensorBase sensor in recordedPCC.Sensors.ToArray())
@@ -374,7 +379,16 @@ namespace EW4App
             string rate;
             mPlaybackSampleRate = inDataset.Props.TryGetValue(kPropSampleRate, out rate) ? double.Parse(rate, System.Globalization.CultureInfo.InvariantCulture) : TCD.SampleRate;
             IsPreviewRun = false;
-            StartDF();
+            try
+            {
+                StartDF();
+            }
+            catch
+            {
+                // A playback that fails to start leaves the next run to the configuration.
+                mPlaybackPCC = null;
+                throw;
+            }
         }
 
         private PipelineConfigurationCollection ActivePCC(TestConfigurationDescriptor inTCD)

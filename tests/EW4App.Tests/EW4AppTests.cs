@@ -292,11 +292,11 @@ namespace EW4App.Tests
         }
 
         [Fact]
-        public void AFilterSetOnOneSensorFiltersItsChannelAlone()
+        public void AFilterSetOnOneSensorFiltersItsChannelAloneAndInItsPlayback()
         {
             SetWaveforms(1, 0.3f, 3.0f, 0.2f, 1.0f);
             SensorBase square = mProgram.Test.TCD.PCC.Sensors["Square"];
-            mProgram.Test.TCD.PCC.SetSensorFilter(square, "FilterSqEmg");
+            mProgram.Test.TCD.PCC.SetSensorFilter(square, "FilterNTap1");
             try
             {
                 mProgram.Run("Record");
@@ -313,6 +313,11 @@ namespace EW4App.Tests
                 controller.DFOutputManagerBlock.GetOChanForCDP(path), new SampleTime(0), new SampleTime(1000)).RetrieveData()).ToArray();
             Assert.Equal(recorded[0], shown[0]);
             Assert.NotEqual(recorded[1], shown[1]);
+
+            // Played back, the square comes through the filter it was recorded with.
+            mProgram.Run("Play back last recording");
+            Assert.Equal(shown, controller.CDPList.Select(path => new SynchronousDataGetter(
+                controller.DFOutputManagerBlock.GetOChanForCDP(path), new SampleTime(0), new SampleTime(1000)).RetrieveData()).ToArray());
         }
 
         // A run stopped early holds the samples that came in up to the stop, the last of them the
