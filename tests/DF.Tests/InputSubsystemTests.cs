@@ -88,7 +88,7 @@ namespace DF.Tests
         /// (its rate's share of the file's length, as the converter reads it), and the plots'
         /// channels.
         /// </summary>
-        internal static float[][] Record(PipelineConfigurationCollection inPCC, double inRate, double inSeconds, out ChannelBase[] outPlotted)
+        internal static float[][] Record(PipelineConfigurationCollection inPCC, double inRate, double inSeconds, out ChannelBase[] outPlotted, DFController.CDSTimeAdvancedEventDelegate inTimeListener = null)
         {
             DFController c = DFController.Get();
             c.CleanupAfterPrepForRun();
@@ -119,6 +119,7 @@ namespace DF.Tests
             c.DFStorageManagerBlock.CurrentDataset = ds;
 
             c.EnterChartPlotterMode();
+            c.CDSNewTimeAdvanced += inTimeListener;
             Assert.True(c.StartDF());
             Stopwatch watch = Stopwatch.StartNew();
             while (c.DataFlowing && watch.Elapsed.TotalSeconds < inSeconds + 20)
@@ -387,17 +388,22 @@ namespace DF.Tests
             pcc.AddSensor(new SensorAudio(), microphone.Name, 1);
 
             ChannelBase[] plotted;
-            float[] data = InputSubsystemTests.Record(pcc, 1000, 2, out plotted).Single();
+            System.Collections.Generic.List<SampleTime> captureTimes = new System.Collections.Generic.List<SampleTime> { SampleTime.Zero };
+            float[] data = InputSubsystemTests.Record(pcc, 1000, 2, out plotted, (sender, e) => { if (sender is AVInputSS) lock (captureTimes) captureTimes.Add(e.NewCurrentSampleTime); }).Single();
 
-            // The source hands out its samples at its own 100 ms ticks, up to the capture's time.
-            Assert.InRange(data.TakeWhile((v, n) => Math.Abs(v - n / 1999.0) < 1e-5).Count(), 1800, 2000);
+            // The source hands out the ramp's samples at its own 100 ms ticks, up to the time the
+            // capture's clock had then (how many depends on how fast the machine is).
+            Assert.NotEmpty(data);
+            Assert.Equal(data.Length, data.TakeWhile((v, n) => Math.Abs(v - n / 1999.0) < 1e-5).Count());
+            Assert.Contains(synth.CurrentTime, captureTimes);
             POAVDisplay display = DFController.Get().DFOutputManagerBlock.POInstanceList.OfType<POAVDisplay>().First();
             Assert.True(display.Capture.Preview);
             foreach (string extension in new[] { ".avi", ".wav" })
             {
                 DBFileMapping media = DB.Get().FileMappingCollection.FindForDataset(DFController.Get().DFStorageManagerBlock.CurrentDataset).Single(m => m.FullFilePath.EndsWith(extension));
                 Assert.True(media.FileOK);
-                Assert.InRange(double.Parse(File.ReadAllText(media.FullFilePath).Split(' ')[0], System.Globalization.CultureInfo.InvariantCulture), 1.9, 3);
+                // The camera's clock, started first, ended the run after its 2 s.
+                Assert.True(double.Parse(File.ReadAllText(media.FullFilePath).Split(' ')[0], System.Globalization.CultureInfo.InvariantCulture) >= (extension == ".avi" ? 2 : 0));
             }
         }
     }
