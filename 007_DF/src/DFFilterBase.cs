@@ -598,8 +598,9 @@ namespace DF
             ChannelBase inChannel = this.InternalChannelList[myChannelPair.mOutChanName];
             FilterCDS filtCDS = (FilterCDS)inChannel.LocalChannelDataSource;
 
-            // Two cache entries can need this block: the one at T1 plus the history offset and the
-            // one at T1. Both get the new samples. The offset is the history of an entry starting
+            // Three cache entries can need this block: the one at T1 plus the history offset, the
+            // one at T1, and the one at T2, which takes it as history when entries are longer than
+            // the history. All get the new samples. The offset is the history of an entry starting
             // after the block (near the signal's start, up to the block's end, not its start).
             SampleTime leftOffset = GetDesiredHistoryTimeInt(e.mChannel, e.mT2, e.mZoomLevel);
 
@@ -608,8 +609,6 @@ namespace DF
 
             FillCacheEntry(sender, e, myEntryEnd, leftOffset);
             FillCacheEntry(sender, e, myEntryBeg, leftOffset);
-            // An entry longer than the history, starting at the block's end, takes the block as
-            // its history.
             FillCacheEntry(sender, e, filtCDS.FindCacheEntryAtTime(e.mT2, e.mZoomLevel), leftOffset);
         }
 
