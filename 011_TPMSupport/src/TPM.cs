@@ -416,6 +416,11 @@ namespace TPMSupport {
                 FinalizeInit(writeCache);
             }));
             exitThread.Start();
+            // Under Mono the form's second message loop takes the X events that a window made on
+            // the caller's thread meanwhile waits for, which then hangs: the caller goes on once
+            // the form has closed.
+            if(Type.GetType("Mono.Runtime") != null)
+                UIThread.Join();
 
             if(waitForCompletion) {
                 exitThread.Join();
