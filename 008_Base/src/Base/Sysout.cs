@@ -152,34 +152,44 @@ namespace Base
             }
             else
             {
-                // Create an icon in the system tray if it doesn't already exist
-                if (mNotificationIcon == null)
+                MethodInvoker showBalloon = delegate
                 {
-                    mNotificationIcon = new NotifyIcon();
-                    mNotificationIcon.Icon = SystemIcons.Information;
-                    mNotificationIcon.Visible = true;
-                }
+                    // Create an icon in the system tray if it doesn't already exist
+                    if (mNotificationIcon == null)
+                    {
+                        mNotificationIcon = new NotifyIcon();
+                        mNotificationIcon.Icon = SystemIcons.Information;
+                        mNotificationIcon.Visible = true;
+                    }
 
-                switch (inSeverity)
-                {
-                    case EMessageSeverity.eInformational:
-                        mNotificationIcon.ShowBalloonTip(5000, "Message", inMessage, ToolTipIcon.Info);
-                        break;
+                    switch (inSeverity)
+                    {
+                        case EMessageSeverity.eInformational:
+                            mNotificationIcon.ShowBalloonTip(5000, "Message", inMessage, ToolTipIcon.Info);
+                            break;
 
-                    case EMessageSeverity.eWarning:
-                    case EMessageSeverity.eIncorrectData:
-                        mNotificationIcon.ShowBalloonTip(5000, "Message", inMessage, ToolTipIcon.Warning);
-                        break;
+                        case EMessageSeverity.eWarning:
+                        case EMessageSeverity.eIncorrectData:
+                            mNotificationIcon.ShowBalloonTip(5000, "Message", inMessage, ToolTipIcon.Warning);
+                            break;
 
-                    case EMessageSeverity.eError:
-                    case EMessageSeverity.eFatal:
-                        mNotificationIcon.ShowBalloonTip(5000, "Message", inMessage, ToolTipIcon.Error);
-                        break;
+                        case EMessageSeverity.eError:
+                        case EMessageSeverity.eFatal:
+                            mNotificationIcon.ShowBalloonTip(5000, "Message", inMessage, ToolTipIcon.Error);
+                            break;
 
-                    default:
-                        mNotificationIcon.ShowBalloonTip(5000, "Message", inMessage, ToolTipIcon.None);
-                        break;
-                }
+                        default:
+                            mNotificationIcon.ShowBalloonTip(5000, "Message", inMessage, ToolTipIcon.None);
+                            break;
+                    }
+                };
+                // Under Mono the tray icon and each balloon are windows made on the calling thread, and one made on
+                // another thread takes the X events the main thread waits for, which hangs the program: there they
+                // are made on the main window's thread (the first open form), without waiting, as it may wait on this one.
+                if (Type.GetType("Mono.Runtime") != null && Application.OpenForms.Count > 0 && Application.OpenForms[0].InvokeRequired)
+                    Application.OpenForms[0].BeginInvoke(showBalloon);
+                else
+                    showBalloon();
             }
 
             // Save this message in the log
