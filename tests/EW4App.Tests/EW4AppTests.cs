@@ -309,15 +309,15 @@ namespace EW4App.Tests
 
             // The sine is shown as recorded; the square comes through the filter.
             DFController controller = DFController.Get();
-            float[][] shown = controller.CDPList.Select(path => new SynchronousDataGetter(
+            Func<float[][]> readShown = () => controller.CDPList.Select(path => new SynchronousDataGetter(
                 controller.DFOutputManagerBlock.GetOChanForCDP(path), new SampleTime(0), new SampleTime(1000)).RetrieveData()).ToArray();
+            float[][] shown = readShown();
             Assert.Equal(recorded[0], shown[0]);
             Assert.NotEqual(recorded[1], shown[1]);
 
             // Played back, the square comes through the filter it was recorded with.
             mProgram.Run("Play back last recording");
-            Assert.Equal(shown, controller.CDPList.Select(path => new SynchronousDataGetter(
-                controller.DFOutputManagerBlock.GetOChanForCDP(path), new SampleTime(0), new SampleTime(1000)).RetrieveData()).ToArray());
+            Assert.Equal(shown, readShown());
         }
 
         // A run stopped early holds the samples that came in up to the stop, the last of them the
