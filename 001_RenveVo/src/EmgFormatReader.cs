@@ -13,7 +13,7 @@ namespace RenveVo
     {
       Type fwtype = writer.GetType();
 
-      BinaryReader r = new BinaryReader(File.Open(inputfile, FileMode.Open));
+      BinaryReader r = new BinaryReader(File.Open(inputfile, FileMode.Open, FileAccess.Read, FileShare.Read));
 
       // 0
       if (Encoding.ASCII.GetString(r.ReadBytes(4)) != "DEMG")
