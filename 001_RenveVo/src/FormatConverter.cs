@@ -164,10 +164,12 @@ namespace RenveVo {
 
                     //determine input format
                     FileInfo inputFileInfo = new FileInfo (inputFile);
-                    // A failed check throws rather than skipping, so one mismatched file in a
-                    // folder stops the rest of the batch.
-                    if (!FileFormatCheck (inputFileInfo, mOutputFormat))
-                        throw new Exception ("Inapproriate Input or Ouput File Format");
+                    // A failed check skips the file, so one mismatched file in a folder does not
+                    // stop the rest of the batch.
+                    if (!FileFormatCheck (inputFileInfo, mOutputFormat)) {
+                        DoStatus ("File " + inputFile + ": Inapproriate Input or Ouput File Format, Skip");
+                        continue;
+                    }
                     if (inputFileInfo.Extension.Equals (".hpf", StringComparison.CurrentCultureIgnoreCase))
                         HpfFormatReader.Go (this, inputFile, outputFile, mHeader);
                     else if (inputFileInfo.Extension.Equals (".emg", StringComparison.CurrentCultureIgnoreCase))
