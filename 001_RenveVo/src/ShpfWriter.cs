@@ -17,7 +17,7 @@ namespace RenveVo {
     public static void Go(FormatConverter parent, string inputfile1, FormatWriterBase writer) {
       if (writer.GetType().Equals(typeof(HpfFormatWriter))) {
         // Create the reader of the Shpf file.
-        FileStream fs = new FileStream(inputfile1, FileMode.Open, FileAccess.Read);
+        using (FileStream fs = new FileStream(inputfile1, FileMode.Open, FileAccess.Read)) {
 
         ShpfReader shpfFormatReader = new ShpfReader(fs);
 
@@ -88,6 +88,7 @@ namespace RenveVo {
 
 
         writer.EndWrite();
+        }
 
         return;
       }
