@@ -288,13 +288,14 @@ namespace RenveVo
             float[] cumSumTime = new float[data.Length];
             for (int i = 0; i < data.Length; i++)
             {
-                // Elapsed time covered by each channel's buffer. For example, 200 samples at 100
-                // Hz cover 2 s. The largest of these values decides where time stamps stop.
-                cumSumTime[i] = data[i].Length / mFsMultiple[i];
+                // Elapsed time at the end of each channel's buffer, counted from the first row.
+                // For example, a first buffer of 200 samples at 100 Hz ends at 2 s. The largest
+                // of these values decides where time stamps stop.
+                cumSumTime[i] = (samplesWritten + data[i].Length) / mFsMultiple[i];
             }
 
             //select the range
-            mCell = mWorksheet.GetType().InvokeMember("Range", BindingFlags.GetProperty, null, mWorksheet, new object[] { "A" + (samplesWritten + 2), Missing.Value });
+            mCell = mWorksheet.GetType().InvokeMember("Range", BindingFlags.GetProperty, null, mWorksheet, new object[] { "A" + (samplesWritten + 2 + (isInitialZeroSample ? 0 : 1)), Missing.Value });
             // Two columns per channel, and one row per element of channel 0. Channels with fewer
             // samples than channel 0 throw IndexOutOfRange.
             mCell = mCell.GetType().InvokeMember("Resize", BindingFlags.GetProperty, null, mCell, new object[] { data[0].Length, data.Length * 2 });
@@ -332,7 +333,7 @@ namespace RenveVo
                         }
 
                         // Time is counted in each channel's own rate from the shared row counter.
-                        // Past the longest buffer's duration, a zero-padded row gets time 0, so
+                        // Past the latest buffer end time, a zero-padded row gets time 0, so
                         // the unused tail of a slower channel reads as 0/0.
                         if (((samplesWritten + 1f) / mFsMultiple[c]) <= cumSumTime.Max() || isNonZeroDataFound)
                             _data[r, c * 2] = ((samplesWritten + 1f) / mFsMultiple[c]);
@@ -360,11 +361,11 @@ namespace RenveVo
             float[] cumSumTime = new float[data.Length];
             for (int i = 0; i < data.Length; i++)
             {
-                cumSumTime[i] = data[i].Length / mFsMultiple[i];
+                cumSumTime[i] = (samplesWritten + data[i].Length) / mFsMultiple[i];
             }
 
             //select the range
-            mCell = mWorksheet.GetType().InvokeMember("Range", BindingFlags.GetProperty, null, mWorksheet, new object[] { "A" + (samplesWritten + data.Length + linesAdditionalInfo), Missing.Value });
+            mCell = mWorksheet.GetType().InvokeMember("Range", BindingFlags.GetProperty, null, mWorksheet, new object[] { "A" + (samplesWritten + data.Length + linesAdditionalInfo + (isInitialZeroSample ? 0 : 1)), Missing.Value });
             mCell = mCell.GetType().InvokeMember("Resize", BindingFlags.GetProperty, null, mCell, new object[] { data[0].Length, data.Length * 2 });
 
             //build the data as object
