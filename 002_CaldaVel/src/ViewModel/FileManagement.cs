@@ -56,6 +56,7 @@ internal class FileManagement
 		/// <returns>if file was saved successfully.</returns>
 		public bool Save()
 		{
+			bool saved = false;
 			using (SaveFileDialog saveFileDialog = new SaveFileDialog())
 			{
 				saveFileDialog.Filter = "csv file (*.csv)|*.csv";
@@ -66,20 +67,21 @@ internal class FileManagement
 				// Fill our CSV with the Mag Cal + Acc Offset data
 				if (saveFileDialog.ShowDialog() == DialogResult.OK)
 				{
-					// BuildCsv appends to mCsv without clearing it, so a second save on the same
-					// instance writes the earlier content again.
+					// BuildCsv appends to mCsv, so it is cleared before each save.
+					mCsv.Clear();
 					BuildCsv();
 
 					// if filename is successful, save CSV
-					if (saveFileDialog.FileName != null)
+					if (saveFileDialog.FileName != null && mCsv.Length > 0)
 					{
 						File.WriteAllText(saveFileDialog.FileName, mCsv.ToString());
+						saved = true;
 					}
 				}
 			}
 
-			// This returns true even when the dialog is cancelled or BuildCsv writes nothing.
-			return true;
+			// This returns false when the dialog is cancelled or BuildCsv writes nothing.
+			return saved;
 		}
 
 		/// <summary>
