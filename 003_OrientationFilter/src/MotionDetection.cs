@@ -28,13 +28,13 @@ namespace OrientationFilter
 
         public void CalculateNorm(float x, float y, float z)
         {
-            // Stores the resting magnitude; AddSample never reads it.
+            // Stores the resting magnitude; AddSample subtracts it from each sample.
             mRestNorm = Math.Sqrt(x * x + y * y + z * z);
         }
 
         public bool AddSample(double x, double y, double z)
         {
-            var norm = Math.Sqrt(x * x + y * y + z * z);
+            var norm = Math.Abs(Math.Sqrt(x * x + y * y + z * z) - mRestNorm);
             return ApproxRollingAverage(norm) && Average > mThreshold;
         }
 
