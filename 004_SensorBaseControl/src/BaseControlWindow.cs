@@ -408,9 +408,9 @@ namespace SensorBaseControl
             dlg.ShowDialog();
             WSSettings settings = WSSettingsManager.Get().Settings[1];
 
-            // This restarts analog output, not monitor mode as ConfigureButton_Click does. It also
-            // does not check for SDK streaming first.
-            ws.Start();
+            // This puts the base back in monitor mode, as ConfigureButton_Click does. It does not
+            // check for SDK streaming first.
+            ws.StartMonitorMode();
         }
 
         protected override void OnPaintBackground(PaintEventArgs e)
