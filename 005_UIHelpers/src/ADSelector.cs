@@ -28,9 +28,11 @@ namespace UIHelpers
 
             FillComboBox(false);
 
-            // The controller's subsystem list event is subscribed and never unsubscribed, so the
-            // controller keeps this control reachable for as long as the controller lives.
-            DFController.Get().DFHardwareInputBlock.SubsystemListChanged += new EventHandler(DFHardwareInputBlock_SubsystemListChanged);
+            // The controller's subsystem list event is subscribed here and unsubscribed when this
+            // control is disposed, so the controller does not keep the control reachable.
+            var inputBlock = DFController.Get().DFHardwareInputBlock;
+            inputBlock.SubsystemListChanged += new EventHandler(DFHardwareInputBlock_SubsystemListChanged);
+            this.Disposed += delegate { inputBlock.SubsystemListChanged -= DFHardwareInputBlock_SubsystemListChanged; };
         }
 
         /// <summary>
