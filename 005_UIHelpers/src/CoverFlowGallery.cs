@@ -85,6 +85,7 @@ namespace UIHelpers {
 			double ratio=((Height-10.0)/drawingImage.Height);
 			drawingImage=Utilities.Utilities.ResizeImage(drawingImage, (int) (drawingImage.Width*ratio),
 				(int) (drawingImage.Height*ratio), SmoothingMode.HighQuality);
+			Image resizedImage=drawingImage;
 			if (idx!=SelectedIndex) {
 				drawingImage=Utilities.Utilities.WashOutImage(drawingImage);
 			}
@@ -106,6 +107,12 @@ namespace UIHelpers {
 				using (Pen blackPen=new Pen(Color.Black, 1)) {
 					g.DrawRectangle(blackPen, rect);
 				}
+			}
+			if (drawingImage!=resizedImage) {
+				drawingImage.Dispose();
+			}
+			if (resizedImage!=ImageList[idx]) {
+				resizedImage.Dispose();
 			}
 		}
 		#region Public Properties
