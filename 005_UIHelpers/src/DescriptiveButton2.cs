@@ -10,18 +10,18 @@ namespace UIHelpers
         private string m_largeText = null;
         private string m_detailText = null;
         private Image m_topImage = null;
+        private System.Windows.Forms.ToolTip m_toolTip = null;
 
         public DescriptiveButton2()
             : base()
         {
-            System.Windows.Forms.ToolTip tt = new System.Windows.Forms.ToolTip();
-            // The tooltip is set during construction, when ttText is still null, and later changes
-            // to ttText are not passed on to it.
-            tt.SetToolTip((Control)this, ttText);
+            m_toolTip = new System.Windows.Forms.ToolTip();
+            // The tooltip is set during construction, and later changes to ttText are passed on to it.
+            m_toolTip.SetToolTip((Control)this, ttText);
         }
         public string ttText
         {
-            set { m_ttText = value; }
+            set { m_ttText = value; m_toolTip.SetToolTip((Control)this, value); }
             get { return m_ttText; }
         }
         public string LargeText
@@ -65,9 +65,9 @@ namespace UIHelpers
             //Shrink the font until the label fits
             textWidth = (int)g.MeasureString(LargeText, normalBoldFont).Width;
             float fontSize = normalBoldFont.SizeInPoints;
-            // The font shrinks one point per step until the caption is at most 68 pixels wide, so
-            // only a caption that fits at some size ends the loop.
-            while (textWidth > 68)
+            // The font shrinks one point per step until the caption is at most 68 pixels wide, or
+            // until the font reaches one point.
+            while (textWidth > 68 && fontSize > 1)
             {
                 fontSize--;
                 normalBoldFont = new Font(Font.FontFamily, fontSize, FontStyle.Bold);
@@ -85,10 +85,9 @@ namespace UIHelpers
                     g.DrawImage(TopImage, (Width - (Height - 10 - labelRegionHeight)) / 2, 5, Height - 10 - labelRegionHeight, Height - 10 - labelRegionHeight);
                 else
                 {
-                    // The disabled image is sized from the full height less margins, not from the
-                    // caption area, so it can overlap the caption.
-                    Image img = Utilities.Utilities.ResizeImage(TopImage, Height - 10, Height - 10, System.Drawing.Drawing2D.SmoothingMode.HighQuality);
-                    ControlPaint.DrawImageDisabled(g, img, 5, 5, this.BackColor);
+                    // The disabled image is sized and centered like the enabled image, above the caption.
+                    Image img = Utilities.Utilities.ResizeImage(TopImage, Height - 10 - labelRegionHeight, Height - 10 - labelRegionHeight, System.Drawing.Drawing2D.SmoothingMode.HighQuality);
+                    ControlPaint.DrawImageDisabled(g, img, (Width - (Height - 10 - labelRegionHeight)) / 2, 5, this.BackColor);
                     img.Dispose();
                 }
         }
