@@ -101,9 +101,11 @@ namespace UIHelpers
                 // No muscle under the cursor: the overlay and the label are both cleared.
                 if (currentHighlightColor == null)
                 {
+                    mask.UnlockBits(bmpData);
+                    mask.Dispose();
                     mHighlightBitmap = null;
                     mHighlighString = "";
-                    Invalidate(true);
+                    BeginInvoke((MethodInvoker)delegate { Invalidate(true); });
                     continue;
                 }
                 BucketFill(currentMouseLocation, currentFlipSides, currentHighlightColor, bmpData);
@@ -113,7 +115,7 @@ namespace UIHelpers
                 if (mLastMousePos == currentMouseLocation)
                 {
                     mHighlightBitmap = mask;
-                    Invalidate(true);
+                    BeginInvoke((MethodInvoker)delegate { Invalidate(true); });
                 }
             }
         }
@@ -129,7 +131,7 @@ namespace UIHelpers
             int yOrigin = (int)((currentMouseLocation.Y - m_yShift ) / m_zoomFact / MASK_SCALE_FACTOR);
 
             int y = yOrigin;
-            while(true)
+            while(y < bmpData.Height)
             {
                 if (mLastMousePos != currentMouseLocation) return;
                 if(ProcessRow(y, currentFlipSides, currentHighlightColor, bmpData) == false)
@@ -148,7 +150,7 @@ namespace UIHelpers
             // Starts one row above the origin because the downward pass already handled the
             // origin.
             y = yOrigin-1;
-            while (true)
+            while (y >= 0)
             {
                 if (mLastMousePos != currentMouseLocation) return;
                 if (ProcessRow(y, currentFlipSides, currentHighlightColor, bmpData) == false)
@@ -188,6 +190,7 @@ namespace UIHelpers
             for (int x = 0; x < bmpData.Width; ++x)
             {
                 int ix = currentFlipSides ? bmpData.Width - x : x;
+                if (ix >= bmpData.Width) continue;
                 byte blueV = rowPointer[ix * 4];
                 byte greenV = rowPointer[(ix) * 4 + 1];
                 byte redV = rowPointer[(ix) * 4 + 2];
