@@ -549,6 +549,9 @@ namespace UIHelpers
         // Triggered when a new menu selection from filter menu is turned on
         private void c_SelectionChangeCommitted(object sender, EventArgs e)
         {
+            if (this.dataGridView1.Columns["FilterForAll"] == null || dataGridView1.CurrentCell == null ||
+                dataGridView1.CurrentCell.ColumnIndex != this.dataGridView1.Columns["FilterForAll"].Index)
+                return;
             object choice = (sender as DataGridViewComboBoxEditingControl).SelectedItem;
             SensorBase currentSensor = this.SelectedSensor;
             // switch the filter for the sensor doesn't modify anything else
@@ -672,6 +675,8 @@ namespace UIHelpers
         /// <param name="disposing">true if managed resources should be disposed; otherwise, false.</param>
         protected override void Dispose(bool disposing)
         {
+            if (disposing)
+                Application.Idle -= new EventHandler(Application_Idle);
             if (disposing && (components != null))
             {
                 components.Dispose();
