@@ -57,8 +57,19 @@ namespace UIHelpers
             while (sw.ElapsedMilliseconds < mDelaySec * 1000)
             {
                 Thread.Sleep((int)(mDelaySec * 10));
-                progressBar1.Value = Utilities.Utilities.Clamp<int>(Utilities.Utilities.RoundI(sw.ElapsedMilliseconds / (mDelaySec * 10)), 0, 100);
-                label1.Text = "Starting in " + (mDelaySec - (sw.ElapsedMilliseconds / 1000.0f)).ToString("#0") + " sec";
+                MethodInvoker update = () =>
+                {
+                    progressBar1.Value = Utilities.Utilities.Clamp<int>(Utilities.Utilities.RoundI(sw.ElapsedMilliseconds / (mDelaySec * 10)), 0, 100);
+                    label1.Text = "Starting in " + (mDelaySec - (sw.ElapsedMilliseconds / 1000.0f)).ToString("#0") + " sec";
+                };
+                // Before the dialog is shown and after a skip there is no window to update.
+                if (InvokeRequired)
+                {
+                    if (IsHandleCreated)
+                        this.Invoke(update);
+                }
+                else
+                    update();
                 int sec = Utilities.Utilities.RoundI(mDelaySec - (sw.ElapsedMilliseconds / 1000.0f));
                 // The phase only advances in order, -1 → 3 → 2 → 1, as rounded remaining seconds
                 // pass 3, 2 and 1. If the first rounded value is below 3, it stays at -1.
