@@ -83,7 +83,7 @@ namespace UIHelpersWpf
                 // fails, the handler returns before ScalesChanged is raised.
                 yMins[0] = Convert.ToDouble(tbYMin.Text)/1000;
             }
-            catch (Exception) { tbYMin.Focus(); tbYMin.Text = yMins[0].ToString(); return; }
+            catch (Exception) { tbYMin.Focus(); tbYMin.Text = (yMins[0] * 1000).ToString(); return; }
             EventHandler handler2 = ScalesChanged;
             if (handler2 != null)
                 handler2(this, new ScaleConfigs(yMins, yMaxs));
@@ -95,7 +95,7 @@ namespace UIHelpersWpf
             {
                 yMaxs[0] = Convert.ToDouble(tbYMax.Text)/1000;
             }
-            catch (Exception) { tbYMax.Focus(); tbYMax.Text = yMaxs[0].ToString(); return; }
+            catch (Exception) { tbYMax.Focus(); tbYMax.Text = (yMaxs[0] * 1000).ToString(); return; }
             EventHandler handler2 = ScalesChanged;
             if (handler2 != null)
                 handler2(this, new ScaleConfigs(yMins, yMaxs));
