@@ -355,8 +355,11 @@ namespace UIHelpersWpf
         private void tbRange_LostFocus(object sender, RoutedEventArgs e)
         {
             // String -> number
-            YMin = Convert.ToDouble(tbYMin.Text);
-            YMax = Convert.ToDouble(tbYMax.Text);
+            double min, max;
+            if (!double.TryParse(tbYMin.Text, out min) || !double.TryParse(tbYMax.Text, out max))
+                return;
+            YMin = min;
+            YMax = max;
 
             ScalesChanged?.Invoke(this, new EventArgs());
         }
