@@ -102,7 +102,7 @@ namespace UIHelpersWpf
             catch (Exception)
             {
                 this.tbYMin.Focus();
-                this.tbYMin.Text = yMins[0].ToString();
+                this.tbYMin.Text = (yMins[0] * 1000).ToString();
                 return;
             }
             this.ScalesChanged?.Invoke(this, new ScaleConfigs(yMins, yMaxs));
@@ -117,7 +117,7 @@ namespace UIHelpersWpf
             catch (Exception)
             {
                 this.tbYMax.Focus();
-                this.tbYMax.Text = yMaxs[0].ToString();
+                this.tbYMax.Text = (yMaxs[0] * 1000).ToString();
                 return;
             }
             this.ScalesChanged?.Invoke(this, new ScaleConfigs(yMins, yMaxs));
