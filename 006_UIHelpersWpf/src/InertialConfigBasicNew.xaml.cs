@@ -105,7 +105,6 @@ namespace UIHelpersWpf
 
                 //get the selected radio button and change the selected setting. we just need to know those options between 1 and 4 (disabled is 0).
                 //This works for IMU frame rates or alias PRY output
-                orient.enabled = false;
                 switch (rb.GroupName)
                 {
                     // Tag holds the mode number 1-4 as a string, and Convert.ToInt16 turns "3"
