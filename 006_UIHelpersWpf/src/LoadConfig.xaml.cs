@@ -122,10 +122,12 @@ namespace UIHelpersWpf
 
         private void tbRange_LostFocus(object sender, RoutedEventArgs e)
         {
-            // Text that does not parse leaves the value at 0. The value is kept in millivolts, not
-            // converted back to volts.
+            // Text that does not parse leaves the value at 0. The value is converted from
+            // millivolts back to volts.
             Double.TryParse(tbYMin.Text, out YMin);
             Double.TryParse(tbYMax.Text, out YMax);
+            YMin /= 1000;
+            YMax /= 1000;
             ScalesChanged?.Invoke(this, new EventArgs());
         }
 
