@@ -155,8 +155,8 @@ namespace UIHelpersWpf
         /// </summary>
         public void SetYScales(double min, double max)
         {
-            YMin = min;
-            YMax = max;
+            YMin = min * 1000;
+            YMax = max * 1000;
             tbYMin.Text = (min * 1000).ToString();
             tbYMax.Text = (max * 1000).ToString();
         }
@@ -305,8 +305,8 @@ namespace UIHelpersWpf
 
         private void tbRange_LostFocus(object sender, RoutedEventArgs e)
         {
-            // The text boxes hold millivolts, so YMin and YMax change units here compared with
-            // SetYScales. If parsing fails TryParse writes 0 to the field, and the event is raised
+            // The text boxes hold millivolts, the same unit SetYScales stores in YMin and YMax.
+            // If parsing fails TryParse writes 0 to the field, and the event is raised
             // anyway.
             double.TryParse(tbYMin.Text, out YMin);
             double.TryParse(tbYMax.Text, out YMax);
