@@ -78,6 +78,7 @@ namespace UIHelpersWpf.SensorConfigControls.QuadRangeEmgBasic
             // The view has to be loaded before DoConfig or the handler touch the named radio
             // buttons and header label.
             ExtensionClasses.LoadViewFromUri(this, "/UIHelpersWpf;component/SensorConfigControls/QuadRangeEmgBasic/QuadRangeEmgConfigBasic.xaml");
+            mSampleMode = sampleMode;
             mDIO_0 = DIO_0;
             mDIO_1 = DIO_1;
             mDIO_2 = DIO_2;
