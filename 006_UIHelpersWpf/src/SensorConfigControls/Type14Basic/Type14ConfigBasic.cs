@@ -186,17 +186,17 @@ namespace UIHelpersWpf.SensorConfigControls.Type14Basic
             switch (aux)
             {
                 case 0:
-                    EW4String = " AND A='" + acc + "'";
+                    EW4String = " AND A='" + (acc.HasValue ? acc.ToString() : "null") + "'";
                     gyro3008enabled = false;
                     pryEnabled = false;
                     break;
                 case 1:
-                    EW4String = " AND G='" + gyro + "'";
+                    EW4String = " AND G='" + (gyro.HasValue ? gyro.ToString() : "null") + "'";
                     gyro3008enabled = true;
                     pryEnabled = false;
                     break;
                 case 2:
-                    EW4String = " AND A='" + acc + "' AND G='" + gyro + "' AND M='" + mag + "'";
+                    EW4String = " AND A='" + (acc.HasValue ? acc.ToString() : "null") + "' AND G='" + (gyro.HasValue ? gyro.ToString() : "null") + "' AND M='" + (mag.HasValue ? mag.ToString() : "null") + "'";
                     pryEnabled = false;
                     break;
                 case 3:
@@ -212,9 +212,9 @@ namespace UIHelpersWpf.SensorConfigControls.Type14Basic
                     break;
             }
 
-            // A null bandwidth, range or aux becomes an empty string here, so the query compares
-            // against ''.
-            string query = "EW4='1' AND BW='" + bandwidth + "' AND R='" + range + "' AND AX='" + auxOption + "'" + EW4String + " AND Type='" + mSensorType + "'";
+            // A null bandwidth, range, aux or inertial mode becomes the text null here, so the
+            // query compares against 'null', as the table stores it.
+            string query = "EW4='1' AND BW='" + (bandwidth.HasValue ? bandwidth.ToString() : "null") + "' AND R='" + (range.HasValue ? range.ToString() : "null") + "' AND AX='" + (auxOption.HasValue ? auxOption.ToString() : "null") + "'" + EW4String + " AND Type='" + mSensorType + "'";
             DataRow[] foundRows = sensorOptions.Select(query);
 
             if (foundRows.Length > 0)
