@@ -164,12 +164,20 @@ namespace UIHelpersWpf
         }
 
         /// <summary>
-        /// Pushes the stored output levels onto the radio buttons. Checking a button raises its
-        /// Checked handler, which also updates the header and collapses the list.
+        /// Pushes the stored channel code and output levels onto the radio buttons. Checking a
+        /// button raises its Checked handler, which also updates the header and collapses the list.
         /// </summary>
         public void DoConfig()
         {
             doingConfig = true;
+
+            switch (SamplingMode)
+            {
+                case 26: ToggleRadioButton(tbtnChan1, true); break;
+                case 27: ToggleRadioButton(tbtnChan2, true); break;
+                case 28: ToggleRadioButton(tbtnChan3, true); break;
+                case 29: ToggleRadioButton(tbtnChan4, true); break;
+            }
 
             if (dio_0 == true)
                 ToggleRadioButton(tbtnd0high, true);
