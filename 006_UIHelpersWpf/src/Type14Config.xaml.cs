@@ -628,18 +628,20 @@ namespace UIHelpersWpf
             //update the imu
             int[] aRateList;
             int[] gRateList;
-            // Accel and gyro rate buttons are rebuilt only for EMG + IMU and IMU only. The two
-            // lists are paired by position, so the gyro list must have at least as many entries as
-            // the accel list, or the loop throws.
+            // Accel and gyro rate buttons are rebuilt only for EMG + IMU and IMU only, from the
+            // accel and gyro rate pairs that the table rows list together.
             if(t == 3 || t == 5)
             {
+                LoadConfigTable();
+                emgConfigControl.rate = rate;
+
                 aRateList = GetARateList();
                 gRateList = GetGRateList();
 
                 inertialConfigControl.ToggleAllRateButtons(false);
 
-                for (int i = 0; i < aRateList.Length; i++)
-                    inertialConfigControl.SetupRateButtons(aRateList[i], gRateList[i], true);
+                foreach (var pair in GetRatePairs())
+                    inertialConfigControl.SetupRateButtons(pair.Item1, pair.Item2, true);
             }
             else
             {
@@ -736,6 +738,13 @@ namespace UIHelpersWpf
 
             // int.Parse throws if a matching row has a blank or non-numeric gyro rate.
             return Array.ConvertAll(templist, s => int.Parse(s));
+        }
+        private List<Tuple<int, int>> GetRatePairs()
+        {
+            IEnumerable<string> filtTypes = mSensorType.ToString().Split(',').Select(s => s.Trim());
+            string condition = ("EW4='1' AND AX='" + configType + "' AND Rate='" + emgConfigControl.rate + "'");
+            return sensorOptions.AsEnumerable().Where(row => filtTypes.All(f => row.Field<string>("Type").Split(',').Any(v => v.Trim() == f))).CopyToDataTable()
+                .Select(condition).Select(r => Tuple.Create(int.Parse(r.Field<string>("Arate")), int.Parse(r.Field<string>("Grate")))).Distinct().ToList();
         }
 
         private void AnalogOutputCheckbox_Checked(object sender, RoutedEventArgs e)
