@@ -100,7 +100,7 @@ namespace UIHelpersWpf {
             else {
                 this.orientationEnabled = false;
             }
-            this.pryEnabled = pry.Value;
+            this.pryEnabled = pry.GetValueOrDefault();
             this.emgConfigControl = new EmgConfigBasic(this.rate, this.bandwidth, this.range, pry);
             this.emgBorderStyle.Background = (this.FindResource(SystemColors.ControlBrushKey) as System.Windows.Media.Brush);
             this.emgBorderStyle.Child = this.emgConfigControl;
