@@ -228,6 +228,7 @@ namespace UIHelpersWpf
             {
                 // Update value.
                 this.mEmgYMin = value;
+                yMins[0] = value;
                 // Set.
                 UpdateYVals();
             }
@@ -244,6 +245,7 @@ namespace UIHelpersWpf
             {
                 // Update value.
                 this.mEmgYMax = value;
+                yMaxs[0] = value;
                 // Set.
                 UpdateYVals();
             }
@@ -260,6 +262,7 @@ namespace UIHelpersWpf
             {
                 // Update value.
                 this.mAccYMax = value;
+                yMaxs[1] = value;
                 // Set.
                 UpdateYVals();
             }
@@ -276,6 +279,7 @@ namespace UIHelpersWpf
             {
                 // Update value.
                 mAccYMin = value;
+                yMins[1] = value;
                 // Set.
                 UpdateYVals();
             }
@@ -292,6 +296,7 @@ namespace UIHelpersWpf
             {
                 // Update value.
                 this.mGyroYMax = value;
+                yMaxs[2] = value;
                 // Set.
                 UpdateYVals();
             }
@@ -308,6 +313,7 @@ namespace UIHelpersWpf
             {
                 // Update value.
                 this.mGyroYMin = value;
+                yMins[2] = value;
                 // Set.
                 UpdateYVals();
             }
