@@ -389,30 +389,30 @@ namespace UIHelpersWpf
                     pryEnabled = false;
                     break;
                 case 1:
-                    addFilt = $" AND A='{acc}'";
+                    addFilt = $" AND A='{acc?.ToString() ?? "null"}'";
                     gyro3008enabled = false;
                     pryEnabled = false;
                     break;
                 case 2:
-                    addFilt = $" AND G='{gyro}'";
+                    addFilt = $" AND G='{gyro?.ToString() ?? "null"}'";
                     gyro3008enabled = true;
                     pryEnabled = false;
                     break;
                 case 3:
-                    addFilt = $" AND A='{acc}' AND G='{gyro}'";
+                    addFilt = $" AND A='{acc?.ToString() ?? "null"}' AND G='{gyro?.ToString() ?? "null"}'";
                     pryEnabled = false;
                     break;
                 case 4:
                     addFilt = "";
                     break;
                 case 5:
-                    addFilt = $" AND A='{acc}' AND G='{gyro}'";
+                    addFilt = $" AND A='{acc?.ToString() ?? "null"}' AND G='{gyro?.ToString() ?? "null"}'";
                     pryEnabled = false;
                     break;
             }
             IEnumerable<string> filtTypes = from s in mSensorType.ToString().Split(',')
                                             select s.Trim();
-            filtString = $"EW4='1' AND BW='{bandwidth}' AND R='{range}' AND AX='{configType}' AND Rate='{rate}'" + addFilt;
+            filtString = $"EW4='1' AND BW='{bandwidth?.ToString() ?? "null"}' AND R='{range?.ToString() ?? "null"}' AND AX='{configType}' AND Rate='{rate}'" + addFilt;
             // Only table rows whose Type list contains every comma-separated part of the sensor
             // type are searched, then the first row matching all the chosen values supplies the
             // sampling mode and digital lines. If no row matches, the previous mode and lines stay
