@@ -94,7 +94,7 @@ namespace UIHelpersWpf
             this.LoadViewFromUri("/UIHelpersWpf;component/Type20Config.xaml");
             LoadConfigTable();
 
-            pryEnabled = pry.Value;
+            pryEnabled = pry ?? false;
 
             analogConfigControl = new FsrConfig(rate, bandwidth, chanCount, mSensorType);
             analogBorderStyle.Background = this.FindResource(SystemColors.ControlBrushKey) as Brush;
