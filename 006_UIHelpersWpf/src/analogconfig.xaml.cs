@@ -202,8 +202,9 @@ namespace UIHelpersWpf
 
         private void tbRange_LostFocus(object sender, RoutedEventArgs e)
         {
-            YMin = Convert.ToDouble(tbYMin.Text);
-            YMax = Convert.ToDouble(tbYMax.Text);
+            double min, max;
+            if (double.TryParse(tbYMin.Text, out min)) YMin = min / 1000;
+            if (double.TryParse(tbYMax.Text, out max)) YMax = max / 1000;
 
             this.ScalesChanged?.Invoke(this, new EventArgs());
         }
