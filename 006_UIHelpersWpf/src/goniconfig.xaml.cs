@@ -166,8 +166,11 @@ namespace UIHelpersWpf
 
         private void tbRange_LostFocus(object sender, RoutedEventArgs e)
         {
-            YMin = Convert.ToDouble(tbYMin.Text);
-            YMax = Convert.ToDouble(tbYMax.Text);
+            double min, max;
+            if (!double.TryParse(tbYMin.Text, out min) || !double.TryParse(tbYMax.Text, out max))
+                return;
+            YMin = min;
+            YMax = max;
 
             this.ScalesChanged?.Invoke(this, new EventArgs());
         }
