@@ -589,7 +589,6 @@ namespace DF
       this.DisplayName = (string)oList[i++];
       this.ExternalGain = (double)oList[i++];
       this.ExternalOffset = (double)oList[i++];
-      this.ExternalOffset = 0.0;
     }
 
     public virtual bool ParameterStreamsEqual(byte[] inA, byte[] inB)
