@@ -276,10 +276,11 @@ namespace DF
             int i = 0;
             foreach (CDPDescription cdpd in this)
             {
-                // A substring match, not equality: a description with ChanName "A1" also matches a
-                // channel named "A10", and an empty ChanName matches any channel. The first match
-                // in list order wins.
-                if (inChan.Name.Contains(cdpd.ChanName))
+                // The channel itself, or one made from it down the path ("->output",
+                // "->filter (...)", or "_<file>->" for a stored file). The first match in list
+                // order wins.
+                if (inChan.Name == cdpd.ChanName || inChan.Name.StartsWith(cdpd.ChanName + DFController.kNameSep) ||
+                    inChan.Name.StartsWith(cdpd.ChanName + "_"))
                     return i;
                 i++;
             }
