@@ -906,7 +906,7 @@ namespace DF
             {
                 SignalCache.CacheEntry theOtherCE = FindCacheEntryAtTime(ce.StartingEventStatus.LastEventTimeStart[edIndex]);
 
-                if (ce != theOtherCE && theOtherCE.EventList != null)
+                if (theOtherCE != null && ce != theOtherCE && theOtherCE.EventList != null)
                 {
                     theOtherCE.EventRWLock.AcquireWriterLock(int.MaxValue);
                     for (int i = 0; i < theOtherCE.EventList.Count; i++ )
@@ -918,6 +918,7 @@ namespace DF
                             {
                                 theOtherCE.EventList.Add(ref inEO);
                                 eventAlreadyRegistered = true;
+                                break;
                             }
                         }
                     }
