@@ -876,6 +876,8 @@ namespace DF
             if (mbStoppingDf || !this.DataFlowing)
                 return;
             mbStoppingDf = true;
+            try
+            {
             // Leave chart plotter mode in any case (note we don't enter chart plotter
             // mode ever -- we leave it on -- which  means that we should never go in 
             // and out of the mode on the same run. Where'd this design come from?
@@ -892,8 +894,12 @@ namespace DF
             RaiseTimeAdvancedStopping(this, CurrentDFTime);
 
             TellTestDataStopped(CurrentTest);
-            DataFlowing = false;
-            mbStoppingDf = false;
+            }
+            finally
+            {
+                DataFlowing = false;
+                mbStoppingDf = false;
+            }
         }
         private delegate void CallTestDelegate(TestDefinitionBase inTest);
         private void TellTestDataStopped(TestDefinitionBase inTest)
