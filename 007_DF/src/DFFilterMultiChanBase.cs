@@ -9,7 +9,7 @@ using Utilities;
 namespace DF
 {
     /// <summary>
-    /// Filters all non-pass-through channels together. Work runs only from the entry of the first
+    /// Filters all non-pass-through channels together. Filtering runs only from the entry of the first
     /// such channel, so each time span is handled once.
     /// </summary>
     public class DFFilterMultiChanBase : DFFilterBase
@@ -45,10 +45,10 @@ namespace DF
                                 pairMap = cp.mOutChanName; break;
                             }
                         }
-                        // Entries of the other channels go back into the queue and are handled as
-                        // a group when the first filtered channel's entry for that time comes
-                        // through.
-                        if (ce.Channel.Name != pairMap)
+                        // Entries of the other channels with no zoom data go back into the queue
+                        // and are handled as a group when the first filtered channel's entry for
+                        // that time comes through.
+                        if (ce.Channel.Name != pairMap && ce.Channel.ChannelDataSource.FindCacheEntryAtTime(ce.T1, false) == null)
                         {
                             lock (mDataToProcessQueue.SyncRoot) mDataToProcessQueue.Enqueue(ce);
                             continue;
@@ -122,7 +122,7 @@ namespace DF
                             else
                             {
                                 lock (mDataToProcessQueue.SyncRoot) mDataToProcessQueue.Enqueue(ce);
-                                continue;
+                                break;
                             }
                         }
                         foreach (CacheEntry holdCe in cesToLock)
