@@ -352,6 +352,12 @@ namespace DF
             // output channel
             OutputManagerChannel myChan = new OutputManagerChannel(inFromChan);   // store a link to the originating channel
             myChan.Name = inFromChan.Name + "->output";
+            int myCopy = 1;
+            while (this.InternalChannelList[myChan.Name] != null)
+            {
+                myCopy++;
+                myChan.Name = inFromChan.Name + "->output" + myCopy.ToString();
+            }
             // Together with Configured, OwnerBlockNeedsDriver makes MakeOneCDS give this channel
             // an OutputManagerCDS.
             myChan.OwnerBlockNeedsDriver = true;
