@@ -58,7 +58,7 @@ namespace DF
 
             // Occurrences are half-open intervals [Time, Time + Duration); intervals that only
             // share an endpoint are caught by Touches instead.
-            return ((startTime <= otherStartTime && stopTime > otherStartTime) || (startTime > otherStartTime && startTime <= otherStopTime));
+            return ((startTime <= otherStartTime && stopTime > otherStartTime) || (startTime > otherStartTime && startTime < otherStopTime));
         }
 
         public bool Touches(EventOccurrence otherEO)
