@@ -23,6 +23,7 @@ namespace DF.HPFInterface
 
         public long Open(OpenFileNoBuff of, Base.DBUserItem userSubject, Base.DBUserItem userOperator, Base.DBTestRun testRun, Base.DBSetRun setRun, Base.DBRepRun repRun, string comments)
         {
+            mUnbufferedFile = of;
             mFileStream = of.WriteStream;
             if (mFileStream == null)
                 throw new HPFException("Could not open file.");
