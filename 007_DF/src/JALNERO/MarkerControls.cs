@@ -77,6 +77,13 @@ namespace DF
 				// Set the time
 				mTime = new_time;
 
+				// An unpinned marker outside a drag reads its time from its position, so move it there
+				if (Enabled && !Pinned && !InDrag)
+				{
+					Location = new Point(ParentTimeAxis.TimeToXPos(new_time) - PositionTimeOffset, Location.Y);
+					ParentTimeAxis.Invalidate();
+				}
+
 				// Fire off all the time changed message
 				RaiseMarkerChanged(Time, delta_time, EXMarkerState.eTimeChanging);
 
@@ -352,7 +359,7 @@ namespace DF
 			Time = inNewTime;
 
 			// Set new position
-			Location = new Point(ParentTimeAxis.TimeToXPos(Time), Location.Y);
+			Location = new Point(ParentTimeAxis.TimeToXPos(Time) - PositionTimeOffset, Location.Y);
 				
 			// The Time setter ran while InDrag was true, so DoUpdate did not reposition the
 			// control; Location is set directly here instead.
