@@ -175,21 +175,22 @@ namespace DF.Trigno
             if (!trignoComms.SendCommandWithReply(210, 0, data, out replylen))
                 return false;
 
-            // GetBit(byte, n) is 1-based, so bits 6, 7, 8 here are masks 0x20, 0x40, 0x80.
-            baseDacSinc = GetBit(data[0], 6);
-            baseUsbDataOutput = GetBit(data[0], 7);
-            baseCollectedDataSelection = GetBit(data[0], 8);
-            globalHighPwrMode = GetBit(data[1], 7);
-            globalTransmittedDataSelect = GetBit(data[1], 8);
+            // GetBit(byte, n) is 1-based, so bits 3, 2, 1 here are masks 0x04, 0x02, 0x01.
+            baseDacSinc = GetBit(data[0], 3);
+            baseUsbDataOutput = GetBit(data[0], 2);
+            baseCollectedDataSelection = GetBit(data[0], 1);
+            globalHighPwrMode = GetBit(data[1], 2);
+            globalTransmittedDataSelect = GetBit(data[1], 1);
 
-            // Reads per-sensor flags from data[i*2], starting at byte 0, while the write side
-            // places sensor i at i*2+2. Sampling modes are not decoded and stay 0.
+            // Reads per-sensor flags and sampling mode from data[i*2+2] and data[i*2+3], where
+            // the write side places sensor i.
             for (int i = 0; i < 16; i++)
             {
-                int offset = i * 2;
-                sensorAnalogPwr[i] = GetBit(data[offset], 1);
-                sensorDigitalOutput0[i] = GetBit(data[offset], 2);
-                sensorDigitalOutput1[i] = GetBit(data[offset], 3);
+                int offset = (i * 2) + 2;
+                sensorAnalogPwr[i] = !GetBit(data[offset], 8);
+                sensorDigitalOutput0[i] = GetBit(data[offset], 7);
+                sensorDigitalOutput1[i] = GetBit(data[offset], 6);
+                sensorSamplingMode[i] = ((data[offset] & 0x0F) << 8) | data[offset + 1];
             }
             return true;
         }
@@ -268,9 +269,8 @@ namespace DF.Trigno
                     data[offset] |= (byte)0x40;
                 if (sensorDigitalOutput1.Length > i && sensorDigitalOutput1[i] == true)
                     data[offset] |= (byte)0x20;
-                // 0x10 is set whenever the array covers this sensor, regardless of the element's
-                // value.
-                if (sensorDigitalOutput2.Length > i)
+                // 0x10 is set when the array covers this sensor and the element is true.
+                if (sensorDigitalOutput2.Length > i && sensorDigitalOutput2[i] == true)
                     data[offset] |= (byte)0x10;
 
                 int samplingMode = 0;
