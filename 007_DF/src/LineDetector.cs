@@ -105,14 +105,16 @@ namespace DF
         {
             // Only the lookup and add are locked; each channel's detector then runs outside the
             // lock.
+            ChannelSignalQualityDetector detector;
             lock (this)
             {
-                if (!mData.ContainsKey(chan))
+                if (!mData.TryGetValue(chan, out detector))
                 {
-                    mData.Add(chan, new ChannelSignalQualityDetector(chan));
+                    detector = new ChannelSignalQualityDetector(chan);
+                    mData.Add(chan, detector);
                 }
             }
-            mData[chan].AppendSamples(p);
+            detector.AppendSamples(p);
         }
 
         public bool HasLineNoise()
