@@ -183,7 +183,7 @@ namespace DF.Myo
             // 64000 is shared by all channels: 16 channels cap each at 4000 Hz and 4 channels at
             // 16000 Hz, while a lower controller rate wins. The controller rate is then
             // overwritten so the controller and every channel agree.
-            PerChannelSampleRate = Math.Min(DFController.Get().SampleRate, 64000 / mChannelCount);
+            PerChannelSampleRate = Math.Min(DFController.Get().SampleRate, 64000 / Math.Max(mChannelCount, 1));
             DFController.Get().SampleRate = PerChannelSampleRate;
 
             foreach (InputBlockChannel chan in MyConfiguredChannels())
