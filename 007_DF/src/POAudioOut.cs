@@ -74,7 +74,7 @@ namespace DF
             Application.Idle += new EventHandler(this.Application_Idle);
 
             // If the audio device cannot be opened, the error is shown and mAudioOutput stays
-            // null. Every later member that uses it assumes it was created.
+            // null. Every later member that uses it checks for that first.
             try
             {
                 mAudioOutput = new DFAudioOutput(this);
@@ -209,14 +209,16 @@ namespace DF
             base.StartDF();
             // Audio is started and stopped on the control's thread through Invoke, so StartDF and
             // StopDF block until that thread runs the call.
-            Invoke(new MethodInvoker(mAudioOutput.StartAudio));
+            if (mAudioOutput != null)
+                Invoke(new MethodInvoker(mAudioOutput.StartAudio));
         }
 
         //---------------------------------------------------------------
         public override void StopDF()
         {
             base.StopDF();
-            Invoke(new MethodInvoker(mAudioOutput.StopAudio));
+            if (mAudioOutput != null)
+                Invoke(new MethodInvoker(mAudioOutput.StopAudio));
             // Forces a repaint so the buffer label shows its final value once playback stops.
             UpdateNonCurveData(true);
         }
@@ -309,7 +311,7 @@ namespace DF
             base.HandleDataReady(e, cds, du);
 
             // With no connected strips there is nothing to play, and the selector is empty.
-            if (MainPort.Strips.Count == 0) return;
+            if (MainPort.Strips.Count == 0 || mAudioOutput == null) return;
 
             OMStrip strip = DFController.Get().DFOutputManagerBlock.GetStripForCDS(cds, du);
             OutputManagerChannel chan = 
@@ -416,6 +418,7 @@ namespace DF
         public void UpdateGaugeValues()
         {
             // Runs on every data batch and time-axis change, so it must stay cheap.
+            if (mAudioOutput == null) return;
             labelBufferSize.Text = mAudioOutput.BufferSizeMs + " ms";
         }
 
@@ -424,12 +427,14 @@ namespace DF
         {
             // The track bar value goes straight through as the volume level, with no scaling; the
             // designer starts it at 10.
-            mAudioOutput.VolumeLevel = trackBarVolume.Value;
+            if (mAudioOutput != null)
+                mAudioOutput.VolumeLevel = trackBarVolume.Value;
         }
 
         private void checkBoxDynamicVolume_CheckedChanged(object sender, EventArgs e)
         {
-            mAudioOutput.DynamicVolume = checkBoxDynamicVolume.Checked;
+            if (mAudioOutput != null)
+                mAudioOutput.DynamicVolume = checkBoxDynamicVolume.Checked;
         }
 
         private void comboBoxChanSelector_SelectedIndexChanged(object sender, EventArgs e)
