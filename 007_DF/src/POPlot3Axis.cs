@@ -215,8 +215,6 @@ namespace DF
                 ControlStyles.Opaque |
                 ControlStyles.UserPaint, true);
 
-			initGraphics = true;
-
 			try
 			{
 				presentParams.Windowed = true;
@@ -235,7 +233,8 @@ namespace DF
 
 				Direct3D d3d = new Direct3D();
 
-				device = new Device(d3d, 0, DeviceType.Hardware, this.bandPlotArea1.Handle, CreateFlags.HardwareVertexProcessing, presentParams);
+				device = new Device(d3d, 0, DeviceType.Hardware, this.bandPlotArea1.Handle, CreateFlags.HardwareVertexProcessing | CreateFlags.Multithreaded, presentParams);
+				initGraphics = true;
 
 				// A failed reset, for example from a zero-sized panel, leaves the view paused
 				// rather than failing the creation.
@@ -246,6 +245,7 @@ namespace DF
 			}
 			catch (Direct3D9Exception)
 			{
+				initGraphics = false;
 				return false;
 			}
 		}
@@ -284,6 +284,8 @@ namespace DF
 				// The font size scales inversely with the panel height and is clamped to 6..48. A
 				// height of 341 gives 1000/341 = 2 by integer division, which clamps up to 6.
 				sysFont = new System.Drawing.Font(SystemFonts.MessageBoxFont.Name, Utilities.Utilities.Clamp(1000 / this.BandPlotArea.Height, 6, 48), FontStyle.Bold, GraphicsUnit.World, 0);
+				if (valuesFont != null)
+					valuesFont.Dispose();
 				valuesFont = new SlimDX.Direct3D9.Font(device, this.sysFont);
 				
 				if (AxisMesh != null)
@@ -384,7 +386,8 @@ namespace DF
 			cameraPosPoint = new Vector3(cameraPos.X / dist, cameraPos.Y / dist, -5f / dist);
 			cameraViewMat = Matrix.LookAtLH(cameraPosPoint, new Vector3(0f, 0f, 0f), new Vector3(0f, 1f, 0f));
 			RecomputeTextTransforms();
-			device.SetTransform(TransformState.View, cameraViewMat);
+			if (device != null)
+				device.SetTransform(TransformState.View, cameraViewMat);
 		}
 
 		private void SetupMatrices()
@@ -392,7 +395,8 @@ namespace DF
 			ComputeCameraViewMat();
 
 			float aspect = cameraAspect * this.BandPlotArea.Width / this.BandPlotArea.Height;
-			device.SetTransform(TransformState.Projection, Matrix.PerspectiveFovLH(cameraAngle, aspect, 0.1f, 10.0f));
+			if (device != null)
+				device.SetTransform(TransformState.Projection, Matrix.PerspectiveFovLH(cameraAngle, aspect, 0.1f, 10.0f));
 		}
 
 		private void SetupLights()
@@ -543,7 +547,8 @@ namespace DF
 
 		public override void StartDF()
 		{
-			SetupMatrices();
+			if (initGraphics)
+				SetupMatrices();
             logger.UseBuffering = true;
 
 			// The smoothing starts from a 1 g arrow with zero tilt.
@@ -636,10 +641,27 @@ namespace DF
 				SetValue(strip, (e.mT2 + e.mT1) / 2.0, e.mCe);
             }
 
-			// A hung or lost device is detected here, on data arrival, and a reset is attempted.
+			// A lost device that is ready to be reset is detected here, on data arrival, and a reset is attempted.
 			// Drawing stays paused until a reset succeeds.
-			if (initGraphics && (device.TestCooperativeLevel() == ResultCode.DeviceHung || device.TestCooperativeLevel() == ResultCode.DeviceLost))
+			if (initGraphics && device.TestCooperativeLevel() == ResultCode.DeviceNotReset)
 			{
+				lock (this)
+				{
+					if (valuesFont != null)
+						valuesFont.OnLostDevice();
+					try
+					{
+						device.Reset(presentParams);
+					}
+					catch (Direct3D9Exception)
+					{
+						// Lost again before the reset: the next data block tries again.
+						pause = true;
+						return;
+					}
+					if (valuesFont != null)
+						valuesFont.OnResetDevice();
+				}
 				pause = !OnResetDevice(device);
 			}
 		}
@@ -772,11 +794,13 @@ namespace DF
 				}
 				
 				isRendering = true;
+				bool sceneBegun = false;
 
 				try
 				{
 					device.Clear(ClearFlags.Target | ClearFlags.ZBuffer, DrawingParameters.BackgroundColor, 1.0f, 0);
 					device.BeginScene();
+					sceneBegun = true;
 
 					Color axisColor = MainPort.Strips[0].DrawingParameters.FGLineColor;
 					Material matAxis = new Material();
@@ -865,10 +889,13 @@ namespace DF
 					valuesFont.DrawString(null, "Z: " + accSampleOut.z.ToString() + "g", new Rectangle(this.BandPlotArea.ClientRectangle.X + 3, this.BandPlotArea.ClientRectangle.Y + 43, 100, 20), DrawTextFormat.Left | DrawTextFormat.ExpandTabs | DrawTextFormat.NoClip, MainPort.Strips[2].DrawingParameters.FGLineColor);
 
 					device.EndScene();
+					sceneBegun = false;
 					device.Present();
 				}
 				catch (Exception e)
 				{
+					if (sceneBegun)
+						device.EndScene();
 					Sysout.Get().DisplayUserMessage(EMessageSeverity.eError, "Render error: " + e.Message + " " + e.InnerException);
 					if (initGraphics && (device.TestCooperativeLevel() == ResultCode.DeviceHung || device.TestCooperativeLevel() == ResultCode.DeviceLost))
 					{

@@ -17,6 +17,7 @@ namespace SlimDX.Direct3D9
         public static Result Success { get { return new Result { Code = 0 }; } }
         public static Result DeviceLost { get { return new Result { Code = unchecked((int)0x88760868) }; } }
         public static Result DeviceHung { get { return new Result { Code = unchecked((int)0x88760874) }; } }
+        public static Result DeviceNotReset { get { return new Result { Code = unchecked((int)0x88760869) }; } }
     }
 
     public class Direct3D : IDisposable
@@ -77,6 +78,7 @@ namespace SlimDX.Direct3D9
         public Material Material { get; set; }
 
         public Result TestCooperativeLevel() { return ResultCode.Success; }
+        public Result Reset(params PresentParameters[] presentParameters) { return ResultCode.Success; }
 
         public void SetRenderState(RenderState state, bool value) { mRenderStates[state] = value; }
         public void SetRenderState<T>(RenderState state, T value) where T : struct { mRenderStates[state] = value; }
@@ -133,6 +135,8 @@ namespace SlimDX.Direct3D9
 
         // Returns the height of the text drawn; nothing is drawn here.
         public int DrawString(Sprite sprite, string text, Rectangle rect, DrawTextFormat format, Color4 color) { return 0; }
+        public void OnLostDevice() { }
+        public void OnResetDevice() { }
         public void Dispose() { }
     }
 
@@ -142,7 +146,7 @@ namespace SlimDX.Direct3D9
     public enum MultisampleType { None = 0, NonMaskable = 1 }
     public enum PresentInterval { Default = 0 }
     public enum DeviceType { Hardware = 1, Reference, Software }
-    [Flags] public enum CreateFlags { None = 0, SoftwareVertexProcessing = 0x20, HardwareVertexProcessing = 0x40 }
+    [Flags] public enum CreateFlags { None = 0, SoftwareVertexProcessing = 0x20, HardwareVertexProcessing = 0x40, Multithreaded = 0x4 }
     public enum RenderState { ZEnable = 7, DitherEnable = 26, DestinationBlend = 20, CullMode = 22, Lighting = 137, MultisampleAntialias = 161 }
     public enum Cull { None = 1, Clockwise, Counterclockwise }
     public enum Blend { DestinationAlpha = 7 }
