@@ -258,10 +258,10 @@ namespace DF
 				int mNormRight = Math.Max(e.Location.X, mMouseDownPos.X);
 				int mNormBottom = Math.Max(e.Location.Y, mMouseDownPos.Y);
 				int mNormTop = Math.Min(e.Location.Y, mMouseDownPos.Y);
-				SampleTime st1 = ThisTimeAxis.XPosToTime(mNormLeft);
-				SampleTime st2 = ThisTimeAxis.XPosToTime(mNormRight);
-				double sv1 = BandYAxis.YPosToSampleValue(mNormBottom);
-				double sv2 = BandYAxis.YPosToSampleValue(mNormTop);
+				SampleTime st1 = ThisTimeAxis.XPosToTime(mNormLeft + mTimeAxisPositionOffset.X);
+				SampleTime st2 = ThisTimeAxis.XPosToTime(mNormRight + mTimeAxisPositionOffset.X);
+				double sv1 = BandYAxis.YPosToSampleValue(mNormBottom + mYAxisPositionOffset.Y);
+				double sv2 = BandYAxis.YPosToSampleValue(mNormTop + mYAxisPositionOffset.Y);
 
 				if (st1 < st2)
 				{
@@ -344,9 +344,10 @@ namespace DF
 		// Return the control within this band that contains the given point
 		private Control HitTestChildren(Point inLocation)
 		{
+			Point lBandLocation = PointToClient(BandPlotArea.PointToScreen(inLocation));
 			foreach (Control ctrl in Controls)
 			{
-				if (ctrl.ClientRectangle.Contains(inLocation))
+				if (ctrl.Bounds.Contains(lBandLocation) && !ctrl.Contains(BandPlotArea))
 				{
 					return ctrl;
 				}
@@ -434,10 +435,10 @@ namespace DF
 					double factor0, factor1;
 					// Each strip's calibrated range overwrites lMin/lMax rather than widening
 					// them, so the last strip decides the axis range.
-					BandYAxis.NominalSensor.GetCalibrationFactor(BandYAxis.NominalSensor.Chans[physChanNum].MinValue, ch.Number, out factor0, out tmp0);
-					BandYAxis.NominalSensor.GetCalibrationFactor(BandYAxis.NominalSensor.Chans[physChanNum].MaxValue, ch.Number, out factor1, out tmp1);
-					lMin = BandYAxis.NominalSensor.Chans[physChanNum].MinValue * factor0;
-					lMax = BandYAxis.NominalSensor.Chans[physChanNum].MaxValue * factor1;
+					ch.OwnerCDPs[0].Sensor.GetCalibrationFactor(ch.OwnerCDPs[0].Sensor.Chans[physChanNum].MinValue, ch.Number, out factor0, out tmp0);
+					ch.OwnerCDPs[0].Sensor.GetCalibrationFactor(ch.OwnerCDPs[0].Sensor.Chans[physChanNum].MaxValue, ch.Number, out factor1, out tmp1);
+					lMin = ch.OwnerCDPs[0].Sensor.Chans[physChanNum].MinValue * factor0;
+					lMax = ch.OwnerCDPs[0].Sensor.Chans[physChanNum].MaxValue * factor1;
 				}
 				else
 				{
@@ -551,11 +552,13 @@ namespace DF
             {
 				// Too much of a scroll to do with bitBLT
 				outExposedRect = new Rectangle(0, 0, BandPlotArea.Size.Width, BandPlotArea.Size.Height);
+				lBandPlotAreaG.Dispose();
 				return false;
             }
 			else if (deltaX == 0)
             {
 				outExposedRect = new Rectangle(0, 0, 0, 0);
+				lBandPlotAreaG.Dispose();
 				return false;
             }
 
@@ -585,6 +588,7 @@ namespace DF
 				outLeftTime = ThisTimeAxis.RightTime - delta;
 				outRightTime = ThisTimeAxis.RightTime;
 			}
+			lBandPlotAreaG.Dispose();
 			return true;
 		}
 
