@@ -149,9 +149,9 @@ namespace DF
             base.HookInputCDSs();
 
             mSynthChanList = new List<OutputManagerChannel>();
-            // The first four menu items are kept and the per-channel items added by an earlier
+            // The first five menu items are kept and the per-channel items added by an earlier
             // hook are removed, so hooking again does not duplicate them.
-            while (SplitButtonContextMenu.Items.Count > 4)
+            while (SplitButtonContextMenu.Items.Count > 5)
                 SplitButtonContextMenu.Items.RemoveAt(SplitButtonContextMenu.Items.Count - 1);
 
             foreach (OMStrip strip in MainPort.Strips)
@@ -495,10 +495,10 @@ namespace DF
                 int x2 = Math.Max(e.Location.X, mMouseDownPos.X);
                 int y1 = Math.Max(e.Location.Y, mMouseDownPos.Y);
                 int y2 = Math.Min(e.Location.Y, mMouseDownPos.Y);
-                SampleTime t1 = ThisTimeAxis.XPosToTime(x1);
-                SampleTime t2 = ThisTimeAxis.XPosToTime(x2);
-                double sv1 = BandYAxis.YPosToSampleValue(y1);
-                double sv2 = BandYAxis.YPosToSampleValue(y2);
+                SampleTime t1 = ThisTimeAxis.XPosToTime(x1 + mTimeAxisPositionOffset.X);
+                SampleTime t2 = ThisTimeAxis.XPosToTime(x2 + mTimeAxisPositionOffset.X);
+                double sv1 = BandYAxis.YPosToSampleValue(y1 + mYAxisPositionOffset.Y);
+                double sv2 = BandYAxis.YPosToSampleValue(y2 + mYAxisPositionOffset.Y);
 
                 // A drag with zero width or height does not zoom that axis.
                 if (t1 < t2)
