@@ -215,13 +215,14 @@ namespace DF
                 presentParams.PresentationInterval = PresentInterval.Default;
 
                 Direct3D direct = new Direct3D();
-                device = new Device(direct, 0, DeviceType.Hardware, BandPlotArea.Handle, CreateFlags.HardwareVertexProcessing, presentParams);
+                device = new Device(direct, 0, DeviceType.Hardware, BandPlotArea.Handle, CreateFlags.HardwareVertexProcessing | CreateFlags.Multithreaded, presentParams);
                 pause = !OnResetDevice(device);
  
 				direct.Dispose();
             }
             catch (Direct3D9Exception)
             {
+                initGraphics = false;
                 return false;
             }
             return true;
@@ -248,6 +249,23 @@ namespace DF
 
 			lock (this) 
 			{
+                if (valuesFont != null)
+                {
+                    valuesFont.Dispose();
+                    valuesFont = null;
+                }
+                presentParams.BackBufferHeight = BandPlotArea.Height;
+                presentParams.BackBufferWidth = BandPlotArea.Width;
+                try
+                {
+                    device.Reset(presentParams);
+                }
+                catch (Direct3D9Exception)
+                {
+                    isResetting = false;
+                    return false;
+                }
+
                 // Per device state changes
                 device.SetRenderState(RenderState.CullMode, Cull.Counterclockwise);
                 device.SetRenderState(RenderState.DitherEnable, true);
@@ -364,7 +382,8 @@ namespace DF
 
             cameraViewMat = Matrix.LookAtLH(cameraPosPoint, new Vector3(0, 0, 0), new Vector3(0, 1.0f, 0));
             RecomputeTextTransforms();
-            device.SetTransform(TransformState.View, cameraViewMat);
+            if (device != null)
+                device.SetTransform(TransformState.View, cameraViewMat);
         }
         
 
@@ -375,7 +394,8 @@ namespace DF
 
             // Adjust when window is resized
             float aspect = (this.cameraAspect * this.BandPlotArea.Width) / (float)this.BandPlotArea.Height;
-            device.SetTransform (TransformState.Projection, 
+            if (device != null)
+                device.SetTransform (TransformState.Projection, 
                 Matrix.PerspectiveFovLH
 				(cameraAngle, aspect, // This moves front and back of plane toward and away from the camera
 				.1f, 10.0f));
@@ -552,7 +572,8 @@ namespace DF
 
         public override void StartDF()
         {
-            SetupMatrices();
+            if (initGraphics)
+                SetupMatrices();
 
             logger.UseBuffering = true;
             accSampleOut.x = 0.0f;
@@ -560,7 +581,7 @@ namespace DF
             accSampleOut.z = 0.0f;
             accSampleOut.rotation = Matrix.Identity;
             accSampleOut.magnitude = 1.0f;
-            // Loads the calibration files on every start; any missing file or bad row throws out
+            // Loads the calibration files on every start when present; a bad row throws out
             // of StartDF before the base start runs.
             tmp();
             base.StartDF();
@@ -652,11 +673,12 @@ namespace DF
             {
                 SetValue(strip, (e.mT2 + e.mT1) / 2.0, e.mCe);
             }
-            // A hung or lost device is reset here so the next render can draw again; pause stays
-            // set if the reset fails.
+            // A hung, lost or not-yet-reset device is reset here so the next render can draw again;
+            // pause stays set if the reset fails.
             if (initGraphics && (
                 device.TestCooperativeLevel() == ResultCode.DeviceHung ||
-                device.TestCooperativeLevel() == ResultCode.DeviceLost))
+                device.TestCooperativeLevel() == ResultCode.DeviceLost ||
+                device.TestCooperativeLevel() == ResultCode.DeviceNotReset))
             {
                 pause = !OnResetDevice(device);	// rebuild resources and reset device state
             }
@@ -733,16 +755,15 @@ namespace DF
             base.ClearAllChannelStuff();
             if (initGraphics)
             {
-                // Assumes every mesh, the font and the device were created once graphics were
-                // initialised; a failed or partial setup leaves some of these null here.
-                boxMesh.Dispose();
-                AxisMesh.Dispose();
-                textMeshX.Dispose();
-                textMeshY.Dispose();
-                textMeshZ.Dispose();
+                // A failed or partial setup can leave some of these null, so each is checked.
+                if (boxMesh != null) boxMesh.Dispose();
+                if (AxisMesh != null) AxisMesh.Dispose();
+                if (textMeshX != null) textMeshX.Dispose();
+                if (textMeshY != null) textMeshY.Dispose();
+                if (textMeshZ != null) textMeshZ.Dispose();
 
-                valuesFont.Dispose();
-                device.Dispose();
+                if (valuesFont != null) valuesFont.Dispose();
+                if (device != null) device.Dispose();
             }
         }  
 
@@ -929,6 +950,8 @@ namespace DF
         float magzoffset;
         void tmp()
         {
+            try
+            {
             using (
               var reader = new StreamReader(File.OpenRead("C:\\Users\\imuuser\\Documents\\IMU\\Sensor Calibrations\\sensor3_offset.csv"))
             )
@@ -995,6 +1018,11 @@ namespace DF
             magxoffset = (MathUtil.MAX(mx.GetRange(0, (mx.Count - mag_offset1))) + MathUtil.MIN(mx.GetRange(0, (mx.Count - mag_offset1))))/2.0f;
             magyoffset = (MathUtil.MAX(my.GetRange(0, (my.Count - mag_offset1))) + MathUtil.MIN(my.GetRange(0, (my.Count - mag_offset1))))/2.0f;
             magzoffset = (MathUtil.MAX(mz.GetRange(0, (mz.Count - mag_offset1))) + MathUtil.MIN(mz.GetRange(0, (mz.Count - mag_offset1))))/2.0f;
+            }
+            catch (IOException)
+            {
+                // Calibration files are optional; the fixed offsets below are used.
+            }
             //for testing, the offsets that I am currently using.
              gyroxoffset = -2.3423f;
 			 gyroyoffset = -10.1129f;
@@ -1066,13 +1094,19 @@ namespace DF
             float yaws = (float)Math.Atan2(T12, T11); //a0
 
             // Appends one line of pitch, roll and yaw per fused sample to a file at a fixed path;
-            // this is file I/O on every update, and a missing folder throws into the caller.
+            // this is file I/O on every update, and is skipped where the folder is missing.
+            try
+            {
             using(StreamWriter sw = new System.IO.StreamWriter("C:\\Users\\imuuser\\Documents\\IMU\\ASDFSTUFF__HAHA.csv",true))
             {
                 sw.Write(pitch + ",");
                 sw.Write(rollis + ",");
                 sw.Write(yaws + ",");
                 sw.Write("\n");
+            }
+            }
+            catch (IOException)
+            {
             }
 
             // Beta is changed after the update, so the new gain applies from the next sample on.
@@ -1089,7 +1123,7 @@ namespace DF
 
             // The displayed rotation uses the unconjugated quaternion, unlike the angle block
             // above.
-            tempMat = Matrix.RotationQuaternion(new SlimDX.Quaternion(ahrs.Quaternion[0], ahrs.Quaternion[1], ahrs.Quaternion[2], ahrs.Quaternion[3]));
+            tempMat = Matrix.RotationQuaternion(new SlimDX.Quaternion(ahrs.Quaternion[1], ahrs.Quaternion[2], ahrs.Quaternion[3], ahrs.Quaternion[0]));
 
             return tempMat;
 
