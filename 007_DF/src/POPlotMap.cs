@@ -158,9 +158,9 @@ namespace DF
         {
             base.HookInputCDSs();
 
-            // The first four menu items are kept fixed. Any channel toggles added by a previous
+            // The first five menu items are kept fixed. Any channel toggles added by a previous
             // hook are removed so that repeated hooking does not duplicate them.
-            while (SplitButtonContextMenu.Items.Count > 4)
+            while (SplitButtonContextMenu.Items.Count > 5)
             {
                 SplitButtonContextMenu.Items.RemoveAt(SplitButtonContextMenu.Items.Count - 1);
             }
@@ -563,10 +563,10 @@ namespace DF
                 if (DFController.Get().ChartPlotterMode)
                 {
                     // In chart-plotter mode every sample time in [mT1, mT2) is applied in order.
-                    // Because of the short-circuit OR, once one call returns true the remaining
-                    // times are skipped.
+                    // SetValue is called for every time, and linesAdded records whether any call
+                    // returned true.
                     for (SampleTime t = e.mT1; t < e.mT2; t += SampleTime.One)
-                        linesAdded = linesAdded || SetValue(strip, t, DFController.Get().ChartPlotterMode);
+                        linesAdded = SetValue(strip, t, DFController.Get().ChartPlotterMode) || linesAdded;
                 }
                 else
                 {
@@ -726,7 +726,7 @@ namespace DF
             // point.
             for (double theta = 0; theta < 2 * Math.PI; theta += 2 * Math.PI / 32)
             {
-                this.errorBounds.Add(mMap.MapProvider.Projection.FromPixelToLatLng((int)(pixel.X + latPixelError * Math.Sin(theta)), (int)(pixel.Y + lonPixelError * Math.Cos(theta)), (int)mMap.Zoom));
+                this.errorBounds.Add(mMap.MapProvider.Projection.FromPixelToLatLng((int)(pixel.X + lonPixelError * Math.Sin(theta)), (int)(pixel.Y + latPixelError * Math.Cos(theta)), (int)mMap.Zoom));
             }
         }
 
@@ -760,6 +760,7 @@ namespace DF
         // Clean up any resources being used.
         protected override void Dispose(bool disposing)
         {
+            Application.Idle -= Application_Idle;
             ClearAllChannelStuff();
             if (disposing && (components != null))
             {
