@@ -126,10 +126,10 @@ namespace DF
             base.HookInputCDSs();
 
 
-            // The first four items are the fixed menu entries; everything after them is a
+            // The first five items are the fixed menu entries; everything after them is a
             // per-channel toggle rebuilt on each hook, so removing from the end keeps the fixed
             // items and drops the previous channel items.
-            while (SplitButtonContextMenu.Items.Count > 4)
+            while (SplitButtonContextMenu.Items.Count > 5)
             {
                 SplitButtonContextMenu.Items.RemoveAt(SplitButtonContextMenu.Items.Count - 1);
             }
@@ -679,6 +679,7 @@ namespace DF
             // Channel hooks are cleared on every dispose call, including from the finalizer path,
             // before components are released.
             ClearAllChannelStuff();
+            Application.Idle -= new EventHandler(Application_Idle);
             if (disposing && (components != null))
             {
                 components.Dispose();
