@@ -198,9 +198,6 @@ namespace DF
         {
             base.HandleDataReady(e, cds, du);
 
-            SQUtilities.SampleTime t1 = new SQUtilities.SampleTime(e.mCe.T1.mInt);
-            SQUtilities.SampleTime t2 = new SQUtilities.SampleTime(e.mCe.T2.mInt);
-
             if (this.BandPlotArea.IsDisposed)
                 return;
 
@@ -209,6 +206,9 @@ namespace DF
 
             if (null == e.mCe)
                 return;
+
+            SQUtilities.SampleTime t1 = new SQUtilities.SampleTime(e.mCe.T1.mInt);
+            SQUtilities.SampleTime t2 = new SQUtilities.SampleTime(e.mCe.T2.mInt);
 
             // Only the channel chosen in the sensor combo box feeds the processor. Blocks from
             // other channels are ignored.
