@@ -867,6 +867,8 @@ namespace DF
 				}
 				break;
 			case "ZoomAutoY":
+				cmd.Enabled = FocusPO != null;
+				break;
 			case "ZoomAutoAllY":
 			case "ZoomFullOutAllBandsY":
 				cmd.Enabled = true;
