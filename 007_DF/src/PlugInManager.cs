@@ -319,7 +319,7 @@ namespace DF
             string strEntryAssemblyFullName = Assembly.GetEntryAssembly().Location;
 
             // Go to our release Bin directory hack - the main executable is usually not in Bin
-            string strexePath = @"..\..\..\Bin";
+            string strexePath = Path.GetFullPath(Path.Combine(Path.GetDirectoryName(strEntryAssemblyFullName), @"..\..\..\Bin"));
 
             // The two directories may be the same, and then each DLL is loaded twice and counted
             // twice.
