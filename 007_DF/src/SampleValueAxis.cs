@@ -1174,7 +1174,7 @@ namespace DF
 			// rounded to a multiple of 5, and kept at least 2. For example, with range 100 and
 			// tick width 1 there are 100 ticks, giving 25; a range of 20 gives 5; a range of 8
 			// gives 2 → 0 → 2.
-			int numtickmarks = (int)(VisibleSampleValueRange / (long)TickmarkWidth);
+			int numtickmarks = (int)(VisibleSampleValueRange / TickmarkWidth);
 			this.mTickmarksPerLabel =
 				Math.Min(mTickmarksPerLabel, (int)numtickmarks / 4);
 
@@ -1280,6 +1280,8 @@ namespace DF
 
 				mLabelWidgets.Add(lw);
 			}
+
+			g.Dispose();
 
 			this.ResumeLayout(false);
 			this.Invalidate(true);
