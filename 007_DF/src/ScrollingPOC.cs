@@ -430,6 +430,9 @@ namespace DF
             LocalCommands["POCToggleLRSyncing"].CommandUIControls.Remove(synchronizeLRMarkersToolStripMenuItem);
             LocalCommands["POCToggleCTISyncing"].CommandUIControls.Remove(synchronizeCenterMarkerToolStripMenuItem);
 
+            CommandManagement.CommandManager.Get().Commands["POCMaximizeSelf"].CommandUIControls.Remove(maximizeHorizontallyToolStripMenuItem);
+            CommandManagement.CommandManager.Get().Commands["POCEqualSizeSelf"].CommandUIControls.Remove(equalSizeHorizontallyToolStripMenuItem);
+
             CommandManagement.CommandManager.Get().Commands["ZoomInTime"].CommandUIControls.Remove(timeZoomPanControls1.buttonZoomIn);
             CommandManagement.CommandManager.Get().Commands["ZoomOutTime"].CommandUIControls.Remove(timeZoomPanControls1.buttonZoomOut);
 
@@ -905,6 +908,7 @@ namespace DF
         {
             if (disposing && components != null)
                 components.Dispose();
+            System.Windows.Forms.Application.Idle -= Application_Idle;
             base.Dispose(disposing);
         }
 
