@@ -48,9 +48,8 @@ namespace DF
                 DFFilterBase currFilt = (DFFilterBase)currFilter.Instance;
 
 
-                // This filter test matches the video sensor's test and offers video and A/V
-                // filters, not audio-only ones.
-                if (currFilt.ReqChannelType == EDFChannelDataType.eVideo || currFilt.ReqChannelType == EDFChannelDataType.eAudioVideo)
+                // Offers audio and A/V filters.
+                if (currFilt.ReqChannelType == EDFChannelDataType.eAudio || currFilt.ReqChannelType == EDFChannelDataType.eAudioVideo)
                     oList.Add(currFilt.Name);
             }
 
