@@ -110,7 +110,7 @@ namespace DF
         {
             List<Channel> allChans = Chans.Where(x => x.Active).ToList();
 
-            units = "V";
+            units = allChans[index].Unit.ToString();
             name = SensorTrignoUtilities.FormatStringForChannelName(allChans[index].Name, "", sensNum, false);
             return true;
         }
