@@ -404,6 +404,9 @@ namespace DF
             sampleModeForConfig = sampleMode;
             myConfig.SetSampleMode(sampleMode);
             configured = false;
+            // Builders sized for the previous mode are dropped so new ones are made for this mode.
+            if (frameBuilder != null)
+                frameBuilder.Clear();
             Chans.Clear();
             // This throws if the loaded attributes have no "Packets_per_Frame" entry.
             return myConfig.Attributes["Packets_per_Frame"];
@@ -2113,9 +2116,8 @@ namespace DF
             if (inChan != null && inChan.OriginChannel != null)
             {
                 lScaleFactor /= 1.0;
-                // Here the external offset is added to the offset unscaled, while the forward
-                // conversion multiplies it by the scale first.
-                lOffset += inChan.OriginChannel.ExternalOffset;
+                // The external offset is multiplied by the scale, as in the forward conversion.
+                lOffset += inChan.OriginChannel.ExternalOffset * lScaleFactor;
             }
 
             // This inverts sensor = scale * volts + offset. Example: scale 5 and offset 0 turn a
