@@ -122,9 +122,9 @@ namespace DF
             }
 
 			int bank = 1;
-			// HardwareChannel values above 224 are treated as the second bank, so the
+			// HardwareChannel values above 288 are treated as the second bank, so the
 			// start-of-block check below uses 289 as its base instead of 65.
-			if (chan.HardwareChannel > 224)
+			if (chan.HardwareChannel > 288)
 			{
 				bank = 2;
 			}
