@@ -112,7 +112,8 @@ namespace DF
         {
             // Both stored lists must be present, and chanIdx must lie within them; otherwise the
             // fixed +/-5.5 mV range is used.
-            if (DefaultYMinList != null && DefaultYMaxList != null)
+            if (DefaultYMinList != null && DefaultYMaxList != null && chanIdx >= 0
+                && chanIdx < DefaultYMinList.Count && chanIdx < DefaultYMaxList.Count)
             {
                 min = DefaultYMinList[chanIdx];
                 max = DefaultYMaxList[chanIdx];
