@@ -137,8 +137,8 @@ namespace DF
         public override bool GetDefaultYRange(out double min, out double max, int chanIdx, bool reset)
         {
             Int32 i = chanIdx;
-            // Stored ranges are used even on reset, because reset is not checked here.
-            if (DefaultYMinList != null && DefaultYMaxList != null)
+            // Stored ranges are used unless a reset is requested.
+            if (!reset && DefaultYMinList != null && DefaultYMaxList != null)
             {
                 min = DefaultYMinList[i];
                 max = DefaultYMaxList[i];
