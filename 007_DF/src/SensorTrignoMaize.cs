@@ -153,6 +153,7 @@ namespace DF
 
 		public override string GetBareUnits(int chanIdx)
 		{
+			if (chanIdx >= 0 && chanIdx < 16) return "Volts";
 			switch (chanIdx)
 			{
 				case 0: return "Volts";
