@@ -113,12 +113,17 @@ namespace DF.SignalCache
                                     {
                                         var cde = cei.Channel.ChannelDataSource;
                                         // The writer lock waits only 10 ms. On a timeout the
-                                        // exception is swallowed and the entry keeps its channel
-                                        // and stays in the channel's array.
+                                        // entry is put back on the pending list so a later
+                                        // sweep removes it from the channel's array.
                                         cde.CacheEntryArray.ReadWriteLock.AcquireWriterLock(10);
                                         cde.CacheEntryArray.Remove(cei);
                                         cde.CacheEntryArray.ReadWriteLock.ReleaseWriterLock();
                                         cei.Channel = null;
+                                    }
+                                    catch (ApplicationException)
+                                    {
+                                        lock (mPendingRemoval)
+                                            mPendingRemoval.Add(cei);
                                     }
                                     catch { }
                                 }
