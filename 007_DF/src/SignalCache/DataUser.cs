@@ -85,8 +85,8 @@ namespace DF.SignalCache
 			}
 			mChannelDataSource.DataUsers.Add(this);
 
-			// The reference count tracks attached users; Detach drops this user's link to the
-			// source when the count reaches zero.
+			// The reference count tracks attached users; Detach lowers the count and drops this
+			// user's link to the source.
 			++mChannelDataSource.ReferenceCount;
 		}
 
@@ -99,8 +99,7 @@ namespace DF.SignalCache
             if (mChannelDataSource == null) return;
             mChannelDataSource.DataUsers.Remove(this);
 			--mChannelDataSource.ReferenceCount;
-			if (mChannelDataSource.ReferenceCount == 0)
-				mChannelDataSource = null;
+			mChannelDataSource = null;
 		}
 
 		#region Access functions
@@ -233,7 +232,7 @@ namespace DF.SignalCache
             for (int i = 1; i < ceList.Count; i++)
             {
                 lT1 = SampleTime.Min(ceList[i].T1, lT1);
-                lT2 = SampleTime.Min(ceList[i].T1, lT2);
+                lT2 = SampleTime.Max(ceList[i].T2, lT2);
 
                 lTSL.AddLoadedSpan(ceList[i].T1, ceList[i].T2);
             }
