@@ -87,10 +87,13 @@ namespace DF
 
         private void WireInEvents()
         {
-            // This runs on every PrepForRun, so repeated runs attach the handlers again and each
-            // event then fires its handler more than once.
+            // This runs on every PrepForRun, so each handler is detached before it is attached
+            // and every event fires its handler once.
+            this.Layout -= new LayoutEventHandler(PlotDisplayCtrl_Layout);
             this.Layout += new LayoutEventHandler(PlotDisplayCtrl_Layout);
+            this.TimeAxis.TimeAxisChanged -= new TimeAxis.TimeAxisChangedEventHandler(MainTimeAxis_TimeAxisChanged);
             this.TimeAxis.TimeAxisChanged += new TimeAxis.TimeAxisChangedEventHandler(MainTimeAxis_TimeAxisChanged);
+            mResizeTimer.Tick -= new EventHandler(mResizeTimer_Tick);
             mResizeTimer.Tick += new EventHandler(mResizeTimer_Tick);
         }
 
