@@ -117,7 +117,7 @@ namespace DF
 							stallOutCount++;
 						else
 						{
-							curTime = theCacheEntry.T2; // bail out
+							curTime = (theCacheEntry != null) ? theCacheEntry.T2 : EndTime; // bail out
 							stallOutCount = 0;
 						}
 					}
