@@ -370,7 +370,7 @@ namespace DF
                 float startSample	= (long)(T1 * PerChannelSampleRate);
                 float endSample	= (long)(T2 * PerChannelSampleRate);
 
-                for(int s = (int)startSample; s <= endSample; s++)
+                for(int s = (int)startSample; s <= endSample && s <= dataCache.GetUpperBound(1); s++)
                 {
                     dataCache[chanIdx, s] = ((Vmax - Vmin) * (swd.Rasterize(s / endSample))) + Vmin;
                 }
