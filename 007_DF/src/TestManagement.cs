@@ -141,8 +141,10 @@ namespace DF
                 {
                     long oldKey = calibration.Key;
                     // A key of -1 makes Add store the record as new, and calibration.Key is read
-                    // back below as the new key. An exported file that repeats a key makes the map
-                    // Add throw, which sends the import to the cleanup path.
+                    // back below as the new key. An exported file that repeats a key stores that
+                    // record only once, and its sensors share the one new key.
+                    if (calibrationKeyMap.ContainsKey(oldKey))
+                        continue;
                     calibration.Key = -1;
                     DB.Get().CalibrationCollection.Add(calibration);
                     // The old-to-new key map also lists every stored calibration, so the catch
