@@ -78,6 +78,7 @@ namespace DF
         private int mCurrentZoomFactorsIndex = 0;
         private double[] mSavedZoomFactors = null;
         private bool mDoneSetup = false;
+        private bool mEventsWired = false;
 
         //label stuff
         private Font mLabelFont;
@@ -961,8 +962,8 @@ namespace DF
                 LastTime = DFController.Get().LastAvailableTime;
             }
 
-            // Calling PrepForRun again subscribes every handler again, so it runs once per
-            // instance.
+            // The handlers are subscribed on the first call only, so calling PrepForRun again does
+            // not attach them twice.
             WireInEvents();
 
             // Cursors are static and loaded once. Only the instance that loads them sets its own
@@ -1009,6 +1010,9 @@ namespace DF
         }
         private void WireInEvents()
         {
+            if (mEventsWired)
+                return;
+            mEventsWired = true;
             Layout += new LayoutEventHandler(TimeAxis_Layout);
             MouseDown += new MouseEventHandler(TimeAxis_MouseDown);
             MouseMove += new MouseEventHandler(TimeAxis_MouseMove);
@@ -1661,6 +1665,7 @@ namespace DF
             string tempstr = "000000.00ms";
 
             s = g.MeasureString(tempstr, mLabelFont);
+            g.Dispose();
             mMaxLabelSize = s + new Size(1, 4);
 
 
@@ -1939,7 +1944,7 @@ namespace DF
 
             //max based on whole time & viz
 
-            SampleTime lastVis = RightTime - VisibleTimeWidth - (new SampleTime(0.1) * VisibleTimeWidth);
+            SampleTime lastVis = LastTime - VisibleTimeWidth - (new SampleTime(0.1) * VisibleTimeWidth);
 
             // While streaming outside chart plotter mode, a target past that threshold enters the
             // mode. While in the mode, any scroll leaves it.
@@ -2076,6 +2081,12 @@ namespace DF
             if (disposing && (components != null))
             {
                 components.Dispose();
+            }
+            if (disposing && mEventsWired)
+            {
+                DFController.Get().TimeTick -= new DFController.TimeTickEventDelegate(TimeMaster_TimeTick);
+                DFController.Get().CDSNewTimeAdvanced -= new DFController.CDSTimeAdvancedEventDelegate(TimeAxis_CDSNewTimeAdvanced);
+                DFController.Get().DFFeedbackBlock.UserMarkerChanged -= new UserMarkerEvent(DFFeedbackBlock_UserMarkerChanged);
             }
             base.Dispose(disposing);
         }
