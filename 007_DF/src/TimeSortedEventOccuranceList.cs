@@ -14,13 +14,16 @@ namespace DF
 
         public void Add(ref EventOccurrence inEo)
         {
-            int i = mEventList.Count - 1;  // Notice that we assume that this loop will at least never go below zero
-            Utilities.SampleTime sorted = inEo.Time + inEo.Duration;
-            // The scan stops at index 0 without testing it, so an item earlier than the first
-            // element is still placed after it. On an empty list i is -1, the merge is skipped and
-            // the item is inserted at 0.
-            while ((i > 0) && (mEventList[i].Time > sorted))
+            int i = mEventList.Count - 1;  // Notice that this loop may take i down to -1
+            Utilities.SampleTime sorted = inEo.Time;
+            // The scan tests index 0 too, so an item earlier than the first element leaves i at -1.
+            // When i is -1 (including an empty list), the item is inserted at 0 unless it merges
+            // into the first element below.
+            while ((i >= 0) && (mEventList[i].Time > sorted))
                 i--;
+            // An item that reaches the next occurrence of its definition is merged into that one.
+            if ((i + 1 < mEventList.Count) && (mEventList[i + 1].ED == inEo.ED) && (inEo.Overlaps(mEventList[i + 1]) || inEo.Touches(mEventList[i + 1])))
+                i++;
             // (i) is the index of the last element that doesn't follow our new item in time
             // So... I should be in slot (i+1)
             // Make sure that we're not in need of consolodating the event
@@ -31,9 +34,9 @@ namespace DF
                 {
                     // Example: existing [10,12) and new [11,15) give Time 10 and Duration 5,
                     // covering [10,15).
-                    mEventList[i].Time = Utilities.SampleTime.Min(mEventList[i].Time, inEo.Time);
                     Utilities.SampleTime thisStopTime = inEo.Time + inEo.Duration;
                     Utilities.SampleTime prevEOStopTime = mEventList[i].Time + mEventList[i].Duration;
+                    mEventList[i].Time = Utilities.SampleTime.Min(mEventList[i].Time, inEo.Time);
                     if (thisStopTime > prevEOStopTime)
                         mEventList[i].Duration = thisStopTime - mEventList[i].Time;
                     else
@@ -58,10 +61,12 @@ namespace DF
             int i;
             foreach (EventOccurrence inEo in inList)
             {
-                i = mEventList.Count - 1;  // Notice that we assume that this loop will at least never go below zero
-                Utilities.SampleTime sorted = inEo.Time + inEo.Duration;
-                while ((i > 0) && (mEventList[i].Time > sorted))
+                i = mEventList.Count - 1;  // Notice that this loop may take i down to -1
+                Utilities.SampleTime sorted = inEo.Time;
+                while ((i >= 0) && (mEventList[i].Time > sorted))
                     i--;
+                if ((i + 1 < mEventList.Count) && (mEventList[i + 1].ED == inEo.ED) && (inEo.Overlaps(mEventList[i + 1]) || inEo.Touches(mEventList[i + 1])))
+                    i++;
                 // (i) is the index of the last element that doesn't follow our new item in time
                 // So... I should be in slot (i+1)
                 // Make sure that we're not in need of consolodating the event
@@ -70,9 +75,9 @@ namespace DF
                 {
                     if (inEo.Overlaps(mEventList[i]) || inEo.Touches(mEventList[i]))
                     {
-                        mEventList[i].Time = Utilities.SampleTime.Min(mEventList[i].Time, inEo.Time);
                         Utilities.SampleTime thisStopTime = inEo.Time + inEo.Duration;
                         Utilities.SampleTime prevEOStopTime = mEventList[i].Time + mEventList[i].Duration;
+                        mEventList[i].Time = Utilities.SampleTime.Min(mEventList[i].Time, inEo.Time);
                         if (thisStopTime > prevEOStopTime)
                             mEventList[i].Duration = thisStopTime - mEventList[i].Time;
                         else
