@@ -91,7 +91,7 @@ namespace DF
 
 			// draw handle
 			int HandleLocX = Utilities.Utilities.RoundI( (double) RealBounds.Width * ( Value      - Minimum ) / ( Maximum - Minimum ) );
-			int HandleWidth = Utilities.Utilities.RoundI( (double) RealBounds.Width * ( LargeChange - Minimum ) / ( Maximum - Minimum ) );
+			int HandleWidth = Utilities.Utilities.RoundI( (double) RealBounds.Width * LargeChange / ( Maximum - Minimum ) );
 			// Keeps the handle at least 10 px wide so it can still be grabbed when LargeChange is
 			// small against the range.
 			HandleWidth = Math.Max( HandleWidth, 10 );
