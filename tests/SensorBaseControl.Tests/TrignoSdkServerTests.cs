@@ -140,11 +140,11 @@ namespace SensorBaseControl.Tests
                 // Unpaired slots send zeros; an IMU sensor has no place on the classic ports.
                 Assert.All(emgRows, r => Assert.All(r.Skip(1).Take(14), v => Assert.Equal(0f, v)));
                 // The sensor at rest feels 1 g along Z, does not turn, and reads the field
-                // (20, 0, -40) uT, which its channel decodes in whole uT towards zero (the
+                // (20, 0, -40) uT, which its channel decodes without truncating to whole uT (the
                 // magnetometer upsampled).
                 float[] rest = imAuxRows.Last().Skip(9).Take(9).ToArray();
                 Assert.Equal(new[] { 0f, 0f, 1f, 0f, 0f, 0f }, rest.Take(6));
-                Assert.Equal(new[] { 20.0, 0, -39 }, rest.Skip(6).Select(v => Math.Round(v)));
+                Assert.Equal(new[] { 20.0, 0, -40 }, rest.Skip(6).Select(v => Math.Round(v)));
 
                 using (SdkData d = new SdkData())
                 {

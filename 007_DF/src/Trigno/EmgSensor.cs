@@ -405,11 +405,11 @@ namespace DF.Trigno
         }
         internal override double GetScaledSample(double sample)
         {
-            return SelfTest ? (Int16)sample : ((Int16)sample * 9800 / 65535);
+            return SelfTest ? (Int16)sample : ((Int16)sample * 9800.0 / 65535);
         }
         internal override double GetScaledSample(double sample, double calFac, double calOff)
         {
-            return SelfTest ? (Int16)sample : ((Int16)sample * 9800 / 65535);
+            return SelfTest ? (Int16)sample : ((Int16)sample * 9800.0 / 65535);
         }
     }
 
@@ -425,6 +425,7 @@ namespace DF.Trigno
         }
         internal override double GetScaledSample(double sample)
         {
+            sample = sample >= 0x80000000 ? sample - 0x100000000 : sample;
             return (Int32)sample * scaleFactor;
         }
         internal override double GetScaledSample(double sample, double calFac, double calOff)
