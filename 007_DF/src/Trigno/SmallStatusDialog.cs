@@ -127,7 +127,14 @@ namespace DF.Trigno
                     int xOffset = this.Width / mSensorDataSource.BaseCount;
                     g.DrawString((i + 1).ToString(), f, Brushes.Black, 5 + xOffset, y);
 
-                    g.DrawImage(led, new Rectangle(30 + xOffset, y + 3, 12, 12), 0, 12 * (2 - mSensorDataSource.SensorStatus[i].LedColor), 12, 12, GraphicsUnit.Pixel);
+                    if (!mSensorDataSource.SensorStatus[i].IsFailSelfCheck())
+                    {
+                        g.DrawImage(led, new Rectangle(30 + xOffset, y + 3, 12, 12), 0, 12 * (2 - mSensorDataSource.SensorStatus[i].LedColor), 12, 12, GraphicsUnit.Pixel);
+                    }
+                    else
+                    {
+                        g.DrawImage(Resources.sensor_led_error, new Rectangle(28 + xOffset, y + 1, 16, 16), 0, 0, 16, 16, GraphicsUnit.Pixel);
+                    }
                     g.DrawImage(signal, new Rectangle(50 + xOffset, y + 1, 26, 17), 0, 17 * mSensorDataSource.SensorStatus[i].SignalBar, 26, 17, GraphicsUnit.Pixel);
                     if (mSensorDataSource.SensorStatus[i].SensorType >= 0 && mSensorDataSource.SensorStatus[i].LedColor == 0)
                     {
