@@ -249,7 +249,7 @@ namespace DF
                 numHwTypes = 2;
             }
             for (int j = 0; j < numHwTypes; j++) {
-                for (int i = 0; i < 400 * numHwTypes; i++) {
+                for (int i = 0; i < 400; i++) {
                     TrignoCDS cds = new TrignoCDS(OwnerBlock);
                     cds.OwnerSS = this;
                     int k = i;
@@ -273,11 +273,11 @@ namespace DF
                     ich.FlowType = EChannelFlowType.eContinuous;
                     // The second base's channels are offset by 16×25 = 400, which matches the >400
                     // test in SetupChannelList.
-                    ich.HardwareChannel = k + 1 + (j * MAX_CHANS_PER_SEN * 16);
+                    ich.HardwareChannel = i + 1 + (j * MAX_CHANS_PER_SEN * 16);
                     ich.InternalGain = 1;
                     ich.InternalOffset = 0;
                     ich.LocalChannelDataSource = cds;
-                    ich.InternalChannelIdentifier = DeviceName + " Ch" + i;
+                    ich.InternalChannelIdentifier = DeviceName + " Ch" + k;
                     ich.Name = "CHAN " + (int)(Math.Ceiling((k + 1) / 25.0)) + "." + (i % MAX_CHANS_PER_SEN);
                     ich.Number = OwnerBlock.InternalChannelList.Count;
                     ich.SourceChannel = null;
@@ -368,12 +368,13 @@ namespace DF
             // Gives the base time to start after m_hwControl.Start(), which runs right after this
             // thread is launched.
             System.Threading.Thread.Sleep(1000);
+            System.Threading.Thread me = System.Threading.Thread.CurrentThread;
 
             System.Diagnostics.Stopwatch s = new System.Diagnostics.Stopwatch();
             // Polls at an interval that follows the visible time span: 600, 300, 150 or 100 ms.
             // The time spent reading is taken off the next sleep, so with a 150 ms interval a 40
             // ms read is followed by a 110 ms sleep.
-            while (!mReadThreadExiting) {
+            while (!mReadThreadExiting && mReadThread == me) {
                 s.Stop();
                 long wait;
                 switch (DFController.Get().TimeVisible) {
@@ -398,7 +399,7 @@ namespace DF
                 }
                 s.Reset();
                 s.Start();
-                if (!mReadThreadExiting) {
+                if (!mReadThreadExiting && mReadThread == me) {
                     ReadPendingFrames();
                 }
             }
@@ -426,10 +427,9 @@ namespace DF
             int curSamples = 0;
             int filterIndex = 0;
             foreach (SensorBase sensor in sensors) {
-                // sensor.Number is 1-based and may carry a fractional part for user-defined
-                // sensors, so this floors it back to the 0-based slot index. Slots 0-15 belong to
-                // the first base and 16 and up to the second.
-                int sensorNum = (int)Math.Floor(sensor.Number - 1);
+                // The 0-based slot index comes from the sensor's first hardware channel. Slots
+                // 0-15 belong to the first base and 16 and up to the second.
+                int sensorNum = (sensor.OwnedCDPDs[0].IChan.HardwareChannel - 1) / MAX_CHANS_PER_SEN;
                 int basenum = (sensorNum < 16) ? 0 : 1;
                 m_hwControl.sensors[sensorNum].sensorNumber = sensorNum;
                 // Leaves the whole read, including the remaining sensors and the hand-off, when a
