@@ -260,7 +260,7 @@ namespace DF
 
 			if (inErase)
 			{
-				inControl.Invalidate(new Rectangle(pt1.X, 0, valueW, 1));
+				inControl.Invalidate(new Rectangle(pt1.X, pt0.Y - w / 2, valueW, Math.Max(w, 1)));
 			}
 			else
 			{
