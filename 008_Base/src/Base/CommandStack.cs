@@ -39,6 +39,7 @@ namespace Base
         {
             public CmdBase Cmd;
             public Form Dialog;
+            public System.Exception Error;
             public ThreadStartData(CmdBase inCmd, Form inDialog)
             {
                 Cmd = inCmd;
@@ -63,18 +64,31 @@ namespace Base
             // The worker may finish before ShowDialog runs, so the dialog's close must cope with a
             // form not yet shown.
             Thread thread = new Thread(new ParameterizedThreadStart(BackgroundPushAndDoWorker));
-            thread.Start(new ThreadStartData(inCmd, form));
+            ThreadStartData startData = new ThreadStartData(inCmd, form);
+            thread.Start(startData);
             // ShowDialog blocks this thread until the worker closes the dialog, so the command is
-            // on the stack when this returns.
+            // on the stack when this returns, unless Do threw, in which case that exception is thrown here.
             form.ShowDialog();
+            if (startData.Error != null)
+                throw startData.Error;
         }
         private void BackgroundPushAndDoWorker(object data)
         {
-            ((ThreadStartData)data).Cmd.Do();
-            // Stack is not thread-safe; this push runs off the UI thread while other code may use
-            // the stack.
-            Push(((ThreadStartData)data).Cmd);
-            ((BusyDialog)((ThreadStartData)data).Dialog).ThreadSafeClose();
+            try
+            {
+                ((ThreadStartData)data).Cmd.Do();
+                // Stack is not thread-safe; this push runs off the UI thread while other code may use
+                // the stack.
+                Push(((ThreadStartData)data).Cmd);
+            }
+            catch (System.Exception e)
+            {
+                ((ThreadStartData)data).Error = e;
+            }
+            finally
+            {
+                ((BusyDialog)((ThreadStartData)data).Dialog).ThreadSafeClose();
+            }
         }
         class Nested // singleton holder
         {
