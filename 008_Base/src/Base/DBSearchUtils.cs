@@ -35,16 +35,20 @@ namespace Base
                 // goes in as a parameter.
                 SqlCeCommand cmd = new SqlCeCommand("SELECT ID FROM " + mCol.TableName + " WHERE " + mCol.ColumnName + mComp.GetOperator() + "@compare", conn);
                 // LIKE needs wildcards around the text to match anywhere in the column; the other
-                // operators compare against the raw text.
+                // operators compare against the raw value.
                 if (mComp.ComparatorType == DBComparatorType.SimilarTo)
                 {
                     // Example: typing "rig" binds "%rig%", which matches "Big rig 2" and "rig".
                     cmd.Parameters.Add("@compare", "%" + mVal.Text + "%");
                 }
+                else if (mVal is DateTimePicker)
+                {
+                    cmd.Parameters.Add("@compare", ((DateTimePicker) mVal).Value);
+                }
                 else
                 {
-                    // The value is always read as the control's Text, even for NumericUpDown and
-                    // DateTimePicker, so the database has to convert that text to the column type.
+                    // Other values are read as the control's Text, even for NumericUpDown,
+                    // so the database has to convert that text to the column type.
                     cmd.Parameters.Add("@compare", mVal.Text);
                 }
                 SqlCeDataReader reader = cmd.ExecuteReader();
@@ -297,7 +301,7 @@ namespace Base
             }
             else if (cType.Equals(typeof(Int64)))
             {
-                return new NumericUpDown();
+                return new NumericUpDown() { Minimum = Int64.MinValue, Maximum = Int64.MaxValue };
             }
             else if (cType.Equals(typeof(DateTime)))
             {
