@@ -27,8 +27,8 @@ namespace Base
         }
 
         /// <summary>
-        /// Works on a copy in the dialog. Returning null on cancel or when no editor service exists
-        /// hands null back to the property grid as the new value.
+        /// Works on a copy in the dialog. Returning null when no editor service exists
+        /// hands null back to the property grid as the new value; on cancel the original value is kept.
         /// </summary>
         public override object EditValue(ITypeDescriptorContext context, IServiceProvider provider, object value)
         {
@@ -40,7 +40,7 @@ namespace Base
             if (editorService.ShowDialog(editorForm) == DialogResult.OK)
                 return editorForm.Dictionary;
 
-            return null;
+            return value;
         }
     }
 }
