@@ -30,6 +30,7 @@ namespace Base {
 		private List<WarnCallback> mLowBattCallbacks;
 		private List<WarnCallback> mLowSignalCallbacks;
 		private List<WarnCallback> mSensorSelfCheckCallbacks;
+		private readonly object mLock = new object();
 
 		public ErrorConditionWarning() {
 			//initialize sound file system
@@ -56,33 +57,43 @@ namespace Base {
 		/// </summary>
 		private void mTimer_Elapsed(object sender, System.Timers.ElapsedEventArgs e) {
 			bool anyWarning = false;
+			List<WarnCallback> pending;
 
-			foreach (var cb in mLowBattCallbacks) {
+			lock (mLock) {
+				pending = new List<WarnCallback>(mLowBattCallbacks);
+				mLowBattCallbacks.Clear();
+			}
+			foreach (var cb in pending) {
 				if (cb()) {
 					Sysout.Get().DisplayUserMessage(EMessageSeverity.eWarning, "Trigno Sensor has low battery");
 					anyWarning = true;
 					break;
 				}
 			}
-			mLowBattCallbacks.Clear();
 
-			foreach (var cb in mLowSignalCallbacks) {
+			lock (mLock) {
+				pending = new List<WarnCallback>(mLowSignalCallbacks);
+				mLowSignalCallbacks.Clear();
+			}
+			foreach (var cb in pending) {
 				if (cb()) {
 					Sysout.Get().DisplayUserMessage(EMessageSeverity.eWarning, "Trigno Sensor may be out of range");
 					anyWarning = true;
 					break;
 				}
 			}
-			mLowSignalCallbacks.Clear();
 
-			foreach (var cb in mSensorSelfCheckCallbacks) {
+			lock (mLock) {
+				pending = new List<WarnCallback>(mSensorSelfCheckCallbacks);
+				mSensorSelfCheckCallbacks.Clear();
+			}
+			foreach (var cb in pending) {
 				if (cb()) {
 					Sysout.Get().DisplayUserMessage(EMessageSeverity.eWarning, "Trigno Sensor failed self-check.  Discontinue use and contact Evrelix.");
 					anyWarning = true;
 					break;
 				}
 			}
-			mSensorSelfCheckCallbacks.Clear();
 
 			if (mAudibleWarnings & anyWarning) {try {
 					mPlayer.Play(mSoundFileName, AudioPlayMode.Background);
@@ -93,7 +104,11 @@ namespace Base {
 
 			// Otherwise the timer would repeat every 10 s; stopped, it waits for the next Warn
 			// call to start it.
-			mTimer.Stop();
+			lock (mLock) {
+				if (mLowBattCallbacks.Count == 0 && mLowSignalCallbacks.Count == 0 && mSensorSelfCheckCallbacks.Count == 0) {
+					mTimer.Stop();
+				}
+			}
 		}
 
 		class Nested {
@@ -103,23 +118,29 @@ namespace Base {
 			}
 		}
 		public static void WarnLowBattery(WarnCallback callback) {
-			Nested.instance.mLowBattCallbacks.Add(callback);
-			// Only the first report starts the timer, so later ones do not push the deadline back:
-			// reports at 0 s and 8 s are both checked at 10 s.
-			if (!Nested.instance.mTimer.Enabled) {
-				Nested.instance.mTimer.Start();
+			lock (Nested.instance.mLock) {
+				Nested.instance.mLowBattCallbacks.Add(callback);
+				// Only the first report starts the timer, so later ones do not push the deadline back:
+				// reports at 0 s and 8 s are both checked at 10 s.
+				if (!Nested.instance.mTimer.Enabled) {
+					Nested.instance.mTimer.Start();
+				}
 			}
 		}
 		public static void WarnLowSignal(WarnCallback callback) {
-			Nested.instance.mLowSignalCallbacks.Add(callback);
-			if (!Nested.instance.mTimer.Enabled) {
-				Nested.instance.mTimer.Start();
+			lock (Nested.instance.mLock) {
+				Nested.instance.mLowSignalCallbacks.Add(callback);
+				if (!Nested.instance.mTimer.Enabled) {
+					Nested.instance.mTimer.Start();
+				}
 			}
 		}
 		public static void WarnSelfCheck(WarnCallback callback) {
-			Nested.instance.mSensorSelfCheckCallbacks.Add(callback);
-			if (!Nested.instance.mTimer.Enabled) {
-				Nested.instance.mTimer.Start();
+			lock (Nested.instance.mLock) {
+				Nested.instance.mSensorSelfCheckCallbacks.Add(callback);
+				if (!Nested.instance.mTimer.Enabled) {
+					Nested.instance.mTimer.Start();
+				}
 			}
 		}
 		private System.Timers.Timer mTimer;
