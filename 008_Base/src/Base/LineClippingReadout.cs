@@ -45,6 +45,9 @@ namespace Base {
 			if (disposing && (this.components != null)) {
 				this.components.Dispose();
 			}
+			if (disposing) {
+				this.mBeeper.Running = false;
+			}
 			base.Dispose(disposing);
 		}
 
