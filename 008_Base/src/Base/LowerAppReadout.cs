@@ -126,7 +126,7 @@ namespace Base
             Rectangle fullScreen = Screen.PrimaryScreen.WorkingArea;
             // LowerOffset is the working-area height minus the screen Y from PointToScreen. For
             // example, 1040 - 1000 gives 40.
-            mDialogSq.LowerOffset =  fullScreen.Height - this.PointToScreen(this.Location).Y;
+            mDialogSq.LowerOffset =  fullScreen.Height - this.PointToScreen(Point.Empty).Y;
 
             mDialogSq.FormClosing += new FormClosingEventHandler(mDialogSq_FormClosing);
             mDialogSq.Show();
