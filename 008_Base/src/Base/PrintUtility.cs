@@ -240,7 +240,7 @@ namespace Base
                     int rightHeight = 0;
 
                     if (item.Image == null)
-                        rightHeight = (int)g.MeasureString(item.Right, leftFont, bounds.Width - leftWidth).Height;
+                        rightHeight = (int)g.MeasureString(item.Right, leftFont, bounds.Width - leftWidth - PrintUtility.kPadding).Height;
                     else
                         rightHeight = (int)g.MeasureString(item.Right, leftFont, bounds.Width - leftWidth - item.Image.Width - PrintUtility.kPadding).Height;
 
