@@ -233,8 +233,9 @@ namespace Base
             }
 
             ControlPaint.DrawButton(g, rect, bs);
-            // Throws if Image is null, so the button needs an image before it is first painted.
-            g.DrawImage(Image, 1, 1);
+            // The image is drawn only when one has been assigned.
+            if (Image != null)
+                g.DrawImage(Image, 1, 1);
 
             if (!this.Enabled)
             {
