@@ -218,7 +218,7 @@ namespace Base
             Control owner = MF;
 
             // this is a workaround to enable the error messagebox in BeamProfile without MF
-            if (MF == null || MF.Disposing) {
+            if (MF == null || MF.IsDisposed || MF.Disposing) {
                 owner = null;
             }
 
