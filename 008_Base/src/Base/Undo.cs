@@ -58,7 +58,7 @@ namespace Base
         }
 
         /// <summary>
-        /// A DBException from the delete is swallowed, so Do gives the caller no sign of failure.
+        /// A DBException from the delete is passed on to the caller.
         /// </summary>
         public override void Do()
         {
@@ -70,7 +70,7 @@ namespace Base
             }
             catch (DBException)
             {
-
+                throw;
             }
         }
     }
@@ -129,7 +129,7 @@ namespace Base
         }
 
         /// <summary>
-        /// As with system deletion, DBException is ignored silently.
+        /// As with system deletion, DBException is passed on to the caller.
         /// </summary>
         public override void Do()
         {
@@ -141,7 +141,7 @@ namespace Base
             }
             catch (DBException)
             {
-
+                throw;
             }
         }
     }
