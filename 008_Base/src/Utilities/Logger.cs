@@ -88,6 +88,10 @@ namespace Utilities
 				// Write, not WriteLine, so no line break is added.
 				System.Diagnostics.Trace.WriteIf(loggerSwitch.Enabled(level), outputString);
 			}
+			else if (loggerSwitch.Enabled(level))
+			{
+				BufferOneLine(outputString);
+			}
 		}
 
 	
@@ -113,6 +117,10 @@ namespace Utilities
 				{
 					System.Diagnostics.Trace.WriteLineIf(loggerSwitch.Enabled(level), outputString.ToString());
 				}
+			}
+			else if (loggerSwitch.Enabled(level))
+			{
+				BufferOneLine(list.Length > 0 ? String.Format(outputString.ToString(), list) : outputString.ToString());
 			}
 			outputString = null;
 		}
