@@ -340,14 +340,17 @@ namespace ZenveRen
         }
 
         /// <summary>
-        /// Always replaces the caller's set with a fresh copy. Not taken under ImMagDataSync, so it
-        /// can race the aux worker.
+        /// Always replaces the caller's set with a fresh copy. Taken under ImMagDataSync, so it
+        /// does not race the aux worker.
         /// </summary>
         public void GetMagData(ref MeasurementSet<float> measurements, int sensorNum)
         {
             measurements = new MeasurementSet<float>();
-            for (int i = 0; i < ImuMagData[sensorNum].Count(); i++)
-                measurements.Add(ImuMagData[sensorNum][i]);
+            lock (ImMagDataSync)
+            {
+                for (int i = 0; i < ImuMagData[sensorNum].Count(); i++)
+                    measurements.Add(ImuMagData[sensorNum][i]);
+            }
         }
 
         /// <summary>
@@ -357,8 +360,11 @@ namespace ZenveRen
         {
             if (measurements == null) measurements = new MeasurementSet<float>();
             
-            for (int i = 0; i < ImuAccData[sensorNum].Count(); i++)
-                measurements.Add(ImuAccData[sensorNum][i]);
+            lock (ImAccDataSync)
+            {
+                for (int i = 0; i < ImuAccData[sensorNum].Count(); i++)
+                    measurements.Add(ImuAccData[sensorNum][i]);
+            }
         }
 
         /// <summary>
