@@ -13,12 +13,13 @@ namespace ZenveRen.Sessions
         }
 
         /// <summary>
-        /// Does not clear SensorsInSessionIdx first, so calling it twice lists each motion unit
-        /// twice.
+        /// Rebuilds SensorsInSessionIdx on each call, so each motion unit is listed
+        /// once.
         /// </summary>
         public override void UpdateSessionSensors(SdkDataCollection dc)
         {
             int tally = 0;
+            SensorsInSessionIdx = new List<int>();
             for(int i = 0; i < dc.Sensors.Count; i++)
             {
                 //if sensor[i] is an IMU
