@@ -61,23 +61,22 @@ namespace TPMSupport
          */
         public bool GotFrame(int sensor) // number 0-7
         {
-            // The sensor index selects the word, as a slot would in GetData, not a bit pair within
-            // the word.
-            UInt16 theData = 0;
-            theData = this.mData[2 + sensor * 2];
-            theData <<= 8;
-            theData += this.mData[3 + sensor * 2];
-
+            // The sensor index selects a bit pair within each slot's word, as in GetData.
             bool read = false;
             bool write = false;
 
-            for (byte i = 0; i < 4; i++)
+            for (int wslot = 0; wslot < 16; wslot++)
             {
-                read |= TPMUtilities.IsBitSet((byte)(i * 2), theData);
-                write |= TPMUtilities.IsBitSet((byte)(i * 2 + 1), theData);
+                UInt16 theData = 0;
+                theData = this.mData[2 + wslot * 2];
+                theData <<= 8;
+                theData += this.mData[3 + wslot * 2];
+
+                read |= TPMUtilities.IsBitSet((byte)(sensor * 2), theData);
+                write |= TPMUtilities.IsBitSet((byte)(sensor * 2 + 1), theData);
             }
 
-            // Needs at least one even bit and at least one odd bit among bits 0 to 7.
+            // Needs the sensor's even bit set in at least one slot and its odd bit in at least one slot.
             return read && write;
         }
 
