@@ -6,7 +6,7 @@ using System.Windows.Forms;
 
 namespace TPMSupport {
     /// <summary>
-    /// Main status window. Closing it only hides it, and the tray icon and its menu stay available.
+    /// Main status window. The user closing it only hides it, and the tray icon and its menu stay available.
     /// </summary>
     public class Status : Form {
         private TPM tpm;
@@ -111,9 +111,11 @@ namespace TPMSupport {
         }
 
         private void Status_FormClosing(object sender, FormClosingEventArgs e) {
-            // Every close request is cancelled and the window is hidden.
-            e.Cancel = true;
-            this.Hide();
+            // A close requested by the user is cancelled and the window is hidden.
+            if (e.CloseReason == CloseReason.UserClosing) {
+                e.Cancel = true;
+                this.Hide();
+            }
         }
 
         protected override void Dispose(bool disposing) {
