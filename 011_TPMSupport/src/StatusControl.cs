@@ -480,10 +480,11 @@ namespace TPMSupport
                 tpm.sensorInfo[n - 1] = oldsi;
             }
 
-            // This reads the entry just assigned from oldsi if there was one. Otherwise it reads
-            // whatever the port held before, and its type and serial are overwritten next.
+            // This reads the entry just assigned from oldsi if there was one. Otherwise a fresh
+            // entry is created, and its type and serial are set next.
             SensorInfo si = tpm.GetSensorInfo(n - 1);
             if (oldsi == null) {
+                si = new SensorInfo();
                 si.Type = pw.sensorType;
                 si.Serial = pw.id;
             }
