@@ -1346,10 +1346,16 @@ namespace TPMSupport {
                                                 found[sensorNum] = true;
                                                 // startSample is computed for every accepted frame,
                                                 // but it is only used for trimming in the trigger
-                                                // frame. The later padding still reads the value
-                                                // last stored.
-                                                startSample = (byte)(fraction * 26);
-                                                int upper = 26;
+                                                // frame. The stop frame's padding still reads the
+                                                // value last stored.
+                                                int upper;
+                                                if(sensors[sensorNum].SensorType == 11) {
+                                                    startSample = (byte)(fraction * 15);
+                                                    upper = 15;
+                                                } else {
+                                                    startSample = (byte)(fraction * 26);
+                                                    upper = 26;
+                                                }
                                                 startSample++;
                                                 float[][] data = groupWsData.GetData(sensors, false);
                                                 if(startTrig && startTrigReceived) {
@@ -1577,11 +1583,12 @@ namespace TPMSupport {
 
                                             if(startTrig && startTrigReceived) {
                                                 // In the trigger frame, padding shrinks to match the
-                                                // trimmed real data. For example, startSample 14
-                                                // leaves 26 - 14 = 12 samples and 1 - 14/14 = 0
-                                                // subchannel samples.
-                                                normFrameSamples -= startSample;
-                                                otherSubChansSamples = 1 - (startSample / 14);
+                                                // trimmed real data of this sensor's type. For
+                                                // example, trimSample 14 leaves 26 - 14 = 12
+                                                // samples and 1 - 14/14 = 0 subchannel samples.
+                                                int trimSample = (int)(fraction * (isStrain ? 15 : 26)) + 1;
+                                                normFrameSamples -= trimSample;
+                                                otherSubChansSamples = 1 - (trimSample / 14);
                                             }
                                             if(stopTrig && stopTrigReceived) {
                                                 // In the stop frame, padding keeps only the samples
@@ -1653,8 +1660,14 @@ namespace TPMSupport {
                                         if(!startTrig || (startTrig && startTrigReceived)) {
                                             if(sensorMask[sensorNum] && (groupWsData.GetSensorDIO() == sensors[sensorNum].digitalIO)) {
                                                 found[sensorNum] = true;
-                                                startSample = (byte)(fraction * 26);
-                                                int upper = 26;
+                                                int upper;
+                                                if(sensors[sensorNum].SensorType == 11) {
+                                                    startSample = (byte)(fraction * 15);
+                                                    upper = 15;
+                                                } else {
+                                                    startSample = (byte)(fraction * 26);
+                                                    upper = 26;
+                                                }
                                                 startSample++;
                                                 float[][] data = groupWsData.GetData(sensors, false);
                                                 if(startTrig && startTrigReceived) {
@@ -1851,8 +1864,9 @@ namespace TPMSupport {
                                             }
 
                                             if(startTrig && startTrigReceived) {
-                                                normFrameSamples -= startSample;
-                                                otherSubChansSamples = 1 - (startSample / 14);
+                                                int trimSample = (int)(fraction * (isStrain ? 15 : 26)) + 1;
+                                                normFrameSamples -= trimSample;
+                                                otherSubChansSamples = 1 - (trimSample / 14);
                                             }
                                             if(stopTrig && stopTrigReceived) {
                                                 normFrameSamples = startSample;
