@@ -159,7 +159,14 @@ namespace TPMSupport
 
                     // Parsing runs outside the lock, so AddReport is never blocked while a frame
                     // is decoded.
-                    frame.ParseCompleteFrame();
+                    try
+                    {
+                        frame.ParseCompleteFrame();
+                    }
+                    catch (Exception)
+                    {
+                        continue;
+                    }
                     frame.frameSequence += frameSequenceBase++;
 
 					// Readers of SensorFramesComplete must lock on the list itself, not on
@@ -512,7 +519,7 @@ namespace TPMSupport
 			freq3 = 0;
 			freq4 = 0;
 
-			if( (EHMReportType)GetReportCommand() != EHMReportType.EReportType_CommandGetFreqs &&
+			if( (EHMReportType)GetReportCommand() != EHMReportType.EReportType_CommandGetFreqs ||
 				(EStatus)GetReportStatus() != EStatus.EOk )
 			{
 				return false;
@@ -531,7 +538,7 @@ namespace TPMSupport
 			pin1 = 0;
 			pin2 = 0;
 
-			if( (EHMReportType)GetReportCommand() != EHMReportType.EReportType_CommandGetDIOControl &&
+			if( (EHMReportType)GetReportCommand() != EHMReportType.EReportType_CommandGetDIOControl ||
 				(EStatus)GetReportStatus() != EStatus.EOk )
 			{
 				return false;
@@ -540,12 +547,10 @@ namespace TPMSupport
 			pin1 = (byte)mData[(int)CommandResponseOffset.EGetDIODigIn];
 			pin1 <<= 8;
 			pin1 += (byte)mData[(int)CommandResponseOffset.EGetDIODigOut];
-			pin1 <<= 8;
  
 			pin2 = (byte)mData[(int)CommandResponseOffset.EGetDIODigIn + 2];
 			pin2 <<= 8;
 			pin2 += (byte)mData[(int)CommandResponseOffset.EGetDIODigOut + 2];
-			pin2 <<= 8;
 
 			return true;
 		}
@@ -555,7 +560,7 @@ namespace TPMSupport
             pin1 = 0;
             pin2 = 0;
 
-            if ((EHMReportType)GetReportCommand() != EHMReportType.EReportType_DataGatheringOptions &&
+            if ((EHMReportType)GetReportCommand() != EHMReportType.EReportType_DataGatheringOptions ||
                 (EStatus)GetReportStatus() != EStatus.EOk)
             {
                 return false;
@@ -564,12 +569,10 @@ namespace TPMSupport
             pin1 = (byte)mData[(int)CommandResponseOffset.EHMDataGatheringSensor1];
             pin1 <<= 8;
             pin1 += (byte)mData[(int)CommandResponseOffset.EHMDataGatheringSensor1 + 1];
-            pin1 <<= 8;
 
             pin2 = (byte)mData[(int)CommandResponseOffset.EHMDataGatheringSensor2];
             pin2 <<= 8;
             pin2 += (byte)mData[(int)CommandResponseOffset.EHMDataGatheringSensor2 + 1];
-            pin2 <<= 8;
 
             return true;
         }
@@ -578,7 +581,7 @@ namespace TPMSupport
         {
             sysMode = 0;
 
-            if ((EHMReportType)GetReportCommand() != EHMReportType.EReportType_CommandGetSystemMode &&
+            if ((EHMReportType)GetReportCommand() != EHMReportType.EReportType_CommandGetSystemMode ||
                     (EStatus)GetReportStatus() != EStatus.EOk)
             {
                 return false;
@@ -594,7 +597,7 @@ namespace TPMSupport
             DSPversion = "";
             MSPversion = "";
 
-            if ((EHMReportType)GetReportCommand() != EHMReportType.EReportType_CommandGetFirmwareVersion &&
+            if ((EHMReportType)GetReportCommand() != EHMReportType.EReportType_CommandGetFirmwareVersion ||
                     (EStatus)GetReportStatus() != EStatus.EOk)
             {
                 return false;
