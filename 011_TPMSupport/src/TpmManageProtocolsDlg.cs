@@ -256,7 +256,14 @@ namespace TPMSupport
             catch(Exception)
             {
                 MessageBox.Show("Unable to load data file information from the Trigno Personal Monitor.");
-                this.Close();
+                try
+                {
+                    this.BeginInvoke((MethodInvoker)delegate { this.Close(); });
+                }
+                catch(InvalidOperationException)
+                {
+                    // The form is already closed or its handle is gone.
+                }
             }
         }
 
@@ -283,9 +290,22 @@ namespace TPMSupport
 
             Thread uiThread = new Thread(
                 () =>   {
-                            TPM.MassStorageDevice.Unlock();
-                            File.Delete(fileToDelete.FullName);
-                            TPM.MassStorageDevice.Lock();
+                            try
+                            {
+                                TPM.MassStorageDevice.Unlock();
+                                try
+                                {
+                                    File.Delete(fileToDelete.FullName);
+                                }
+                                finally
+                                {
+                                    TPM.MassStorageDevice.Lock();
+                                }
+                            }
+                            catch(Exception)
+                            {
+                                MessageBox.Show("Unable to delete the selected file from the Trigno Personal Monitor.");
+                            }
                             this.PopulateTree();
                         } );
 
