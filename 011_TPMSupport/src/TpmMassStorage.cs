@@ -152,7 +152,12 @@ namespace TPMSupport
         {
             // Reading DataDirectory can show the folder prompt, and it returns null if the user
             // declines.
-            foreach (FileInfo file in DataDirectory.GetFiles())
+            DirectoryInfo dataDirectory = DataDirectory;
+            if (dataDirectory == null)
+            {
+                return false;
+            }
+            foreach (FileInfo file in dataDirectory.GetFiles())
             {
                 FileStream reader = File.OpenRead(file.FullName);
                 int key = reader.ReadByte();
