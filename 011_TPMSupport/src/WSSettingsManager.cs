@@ -47,11 +47,11 @@ namespace TPMSupport
             byte[] fs;
             try
             {
-                StreamReader reader = new StreamReader(new FileStream(path.ToString(), FileMode.Open, FileAccess.Read));
-                XmlSerializer xmlSerializer = new XmlSerializer(typeof(WSSettings));
-                Settings = (WSSettings)xmlSerializer.Deserialize(reader);
-                reader.Close();
-                reader.Dispose();
+                using (StreamReader reader = new StreamReader(new FileStream(path.ToString(), FileMode.Open, FileAccess.Read)))
+                {
+                    XmlSerializer xmlSerializer = new XmlSerializer(typeof(WSSettings));
+                    Settings = (WSSettings)xmlSerializer.Deserialize(reader);
+                }
             }
             catch
             {
