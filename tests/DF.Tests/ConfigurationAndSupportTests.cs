@@ -99,6 +99,19 @@ namespace DF.Tests
             Assert.Equal(pipelines, DB.Get().PipelineConfigurationCollection.Count);
         }
 
+        /// <summary>A channel's saved parameters bring back its external gain and offset.</summary>
+        [Fact]
+        public void ChannelParametersRestoreTheExternalOffset()
+        {
+            AnalogInputBlockChannel saved = new AnalogInputBlockChannel(null);
+            saved.Name = "Analog 1";
+            saved.ExternalGain = 2.0;
+            saved.ExternalOffset = -5.0;
+            AnalogInputBlockChannel restored = new AnalogInputBlockChannel(null);
+            restored.DeserializeParameters(saved.SerializeParameters());
+            Assert.Equal(new[] { 2.0, -5.0 }, new[] { restored.ExternalGain, restored.ExternalOffset });
+        }
+
         [Fact]
         public void CrashReportIsCachedWhileUsageCollectionIsOnAndTheCacheKeepsTheNewest500()
         {
