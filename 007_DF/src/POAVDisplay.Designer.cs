@@ -20,6 +20,7 @@ namespace DF
 
 		protected override void Dispose(bool disposing)
 		{
+			Application.Idle -= new System.EventHandler(Application_Idle);
 			if (disposing && (components != null))
 			{
 				components.Dispose();
