@@ -61,6 +61,9 @@ namespace Base.Tests
             int count = stack.Count;
             Assert.Throws<FileNotFoundException>(() => stack.PushAndDo(new XMLImportCmd(Path.Combine(NewFolder(), "none.emtx"))));
             Assert.Equal(count, stack.Count);
+            // Also behind the busy dialog: the exception comes back to the caller and the dialog closes.
+            Assert.Throws<FileNotFoundException>(() => stack.BackgroundPushAndDo(new XMLImportCmd(Path.Combine(NewFolder(), "none.emtx"))));
+            Assert.Equal(count, stack.Count);
         }
 
         [Fact]
