@@ -77,6 +77,17 @@ namespace Base.Tests
 
             value.Text = "no such project";
             Assert.Empty(new DBSearchOperation(name, similar, value).PerformSearch());
+
+            // A date column compares with the picked date: the project made now is after yesterday and before tomorrow.
+            DBSearchColumn created = projects.GetColumns().Single(c => c.ToString() == "date created");
+            DateTimePicker date = (DateTimePicker)created.GetValueControl();
+            date.Value = DateTime.Now.AddDays(-1);
+            DBSearchComparator after = created.GetComparators().Single(c => c.ComparatorType == DBComparatorType.After);
+            Assert.Contains(new DBSearchOperation(created, after, date).PerformSearch(), r => r.Name == "Balance study");
+            date.Value = DateTime.Now.AddDays(1);
+            Assert.Empty(new DBSearchOperation(created, after, date).PerformSearch());
+            DBSearchComparator before = created.GetComparators().Single(c => c.ComparatorType == DBComparatorType.Before);
+            Assert.Contains(new DBSearchOperation(created, before, date).PerformSearch(), r => r.Name == "Balance study");
         }
     }
 }
