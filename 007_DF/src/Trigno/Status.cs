@@ -8,8 +8,8 @@ namespace DF.Trigno
 {
     /// <summary>
     /// Status window of the bases (the twin of the TPM's). It starts hidden; its tray icon shows
-    /// it or a small status overlay, and its menu pairs sensors or turns them off. Closing it only
-    /// hides it.
+    /// it or a small status overlay, and its menu pairs sensors or turns them off. The user closing
+    /// it only hides it.
     /// </summary>
     public class Status : Form
     {
@@ -118,9 +118,12 @@ namespace DF.Trigno
 
         private void Status_FormClosing(object sender, FormClosingEventArgs e)
         {
-            // Every close request is cancelled and the window is hidden.
-            e.Cancel = true;
-            this.Hide();
+            // A close requested by the user is cancelled and the window is hidden.
+            if (e.CloseReason == CloseReason.UserClosing)
+            {
+                e.Cancel = true;
+                this.Hide();
+            }
         }
 
         protected override void Dispose(bool disposing)
