@@ -88,6 +88,27 @@ namespace TPMSupport.Tests
         }
 
         [Fact]
+        public void StartTriggerLateInAFrameTrimsTheImuFrame()
+        {
+            Assert.True(tpm.Config(12, 16, Mask(3), true, false, false, 0, false));
+            Assert.True(tpm.Start());
+            // One report holding a whole frame: a start trigger 3/4 into it (10125 of 13500) and the IMU's group.
+            List<byte> report = new List<byte> { 0x02, 0xF0, 0x00, 0, 0x01, 2, 0, 0, 0x06, 2, 10125 >> 8, 10125 & 0xFF, 0x04, 70, 2, 11 };
+            report.AddRange(new byte[68]);
+            report.AddRange(new byte[] { 0x02, 0 });
+            report[7] = (byte)(report.Count - 4);
+            tpm.Parser.AddReport(report.ToArray());
+            Thread.Sleep(500);
+            List<Frame>[] channels = ChannelLists();
+            tpm.GetData(channels);
+            tpm.Stop();
+
+            // The IMU keeps the last 15 - 12 = 3 of its 15 samples; the sensors of slots 1 and 2 get 26 - 20 = 6.
+            Assert.Equal(3, channels[8].First().data.Length);
+            Assert.Equal(6, channels[0].First().data.Length);
+        }
+
+        [Fact]
         public void DataloggerFileOnTheVolumeIsDownloadedIntoItsChannels()
         {
             TpmMassStorage volume = tpm.MassStorageDevice;
