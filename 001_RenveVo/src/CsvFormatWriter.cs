@@ -196,7 +196,7 @@ namespace RenveVo
              float[] minSeconds = new float[data.Length];
             for (int ch = 0; ch < data.Length; ch++)
             {
-                minSeconds[ch] = (data[ch].Length) / mFsMultiple[ch];
+                minSeconds[ch] = (samplesWritten + data[ch].Length) / mFsMultiple[ch];
             }
             
            
