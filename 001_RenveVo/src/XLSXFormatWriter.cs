@@ -202,7 +202,7 @@ namespace RenveVo
             float[] cumSumTime = new float[data.Length];
             for (int i = 0; i < data.Length; i++)
             {
-                cumSumTime[i] = data[i].Length / mFsMultiple[i];
+                cumSumTime[i] = (samplesWritten + data[i].Length) / mFsMultiple[i];
             }
 
             // Build the data as object
@@ -269,7 +269,7 @@ namespace RenveVo
             float[] cumSumTime = new float[data.Length];
             for (int i = 0; i < data.Length; i++)
             {
-                cumSumTime[i] = data[i].Length / mFsMultiple[i];
+                cumSumTime[i] = (samplesWritten + data[i].Length) / mFsMultiple[i];
             }
 
             // Build the data as object
