@@ -34,7 +34,7 @@ namespace RenveVo.Tests
 
         static float Sample(int ch, int i) { return ch * 100 + (i % 997) * 0.5f; }
 
-        string MakeEmg(string name)
+        string MakeEmg(string name, Func<int, int, float> sample = null)
         {
             string path = Path.Combine(dir, name);
             using (BinaryWriter w = new BinaryWriter(File.Create(path)))
@@ -44,7 +44,7 @@ namespace RenveVo.Tests
                 w.Write(new byte[3]);
                 for (int i = 0; i < Frames; i++)
                     for (int ch = 0; ch < 2; ch++)
-                        w.Write(Sample(ch, i));
+                        w.Write((sample ?? Sample)(ch, i));
             }
             return path;
         }
@@ -64,9 +64,9 @@ namespace RenveVo.Tests
             return status;
         }
 
-        string MakeHpf(string name)
+        string MakeHpf(string name, Func<int, int, float> sample = null)
         {
-            string emg = MakeEmg(name + ".emg");
+            string emg = MakeEmg(name + ".emg", sample);
             Assert.Contains("Success", Run(emg, OutputFormat.HPF));
             File.Delete(emg);
             return Path.ChangeExtension(emg, ".hpf");
@@ -166,6 +166,27 @@ namespace RenveVo.Tests
             if (time != null)
                 for (int i = 1; i < Frames; i++)
                     Assert.Equal(format == OutputFormat.MAT ? (i + 1) / Rate : i / Rate, time[i], 5);
+        }
+
+        // A run of zeros in the second buffer of 5000 is data like any other: its rows keep their
+        // time.
+        [Theory]
+        [InlineData(OutputFormat.CSV)]
+        [InlineData(OutputFormat.XLSX)]
+        public void ZerosAfterTheFirstBufferKeepTheirTime(OutputFormat format)
+        {
+            string hpf = MakeHpf("rec", (ch, i) => i >= 6000 && i < 6100 ? 0 : Sample(ch, i));
+            Assert.Equal("Success", Run(hpf, format, format == OutputFormat.CSV)[2]);
+            string output = Path.Combine(dir, "rec." + format.ToString().ToLowerInvariant());
+            string[] names;
+            float[][] data;
+            double[] time;
+            if (format == OutputFormat.CSV)
+                ReadCsv(output, 5, out names, out data, out time);
+            else
+                ReadXlsx(output, 1, true, out names, out data, out time);
+            for (int i = 1; i < Frames; i++)
+                Assert.Equal(i / Rate, time[i], 5);
         }
 
         // Version 3 carries named channels and 16-bit samples (here scaled 1:1).
