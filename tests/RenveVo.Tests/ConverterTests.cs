@@ -49,7 +49,7 @@ namespace RenveVo.Tests
             return path;
         }
 
-        List<string> Run(string input, OutputFormat format, bool header = false)
+        List<string> Run(string input, OutputFormat format, bool header = false, bool recurse = false)
         {
             List<string> status = new List<string>();
             Form1 invoker = null;
@@ -58,7 +58,7 @@ namespace RenveVo.Tests
                 invoker = new Form1();
                 IntPtr handle = invoker.Handle;
             }
-            FormatConverter converter = new FormatConverter(input, format, false, header, invoker);
+            FormatConverter converter = new FormatConverter(input, format, recurse, header, invoker);
             converter.Status = status.Add;
             converter.Convert();
             return status;
@@ -249,6 +249,18 @@ namespace RenveVo.Tests
                 ReadCsv(Path.Combine(dir, name), 0, out names, out data, out time);
                 AssertSamples(names, data);
             }
+        }
+
+        // A file already in the output format is skipped and the batch goes on to the subfolder's,
+        // which come after the folder's own files.
+        [Fact]
+        public void FolderSkipsAFileAlreadyInTheOutputFormat()
+        {
+            File.WriteAllText(Path.Combine(dir, "a.csv"), "X[s],Ch1");
+            Directory.CreateDirectory(Path.Combine(dir, "sub"));
+            MakeEmg(Path.Combine("sub", "b.emg"));
+            Assert.Contains("Success", Run(dir, OutputFormat.CSV, recurse: true));
+            Assert.True(File.Exists(Path.Combine(dir, "sub", "b.csv")));
         }
 
         [Fact]
