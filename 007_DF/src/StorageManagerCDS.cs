@@ -115,7 +115,7 @@ namespace DF
             {
                 return true;
             }
-            bool canRetry;
+            bool fileNotOpen;
             lock (ce)
             {
                 ce.mLocked = true;
@@ -124,7 +124,7 @@ namespace DF
                 ce.DataLoaded.Clear();
                 try
                 {
-                    FileManager.ReadData(ce, out canRetry);
+                    FileManager.ReadData(ce, out fileNotOpen);
                 }
                 catch (Exception x)
                 {
@@ -150,9 +150,9 @@ namespace DF
             }
             else
             {
-                // Only a read that reports no retry has its data dropped and is queued for the
-                // next CopyData pass.
-                if (canRetry == false)
+                // Only a read from an open file has its data dropped and is queued for the next
+                // CopyData pass.
+                if (fileNotOpen == false)
                 {
                     ce.Data = null;
                     lock (reQueueList)
