@@ -61,7 +61,7 @@ namespace RenveVo
         // 2000, with progress reported as 41, 83 and 100.
         for (int start = 0; start < frames;)
         {
-          int end = Math.Min(start + 5000, (int)frames);
+          int end = Math.Min(start + FormatWriterBase.kChunkSize, (int)frames);
           // Checks the whole block fits in the remaining stream before any sample is read, so a
           // truncated file fails with EndOfStreamException instead of writing a partial block.
           EnsureAvailable(r, (long)(end - start) * numChannels * sampleSize);
@@ -121,7 +121,7 @@ namespace RenveVo
         if (count > int.MaxValue)
           throw new InvalidDataException();
         r.ReadUInt32();
-        double EMGRate = (double)r.ReadDouble();
+        double EMGRate = r.ReadDouble();
         r.BaseStream.Seek(32, SeekOrigin.Current);
         uint lenc = r.ReadUInt32();
         // Skips a variable-length block whose size was just read.
@@ -162,7 +162,7 @@ namespace RenveVo
 
         for (int start = 0; start < count;)
         {
-          int end = Math.Min(start + 5000, (int)count);
+          int end = Math.Min(start + FormatWriterBase.kChunkSize, (int)count);
           EnsureAvailable(r, (long)(end - start) * numChannels * 2);
 
           float[][] temp = new float[numChannels][];
