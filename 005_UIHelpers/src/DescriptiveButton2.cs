@@ -17,11 +17,11 @@ namespace UIHelpers
         {
             m_toolTip = new System.Windows.Forms.ToolTip();
             // The tooltip is set during construction, and later changes to ttText are passed on to it.
-            m_toolTip.SetToolTip((Control)this, ttText);
+            m_toolTip.SetToolTip(this, ttText);
         }
         public string ttText
         {
-            set { m_ttText = value; m_toolTip.SetToolTip((Control)this, value); }
+            set { m_ttText = value; m_toolTip.SetToolTip(this, value); }
             get { return m_ttText; }
         }
         public string LargeText

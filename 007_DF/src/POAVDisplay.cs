@@ -322,7 +322,7 @@ namespace DF
 			Pen pen = new Pen(DrawingParameters.FGLineColor);
 			g.FillRectangle(brush, inArgs.ClipRectangle);
 
-			for (int i = (int)0; i < MainPort.Strips.Count; i++)
+			for (int i = 0; i < MainPort.Strips.Count; i++)
 				PaintOneStrip(g, i);
 		}
 

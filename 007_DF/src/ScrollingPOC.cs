@@ -891,7 +891,7 @@ namespace DF
         {
             base.SetParameters(inTopObj);
             Utilities.ObjectList Stuff = inTopObj as Utilities.ObjectList;
-            var SubL = (int)0;
+            var SubL = 0;
             // Zoom is applied before the left time, so the restored left edge is not moved by the
             // later zoom.
             TimeAxis.SetZoomFactor((double)Stuff[SubL++], false, TimeAxis.CTI.Time, true);

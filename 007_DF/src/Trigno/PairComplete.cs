@@ -274,7 +274,7 @@ namespace DF.Trigno
 
             // For these types each firmware byte's decimal text is re-read as hex. The shown
             // digits therefore equal the decimal value, so 0x0C03 displays as "12-03".
-            if (si.Type >= (byte)14)
+            if (si.Type >= 14)
             {
                 s = String.Format("SID-{0:0000}\r\nFirmware {1:x2}-{2:x2}\r\nType {3}",
                     si.Serial,

@@ -257,7 +257,7 @@ namespace DF.Trigno
             data[1] |= 0x08;
             data[1] |= 0x10;
 
-            for (int i = 0; i < (int)16; i++)
+            for (int i = 0; i < 16; i++)
             {
                 int offset = (i * 2) + 2;
                 int soffset = offset + 1;
