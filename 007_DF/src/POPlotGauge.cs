@@ -123,8 +123,7 @@ namespace DF
         {
             get
             {
-                Control c = mGaugePanel as Control;
-                return c;
+                return mGaugePanel as Control;
             }
         }
 

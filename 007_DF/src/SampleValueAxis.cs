@@ -383,14 +383,12 @@ namespace DF
 			// Screen y grows downward, so BottomSampleValue lands at Height - BottomMargin and
 			// larger values move up.
 			double inters = SampleValueToY(inSampleValue - BottomSampleValue);
-			int result = (int)(this.Size.Height - inters - BottomMargin);
-			return result;
+			return (int)(this.Size.Height - inters - BottomMargin);
 		}
 
 		public virtual double YToSampleValue(double inY)
 		{
-			double result = inY / mScaleFactor * mZoomFactor;
-			return result;
+			return inY / mScaleFactor * mZoomFactor;
 		}
 
 		public virtual double YPosToSampleValue(int inYPos)
@@ -400,8 +398,7 @@ namespace DF
 			// result carries that rounding.
 			int relativeypos = this.Size.Height - inYPos - BottomMargin;
 			int baseypos = (int)SampleValueToY(BottomSampleValue);
-			double result = YToSampleValue(baseypos + relativeypos);
-			return result;
+			return YToSampleValue(baseypos + relativeypos);
 		}
 
 		#endregion Public conversion routines

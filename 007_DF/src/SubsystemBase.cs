@@ -253,8 +253,7 @@ namespace DF
         {
             // slotCount is 1 to 4 and sensorNumber 0 to 15; other values index outside SlotPairs
             // and throw. For example sensor 12 with two slots has parent 8.
-            int result = SlotPairs[sensorNumber, slotCount - 1];
-            return result;
+            return SlotPairs[sensorNumber, slotCount - 1];
         }
 
         public virtual List<int> AllocChannelsForMultiSlot(SensorBase forSensor)

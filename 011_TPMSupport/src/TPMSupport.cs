@@ -660,9 +660,7 @@ namespace TPMSupport
 
 		public byte GetReportType()
 		{
-			int x = Convert.ToInt32(mData[(int)EHMReportHeader.EHeaderPacketType]);
-			byte y = Convert.ToByte(x);
-			return y;
+			return Convert.ToByte(Convert.ToInt32(mData[(int)EHMReportHeader.EHeaderPacketType]));
 		}
 
 		public int GetReportBytes()

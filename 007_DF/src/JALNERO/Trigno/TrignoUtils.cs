@@ -47,8 +47,7 @@ namespace DF.Trigno
             ba.CopyTo(result, 0);
             // Rebuilds the value with the low byte first, matching how it was split, e.g. 0x0001
             // with offset 15 set gives 0x8001.
-            UInt16 value = (UInt16)(result[0] + (result[1] << 8));
-            return value;
+            return (UInt16)(result[0] + (result[1] << 8));
         }
 
 
