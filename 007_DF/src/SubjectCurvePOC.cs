@@ -51,10 +51,15 @@ namespace DF
 
         private void WireInEvents()
         {
+            // Each handler is detached before it is attached, so a repeated PrepForRun fires it once.
+            Layout -= new LayoutEventHandler(PlotDisplayCtrl_Layout);
             Layout += new LayoutEventHandler(PlotDisplayCtrl_Layout);
+            BandListArea.Layout -= new LayoutEventHandler(BandListArea_Layout);
             BandListArea.Layout += new LayoutEventHandler(BandListArea_Layout);
 
+            TimeAxis.TimeAxisChanged -= new TimeAxis.TimeAxisChangedEventHandler(MainTimeAxis_TimeAxisChanged);
             TimeAxis.TimeAxisChanged += new TimeAxis.TimeAxisChangedEventHandler(MainTimeAxis_TimeAxisChanged);
+            mResizeTimer.Tick -= new EventHandler(mResizeTimer_Tick);
             mResizeTimer.Tick += new EventHandler(mResizeTimer_Tick);
         }
 
