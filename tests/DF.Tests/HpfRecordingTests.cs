@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using Base;
 using DF;
@@ -112,6 +113,27 @@ namespace DF.Tests
             {
                 reader.ForceCloseFile();
             }
+        }
+
+        // Events read back from a recording go into each cache entry's list in the order the
+        // chunks give them: the list keeps them by start time and merges an occurrence into the
+        // one of its definition that it overlaps.
+        [Fact]
+        public void EventsReadBackAreKeptInStartOrderAndOverlapsMerged()
+        {
+            EventDefinition above = new EventDefinition(EEventType.eGTRV1, true, "Above", "", 1, 0);
+            EventDefinition below = new EventDefinition(EEventType.eLEQV1, true, "Below", "", 1, 0);
+            TimeSortedEventOccuranceList list = new TimeSortedEventOccuranceList();
+            foreach (EventOccurrence added in new[] { new EventOccurrence(above, new Utilities.SampleTime(100), new Utilities.SampleTime(50), null),
+                new EventOccurrence(below, new Utilities.SampleTime(80), new Utilities.SampleTime(40), null),
+                new EventOccurrence(below, new Utilities.SampleTime(20), new Utilities.SampleTime(10), null),
+                new EventOccurrence(above, new Utilities.SampleTime(90), new Utilities.SampleTime(20), null) })
+            {
+                EventOccurrence eo = added;
+                list.Add(ref eo);
+            }
+            Assert.Equal(new[] { "Below 20-30", "Below 80-120", "Above 90-150" },
+                list.Select(e => e.ED.Name + " " + (long)e.Time + "-" + (long)(e.Time + e.Duration)));
         }
 
         public void Dispose()
