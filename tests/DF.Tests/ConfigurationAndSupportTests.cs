@@ -99,6 +99,48 @@ namespace DF.Tests
             Assert.Equal(pipelines, DB.Get().PipelineConfigurationCollection.Count);
         }
 
+        // Two sensors calibrated together share one calibration record, which the export lists
+        // once for each: the import stores the record once and both sensors take the new key.
+        [Fact]
+        public void ConfigurationWhoseSensorsShareACalibrationImports()
+        {
+            Start();
+            DBTestDescription description = new DBTestDescription("Shared calibration test");
+            DB.Get().TestDescriptionCollection.Add(description);
+            ConfiguredTest test = new ConfiguredTest(description);
+            test.TCD = new TestConfigurationDescriptor { Name = "Gait" };
+            DBCalibrationItem calibration = new DBCalibrationItem("Gait calibration", "", "SensorTrignoDefault", new System.Collections.Generic.List<KnownPositionList>());
+            DB.Get().CalibrationCollection.Add(calibration);
+            foreach (string name in new[] { "Left", "Right" })
+            {
+                SensorTrignoDefault sensor = new SensorTrignoDefault { UserAssignedName = name };
+                sensor.SSName = DFController.Get().DFHardwareInputBlock.SubsystemList.OfType<TrignoAInSS>().First().Name;
+                sensor.CalibrationRecordKey = calibration.Key;
+                test.TCD.PCC.Sensors.Add(sensor);
+            }
+            long savedKey = test.SaveConfigToDB(test.TCD).Key;
+            MemoryStream file = new MemoryStream();
+            TestConfigurationDescriptor.ExportConfiguration(DB.Get().TestDescriptionConfigCollection.FindItemByKey(savedKey), test.TCD, file);
+
+            Timer user = new Timer { Interval = 100 };
+            user.Tick += (s, e) =>
+            {
+                Form box = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Visible && f.Text == "Import Error");
+                if (box != null)
+                    box.BeginInvoke((MethodInvoker)box.Close);
+            };
+            user.Start();
+            string originalName;
+            string imported = TestConfigurationDescriptor.ImportConfiguration(test, new MemoryStream(file.ToArray()), out originalName);
+            user.Stop();
+            Assert.Equal("Gait (imported)", imported);
+            long[] keys = test.TCD.PCC.Sensors.Select(sensor => sensor.GetCalibrationRecordKeyRaw()).ToArray();
+            Assert.Equal(2, keys.Length);
+            Assert.Equal(keys[0], keys[1]);
+            Assert.NotEqual(calibration.Key, keys[0]);
+            Assert.NotNull(DB.Get().CalibrationCollection.FindItemByKey(keys[0]));
+        }
+
         /// <summary>A channel's saved parameters bring back its external gain and offset.</summary>
         [Fact]
         public void ChannelParametersRestoreTheExternalOffset()
