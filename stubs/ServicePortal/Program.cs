@@ -2,7 +2,7 @@
 //   mono ServicePortal.exe [reportFile] [baseVersions]
 // reportFile: where each ReportSensorUsage received is appended (default ReceivedReports.log in
 // the current folder); baseVersions: what GetCurrentBaseVersion returns (default the version
-// list 004 falls back on). Runs until the process is ended.
+// list SensorBaseControl falls back on). Runs until the process is ended.
 using System;
 using System.Threading;
 

@@ -1,5 +1,5 @@
 // Stands in for Xceed.Wpf.Toolkit.ColorCanvas of the Extended WPF Toolkit (commercial/non-served control):
-// a plain control so that 006_UIHelpersWpf's ColorPicker.xaml (xctk:ColorCanvas) compiles. It draws nothing.
+// a plain control so that UIHelpersWpf's ColorPicker.xaml (xctk:ColorCanvas) compiles. It draws nothing.
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Markup;

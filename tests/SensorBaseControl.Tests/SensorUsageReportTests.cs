@@ -11,7 +11,7 @@ using Xunit;
 namespace SensorBaseControl.Tests
 {
     /// <summary>
-    /// The base control program (004) against the stand-in base and the stand-in web service
+    /// The base control program (SensorBaseControl) against the stand-in base and the stand-in web service
     /// (stubs/ServicePortal), the service started from its build folder.
     /// </summary>
     public class SensorUsageReportTests
