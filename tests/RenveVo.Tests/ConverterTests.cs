@@ -34,7 +34,7 @@ namespace RenveVo.Tests
 
         static float Sample(int ch, int i) { return ch * 100 + (i % 997) * 0.5f; }
 
-        string MakeEmg(string name)
+        string MakeEmg(string name, Func<int, int, float> sample = null)
         {
             string path = Path.Combine(dir, name);
             using (BinaryWriter w = new BinaryWriter(File.Create(path)))
@@ -44,12 +44,12 @@ namespace RenveVo.Tests
                 w.Write(new byte[3]);
                 for (int i = 0; i < Frames; i++)
                     for (int ch = 0; ch < 2; ch++)
-                        w.Write(Sample(ch, i));
+                        w.Write((sample ?? Sample)(ch, i));
             }
             return path;
         }
 
-        List<string> Run(string input, OutputFormat format, bool header = false)
+        List<string> Run(string input, OutputFormat format, bool header = false, bool recurse = false)
         {
             List<string> status = new List<string>();
             Form1 invoker = null;
@@ -58,15 +58,15 @@ namespace RenveVo.Tests
                 invoker = new Form1();
                 IntPtr handle = invoker.Handle;
             }
-            FormatConverter converter = new FormatConverter(input, format, false, header, invoker);
+            FormatConverter converter = new FormatConverter(input, format, recurse, header, invoker);
             converter.Status = status.Add;
             converter.Convert();
             return status;
         }
 
-        string MakeHpf(string name)
+        string MakeHpf(string name, Func<int, int, float> sample = null)
         {
-            string emg = MakeEmg(name + ".emg");
+            string emg = MakeEmg(name + ".emg", sample);
             Assert.Contains("Success", Run(emg, OutputFormat.HPF));
             File.Delete(emg);
             return Path.ChangeExtension(emg, ".hpf");
@@ -168,6 +168,27 @@ namespace RenveVo.Tests
                     Assert.Equal(format == OutputFormat.MAT ? (i + 1) / Rate : i / Rate, time[i], 5);
         }
 
+        // A run of zeros in the second buffer of 5000 is data like any other: its rows keep their
+        // time.
+        [Theory]
+        [InlineData(OutputFormat.CSV)]
+        [InlineData(OutputFormat.XLSX)]
+        public void ZerosAfterTheFirstBufferKeepTheirTime(OutputFormat format)
+        {
+            string hpf = MakeHpf("rec", (ch, i) => i >= 6000 && i < 6100 ? 0 : Sample(ch, i));
+            Assert.Equal("Success", Run(hpf, format, format == OutputFormat.CSV)[2]);
+            string output = Path.Combine(dir, "rec." + format.ToString().ToLowerInvariant());
+            string[] names;
+            float[][] data;
+            double[] time;
+            if (format == OutputFormat.CSV)
+                ReadCsv(output, 5, out names, out data, out time);
+            else
+                ReadXlsx(output, 1, true, out names, out data, out time);
+            for (int i = 1; i < Frames; i++)
+                Assert.Equal(i / Rate, time[i], 5);
+        }
+
         // Version 3 carries named channels and 16-bit samples (here scaled 1:1).
         [Fact]
         public void EmgVersion3ConvertsToCsvAndMat()
@@ -228,6 +249,18 @@ namespace RenveVo.Tests
                 ReadCsv(Path.Combine(dir, name), 0, out names, out data, out time);
                 AssertSamples(names, data);
             }
+        }
+
+        // A file already in the output format is skipped and the batch goes on to the subfolder's,
+        // which come after the folder's own files.
+        [Fact]
+        public void FolderSkipsAFileAlreadyInTheOutputFormat()
+        {
+            File.WriteAllText(Path.Combine(dir, "a.csv"), "X[s],Ch1");
+            Directory.CreateDirectory(Path.Combine(dir, "sub"));
+            MakeEmg(Path.Combine("sub", "b.emg"));
+            Assert.Contains("Success", Run(dir, OutputFormat.CSV, recurse: true));
+            Assert.True(File.Exists(Path.Combine(dir, "sub", "b.csv")));
         }
 
         [Fact]
