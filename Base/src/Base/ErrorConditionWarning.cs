@@ -51,19 +51,26 @@ namespace Base {
 		}
 
 		/// <summary>
+		/// Empties a list of callbacks under the lock and returns what it held, so the callbacks
+		/// run outside the lock while Warn calls go on adding.
+		/// </summary>
+		private List<WarnCallback> TakeAll(List<WarnCallback> callbacks) {
+			lock (mLock) {
+				List<WarnCallback> pending = new List<WarnCallback>(callbacks);
+				callbacks.Clear();
+				return pending;
+			}
+		}
+
+		/// <summary>
 		/// Runs on a thread-pool thread. Callbacks are asked now, not when they were queued, so a
 		/// condition that cleared in the meantime shows nothing. Each category shows at most one
 		/// message, and all its queued callbacks are dropped afterwards.
 		/// </summary>
 		private void mTimer_Elapsed(object sender, System.Timers.ElapsedEventArgs e) {
 			bool anyWarning = false;
-			List<WarnCallback> pending;
 
-			lock (mLock) {
-				pending = new List<WarnCallback>(mLowBattCallbacks);
-				mLowBattCallbacks.Clear();
-			}
-			foreach (var cb in pending) {
+			foreach (var cb in TakeAll(mLowBattCallbacks)) {
 				if (cb()) {
 					Sysout.Get().DisplayUserMessage(EMessageSeverity.eWarning, "Trigno Sensor has low battery");
 					anyWarning = true;
@@ -71,11 +78,7 @@ namespace Base {
 				}
 			}
 
-			lock (mLock) {
-				pending = new List<WarnCallback>(mLowSignalCallbacks);
-				mLowSignalCallbacks.Clear();
-			}
-			foreach (var cb in pending) {
+			foreach (var cb in TakeAll(mLowSignalCallbacks)) {
 				if (cb()) {
 					Sysout.Get().DisplayUserMessage(EMessageSeverity.eWarning, "Trigno Sensor may be out of range");
 					anyWarning = true;
@@ -83,11 +86,7 @@ namespace Base {
 				}
 			}
 
-			lock (mLock) {
-				pending = new List<WarnCallback>(mSensorSelfCheckCallbacks);
-				mSensorSelfCheckCallbacks.Clear();
-			}
-			foreach (var cb in pending) {
+			foreach (var cb in TakeAll(mSensorSelfCheckCallbacks)) {
 				if (cb()) {
 					Sysout.Get().DisplayUserMessage(EMessageSeverity.eWarning, "Trigno Sensor failed self-check.  Discontinue use and contact Evrelix.");
 					anyWarning = true;
