@@ -14,6 +14,33 @@ namespace DF
 
         public void Add(ref EventOccurrence inEo)
         {
+            EventOccurrence merged = MergeOrInsert(inEo);
+            if (merged != null)
+            {
+                // The ref argument is replaced with the surviving merged occurrence.
+                inEo = merged;  // Handy for the calling routine to have as a reference
+                return; // This returns without an "add" so our counter stays the same.
+            }
+            // Counted only for a real insert; merges leave the count unchanged.
+            inEo.ED.OccurrenceCount++;
+        }
+
+        /// <summary>
+        /// Same placement and merge rules as Add, but inserted occurrences do not increment
+        /// OccurrenceCount.
+        /// </summary>
+        public void AddList(TimeSortedEventOccuranceList inList)
+        {
+            foreach (EventOccurrence inEo in inList)
+                MergeOrInsert(inEo);
+        }
+
+        /// <summary>
+        /// Merges the occurrence into the one of its definition that it overlaps or touches and
+        /// returns that one, or inserts it in start-time order and returns null.
+        /// </summary>
+        private EventOccurrence MergeOrInsert(EventOccurrence inEo)
+        {
             int i = mEventList.Count - 1;  // Notice that this loop may take i down to -1
             Utilities.SampleTime sorted = inEo.Time;
             // The scan tests index 0 too, so an item earlier than the first element leaves i at -1.
@@ -42,52 +69,11 @@ namespace DF
                     else
                         mEventList[i].Duration = prevEOStopTime - mEventList[i].Time;
                     mEventList[i].ED.HasDuration = true;
-                    // The ref argument is replaced with the surviving merged occurrence.
-                    inEo = mEventList[i];  // Handy for the calling routine to have as a reference
-                    return; // This returns without an "add" so our counter stays the same.
+                    return mEventList[i];
                 }
             }
             mEventList.Insert(i + 1, inEo);
-            // Counted only for a real insert; merges leave the count unchanged.
-            inEo.ED.OccurrenceCount++;
-        }
-
-        /// <summary>
-        /// Same placement and merge rules as Add, but inserted occurrences do not increment
-        /// OccurrenceCount.
-        /// </summary>
-        public void AddList(TimeSortedEventOccuranceList inList)
-        {
-            int i;
-            foreach (EventOccurrence inEo in inList)
-            {
-                i = mEventList.Count - 1;  // Notice that this loop may take i down to -1
-                Utilities.SampleTime sorted = inEo.Time;
-                while ((i >= 0) && (mEventList[i].Time > sorted))
-                    i--;
-                if ((i + 1 < mEventList.Count) && (mEventList[i + 1].ED == inEo.ED) && (inEo.Overlaps(mEventList[i + 1]) || inEo.Touches(mEventList[i + 1])))
-                    i++;
-                // (i) is the index of the last element that doesn't follow our new item in time
-                // So... I should be in slot (i+1)
-                // Make sure that we're not in need of consolodating the event
-                // Is there a point in the list before us AND are we the same type of listing AND do we overlap
-                if ((i >= 0) && (mEventList[i].ED == inEo.ED))
-                {
-                    if (inEo.Overlaps(mEventList[i]) || inEo.Touches(mEventList[i]))
-                    {
-                        Utilities.SampleTime thisStopTime = inEo.Time + inEo.Duration;
-                        Utilities.SampleTime prevEOStopTime = mEventList[i].Time + mEventList[i].Duration;
-                        mEventList[i].Time = Utilities.SampleTime.Min(mEventList[i].Time, inEo.Time);
-                        if (thisStopTime > prevEOStopTime)
-                            mEventList[i].Duration = thisStopTime - mEventList[i].Time;
-                        else
-                            mEventList[i].Duration = prevEOStopTime - mEventList[i].Time;
-                        mEventList[i].ED.HasDuration = true;
-                        continue; // This returns without an "add" so our counter stays the same.
-                    }
-                }
-                mEventList.Insert(i + 1, inEo);
-            }
+            return null;
         }
 
         public void RemoveAt(int i)
