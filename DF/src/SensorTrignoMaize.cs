@@ -153,21 +153,8 @@ namespace DF
 
 		public override string GetBareUnits(int chanIdx)
 		{
-			if (chanIdx >= 0 && chanIdx < 16) return "Volts";
-			switch (chanIdx)
-			{
-				case 0: return "Volts";
-				case 1:
-				case 2:
-				case 3: return "g";
-				case 4:
-				case 5:
-				case 6: return "deg/sec";
-				case 7:
-				case 8:
-				case 9: return "uT";
-				default: return "??";
-			}
+			// Channels 0 to 15 are the sensor's 16 EMG channels.
+			return chanIdx >= 0 && chanIdx < 16 ? "Volts" : "??";
 		}
 
 		public override string Units(ChannelBase chan)
