@@ -626,8 +626,6 @@ namespace UIHelpersWpf
                     emgConfigControl.SetupRateButtons(item, true);
             }
             //update the imu
-            int[] aRateList;
-            int[] gRateList;
             // Accel and gyro rate buttons are rebuilt only for EMG + IMU and IMU only, from the
             // accel and gyro rate pairs that the table rows list together.
             if(t == 3 || t == 5)
@@ -635,18 +633,10 @@ namespace UIHelpersWpf
                 LoadConfigTable();
                 emgConfigControl.rate = rate;
 
-                aRateList = GetARateList();
-                gRateList = GetGRateList();
-
                 inertialConfigControl.ToggleAllRateButtons(false);
 
                 foreach (var pair in GetRatePairs())
                     inertialConfigControl.SetupRateButtons(pair.Item1, pair.Item2, true);
-            }
-            else
-            {
-                aRateList = null;
-                gRateList = null;
             }
 
             //reload the hardware
