@@ -74,20 +74,21 @@ namespace Base
         }
         private void BackgroundPushAndDoWorker(object data)
         {
+            ThreadStartData startData = (ThreadStartData)data;
             try
             {
-                ((ThreadStartData)data).Cmd.Do();
+                startData.Cmd.Do();
                 // Stack is not thread-safe; this push runs off the UI thread while other code may use
                 // the stack.
-                Push(((ThreadStartData)data).Cmd);
+                Push(startData.Cmd);
             }
             catch (System.Exception e)
             {
-                ((ThreadStartData)data).Error = e;
+                startData.Error = e;
             }
             finally
             {
-                ((BusyDialog)((ThreadStartData)data).Dialog).ThreadSafeClose();
+                ((BusyDialog)startData.Dialog).ThreadSafeClose();
             }
         }
         class Nested // singleton holder
