@@ -18,6 +18,12 @@ namespace TPMSupport
         {
             return "RF Diagnostic";
         }
+        // Each slot is a big-endian 16-bit word starting at byte 2.
+        private UInt16 SlotWord(int wslot)
+        {
+            return (UInt16)((this.mData[2 + wslot * 2] << 8) + this.mData[3 + wslot * 2]);
+        }
+
         /**
         * @return Data[0][x] .. Data[15][x] total number of bad frames/s, with higher index having higher total
         *         Data[x][0] .. Data[x][7] each a sensor
@@ -30,12 +36,8 @@ namespace TPMSupport
             int[] fullData = new int[16 * 8];
             for (int wslot = 0; wslot < 16; wslot++) // for each wireless slot (ignorance of bands (low, mid, high))
             {
-                UInt16 theData = 0;
-                // Each slot is a big-endian 16-bit word starting at byte 2; sensor i uses bits 2i
-                // and 2i+1.
-                theData = this.mData[2 + wslot * 2];
-                theData <<= 8;
-                theData += this.mData[3 + wslot * 2];
+                // Sensor i uses bits 2i and 2i+1 of the slot's word.
+                UInt16 theData = SlotWord(wslot);
 
                 for (byte i = 0; i < 8; i++)
                 {
@@ -67,10 +69,7 @@ namespace TPMSupport
 
             for (int wslot = 0; wslot < 16; wslot++)
             {
-                UInt16 theData = 0;
-                theData = this.mData[2 + wslot * 2];
-                theData <<= 8;
-                theData += this.mData[3 + wslot * 2];
+                UInt16 theData = SlotWord(wslot);
 
                 read |= TPMUtilities.IsBitSet((byte)(sensor * 2), theData);
                 write |= TPMUtilities.IsBitSet((byte)(sensor * 2 + 1), theData);
@@ -88,10 +87,7 @@ namespace TPMSupport
             for (int wslot = 0; wslot < 16; wslot++) // for each wireless slot (ignorance of bands (low, mid, high))
             {
                 result += "#" + (wslot + 1) + ":";
-                UInt16 theData = 0;
-                theData = this.mData[2 + wslot * 2];
-                theData <<= 8;
-                theData += this.mData[3 + wslot * 2];
+                UInt16 theData = SlotWord(wslot);
 
                 // Goes from sensor 8 down to 1, taking the odd bit before the even bit. The counts
                 // come out the same as in GetData, but in reverse sensor order.
