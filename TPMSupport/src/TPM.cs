@@ -1348,14 +1348,8 @@ namespace TPMSupport {
                                                 // but it is only used for trimming in the trigger
                                                 // frame. The stop frame's padding still reads the
                                                 // value last stored.
-                                                int upper;
-                                                if(sensors[sensorNum].SensorType == 11) {
-                                                    startSample = (byte)(fraction * 15);
-                                                    upper = 15;
-                                                } else {
-                                                    startSample = (byte)(fraction * 26);
-                                                    upper = 26;
-                                                }
+                                                int upper = (sensors[sensorNum].SensorType == 11) ? 15 : 26;
+                                                startSample = (byte)(fraction * upper);
                                                 startSample++;
                                                 float[][] data = groupWsData.GetData(sensors, false);
                                                 if(startTrig && startTrigReceived) {
@@ -1660,14 +1654,8 @@ namespace TPMSupport {
                                         if(!startTrig || (startTrig && startTrigReceived)) {
                                             if(sensorMask[sensorNum] && (groupWsData.GetSensorDIO() == sensors[sensorNum].digitalIO)) {
                                                 found[sensorNum] = true;
-                                                int upper;
-                                                if(sensors[sensorNum].SensorType == 11) {
-                                                    startSample = (byte)(fraction * 15);
-                                                    upper = 15;
-                                                } else {
-                                                    startSample = (byte)(fraction * 26);
-                                                    upper = 26;
-                                                }
+                                                int upper = (sensors[sensorNum].SensorType == 11) ? 15 : 26;
+                                                startSample = (byte)(fraction * upper);
                                                 startSample++;
                                                 float[][] data = groupWsData.GetData(sensors, false);
                                                 if(startTrig && startTrigReceived) {
