@@ -65,7 +65,7 @@ namespace UIHelpersWpf
             }
         }
 
-        public event EventHandler ScalesChanged = null;
+        public override event EventHandler ScalesChanged = null;
         public override void SetScales(double min, double max, int index, string unit)
         {
             yMaxs[index] = max;
@@ -118,7 +118,7 @@ namespace UIHelpersWpf
             }
             doingConfig = false;
         }
-        public event EventHandler ConfigChanged = null;
+        public override event EventHandler ConfigChanged = null;
         public void SetYScales(double min, double max)
         {
             tbYMin.Text = (min * 1000).ToString();
