@@ -161,8 +161,8 @@ namespace WPFControls
 
             this.InitializeComponent();
 
-            // The setting fields are still zero here, since LoadConfigTable has not run, so both
-            // child controls start from zero settings.
+            // The setting fields are still zero here, since LoadConfigTable has not run; it hands
+            // the loaded settings to both child controls.
             emgConfigControl = new EmgConfig(bandwidth, range, aux);
 
             Border emgConfigBorder = new Border();
@@ -222,6 +222,15 @@ namespace WPFControls
                 acc = Convert.ToInt16(selRow["A"]);
                 gyro = Convert.ToInt16(selRow["G"]);
                 mag = Convert.ToInt16(selRow["M"]);
+
+                // The child controls were built before this ran; they take the loaded settings
+                // here and show them when they load.
+                emgConfigControl.bandwidth = bandwidth;
+                emgConfigControl.range = range;
+                emgConfigControl.aux = aux;
+                inertialConfigControl.acc = new InertialConfig.AccConfig(acc);
+                inertialConfigControl.gyro = new InertialConfig.GyroConfig(gyro);
+                inertialConfigControl.mag = new InertialConfig.MagConfig(mag);
             }
         }
 
