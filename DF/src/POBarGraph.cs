@@ -283,7 +283,7 @@ namespace DF
             foreach (OMStrip theStrip in MainPort.Strips)
             {
                 OutputManagerChannel theChannel = DFController.Get().DFOutputManagerBlock.GetChanForStrip(theStrip);
-                SensorBase se = theChannel.OwnerCDPs[0].Sensor;
+                SensorBase se = theChannel != null ? theChannel.OwnerCDPs[0].Sensor : null;
                 Color textColor2 = theStrip.DrawingParameters.FGFontColor;
                 float value = 0;
 
