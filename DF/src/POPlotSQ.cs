@@ -164,6 +164,7 @@ namespace DF
             // match.
             this.mSqProcessor.Flush();
             this.UpdateValues(true);
+            base.StopDF();
         }
 
         public override void TimeAxisChanged(TimeAxisChangedEventArgs e)
