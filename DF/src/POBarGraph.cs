@@ -353,6 +353,7 @@ namespace DF
             else
             {
                 double bandMin = double.MaxValue, bandMax = double.MinValue;
+                double axisMin = double.MaxValue, axisMax = double.MinValue;
                 // The axis takes its units and sensor from the first strip's channel.
                 OutputManagerChannel chan = DFController.Get().DFOutputManagerBlock.GetChanForStrip(MainPort.Strips[0]);
 
@@ -377,11 +378,13 @@ namespace DF
                     // becomes -5..15.
                     bandMin = Math.Round(bandMin - 0.5 * (bandMax - bandMin), 6);
                     bandMax = Math.Round(bandMax + 0.5 * (bandMax - originalMin), 6);
+                    axisMin = Math.Min(axisMin, bandMin);
+                    axisMax = Math.Max(axisMax, bandMax);
                 }
 
-                // Every pass through the loop overwrites bandMin and bandMax, so the axis receives
-                // the range computed for the last strip.
-                BandYAxis.SetNewSampleValues(bandMin, bandMax, true);
+                // Every pass through the loop overwrites bandMin and bandMax with one strip's
+                // range, and the axis receives the range that takes in every strip's.
+                BandYAxis.SetNewSampleValues(axisMin, axisMax, true);
             }
 
             // There is one value and one event flag per strip, both indexed like MainPort.Strips.

@@ -433,18 +433,18 @@ namespace DF
 					int physChanNum = ch.OriginChannel.Number;
 					double tmp0, tmp1;
 					double factor0, factor1;
-					// Each strip's calibrated range overwrites lMin/lMax rather than widening
-					// them, so the last strip decides the axis range.
+					// Each strip's calibrated range widens lMin/lMax, so the axis spans every
+					// strip's range.
 					ch.OwnerCDPs[0].Sensor.GetCalibrationFactor(ch.OwnerCDPs[0].Sensor.Chans[physChanNum].MinValue, ch.Number, out factor0, out tmp0);
 					ch.OwnerCDPs[0].Sensor.GetCalibrationFactor(ch.OwnerCDPs[0].Sensor.Chans[physChanNum].MaxValue, ch.Number, out factor1, out tmp1);
-					lMin = ch.OwnerCDPs[0].Sensor.Chans[physChanNum].MinValue * factor0;
-					lMax = ch.OwnerCDPs[0].Sensor.Chans[physChanNum].MaxValue * factor1;
+					lMin = Math.Min(lMin, ch.OwnerCDPs[0].Sensor.Chans[physChanNum].MinValue * factor0);
+					lMax = Math.Max(lMax, ch.OwnerCDPs[0].Sensor.Chans[physChanNum].MaxValue * factor1);
 				}
 				else
 				{
 					// A synthesized waveform lies in the range of its input channel.
-					lMin = ((InputBlockChannel)ch.OriginChannel).RangeMin;
-					lMax = ((InputBlockChannel)ch.OriginChannel).RangeMax;
+					lMin = Math.Min(lMin, ((InputBlockChannel)ch.OriginChannel).RangeMin);
+					lMax = Math.Max(lMax, ((InputBlockChannel)ch.OriginChannel).RangeMax);
 				}
 
 			}

@@ -274,6 +274,26 @@ namespace DF.Tests
                 Assert.True(output.BandYAxis.FirstSampleValue <= 0 && output.BandYAxis.LastSampleValue >= 1);
         }
 
+        // A band's value axis takes in the range of each of its strips: the first channel's input
+        // range widened to -5..5, the second's left at 0..1.
+        [Theory]
+        [InlineData("POPlotCurve")]
+        [InlineData("POBarGraph")]
+        public void ValueAxisTakesInTheRangeOfEachStrip(string inPO)
+        {
+            PipelineOutputBase template = (PipelineOutputBase)Activator.CreateInstance(typeof(DFController).Assembly.GetType("DF." + inPO));
+            PipelineOutputBase po = Run(1, template, new SensorBase[] { Synth("Wide", 0, 1, 0, 1), Synth("Narrow", 0, 1, 0, 1) }, inPrepare: cdp =>
+            {
+                InputBlockChannel chan = (InputBlockChannel)DFController.Get().DFHardwareInputBlock.InternalChannelList[cdp.InputBlock.ChanNames[0], cdp.InputBlock.SS];
+                if (cdp.Sensor.UserAssignedName == "Wide")
+                {
+                    chan.RangeMin = -5;
+                    chan.RangeMax = 5;
+                }
+            });
+            Assert.True(po.BandYAxis.FirstSampleValue <= -5 && po.BandYAxis.LastSampleValue >= 5);
+        }
+
         // After a run, zooming the time axis in and scrolling it reload the outputs' data: the
         // gauges show the channels' values at the time cursor, which stays in place on the screen.
         [Fact]
