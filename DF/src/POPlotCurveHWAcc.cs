@@ -644,6 +644,7 @@ namespace DF
         public override void StopDF()
         {
             POPlotCurveHWAcc.logger.UseBuffering = false;
+            base.StopDF();
         }
 
         public override void SetupYAxis()

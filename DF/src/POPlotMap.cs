@@ -400,6 +400,7 @@ namespace DF
         public override void StopDF()
         {
             logger.UseBuffering = false;
+            base.StopDF();
         }
 
         public override void SetupYAxis()

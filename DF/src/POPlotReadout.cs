@@ -414,6 +414,7 @@ namespace DF
         public override void StopDF()
         {
             logger.UseBuffering = false;
+            base.StopDF();
         }
 
         public override void SetupYAxis()
