@@ -145,8 +145,8 @@ namespace DF.HPFInterface
                     lock (mWriteDataQueue.SyncRoot)
                     {
                         // The chunk is only dequeued after it has been written. Until then it
-                        // stays visible in the queue. If the write throws, it remains at the head
-                        // and the loop tries it again.
+                        // stays visible in the queue. If the write throws, the catch below drops
+                        // it, so the chunks behind it are still written.
                         wdc = mWriteDataQueue.Peek();
                         WriteData(wdc);
                         WriteEvents(wdc);
@@ -168,6 +168,10 @@ namespace DF.HPFInterface
                 catch (Exception ex)
                 {
                     Trace.WriteLine("Error writing chunk: " + ex);
+                    lock (mWriteDataQueue.SyncRoot)
+                    {
+                        mWriteDataQueue.Dequeue();
+                    }
                 }
             }
         }
