@@ -115,6 +115,68 @@ namespace DF.Tests
             }
         }
 
+        // The stop's flush writes every segment still gathering, in whatever order the reads made
+        // them: a segment ahead of the written data waits, and the one after it in the list, here
+        // the run's first, is still written.
+        [Fact]
+        public void StopFlushWritesTheSegmentListedAfterOneThatWaits()
+        {
+            DFController.Get().EDList = new EventDefinitionList();
+            DFStorageManager stm = new DFStorageManager();
+            HPFFileManager writer = new HPFFileManager(stm, EMMFileType.eHpf);
+            writer.DSN = Path.Combine(mDir, "flushed.hpf");
+            for (int c = 0; c < Names.Length; c++)
+            {
+                AnalogInputBlockChannel origin = new AnalogInputBlockChannel(null);
+                origin.Name = Names[c] + "->";
+                origin.Unit = Units[c];
+                origin.PerChannelSampleRate = DFController.Get().SampleRate;
+                origin.OriginChannel = origin;
+                DFStorageManager upstream = new DFStorageManager();
+                StorageManagerCDS source = new StorageManagerCDS(upstream, null);
+                source.Name = origin.Name + " (data source)";
+                upstream.InternalCDSList.Add(source);
+                StorageManagerChannel smc = new StorageManagerChannel(origin);
+                smc.FileManager = writer;
+                smc.OwnerCDPs.Add(new ChannelDataPath(Names[c], 1, null, EDFChannelDataType.eTimeSeries));
+                StorageManagerCDS cds = new StorageManagerCDS(stm, writer);
+                cds.FileManagerIndex = c;
+                smc.LocalChannelDataSource = cds;
+                smc.DataUser = new SignalCache.DataUser();
+                smc.DataUser.Attach(origin, upstream);
+                stm.InternalChannelList.Add(smc);
+            }
+            writer.PrepareBufferingForAcquire();
+            writer.OpenFileForReadWrite(DateTime.Now, new DBTestRun(), new DBSetRun(), new DBRepRun(), "");
+            int segment = (int)(DFController.Get().SampleRate / 2);
+            float[] samples = Enumerable.Range(1, segment).Select(i => (float)i).ToArray();
+            Action<long, int> readyOnFirstChannel = (t1, n) =>
+            {
+                SignalCache.CacheEntry ce = new SignalCache.CacheEntry();
+                ce.T1 = new Utilities.SampleTime(t1);
+                ce.T2 = new Utilities.SampleTime(t1 + n);
+                ce.Data = samples.Take(n).ToArray();
+                writer.HandleDataReady(stm.InternalChannelList[0].DataUser.ChannelDataSource,
+                    new SignalCache.DataUser.DataReadyEventArgs { mCe = ce, mT1 = ce.T1, mT2 = ce.T2 });
+            };
+            readyOnFirstChannel(segment, 10);   // the second segment is made first
+            readyOnFirstChannel(0, segment);    // the first, whole on one channel of two
+            writer.FlushWdc(true);
+            writer.WriteDataChunks();
+            writer.WriteIndexAndCloseFile();
+            writer.CloseFile();
+
+            HPFFileManager reader = Open(writer.DSN);
+            try
+            {
+                Assert.Equal(samples, reader.ReadDataMerge(0, 0, segment));
+            }
+            finally
+            {
+                reader.ForceCloseFile();
+            }
+        }
+
         // Events read back from a recording go into each cache entry's list in the order the
         // chunks give them: the list keeps them by start time and merges an occurrence into the
         // one of its definition that it overlaps.

@@ -788,6 +788,7 @@ namespace DF.HPFInterface
                     DataSegPendingTime.Add(ds);
                     DataSegs.Remove(ds);
                     minDataSegPendingTime = SampleTime.Min(minDataSegPendingTime, ds.inT);
+                    retVal = true;
                 }
             }
             else
@@ -1326,8 +1327,9 @@ namespace DF.HPFInterface
     {
         for (int i = 0; i < DataSegs.Count; i++)
         {
-            // A true result means the segment was removed from the list being walked. The index is
-            // stepped back so the next element, which has shifted into this slot, is not skipped.
+            // A true result means the segment was removed from the list being walked, written or
+            // moved to DataSegPendingTime. The index is stepped back so the next element, which has
+            // shifted into this slot, is not skipped.
             if (ProcessDataSegIfFinished(DataSegs[i], DFController.Get().CurrentDFTime, forceFlush))
             {
                 i--;
