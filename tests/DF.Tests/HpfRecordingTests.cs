@@ -26,9 +26,11 @@ namespace DF.Tests
 
         // Writes the channels the way SynchronousDFSaver does; without closing, the program stops
         // before the index is written.
-        string Record(bool close)
+        string Record(bool close, params long[] eventTimes)
         {
             DFController.Get().EDList = new EventDefinitionList();
+            EventDefinition above = new EventDefinition(EEventType.eGTRV1, true, "Above", "", 1, 0);
+            DFController.Get().EDList.Add(above);
             List<ChannelBase> channels = new List<ChannelBase>();
             EventOccuranceList[] events = new EventOccuranceList[Names.Length];
             for (int c = 0; c < Names.Length; c++)
@@ -44,6 +46,8 @@ namespace DF.Tests
                     mData[c][i] = (float)Math.Sin((c + 1) * i * 0.001) + c;
                 events[c] = new EventOccuranceList();
             }
+            foreach (long t in eventTimes)
+                events[0].Add(new EventOccurrence(above, new Utilities.SampleTime(t), new Utilities.SampleTime(10), null));
 
             HPFFileManager writer = new HPFFileManager(null, EMMFileType.eHpf);
             writer.DSN = Path.Combine(mDir, "recording.hpf");
@@ -173,6 +177,35 @@ namespace DF.Tests
             }
             finally
             {
+                reader.ForceCloseFile();
+            }
+        }
+
+        // A block of samples that fills more than one chunk writes each of its events once, in
+        // the chunk that holds the event's time.
+        [Fact]
+        public void EventsOfABlockFillingTwoChunksAreWrittenOnceInTheirChunks()
+        {
+            HPFFileManager reader = Open(Record(true, 100, 35000));
+            Reader raw = new Reader();
+            raw.Open(new OpenFileNoBuff(reader.DSN, FileAccess.Read));
+            try
+            {
+                List<long> times = new List<long>();
+                foreach (IndexDescriptor d in reader.IndexChunk.IndexDescriptors.Where(d => d.ChunkId == 20480))
+                {
+                    raw.Seek(d.FileOffset, SeekOrigin.Begin);
+                    foreach (EventOccurrenceData eod in raw.ReadEventDataChunk().Events)
+                    {
+                        Assert.InRange(eod.EventTime, d.DataStartIndex, d.DataStartIndex + d.PerChannelDataLengthInSamples - 1);
+                        times.Add(eod.EventTime);
+                    }
+                }
+                Assert.Equal(new long[] { 100, 35000 }, times.OrderBy(t => t));
+            }
+            finally
+            {
+                raw.Close();
                 reader.ForceCloseFile();
             }
         }

@@ -1044,15 +1044,23 @@ namespace DF.HPFInterface
                             EventDataChunk tEventChunkContainer = mWdcInProcess.EventChunks[chanIndex];
                             lock (tEventChunkContainer)
                             {
-                                mWdcInProcess.EventChunks[chanIndex].NumberOfEvents += newChannelEvents[chanIndex].Count;
                                 for (int eventIndex = 0; eventIndex < newChannelEvents[chanIndex].Count;
                                     eventIndex++)
                                 {
+                                    // A block can fill several chunks: each event goes to the one
+                                    // that holds its time, the first and last taking any before or
+                                    // after the block.
+                                    if ((consumed > 0 && newChannelEvents[chanIndex][eventIndex].Time < mCurrentSampleNumber) ||
+                                        (inputSpaceLeft < inValidPerChannelSamples && newChannelEvents[chanIndex][eventIndex].Time >= mCurrentSampleNumber + inputSpaceLeft))
+                                    {
+                                        continue;
+                                    }
                                     EventOccurrenceData eod;
                                     eod = new EventOccurrenceData();
                                     eod.CreateFromEO(newChannelEvents[chanIndex][eventIndex]);
                                     eod.channelIndex = chanIndex;
                                     mWdcInProcess.EventChunks[chanIndex].Events.Add(eod);
+                                    mWdcInProcess.EventChunks[chanIndex].NumberOfEvents++;
                                 }
                             }
                         }
@@ -1121,15 +1129,19 @@ namespace DF.HPFInterface
                             EventDataChunk tEventChunkContainer = mWdcInProcess.EventChunks[chanIndex];
                             lock (tEventChunkContainer)
                             {
-                                mWdcInProcess.EventChunks[chanIndex].NumberOfEvents +=
-                                    newChannelEvents[chanIndex].Count;
                                 for (int eventIndex = 0; eventIndex < newChannelEvents[chanIndex].Count;
                                     eventIndex++)
                                 {
+                                    // Events an earlier chunk of this block took are not added again.
+                                    if (consumed > 0 && newChannelEvents[chanIndex][eventIndex].Time < mCurrentSampleNumber)
+                                    {
+                                        continue;
+                                    }
                                     EventOccurrenceData eod = new EventOccurrenceData();
                                     eod.CreateFromEO(newChannelEvents[chanIndex][eventIndex]);
                                     eod.channelIndex = chanIndex;
                                     mWdcInProcess.EventChunks[chanIndex].Events.Add(eod);
+                                    mWdcInProcess.EventChunks[chanIndex].NumberOfEvents++;
                                 }
                             }
                         }
@@ -1206,15 +1218,23 @@ namespace DF.HPFInterface
                             EventDataChunk tEventChunkContainer = mWdcInProcess.EventChunks[chanIndex];
                             lock (tEventChunkContainer)
                             {
-                                mWdcInProcess.EventChunks[chanIndex].NumberOfEvents += newChannelEvents[chanIndex].Count;
                                 for (int eventIndex = 0; eventIndex < newChannelEvents[chanIndex].Count;
                                     eventIndex++)
                                 {
+                                    // A block can fill several chunks: each event goes to the one
+                                    // that holds its time, the first and last taking any before or
+                                    // after the block.
+                                    if ((consumed > 0 && newChannelEvents[chanIndex][eventIndex].Time < mCurrentSampleNumber) ||
+                                        (inputSpaceLeft < inValidPerChannelSamples && newChannelEvents[chanIndex][eventIndex].Time >= mCurrentSampleNumber + inputSpaceLeft))
+                                    {
+                                        continue;
+                                    }
                                     EventOccurrenceData eod;
                                     eod = new EventOccurrenceData();
                                     eod.CreateFromEO(newChannelEvents[chanIndex][eventIndex]);
                                     eod.channelIndex = chanIndex;
                                     mWdcInProcess.EventChunks[chanIndex].Events.Add(eod);
+                                    mWdcInProcess.EventChunks[chanIndex].NumberOfEvents++;
                                 }
                             }
                         }
@@ -1281,15 +1301,19 @@ namespace DF.HPFInterface
                             EventDataChunk tEventChunkContainer = mWdcInProcess.EventChunks[chanIndex];
                             lock (tEventChunkContainer)
                             {
-                                mWdcInProcess.EventChunks[chanIndex].NumberOfEvents +=
-                                    newChannelEvents[chanIndex].Count;
                                 for (int eventIndex = 0; eventIndex < newChannelEvents[chanIndex].Count;
                                     eventIndex++)
                                 {
+                                    // Events an earlier chunk of this block took are not added again.
+                                    if (consumed > 0 && newChannelEvents[chanIndex][eventIndex].Time < mCurrentSampleNumber)
+                                    {
+                                        continue;
+                                    }
                                     EventOccurrenceData eod = new EventOccurrenceData();
                                     eod.CreateFromEO(newChannelEvents[chanIndex][eventIndex]);
                                     eod.channelIndex = chanIndex;
                                     mWdcInProcess.EventChunks[chanIndex].Events.Add(eod);
+                                    mWdcInProcess.EventChunks[chanIndex].NumberOfEvents++;
                                 }
                             }
                         }
