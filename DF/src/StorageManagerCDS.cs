@@ -106,8 +106,8 @@ namespace DF
         }
         /// <summary>
         /// Returns true when the entry was requeued or needs no retry from this caller, false when
-        /// it loaded or the read may be retried later. A read exception is only traced and returns
-        /// true, leaving the entry pending.
+        /// it loaded or the read may be retried later. A read exception is traced and returns true,
+        /// leaving the entry unloaded and no longer pending.
         /// </summary>
         private bool CopyDataInternal(CacheEntry ce)
         {
@@ -129,6 +129,11 @@ namespace DF
                 catch (Exception x)
                 {
                     Trace.WriteLine("Error reading data into cache entry " + ce.Channel + " from file, " + x);
+                    // The entry is let go unloaded, as a new one is, so a later LoadData reads it
+                    // again and the cache can release it.
+                    ce.Data = null;
+                    ce.IoPending = false;
+                    ce.mLocked = false;
                     return true;
                 }
             }

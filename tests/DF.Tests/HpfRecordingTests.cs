@@ -181,6 +181,37 @@ namespace DF.Tests
             }
         }
 
+        // A read of a recording that fails, here while the file is cut short, leaves its cache
+        // entry unloaded: the next request of that range, once the file is whole, reads it again.
+        [Fact]
+        public void ReadThatFailedIsReadAgainOnTheNextRequest()
+        {
+            string file = Record(true);
+            byte[] whole = File.ReadAllBytes(file);
+            DFStorageManager stm = new DFStorageManager();
+            stm.CacheManager = new SignalCache.CacheManager();
+            HPFFileManager reader = new HPFFileManager(stm, EMMFileType.eHpf);
+            reader.DSN = file;
+            reader.OpenFileForRead();
+            StorageManagerChannel chan = new StorageManagerChannel();
+            StorageManagerCDS cds = new StorageManagerCDS(stm, reader);
+            cds.FileManagerIndex = 1;
+            chan.LocalChannelDataSource = cds;
+            try
+            {
+                using (FileStream cut = new FileStream(file, FileMode.Open, FileAccess.Write, FileShare.ReadWrite))
+                    cut.SetLength(4096);
+                new SynchronousDataGetter(chan, new Utilities.SampleTime(0), new Utilities.SampleTime(1000)).RetrieveData();
+                using (FileStream mend = new FileStream(file, FileMode.Open, FileAccess.Write, FileShare.ReadWrite))
+                    mend.Write(whole, 0, whole.Length);
+                Assert.Equal(mData[1].Take(1000), new SynchronousDataGetter(chan, new Utilities.SampleTime(0), new Utilities.SampleTime(1000)).RetrieveData());
+            }
+            finally
+            {
+                reader.ForceCloseFile();
+            }
+        }
+
         // A block of samples that fills more than one chunk writes each of its events once, in
         // the chunk that holds the event's time.
         [Fact]
