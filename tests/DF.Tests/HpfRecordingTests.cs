@@ -26,9 +26,11 @@ namespace DF.Tests
 
         // Writes the channels the way SynchronousDFSaver does; without closing, the program stops
         // before the index is written.
-        string Record(bool close)
+        string Record(bool close, params long[] eventTimes)
         {
             DFController.Get().EDList = new EventDefinitionList();
+            EventDefinition above = new EventDefinition(EEventType.eGTRV1, true, "Above", "", 1, 0);
+            DFController.Get().EDList.Add(above);
             List<ChannelBase> channels = new List<ChannelBase>();
             EventOccuranceList[] events = new EventOccuranceList[Names.Length];
             for (int c = 0; c < Names.Length; c++)
@@ -44,6 +46,8 @@ namespace DF.Tests
                     mData[c][i] = (float)Math.Sin((c + 1) * i * 0.001) + c;
                 events[c] = new EventOccuranceList();
             }
+            foreach (long t in eventTimes)
+                events[0].Add(new EventOccurrence(above, new Utilities.SampleTime(t), new Utilities.SampleTime(10), null));
 
             HPFFileManager writer = new HPFFileManager(null, EMMFileType.eHpf);
             writer.DSN = Path.Combine(mDir, "recording.hpf");
@@ -111,6 +115,128 @@ namespace DF.Tests
             }
             finally
             {
+                reader.ForceCloseFile();
+            }
+        }
+
+        // The stop's flush writes every segment still gathering, in whatever order the reads made
+        // them: a segment ahead of the written data waits, and the one after it in the list, here
+        // the run's first, is still written.
+        [Fact]
+        public void StopFlushWritesTheSegmentListedAfterOneThatWaits()
+        {
+            DFController.Get().EDList = new EventDefinitionList();
+            DFStorageManager stm = new DFStorageManager();
+            HPFFileManager writer = new HPFFileManager(stm, EMMFileType.eHpf);
+            writer.DSN = Path.Combine(mDir, "flushed.hpf");
+            for (int c = 0; c < Names.Length; c++)
+            {
+                AnalogInputBlockChannel origin = new AnalogInputBlockChannel(null);
+                origin.Name = Names[c] + "->";
+                origin.Unit = Units[c];
+                origin.PerChannelSampleRate = DFController.Get().SampleRate;
+                origin.OriginChannel = origin;
+                DFStorageManager upstream = new DFStorageManager();
+                StorageManagerCDS source = new StorageManagerCDS(upstream, null);
+                source.Name = origin.Name + " (data source)";
+                upstream.InternalCDSList.Add(source);
+                StorageManagerChannel smc = new StorageManagerChannel(origin);
+                smc.FileManager = writer;
+                smc.OwnerCDPs.Add(new ChannelDataPath(Names[c], 1, null, EDFChannelDataType.eTimeSeries));
+                StorageManagerCDS cds = new StorageManagerCDS(stm, writer);
+                cds.FileManagerIndex = c;
+                smc.LocalChannelDataSource = cds;
+                smc.DataUser = new SignalCache.DataUser();
+                smc.DataUser.Attach(origin, upstream);
+                stm.InternalChannelList.Add(smc);
+            }
+            writer.PrepareBufferingForAcquire();
+            writer.OpenFileForReadWrite(DateTime.Now, new DBTestRun(), new DBSetRun(), new DBRepRun(), "");
+            int segment = (int)(DFController.Get().SampleRate / 2);
+            float[] samples = Enumerable.Range(1, segment).Select(i => (float)i).ToArray();
+            Action<long, int> readyOnFirstChannel = (t1, n) =>
+            {
+                SignalCache.CacheEntry ce = new SignalCache.CacheEntry();
+                ce.T1 = new Utilities.SampleTime(t1);
+                ce.T2 = new Utilities.SampleTime(t1 + n);
+                ce.Data = samples.Take(n).ToArray();
+                writer.HandleDataReady(stm.InternalChannelList[0].DataUser.ChannelDataSource,
+                    new SignalCache.DataUser.DataReadyEventArgs { mCe = ce, mT1 = ce.T1, mT2 = ce.T2 });
+            };
+            readyOnFirstChannel(segment, 10);   // the second segment is made first
+            readyOnFirstChannel(0, segment);    // the first, whole on one channel of two
+            writer.FlushWdc(true);
+            writer.WriteDataChunks();
+            writer.WriteIndexAndCloseFile();
+            writer.CloseFile();
+
+            HPFFileManager reader = Open(writer.DSN);
+            try
+            {
+                Assert.Equal(samples, reader.ReadDataMerge(0, 0, segment));
+            }
+            finally
+            {
+                reader.ForceCloseFile();
+            }
+        }
+
+        // A read of a recording that fails, here while the file is cut short, leaves its cache
+        // entry unloaded: the next request of that range, once the file is whole, reads it again.
+        [Fact]
+        public void ReadThatFailedIsReadAgainOnTheNextRequest()
+        {
+            string file = Record(true);
+            byte[] whole = File.ReadAllBytes(file);
+            DFStorageManager stm = new DFStorageManager();
+            stm.CacheManager = new SignalCache.CacheManager();
+            HPFFileManager reader = new HPFFileManager(stm, EMMFileType.eHpf);
+            reader.DSN = file;
+            reader.OpenFileForRead();
+            StorageManagerChannel chan = new StorageManagerChannel();
+            StorageManagerCDS cds = new StorageManagerCDS(stm, reader);
+            cds.FileManagerIndex = 1;
+            chan.LocalChannelDataSource = cds;
+            try
+            {
+                using (FileStream cut = new FileStream(file, FileMode.Open, FileAccess.Write, FileShare.ReadWrite))
+                    cut.SetLength(4096);
+                new SynchronousDataGetter(chan, new Utilities.SampleTime(0), new Utilities.SampleTime(1000)).RetrieveData();
+                using (FileStream mend = new FileStream(file, FileMode.Open, FileAccess.Write, FileShare.ReadWrite))
+                    mend.Write(whole, 0, whole.Length);
+                Assert.Equal(mData[1].Take(1000), new SynchronousDataGetter(chan, new Utilities.SampleTime(0), new Utilities.SampleTime(1000)).RetrieveData());
+            }
+            finally
+            {
+                reader.ForceCloseFile();
+            }
+        }
+
+        // A block of samples that fills more than one chunk writes each of its events once, in
+        // the chunk that holds the event's time.
+        [Fact]
+        public void EventsOfABlockFillingTwoChunksAreWrittenOnceInTheirChunks()
+        {
+            HPFFileManager reader = Open(Record(true, 100, 35000));
+            Reader raw = new Reader();
+            raw.Open(new OpenFileNoBuff(reader.DSN, FileAccess.Read));
+            try
+            {
+                List<long> times = new List<long>();
+                foreach (IndexDescriptor d in reader.IndexChunk.IndexDescriptors.Where(d => d.ChunkId == 20480))
+                {
+                    raw.Seek(d.FileOffset, SeekOrigin.Begin);
+                    foreach (EventOccurrenceData eod in raw.ReadEventDataChunk().Events)
+                    {
+                        Assert.InRange(eod.EventTime, d.DataStartIndex, d.DataStartIndex + d.PerChannelDataLengthInSamples - 1);
+                        times.Add(eod.EventTime);
+                    }
+                }
+                Assert.Equal(new long[] { 100, 35000 }, times.OrderBy(t => t));
+            }
+            finally
+            {
+                raw.Close();
                 reader.ForceCloseFile();
             }
         }

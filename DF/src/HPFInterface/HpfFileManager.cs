@@ -145,8 +145,8 @@ namespace DF.HPFInterface
                     lock (mWriteDataQueue.SyncRoot)
                     {
                         // The chunk is only dequeued after it has been written. Until then it
-                        // stays visible in the queue. If the write throws, it remains at the head
-                        // and the loop tries it again.
+                        // stays visible in the queue. If the write throws, the catch below drops
+                        // it, so the chunks behind it are still written.
                         wdc = mWriteDataQueue.Peek();
                         WriteData(wdc);
                         WriteEvents(wdc);
@@ -168,6 +168,10 @@ namespace DF.HPFInterface
                 catch (Exception ex)
                 {
                     Trace.WriteLine("Error writing chunk: " + ex);
+                    lock (mWriteDataQueue.SyncRoot)
+                    {
+                        mWriteDataQueue.Dequeue();
+                    }
                 }
             }
         }
@@ -784,6 +788,7 @@ namespace DF.HPFInterface
                     DataSegPendingTime.Add(ds);
                     DataSegs.Remove(ds);
                     minDataSegPendingTime = SampleTime.Min(minDataSegPendingTime, ds.inT);
+                    retVal = true;
                 }
             }
             else
@@ -1039,15 +1044,23 @@ namespace DF.HPFInterface
                             EventDataChunk tEventChunkContainer = mWdcInProcess.EventChunks[chanIndex];
                             lock (tEventChunkContainer)
                             {
-                                mWdcInProcess.EventChunks[chanIndex].NumberOfEvents += newChannelEvents[chanIndex].Count;
                                 for (int eventIndex = 0; eventIndex < newChannelEvents[chanIndex].Count;
                                     eventIndex++)
                                 {
+                                    // A block can fill several chunks: each event goes to the one
+                                    // that holds its time, the first and last taking any before or
+                                    // after the block.
+                                    if ((consumed > 0 && newChannelEvents[chanIndex][eventIndex].Time < mCurrentSampleNumber) ||
+                                        (inputSpaceLeft < inValidPerChannelSamples && newChannelEvents[chanIndex][eventIndex].Time >= mCurrentSampleNumber + inputSpaceLeft))
+                                    {
+                                        continue;
+                                    }
                                     EventOccurrenceData eod;
                                     eod = new EventOccurrenceData();
                                     eod.CreateFromEO(newChannelEvents[chanIndex][eventIndex]);
                                     eod.channelIndex = chanIndex;
                                     mWdcInProcess.EventChunks[chanIndex].Events.Add(eod);
+                                    mWdcInProcess.EventChunks[chanIndex].NumberOfEvents++;
                                 }
                             }
                         }
@@ -1116,15 +1129,19 @@ namespace DF.HPFInterface
                             EventDataChunk tEventChunkContainer = mWdcInProcess.EventChunks[chanIndex];
                             lock (tEventChunkContainer)
                             {
-                                mWdcInProcess.EventChunks[chanIndex].NumberOfEvents +=
-                                    newChannelEvents[chanIndex].Count;
                                 for (int eventIndex = 0; eventIndex < newChannelEvents[chanIndex].Count;
                                     eventIndex++)
                                 {
+                                    // Events an earlier chunk of this block took are not added again.
+                                    if (consumed > 0 && newChannelEvents[chanIndex][eventIndex].Time < mCurrentSampleNumber)
+                                    {
+                                        continue;
+                                    }
                                     EventOccurrenceData eod = new EventOccurrenceData();
                                     eod.CreateFromEO(newChannelEvents[chanIndex][eventIndex]);
                                     eod.channelIndex = chanIndex;
                                     mWdcInProcess.EventChunks[chanIndex].Events.Add(eod);
+                                    mWdcInProcess.EventChunks[chanIndex].NumberOfEvents++;
                                 }
                             }
                         }
@@ -1201,15 +1218,23 @@ namespace DF.HPFInterface
                             EventDataChunk tEventChunkContainer = mWdcInProcess.EventChunks[chanIndex];
                             lock (tEventChunkContainer)
                             {
-                                mWdcInProcess.EventChunks[chanIndex].NumberOfEvents += newChannelEvents[chanIndex].Count;
                                 for (int eventIndex = 0; eventIndex < newChannelEvents[chanIndex].Count;
                                     eventIndex++)
                                 {
+                                    // A block can fill several chunks: each event goes to the one
+                                    // that holds its time, the first and last taking any before or
+                                    // after the block.
+                                    if ((consumed > 0 && newChannelEvents[chanIndex][eventIndex].Time < mCurrentSampleNumber) ||
+                                        (inputSpaceLeft < inValidPerChannelSamples && newChannelEvents[chanIndex][eventIndex].Time >= mCurrentSampleNumber + inputSpaceLeft))
+                                    {
+                                        continue;
+                                    }
                                     EventOccurrenceData eod;
                                     eod = new EventOccurrenceData();
                                     eod.CreateFromEO(newChannelEvents[chanIndex][eventIndex]);
                                     eod.channelIndex = chanIndex;
                                     mWdcInProcess.EventChunks[chanIndex].Events.Add(eod);
+                                    mWdcInProcess.EventChunks[chanIndex].NumberOfEvents++;
                                 }
                             }
                         }
@@ -1276,15 +1301,19 @@ namespace DF.HPFInterface
                             EventDataChunk tEventChunkContainer = mWdcInProcess.EventChunks[chanIndex];
                             lock (tEventChunkContainer)
                             {
-                                mWdcInProcess.EventChunks[chanIndex].NumberOfEvents +=
-                                    newChannelEvents[chanIndex].Count;
                                 for (int eventIndex = 0; eventIndex < newChannelEvents[chanIndex].Count;
                                     eventIndex++)
                                 {
+                                    // Events an earlier chunk of this block took are not added again.
+                                    if (consumed > 0 && newChannelEvents[chanIndex][eventIndex].Time < mCurrentSampleNumber)
+                                    {
+                                        continue;
+                                    }
                                     EventOccurrenceData eod = new EventOccurrenceData();
                                     eod.CreateFromEO(newChannelEvents[chanIndex][eventIndex]);
                                     eod.channelIndex = chanIndex;
                                     mWdcInProcess.EventChunks[chanIndex].Events.Add(eod);
+                                    mWdcInProcess.EventChunks[chanIndex].NumberOfEvents++;
                                 }
                             }
                         }
@@ -1322,8 +1351,9 @@ namespace DF.HPFInterface
     {
         for (int i = 0; i < DataSegs.Count; i++)
         {
-            // A true result means the segment was removed from the list being walked. The index is
-            // stepped back so the next element, which has shifted into this slot, is not skipped.
+            // A true result means the segment was removed from the list being walked, written or
+            // moved to DataSegPendingTime. The index is stepped back so the next element, which has
+            // shifted into this slot, is not skipped.
             if (ProcessDataSegIfFinished(DataSegs[i], DFController.Get().CurrentDFTime, forceFlush))
             {
                 i--;
