@@ -1692,7 +1692,9 @@ namespace SensorBaseControl
                     filterUpsampleImu[i] = new ButterworthLowpassFilter(4, auxSampleFreq, Math.Min(inputSamplingFreqImu[i], (auxSampleFreq / 2) - 1));
             }
 
-            if (WSSettingsManager.Get().Settings[0].OrientationEnabled)
+            // The run keeps the orientation setting it starts with, for which its filters are made.
+            bool orientationEnabled = WSSettingsManager.Get().Settings[0].OrientationEnabled;
+            if (orientationEnabled)
             {
                 WSSettings odFilterSettings = WSSettingsManager.Get().Settings[0];
                 for (var i = 0; i < mOrientationFilters.Length; i++)
@@ -1853,7 +1855,7 @@ namespace SensorBaseControl
                 {
                     m_ws.TriggerHandled();
 
-                    if (WSSettingsManager.Get().Settings[0].OrientationEnabled)
+                    if (orientationEnabled)
                     {
 
                         for (int j = 0; j < CHANNEL_COUNT * m_ws.BaseCount / 4; j++)
@@ -2059,12 +2061,12 @@ namespace SensorBaseControl
                         }
                     }
 
-                    byte[] dataIMU = new byte[(WSSettingsManager.Get().Settings[0].OrientationEnabled ? totalComputedChannels : numBytesIMU) * 4];
+                    byte[] dataIMU = new byte[(orientationEnabled ? totalComputedChannels : numBytesIMU) * 4];
 
 
                     start1 = 0;
 
-                    if (WSSettingsManager.Get().Settings[0].OrientationEnabled)
+                    if (orientationEnabled)
                     {
                         for (int i = 0; i < mOrientationResult[0].Count; i++)
                         {

@@ -226,6 +226,29 @@ namespace SensorBaseControl.Tests
                 Assert.Equal("BYE", c.Send("QUIT"));
             }
         }
+
+        [Fact]
+        public void OrientationFilterSwitchedOnWhileRunningWaitsForTheNextStart()
+        {
+            using (SdkClient c = new SdkClient())
+            using (SdkData d = new SdkData())
+            {
+                try
+                {
+                    Assert.Equal("OK", c.Send("START"));
+                    Assert.Equal("ON", c.Send("ORIENTATION FILTER ON"));
+                    Thread.Sleep(1500);
+                    Assert.Equal("OK", c.Send("STOP"));
+                }
+                finally
+                {
+                    c.Send("ORIENTATION FILTER OFF");
+                }
+                // The IMU port kept its nine raw channels a slot: the sensor at rest feels 1 g along Z.
+                Assert.Equal(new[] { 0f, 0f, 1f, 0f, 0f, 0f }, d.Rows(3, 144).Last().Skip(9).Take(6));
+                Assert.Equal("BYE", c.Send("QUIT"));
+            }
+        }
     }
 
     /// <summary>
