@@ -615,6 +615,8 @@ namespace SensorBaseControl
                 }
                 else if (tokens[1].Equals("COMPATIBILITY"))
                 {
+                    if (tokens.Length < 3)
+                        return COMMAND_ERR;
                     if (tokens[2].Equals("ON"))
                     {
                         backwardsCompatibility = true;
@@ -723,6 +725,8 @@ namespace SensorBaseControl
             if (message.StartsWith("SENSOR")) //secondary base support added
             {
                 string[] tokens = message.Split(' ');
+                if (tokens.Length < 3)
+                    return COMMAND_ERR;
                 int sensorNum = Int32.Parse(tokens[1]) - 1;
                 int baseIndex = (int)(Math.Floor(sensorNum / 16.0));//0 for sensors 1-16, 1 for sensors 17-32
                 int sensorChannels = 0;
@@ -785,6 +789,8 @@ namespace SensorBaseControl
                             return "PLEASE USE MODE TO SET FLEX SENSOR RANGE";
                         if (sensType < FIRST_SETTABLE_SENSOR_TYPE)
                             return ("SENSOR TYPE " + sensType + " DOES NOT SUPPORT SETTING RANGE");
+                        if (tokens.Length < 4)
+                            return COMMAND_ERR;
                         upDown = false;
                         if (tokens[3].Contains("HIGH"))
                         {
@@ -815,6 +821,8 @@ namespace SensorBaseControl
                             return "PLEASE USE MODE TO SET FLEX SENSOR BANDWIDTH";
                         if (sensType < FIRST_SETTABLE_SENSOR_TYPE)
                             return ("SENSOR TYPE " + sensType + " DOES NOT SUPPORT SETTING BANDWIDTH");
+                        if (tokens.Length < 4)
+                            return COMMAND_ERR;
                         upDown = false;
                         if (tokens[3].Contains("NARROW"))
                         {
@@ -841,6 +849,8 @@ namespace SensorBaseControl
                         return ("SENSOR " + (sensorNum + 1) + " SET TO " + (settings[baseIndex].DigitalOutput1[sensorIndex] ? "WIDE" : "NARROW") + " BANDWIDTH");
                     case "SETMODE":
 
+                        if (tokens.Length < 4)
+                            return COMMAND_ERR;
                         int sampleMode = (Int32.Parse(tokens[3])) - 1;
                         string m_message = "";
                         if (sensType < FIRST_SETTABLE_SENSOR_TYPE)
@@ -876,6 +886,8 @@ namespace SensorBaseControl
 
                         return (settings[baseIndex].SensorSampleMode[sensorIndex] + "");
                     case "CHANNEL":
+                        if (tokens.Length < 4)
+                            return COMMAND_ERR;
                         int channel = (Int32.Parse(tokens[3])) - 1;
                         var tmpChans = new List<Channel>(m_ws.sensors[sensorNum].Chans.Where(i => i.Active));
                         if (channel > tmpChans.Count - 1)
@@ -1120,7 +1132,7 @@ namespace SensorBaseControl
             if (message.StartsWith("ORIENTATION FILTER"))
             {
                 String[] tokens = message.Split(' ');
-                if (tokens.Length > 4)
+                if (tokens.Length > 4 || tokens.Length < 3)
                     return COMMAND_NAK;
                 switch (tokens[2])
                 {
@@ -1192,7 +1204,7 @@ namespace SensorBaseControl
             if (message.StartsWith("ORIENTATION PATH"))
             {
                 string[] tokens = message.Split(' ');
-                if (tokens.Length < 2)
+                if (tokens.Length < 3)
                     return COMMAND_NAK;
                 if (tokens[2] != null)
                 {

@@ -61,6 +61,9 @@ namespace SensorBaseControl.Tests
                     { "BACKWARDS COMPATIBILITY?", "YES" }, { "MASTER?", "YES" }, { "SLAVE?", "NO" },
                     { "ORIENTATION FILTER ZERO", "ZERO" }, { "ORIENTATION FILTER VERSION?", "3.5.9" },
                     { "ORIENTATION DATA FORMAT?", "QUAT" }, { "HELLO", "INVALID COMMAND" },
+                    // A command without its argument is refused.
+                    { "ORIENTATION PATH", "INVALID COMMAND" }, { "ORIENTATION FILTER", "INVALID COMMAND" }, { "BACKWARDS COMPATIBILITY", "CANNOT COMPLETE" },
+                    { "SENSOR 1", "CANNOT COMPLETE" }, { "SENSOR 1 SETMODE", "CANNOT COMPLETE" }, { "SENSOR 1 CHANNEL", "CANNOT COMPLETE" },
                 };
                 for (int i = 0; i < replies.GetLength(0); i++)
                     Assert.Equal(replies[i, 0] + " -> " + replies[i, 1], replies[i, 0] + " -> " + c.Send(replies[i, 0]));
@@ -287,6 +290,7 @@ namespace SensorBaseControl.Tests
                     { "SENSOR 19 SETBANDWIDTH WIDE", "SENSOR 19 BANDWIDTH SET TO WIDE" },
                     { "SENSOR 19 BANDWIDTH?", "SENSOR 19 SET TO WIDE BANDWIDTH" },
                     { "SENSOR 19 SETBANDWIDTH NARROW", "SENSOR 19 BANDWIDTH SET TO NARROW" },
+                    { "SENSOR 19 SETRANGE", "CANNOT COMPLETE" }, { "SENSOR 19 SETBANDWIDTH", "CANNOT COMPLETE" },
                 };
                 for (int i = 0; i < replies.GetLength(0); i++)
                     Assert.Equal(replies[i, 0] + " -> " + replies[i, 1], replies[i, 0] + " -> " + c.Send(replies[i, 0]));
