@@ -890,7 +890,7 @@ namespace SensorBaseControl
                             return COMMAND_ERR;
                         int channel = (Int32.Parse(tokens[3])) - 1;
                         var tmpChans = new List<Channel>(m_ws.sensors[sensorNum].Chans.Where(i => i.Active));
-                        if (channel > tmpChans.Count - 1)
+                        if (channel < 0 || channel > tmpChans.Count - 1)
                         {
                             return "INVALID CHANNEL NUMBER";
                         }

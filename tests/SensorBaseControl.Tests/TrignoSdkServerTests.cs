@@ -47,7 +47,7 @@ namespace SensorBaseControl.Tests
                     { "SENSOR 2 CHANNELCOUNT?", "10" }, { "SENSOR 2 AUXCHANNELCOUNT?", "9" }, { "SENSOR 3 STARTINDEX?", "3" },
                     { "SENSOR 1 CHANNEL 1 SAMPLES?", "26" }, { "SENSOR 2 CHANNEL 1 SAMPLES?", "15" },
                     { "SENSOR 2 CHANNEL 2 UNITS?", "g" }, { "SENSOR 2 CHANNEL 10 UNITS?", "uT" },
-                    { "SENSOR 2 CHANNEL 11 UNITS?", "INVALID CHANNEL NUMBER" },
+                    { "SENSOR 2 CHANNEL 11 UNITS?", "INVALID CHANNEL NUMBER" }, { "SENSOR 2 CHANNEL 0 UNITS?", "INVALID CHANNEL NUMBER" },
                     // The old SDK's modes 1-4 of a sensor type below 14, kept as its sampling mode.
                     { "SENSOR 1 SETMODE 1", "Sensor 1 set to MODE 1" }, { "SENSOR 1 MODE?", "1" },
                     { "SENSOR 1 SETMODE 2", "Sensor 1 set to MODE 2" }, { "SENSOR 1 MODE?", "2" },
