@@ -180,8 +180,9 @@ namespace OrientationFilter
             }
 
 
+            // The 6-axis update measures no step, so only the 9-axis one can set OfConverged.
             // Once true, OfConverged stays set until Reset.
-            if(!OfConverged) OfConverged = ConvergenceTest();
+            if(!OfConverged && MagEnabled) OfConverged = ConvergenceTest();
 
         }
 

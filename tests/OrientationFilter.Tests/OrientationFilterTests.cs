@@ -71,6 +71,14 @@ namespace OrientationFilter.Tests
         }
 
         [Fact]
+        public void WithoutTheMagnetometerTheFilterDoesNotClaimToHaveConverged()
+        {
+            var filter = new ImFilter(0.006756757f, 0.0001f, false) { Enabled = true };
+            filter.UpdateImFilter(0.5, -0.2, 0.1, 0.3, -0.4, 0.85, 0, 0, 0);
+            Assert.False(filter.OfConverged);
+        }
+
+        [Fact]
         public void MagCalibrationMapsADistortedSphereBackOntoASphere()
         {
             var directions = Directions(2000, 180);
