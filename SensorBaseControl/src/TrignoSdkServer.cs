@@ -615,6 +615,8 @@ namespace SensorBaseControl
                 }
                 else if (tokens[1].Equals("COMPATIBILITY"))
                 {
+                    if (tokens.Length < 3)
+                        return COMMAND_ERR;
                     if (tokens[2].Equals("ON"))
                     {
                         backwardsCompatibility = true;
@@ -723,6 +725,8 @@ namespace SensorBaseControl
             if (message.StartsWith("SENSOR")) //secondary base support added
             {
                 string[] tokens = message.Split(' ');
+                if (tokens.Length < 3)
+                    return COMMAND_ERR;
                 int sensorNum = Int32.Parse(tokens[1]) - 1;
                 int baseIndex = (int)(Math.Floor(sensorNum / 16.0));//0 for sensors 1-16, 1 for sensors 17-32
                 int sensorChannels = 0;
@@ -785,6 +789,8 @@ namespace SensorBaseControl
                             return "PLEASE USE MODE TO SET FLEX SENSOR RANGE";
                         if (sensType < FIRST_SETTABLE_SENSOR_TYPE)
                             return ("SENSOR TYPE " + sensType + " DOES NOT SUPPORT SETTING RANGE");
+                        if (tokens.Length < 4)
+                            return COMMAND_ERR;
                         upDown = false;
                         if (tokens[3].Contains("HIGH"))
                         {
@@ -815,6 +821,8 @@ namespace SensorBaseControl
                             return "PLEASE USE MODE TO SET FLEX SENSOR BANDWIDTH";
                         if (sensType < FIRST_SETTABLE_SENSOR_TYPE)
                             return ("SENSOR TYPE " + sensType + " DOES NOT SUPPORT SETTING BANDWIDTH");
+                        if (tokens.Length < 4)
+                            return COMMAND_ERR;
                         upDown = false;
                         if (tokens[3].Contains("NARROW"))
                         {
@@ -841,6 +849,8 @@ namespace SensorBaseControl
                         return ("SENSOR " + (sensorNum + 1) + " SET TO " + (settings[baseIndex].DigitalOutput1[sensorIndex] ? "WIDE" : "NARROW") + " BANDWIDTH");
                     case "SETMODE":
 
+                        if (tokens.Length < 4)
+                            return COMMAND_ERR;
                         int sampleMode = (Int32.Parse(tokens[3])) - 1;
                         string m_message = "";
                         if (sensType < FIRST_SETTABLE_SENSOR_TYPE)
@@ -876,9 +886,11 @@ namespace SensorBaseControl
 
                         return (settings[baseIndex].SensorSampleMode[sensorIndex] + "");
                     case "CHANNEL":
+                        if (tokens.Length < 4)
+                            return COMMAND_ERR;
                         int channel = (Int32.Parse(tokens[3])) - 1;
                         var tmpChans = new List<Channel>(m_ws.sensors[sensorNum].Chans.Where(i => i.Active));
-                        if (channel > tmpChans.Count - 1)
+                        if (channel < 0 || channel > tmpChans.Count - 1)
                         {
                             return "INVALID CHANNEL NUMBER";
                         }
@@ -1120,7 +1132,7 @@ namespace SensorBaseControl
             if (message.StartsWith("ORIENTATION FILTER"))
             {
                 String[] tokens = message.Split(' ');
-                if (tokens.Length > 4)
+                if (tokens.Length > 4 || tokens.Length < 3)
                     return COMMAND_NAK;
                 switch (tokens[2])
                 {
@@ -1192,7 +1204,7 @@ namespace SensorBaseControl
             if (message.StartsWith("ORIENTATION PATH"))
             {
                 string[] tokens = message.Split(' ');
-                if (tokens.Length < 2)
+                if (tokens.Length < 3)
                     return COMMAND_NAK;
                 if (tokens[2] != null)
                 {
@@ -1692,7 +1704,9 @@ namespace SensorBaseControl
                     filterUpsampleImu[i] = new ButterworthLowpassFilter(4, auxSampleFreq, Math.Min(inputSamplingFreqImu[i], (auxSampleFreq / 2) - 1));
             }
 
-            if (WSSettingsManager.Get().Settings[0].OrientationEnabled)
+            // The run keeps the orientation setting it starts with, for which its filters are made.
+            bool orientationEnabled = WSSettingsManager.Get().Settings[0].OrientationEnabled;
+            if (orientationEnabled)
             {
                 WSSettings odFilterSettings = WSSettingsManager.Get().Settings[0];
                 for (var i = 0; i < mOrientationFilters.Length; i++)
@@ -1853,7 +1867,7 @@ namespace SensorBaseControl
                 {
                     m_ws.TriggerHandled();
 
-                    if (WSSettingsManager.Get().Settings[0].OrientationEnabled)
+                    if (orientationEnabled)
                     {
 
                         for (int j = 0; j < CHANNEL_COUNT * m_ws.BaseCount / 4; j++)
@@ -2059,12 +2073,12 @@ namespace SensorBaseControl
                         }
                     }
 
-                    byte[] dataIMU = new byte[(WSSettingsManager.Get().Settings[0].OrientationEnabled ? totalComputedChannels : numBytesIMU) * 4];
+                    byte[] dataIMU = new byte[(orientationEnabled ? totalComputedChannels : numBytesIMU) * 4];
 
 
                     start1 = 0;
 
-                    if (WSSettingsManager.Get().Settings[0].OrientationEnabled)
+                    if (orientationEnabled)
                     {
                         for (int i = 0; i < mOrientationResult[0].Count; i++)
                         {

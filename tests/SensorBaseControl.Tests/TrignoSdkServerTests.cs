@@ -47,7 +47,7 @@ namespace SensorBaseControl.Tests
                     { "SENSOR 2 CHANNELCOUNT?", "10" }, { "SENSOR 2 AUXCHANNELCOUNT?", "9" }, { "SENSOR 3 STARTINDEX?", "3" },
                     { "SENSOR 1 CHANNEL 1 SAMPLES?", "26" }, { "SENSOR 2 CHANNEL 1 SAMPLES?", "15" },
                     { "SENSOR 2 CHANNEL 2 UNITS?", "g" }, { "SENSOR 2 CHANNEL 10 UNITS?", "uT" },
-                    { "SENSOR 2 CHANNEL 11 UNITS?", "INVALID CHANNEL NUMBER" },
+                    { "SENSOR 2 CHANNEL 11 UNITS?", "INVALID CHANNEL NUMBER" }, { "SENSOR 2 CHANNEL 0 UNITS?", "INVALID CHANNEL NUMBER" },
                     // The old SDK's modes 1-4 of a sensor type below 14, kept as its sampling mode.
                     { "SENSOR 1 SETMODE 1", "Sensor 1 set to MODE 1" }, { "SENSOR 1 MODE?", "1" },
                     { "SENSOR 1 SETMODE 2", "Sensor 1 set to MODE 2" }, { "SENSOR 1 MODE?", "2" },
@@ -61,6 +61,9 @@ namespace SensorBaseControl.Tests
                     { "BACKWARDS COMPATIBILITY?", "YES" }, { "MASTER?", "YES" }, { "SLAVE?", "NO" },
                     { "ORIENTATION FILTER ZERO", "ZERO" }, { "ORIENTATION FILTER VERSION?", "3.5.9" },
                     { "ORIENTATION DATA FORMAT?", "QUAT" }, { "HELLO", "INVALID COMMAND" },
+                    // A command without its argument is refused.
+                    { "ORIENTATION PATH", "INVALID COMMAND" }, { "ORIENTATION FILTER", "INVALID COMMAND" }, { "BACKWARDS COMPATIBILITY", "CANNOT COMPLETE" },
+                    { "SENSOR 1", "CANNOT COMPLETE" }, { "SENSOR 1 SETMODE", "CANNOT COMPLETE" }, { "SENSOR 1 CHANNEL", "CANNOT COMPLETE" },
                 };
                 for (int i = 0; i < replies.GetLength(0); i++)
                     Assert.Equal(replies[i, 0] + " -> " + replies[i, 1], replies[i, 0] + " -> " + c.Send(replies[i, 0]));
@@ -226,6 +229,29 @@ namespace SensorBaseControl.Tests
                 Assert.Equal("BYE", c.Send("QUIT"));
             }
         }
+
+        [Fact]
+        public void OrientationFilterSwitchedOnWhileRunningWaitsForTheNextStart()
+        {
+            using (SdkClient c = new SdkClient())
+            using (SdkData d = new SdkData())
+            {
+                try
+                {
+                    Assert.Equal("OK", c.Send("START"));
+                    Assert.Equal("ON", c.Send("ORIENTATION FILTER ON"));
+                    Thread.Sleep(1500);
+                    Assert.Equal("OK", c.Send("STOP"));
+                }
+                finally
+                {
+                    c.Send("ORIENTATION FILTER OFF");
+                }
+                // The IMU port kept its nine raw channels a slot: the sensor at rest feels 1 g along Z.
+                Assert.Equal(new[] { 0f, 0f, 1f, 0f, 0f, 0f }, d.Rows(3, 144).Last().Skip(9).Take(6));
+                Assert.Equal("BYE", c.Send("QUIT"));
+            }
+        }
     }
 
     /// <summary>
@@ -264,6 +290,7 @@ namespace SensorBaseControl.Tests
                     { "SENSOR 19 SETBANDWIDTH WIDE", "SENSOR 19 BANDWIDTH SET TO WIDE" },
                     { "SENSOR 19 BANDWIDTH?", "SENSOR 19 SET TO WIDE BANDWIDTH" },
                     { "SENSOR 19 SETBANDWIDTH NARROW", "SENSOR 19 BANDWIDTH SET TO NARROW" },
+                    { "SENSOR 19 SETRANGE", "CANNOT COMPLETE" }, { "SENSOR 19 SETBANDWIDTH", "CANNOT COMPLETE" },
                 };
                 for (int i = 0; i < replies.GetLength(0); i++)
                     Assert.Equal(replies[i, 0] + " -> " + replies[i, 1], replies[i, 0] + " -> " + c.Send(replies[i, 0]));
