@@ -192,6 +192,28 @@ namespace SensorBaseControl.Tests
             }
         }
 
+        // A sensor whose mode sends two packets a frame (SlotCount 2) in the first slot of the
+        // second base: its start gives the slot four on to it, in that base's own settings. (The
+        // stand-in's sample-mode table has no mode 0x03FF, which the next start would load: the
+        // slot is given back before the window closes.)
+        [Fact]
+        public void StartAnalogRunsATwoSlotSensorOnTheSecondBase()
+        {
+            UseBases("1", "1");
+            using (new Dialogs())
+            using (BaseControlWindow w = Open())
+            {
+                WS ws = Get<WS>(w, "ws");
+                ws.sensors[16].SlotCount = 2;
+                Get<Button>(w, "StartButton").PerformClick();
+                Pump(1500);
+                Assert.True(ws.sensors[16].GetRawFrameCount() > 0);
+                Assert.Equal(0x03FF, WSSettingsManager.Get().Settings[1].SensorSampleMode[4]);
+                WSSettingsManager.Get().Settings[1].SensorSampleMode[4] = 0;
+                w.Close();
+            }
+        }
+
         [Fact]
         public void ConfigureSavesTheBaseSettingsAndResumesMonitoring()
         {

@@ -972,19 +972,19 @@ namespace DF.Trigno
                         case 1:
                             break;
                         case 2:
-                            currSettings.SensorSampleMode[i + 4 + baseOffset * 16] = 0x03FF;//1024;
+                            currSettings.SensorSampleMode[i + 4] = 0x03FF;//1024;
                             sensors[i + 4 + baseOffset * 16].SlotCount = 2;
                             break;
                         case 3:
-                            currSettings.SensorSampleMode[i + 4 + baseOffset * 16] = 0x03FF;//MIGHT BE 1024;
-                            currSettings.SensorSampleMode[i + 8 + baseOffset * 16] = 0x03FF;//MIGHT BE 1024;
+                            currSettings.SensorSampleMode[i + 4] = 0x03FF;//MIGHT BE 1024;
+                            currSettings.SensorSampleMode[i + 8] = 0x03FF;//MIGHT BE 1024;
                             sensors[i + 4 + baseOffset * 16].SlotCount = 3;
                             sensors[i + 8 + baseOffset * 16].SlotCount = 3;
                             break;
                         case 4:
-                            currSettings.SensorSampleMode[i + 4 + baseOffset * 16] = 0x03FF;//1024 MIGHT BE 1024;
-                            currSettings.SensorSampleMode[i + 8 + baseOffset * 16] = 0x03FF;//1024 MIGHT BE 1024;
-                            currSettings.SensorSampleMode[i + 12 + baseOffset * 16] = 0x03FF;//1024 MIGHT BE 1024;
+                            currSettings.SensorSampleMode[i + 4] = 0x03FF;//1024 MIGHT BE 1024;
+                            currSettings.SensorSampleMode[i + 8] = 0x03FF;//1024 MIGHT BE 1024;
+                            currSettings.SensorSampleMode[i + 12] = 0x03FF;//1024 MIGHT BE 1024;
                             sensors[i + 4 + baseOffset * 16].SlotCount = 4;
                             sensors[i + 8 + baseOffset * 16].SlotCount = 4;
                             sensors[i + 12 + baseOffset * 16].SlotCount = 4;
@@ -998,7 +998,7 @@ namespace DF.Trigno
                     int slotCount = sensors[i + baseOffset * 16].SlotCount;
                     if (slotCount == 2)
                     {
-                        currSettings.SensorSampleMode[i + 4 + baseOffset * 16] = 0x03FF;//1024 MIGHT BE 1024;
+                        currSettings.SensorSampleMode[i + 4] = 0x03FF;//1024 MIGHT BE 1024;
                         sensors[i + 4 + baseOffset * 16].SlotCount = 2;
                     }
                 }
