@@ -192,6 +192,31 @@ namespace SensorBaseControl.Tests
             }
         }
 
+        // A byte lost on the USB line: the read thread resynchronizes once, at the base's next
+        // battery frame, and the sensor's frames go on.
+        [Fact]
+        public void StartAnalogResynchronizesOnceAfterALostByte()
+        {
+            UseBases("1,3");
+            using (new Dialogs())
+            using (BaseControlWindow w = Open())
+            {
+                WS ws = Get<WS>(w, "ws");
+                List<string> messages = Get<List<string>>(Base.Sysout.Get().MessageBar, "mPastMessages");
+                Get<Button>(w, "StartButton").PerformClick();
+                Pump(1000);
+                int before = messages.Count(m => m.Contains("USB resynchronization")), frames = ws.sensors[0].GetRawFrameCount();
+                byte lost = 0;
+                int n = 0;
+                while (n == 0)
+                    SLUSBXpressDLL.SI_Read(Get<uint>(ws.BaseCommsInstances[0], "hUSBDevice"), ref lost, 1, ref n, 0);
+                Pump(2000);
+                Assert.Equal(before + 1, messages.Count(m => m.Contains("USB resynchronization")));
+                Assert.True(ws.sensors[0].GetRawFrameCount() > frames + 100);
+                w.Close();
+            }
+        }
+
         // A sensor whose mode sends two packets a frame (SlotCount 2) in the first slot of the
         // second base: its start gives the slot four on to it, in that base's own settings. (The
         // stand-in's sample-mode table has no mode 0x03FF, which the next start would load: the

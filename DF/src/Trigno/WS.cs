@@ -1154,12 +1154,13 @@ namespace DF.Trigno
 
                     do
                     {
+                        data[0] = 0;
                         while (data[0] != 0x02)
                             comms[baseOffset].Read(1, data);
 
                         comms[baseOffset].Read(5, info);
                     }
-                    while (info[0] != 20 && info[1] != 0xDE && info[2] != 0x15 && info[3] != 0x00 && info[4] != 0x45);
+                    while (info[0] != 20 || info[1] != 0xDE || info[2] != 0x15 || info[3] != 0x00 || info[4] != 0x45);
 
                     comms[baseOffset].Read(16, extra);
 
