@@ -972,19 +972,19 @@ namespace DF.Trigno
                         case 1:
                             break;
                         case 2:
-                            currSettings.SensorSampleMode[i + 4 + baseOffset * 16] = 0x03FF;//1024;
+                            currSettings.SensorSampleMode[i + 4] = 0x03FF;//1024;
                             sensors[i + 4 + baseOffset * 16].SlotCount = 2;
                             break;
                         case 3:
-                            currSettings.SensorSampleMode[i + 4 + baseOffset * 16] = 0x03FF;//MIGHT BE 1024;
-                            currSettings.SensorSampleMode[i + 8 + baseOffset * 16] = 0x03FF;//MIGHT BE 1024;
+                            currSettings.SensorSampleMode[i + 4] = 0x03FF;//MIGHT BE 1024;
+                            currSettings.SensorSampleMode[i + 8] = 0x03FF;//MIGHT BE 1024;
                             sensors[i + 4 + baseOffset * 16].SlotCount = 3;
                             sensors[i + 8 + baseOffset * 16].SlotCount = 3;
                             break;
                         case 4:
-                            currSettings.SensorSampleMode[i + 4 + baseOffset * 16] = 0x03FF;//1024 MIGHT BE 1024;
-                            currSettings.SensorSampleMode[i + 8 + baseOffset * 16] = 0x03FF;//1024 MIGHT BE 1024;
-                            currSettings.SensorSampleMode[i + 12 + baseOffset * 16] = 0x03FF;//1024 MIGHT BE 1024;
+                            currSettings.SensorSampleMode[i + 4] = 0x03FF;//1024 MIGHT BE 1024;
+                            currSettings.SensorSampleMode[i + 8] = 0x03FF;//1024 MIGHT BE 1024;
+                            currSettings.SensorSampleMode[i + 12] = 0x03FF;//1024 MIGHT BE 1024;
                             sensors[i + 4 + baseOffset * 16].SlotCount = 4;
                             sensors[i + 8 + baseOffset * 16].SlotCount = 4;
                             sensors[i + 12 + baseOffset * 16].SlotCount = 4;
@@ -998,7 +998,7 @@ namespace DF.Trigno
                     int slotCount = sensors[i + baseOffset * 16].SlotCount;
                     if (slotCount == 2)
                     {
-                        currSettings.SensorSampleMode[i + 4 + baseOffset * 16] = 0x03FF;//1024 MIGHT BE 1024;
+                        currSettings.SensorSampleMode[i + 4] = 0x03FF;//1024 MIGHT BE 1024;
                         sensors[i + 4 + baseOffset * 16].SlotCount = 2;
                     }
                 }
@@ -1154,12 +1154,13 @@ namespace DF.Trigno
 
                     do
                     {
+                        data[0] = 0;
                         while (data[0] != 0x02)
                             comms[baseOffset].Read(1, data);
 
                         comms[baseOffset].Read(5, info);
                     }
-                    while (info[0] != 20 && info[1] != 0xDE && info[2] != 0x15 && info[3] != 0x00 && info[4] != 0x45);
+                    while (info[0] != 20 || info[1] != 0xDE || info[2] != 0x15 || info[3] != 0x00 || info[4] != 0x45);
 
                     comms[baseOffset].Read(16, extra);
 
