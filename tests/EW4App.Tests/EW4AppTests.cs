@@ -169,6 +169,30 @@ namespace EW4App.Tests
             Assert.Equal(mProgram.Test.TCD.ThisKey.ToString(), mProgram.Test.TestDescription.Props["LastUsedConfig"]);
         }
 
+        // The configuration the program stores reads back with its pipeline; a row holding an
+        // object of any other type is refused.
+        [Fact]
+        public void StoredConfigurationReadsBackAndARowOfAnotherTypeIsRefused()
+        {
+            TestConfigurationDescriptor tcd = mProgram.Test.TCD;
+            mProgram.Test.SaveConfigToDB(tcd);
+            TestConfigurationDescriptor read = (TestConfigurationDescriptor)new DBTestDescriptionConfig(tcd.ThisKey).ConfigObject;
+            Assert.Equal(new object[] { tcd.Name, tcd.ThisKey, tcd.PCCKey }, new object[] { read.Name, read.ThisKey, read.PCCKey });
+            PipelineConfigurationCollection pcc = (PipelineConfigurationCollection)new DBPipelineConfiguration(read.PCCKey).PipelineConfigurationData;
+            Assert.Equal(tcd.PCC.Sensors.Select(s => s.UserAssignedName), pcc.Sensors.Select(s => s.UserAssignedName));
+
+            DBTestDescriptionConfig other = new DBTestDescriptionConfig("Other", "", new Uri("http://127.0.0.1/"), 0, 0);
+            DB.Get().TestDescriptionConfigCollection.Add(other);
+            try
+            {
+                Assert.ThrowsAny<System.Runtime.Serialization.SerializationException>(() => new DBTestDescriptionConfig(other.Key).ConfigObject);
+            }
+            finally
+            {
+                DB.Get().TestDescriptionConfigCollection.Delete(other);
+            }
+        }
+
         [Fact]
         public void RecordedRunHoldsTheWaveformsAndItsRecordsSurviveARestart()
         {

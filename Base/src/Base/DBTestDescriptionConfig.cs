@@ -236,8 +236,41 @@ namespace Base
                     typeToDeserialize = currentAssembly.GetType(sName);
             }
 
+            // Only the types that stored configurations are made of are read; any other is refused
+            // rather than left to the formatter to load.
+            if (typeToDeserialize == null || !IsConfigurationType(typeToDeserialize))
+                throw new System.Runtime.Serialization.SerializationException("Type not allowed in a stored configuration: " + typeName);
             return typeToDeserialize;
         }
+
+        /// <summary>
+        /// The product's own types (Base's, and those of the assemblies built on Base: DF and the test
+        /// definitions) but delegates, and the framework types they hold, with their elements.
+        /// </summary>
+        static bool IsConfigurationType(Type t)
+        {
+            if (t.IsArray)
+                return IsConfigurationType(t.GetElementType());
+            if (t.IsGenericType)
+            {
+                foreach (Type arg in t.GetGenericArguments())
+                    if (!IsConfigurationType(arg))
+                        return false;
+                t = t.GetGenericTypeDefinition();
+            }
+            System.Reflection.AssemblyName own = typeof(Binder).Assembly.GetName();
+            if (t.Assembly == typeof(Binder).Assembly || Array.Exists(t.Assembly.GetReferencedAssemblies(), n => n.Name == own.Name))
+                return !typeof(Delegate).IsAssignableFrom(t);
+            return t.IsPrimitive || Array.IndexOf(mFrameworkTypes, t) >= 0
+                || (t.Namespace == "System.Collections.Generic" && t.Name.EndsWith("EqualityComparer`1"));
+        }
+
+        static readonly Type[] mFrameworkTypes = {
+            typeof(object), typeof(string), typeof(decimal), typeof(DateTime), typeof(TimeSpan), typeof(Guid), typeof(Nullable<>),
+            typeof(System.Collections.Generic.List<>), typeof(System.Collections.Generic.Dictionary<,>),
+            typeof(System.Collections.Generic.KeyValuePair<,>), typeof(System.Collections.Generic.Queue<>),
+            typeof(System.Drawing.Color), typeof(System.Drawing.Bitmap), typeof(System.Drawing.Font),
+            typeof(System.Drawing.FontStyle), typeof(System.Drawing.GraphicsUnit) };
 
         static System.Collections.Generic.Dictionary<String, System.Reflection.Assembly> mTypeToAssemblyMapping =
             new System.Collections.Generic.Dictionary<string, System.Reflection.Assembly>();
