@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using System.Windows.Forms;
 using Base;
 using Xunit;
@@ -59,6 +60,30 @@ namespace Base.Tests
             Assert.True(r.DateCreated <= r.DateModified && r.DateCreated > DateTime.Now.AddMinutes(-5));
             // Reopening took a backup of the file.
             Assert.NotEmpty(Directory.GetFiles(Path.GetDirectoryName(file), "*.bak"));
+        }
+
+        // A worker thread's delete is told to the main window's thread, where the list of names
+        // handed to the editors reads the collection anew.
+        [Fact]
+        public void AWorkersDeleteUpdatesTheNamesOnTheMainWindowsThread()
+        {
+            Open();
+            DBDomainItem domain = new DBDomainItem("Worker lab", "", "");
+            DB.Get().DomainCollection.Add(domain);
+            DomainLinkConverter names = new DomainLinkConverter();
+            Form main = new Form();
+            Thread ui = new Thread(() => Application.Run(main)) { IsBackground = true };
+            ui.Start();
+            while (!main.IsHandleCreated)
+                Thread.Sleep(10);
+            Sysout.MF = main;
+            Thread worker = new Thread(() => DB.Get().DomainCollection.Delete(domain)) { IsBackground = true };
+            worker.Start();
+            bool done = worker.Join(20000);
+            Sysout.MF = null;
+            Assert.True(done, "the delete and the main window waited for each other");
+            main.Invoke((MethodInvoker)main.Close);
+            Assert.DoesNotContain("Worker lab", names.GetStandardValues(null).Cast<string>());
         }
 
         [Fact]

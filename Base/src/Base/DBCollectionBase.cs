@@ -241,8 +241,8 @@ namespace Base
 			lock (collectionSync)
 			{
 				item.CommitModifications();
-				RaiseItemAdded(this, item);
 			}
+			RaiseItemAdded(this, item);
 			return item;
 		}
 
@@ -275,14 +275,13 @@ namespace Base
 						@"DELETE FROM " + mTableName + @" WHERE ID=@id", conn);
 					myCommand.Parameters.Add("@id", inVictimItem.Key);
 					myCommand.ExecuteNonQuery();
-
-					RaiseItemDeleted(this, inVictimItem);
 				}
 				catch (SqlCeException e)
 				{
 					throw new DBException(e);
 				}
 			}
+			RaiseItemDeleted(this, inVictimItem);
 		}
 
 		/// <summary>
