@@ -9,8 +9,8 @@ using OfficeOpenXml.Style;
 namespace RenveVo
 {
     /// <summary>
-    /// A hybrid writer. The multi-rate paths write through EPPlus into an in-memory package.
-    /// WriteBufferLocale still uses the COM fields, and nothing in this class ever sets them.
+    /// Writes through EPPlus into an in-memory package. The COM fields, left from the .xls
+    /// writer, are not used.
     /// </summary>
     public class XlsxFormatWriter : FormatWriterBase
     {
@@ -174,9 +174,8 @@ namespace RenveVo
 
         public override void WriteBufferLocale(string[][] data)
         {
-            //select the range
-            mCell = mWorksheet.GetType().InvokeMember("Range", BindingFlags.GetProperty, null, mWorksheet, new object[] { "A" + (samplesWritten + 2), Missing.Value });
-            mCell = mCell.GetType().InvokeMember("Resize", BindingFlags.GetProperty, null, mCell, new object[] { data[0].Length, data.Length + 1 });
+            // The first row of this buffer, as WriteBuffer starts it.
+            long rowToWrite = samplesWritten + 2;
 
             //build the data as object
             string[,] _data = new string[data[0].Length, data.Length + 1];
@@ -188,7 +187,15 @@ namespace RenveVo
 
                 samplesWritten++;
             }
-            mCell.GetType().InvokeMember("Value", BindingFlags.SetProperty, null, mCell, new object[] { _data });
+
+            // Write to Excel File
+            for (int i = 0; i < _data.GetLength(0); i++)
+            {
+                for (int j = 0; j < _data.GetLength(1); j++)
+                {
+                    worksheet.Cells[(int)(rowToWrite + i), j + 1].Value = _data[i, j];
+                }
+            }
         }
 
         // For sensor with multiple sample rates

@@ -234,6 +234,23 @@ namespace RenveVo.Tests
             Assert.False(File.Exists(Path.Combine(dir, "rec.xls")));
         }
 
+        // Values handed over as text go into the single-rate layout that StartWrite heads.
+        [Fact]
+        public void XlsxWritesTextValuesBelowItsHeader()
+        {
+            string output = Path.Combine(dir, "text.xlsx");
+            XlsxFormatWriter writer = new XlsxFormatWriter(output);
+            writer.StartWrite(new[] { "Ch1", "Ch2" }, 2, 2);
+            writer.WriteBufferLocale(new[] { new[] { "1,5", "2,5" }, new[] { "3", "4" } });
+            writer.EndWrite();
+            using (ExcelPackage package = new ExcelPackage(new FileInfo(output)))
+            {
+                ExcelWorksheet sheet = package.Workbook.Worksheets[1];
+                Assert.Equal(new object[] { "Time (s)", "Ch1", "Ch2", "0,5", "1,5", "3", "1", "2,5", "4" },
+                    Enumerable.Range(1, 3).SelectMany(r => Enumerable.Range(1, 3).Select(c => sheet.Cells[r, c].Value)));
+            }
+        }
+
         [Fact]
         public void FolderWithTwoFilesConvertsBoth()
         {
