@@ -24,6 +24,17 @@ namespace DF.Tests
             Sysout.Get().MessageBar = new MessageBar();
         }
 
+        // The input channel the stored channel c records.
+        static AnalogInputBlockChannel Origin(int c)
+        {
+            AnalogInputBlockChannel origin = new AnalogInputBlockChannel(null);
+            origin.Name = Names[c] + "->";
+            origin.Unit = Units[c];
+            origin.PerChannelSampleRate = DFController.Get().SampleRate;
+            origin.OriginChannel = origin;
+            return origin;
+        }
+
         // Writes the channels the way SynchronousDFSaver does; without closing, the program stops
         // before the index is written.
         string Record(bool close, params long[] eventTimes)
@@ -35,11 +46,7 @@ namespace DF.Tests
             EventOccuranceList[] events = new EventOccuranceList[Names.Length];
             for (int c = 0; c < Names.Length; c++)
             {
-                AnalogInputBlockChannel origin = new AnalogInputBlockChannel(null);
-                origin.Name = Names[c] + "->";
-                origin.Unit = Units[c];
-                origin.PerChannelSampleRate = DFController.Get().SampleRate;
-                origin.OriginChannel = origin;
+                AnalogInputBlockChannel origin = Origin(c);
                 channels.Add(new StorageManagerChannel(origin));
                 mData[c] = new float[Samples];
                 for (int i = 0; i < Samples; i++)
@@ -131,11 +138,7 @@ namespace DF.Tests
             writer.DSN = Path.Combine(mDir, "flushed.hpf");
             for (int c = 0; c < Names.Length; c++)
             {
-                AnalogInputBlockChannel origin = new AnalogInputBlockChannel(null);
-                origin.Name = Names[c] + "->";
-                origin.Unit = Units[c];
-                origin.PerChannelSampleRate = DFController.Get().SampleRate;
-                origin.OriginChannel = origin;
+                AnalogInputBlockChannel origin = Origin(c);
                 DFStorageManager upstream = new DFStorageManager();
                 StorageManagerCDS source = new StorageManagerCDS(upstream, null);
                 source.Name = origin.Name + " (data source)";
