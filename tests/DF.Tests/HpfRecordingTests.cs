@@ -79,6 +79,35 @@ namespace DF.Tests
             return writer.DSN;
         }
 
+        // A writer recording the channels as the storage block does while acquiring, each channel
+        // read from its own upstream source.
+        HPFFileManager Acquiring(string file, out DFStorageManager stm)
+        {
+            stm = new DFStorageManager();
+            HPFFileManager writer = new HPFFileManager(stm, EMMFileType.eHpf);
+            writer.DSN = Path.Combine(mDir, file);
+            for (int c = 0; c < Names.Length; c++)
+            {
+                AnalogInputBlockChannel origin = Origin(c);
+                DFStorageManager upstream = new DFStorageManager();
+                StorageManagerCDS source = new StorageManagerCDS(upstream, null);
+                source.Name = origin.Name + " (data source)";
+                upstream.InternalCDSList.Add(source);
+                StorageManagerChannel smc = new StorageManagerChannel(origin);
+                smc.FileManager = writer;
+                smc.OwnerCDPs.Add(new ChannelDataPath(Names[c], 1, null, EDFChannelDataType.eTimeSeries));
+                StorageManagerCDS cds = new StorageManagerCDS(stm, writer);
+                cds.FileManagerIndex = c;
+                smc.LocalChannelDataSource = cds;
+                smc.DataUser = new SignalCache.DataUser();
+                smc.DataUser.Attach(origin, upstream);
+                stm.InternalChannelList.Add(smc);
+            }
+            writer.PrepareBufferingForAcquire();
+            writer.OpenFileForReadWrite(DateTime.Now, new DBTestRun(), new DBSetRun(), new DBRepRun(), "");
+            return writer;
+        }
+
         static HPFFileManager Open(string file)
         {
             HPFFileManager reader = new HPFFileManager(new DFStorageManager(), EMMFileType.eHpf);
@@ -133,28 +162,8 @@ namespace DF.Tests
         public void StopFlushWritesTheSegmentListedAfterOneThatWaits()
         {
             DFController.Get().EDList = new EventDefinitionList();
-            DFStorageManager stm = new DFStorageManager();
-            HPFFileManager writer = new HPFFileManager(stm, EMMFileType.eHpf);
-            writer.DSN = Path.Combine(mDir, "flushed.hpf");
-            for (int c = 0; c < Names.Length; c++)
-            {
-                AnalogInputBlockChannel origin = Origin(c);
-                DFStorageManager upstream = new DFStorageManager();
-                StorageManagerCDS source = new StorageManagerCDS(upstream, null);
-                source.Name = origin.Name + " (data source)";
-                upstream.InternalCDSList.Add(source);
-                StorageManagerChannel smc = new StorageManagerChannel(origin);
-                smc.FileManager = writer;
-                smc.OwnerCDPs.Add(new ChannelDataPath(Names[c], 1, null, EDFChannelDataType.eTimeSeries));
-                StorageManagerCDS cds = new StorageManagerCDS(stm, writer);
-                cds.FileManagerIndex = c;
-                smc.LocalChannelDataSource = cds;
-                smc.DataUser = new SignalCache.DataUser();
-                smc.DataUser.Attach(origin, upstream);
-                stm.InternalChannelList.Add(smc);
-            }
-            writer.PrepareBufferingForAcquire();
-            writer.OpenFileForReadWrite(DateTime.Now, new DBTestRun(), new DBSetRun(), new DBRepRun(), "");
+            DFStorageManager stm;
+            HPFFileManager writer = Acquiring("flushed.hpf", out stm);
             int segment = (int)(DFController.Get().SampleRate / 2);
             float[] samples = Enumerable.Range(1, segment).Select(i => (float)i).ToArray();
             Action<long, int> readyOnFirstChannel = (t1, n) =>
@@ -236,6 +245,54 @@ namespace DF.Tests
                     }
                 }
                 Assert.Equal(new long[] { 100, 35000 }, times.OrderBy(t => t));
+            }
+            finally
+            {
+                raw.Close();
+                reader.ForceCloseFile();
+            }
+        }
+
+        // A cache entry that spans two of the writer's segments writes each of its events once,
+        // with the samples of the segment that holds the event's time.
+        [Fact]
+        public void EventsOfACacheEntrySpanningTwoSegmentsAreWrittenOnce()
+        {
+            DFController.Get().EDList = new EventDefinitionList();
+            EventDefinition above = new EventDefinition(EEventType.eGTRV1, true, "Above", "", 1, 0);
+            DFController.Get().EDList.Add(above);
+            DFStorageManager stm;
+            HPFFileManager writer = Acquiring("events.hpf", out stm);
+            int segment = (int)(DFController.Get().SampleRate / 2);
+            SignalCache.CacheEntry ce = new SignalCache.CacheEntry();
+            ce.T1 = new Utilities.SampleTime(0);
+            ce.T2 = new Utilities.SampleTime(2 * segment);
+            ce.Data = new float[2 * segment];
+            ce.EventList = new TimeSortedEventOccuranceList();
+            foreach (long t in new long[] { 100, segment + 100 })
+            {
+                EventOccurrence eo = new EventOccurrence(above, new Utilities.SampleTime(t), new Utilities.SampleTime(10), null);
+                ce.EventList.Add(ref eo);
+            }
+            writer.HandleDataReady(stm.InternalChannelList[0].DataUser.ChannelDataSource,
+                new SignalCache.DataUser.DataReadyEventArgs { mCe = ce, mT1 = ce.T1, mT2 = ce.T2 });
+            writer.FlushWdc(true);
+            writer.WriteDataChunks();
+            writer.WriteIndexAndCloseFile();
+            writer.CloseFile();
+
+            HPFFileManager reader = Open(writer.DSN);
+            Reader raw = new Reader();
+            raw.Open(new OpenFileNoBuff(reader.DSN, FileAccess.Read));
+            try
+            {
+                List<long> times = new List<long>();
+                foreach (IndexDescriptor d in reader.IndexChunk.IndexDescriptors.Where(d => d.ChunkId == 20480))
+                {
+                    raw.Seek(d.FileOffset, SeekOrigin.Begin);
+                    times.AddRange(raw.ReadEventDataChunk().Events.Select(eod => eod.EventTime));
+                }
+                Assert.Equal(new long[] { 100, segment + 100 }, times.OrderBy(t => t));
             }
             finally
             {

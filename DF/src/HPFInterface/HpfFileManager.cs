@@ -690,7 +690,17 @@ namespace DF.HPFInterface
                 localCe.EventRWLock.AcquireReaderLock(Int32.MaxValue);
                 if (localCe.EventList!=null)
                 {
-                    dataSeg.Events[cds.FileManagerIndex].AddRange(localCe.EventList);
+                    // An entry can span several segments: each event goes to the one that holds
+                    // its time, the entry's first and last segments taking any before or after it.
+                    foreach (EventOccurrence eo in localCe.EventList)
+                    {
+                        if ((eo.Time < dataSeg.inT && localCe.T1 < dataSeg.inT) ||
+                            (eo.Time >= dataSeg.outT && localCe.T2 > dataSeg.outT))
+                        {
+                            continue;
+                        }
+                        dataSeg.Events[cds.FileManagerIndex].Add(eo);
+                    }
                 }
                 localCe.EventRWLock.ReleaseReaderLock();
                 // The next request starts where this entry ended.
