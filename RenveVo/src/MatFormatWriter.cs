@@ -16,6 +16,7 @@ namespace RenveVo
         private p_mxCreateDoubleScalar mxCreateDoubleScalar = null;
         private p_mxCreateDoubleMatrix mxCreateDoubleMatrix = null;
         private p_mxGetPr mxGetPr = null;
+        private p_mxDestroyArray mxDestroyArray = null;
 
         private long samplesWritten = 0;
         private long samplesWritten_timeArray = 0;
@@ -86,6 +87,11 @@ namespace RenveVo
             // cast the void ptr to a typed delegate
             mxGetPr = (p_mxGetPr)Marshal.GetDelegateForFunctionPointer(
                 myDelegate, typeof(p_mxGetPr));
+
+            myDelegate = GetProcAddress(dll_libmx, "mxDestroyArray");
+            // cast the void ptr to a typed delegate
+            mxDestroyArray = (p_mxDestroyArray)Marshal.GetDelegateForFunctionPointer(
+                myDelegate, typeof(p_mxDestroyArray));
         }
 
 
@@ -103,11 +109,13 @@ namespace RenveVo
             // name.
             IntPtr chnPtr = mxCreateCharMatrixFromStrings(channels.Length, channels);
             matPutVariable(mMatFile, "Channels", chnPtr);
+            mxDestroyArray(chnPtr);
 
             // With a single rate, Fs is stored as a scalar. The per-channel start methods store it
             // as a column vector with one row per channel.
             IntPtr FsArray = mxCreateDoubleScalar(Fs);
             matPutVariable(mMatFile, "Fs", FsArray);
+            mxDestroyArray(FsArray);
 
             // Data is a channels x totalSamples real matrix. MATLAB stores it column-major, so
             // each column holds one sample instant for every channel.
@@ -141,6 +149,7 @@ namespace RenveVo
             mMatFile = matOpen(mFilePath, "w");
             IntPtr chnPtr = mxCreateCharMatrixFromStrings(channels.Length, channels);
             matPutVariable(mMatFile, "Channels", chnPtr);
+            mxDestroyArray(chnPtr);
 
             IntPtr FsArray = mxCreateDoubleMatrix(mFsMultiple.Length, 1, false);
             IntPtr FsPtr = mxGetPr(FsArray);
@@ -152,6 +161,7 @@ namespace RenveVo
             }
             Marshal.Copy(mFsMultiple_dou, 0, Offset(FsPtr, 0), mFsMultiple_dou.Length);
             matPutVariable(mMatFile, "Fs", FsArray);
+            mxDestroyArray(FsArray);
 
             mMxArray = mxCreateDoubleMatrix(channels.Length, totalSamples, false);
             // Here the time matrix has the same shape as the data, giving one time value per
@@ -174,6 +184,7 @@ namespace RenveVo
             mMatFile = matOpen(mFilePath, "w");
             IntPtr chnPtr = mxCreateCharMatrixFromStrings(channels.Length, channels);
             matPutVariable(mMatFile, "Channels", chnPtr);
+            mxDestroyArray(chnPtr);
 
             IntPtr FsArray = mxCreateDoubleMatrix(mFsMultiple.Length, 1, false);
             IntPtr FsPtr = mxGetPr(FsArray);
@@ -184,6 +195,7 @@ namespace RenveVo
             }
             Marshal.Copy(mFsMultiple_dou, 0, Offset(FsPtr, 0), mFsMultiple_dou.Length);
             matPutVariable(mMatFile, "Fs", FsArray);
+            mxDestroyArray(FsArray);
 
             mMxArray = mxCreateDoubleMatrix(channels.Length, totalSamples, false);
             mTimeArray = mxCreateDoubleMatrix(channels.Length, totalSamples, false);
@@ -351,6 +363,9 @@ namespace RenveVo
             matPutVariable(mMatFile, "Time", mTimeArray);
             matPutVariable(mMatFile, "Data", mMxArray);
             matClose(mMatFile);
+            // matPutVariable writes a copy, so the native arrays are freed once stored.
+            mxDestroyArray(mTimeArray);
+            mxDestroyArray(mMxArray);
         }
         private void CheckDataCapacity(long count)
         {
@@ -413,6 +428,9 @@ namespace RenveVo
 
         [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
         private delegate IntPtr p_mxGetPr(IntPtr mxArray);
+
+        [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
+        private delegate void p_mxDestroyArray(IntPtr mxArray);
 
 
 

@@ -1,15 +1,24 @@
-/* Stands in for MATLAB's libmx: creates the real double and char arrays that libmat writes.
-   The sizes are taken as int and the complex flag as a 4-byte BOOL, as the converter's
-   delegates pass them. */
+/* Stands in for MATLAB's libmx: creates the real double and char arrays that libmat writes,
+   and frees them. The sizes are taken as int and the complex flag as a 4-byte BOOL, as the
+   converter's delegates pass them. standinLiveArrays, which MATLAB's library does not have,
+   counts the arrays made and not yet freed, for the tests. */
 #include <stdlib.h>
 #include <string.h>
 #include "mx.h"
+
+static int liveArrays;
+
+int standinLiveArrays(void)
+{
+    return liveArrays;
+}
 
 static mxArray *newArray(int classId, size_t m, size_t n)
 {
     mxArray *a = (mxArray *)calloc(1, sizeof(mxArray));
     if (a == NULL)
         return NULL;
+    liveArrays++;
     a->classId = classId;
     a->m = m;
     a->n = n;
@@ -70,4 +79,14 @@ mxArray *mxCreateCharMatrixFromStrings(int m, const char **str)
 double *mxGetPr(const mxArray *a)
 {
     return a == NULL ? NULL : a->pr;
+}
+
+void mxDestroyArray(mxArray *a)
+{
+    if (a == NULL)
+        return;
+    free(a->pr);
+    free(a->chars);
+    free(a);
+    liveArrays--;
 }
