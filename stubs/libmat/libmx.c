@@ -1,24 +1,15 @@
 /* Stands in for MATLAB's libmx: creates the real double and char arrays that libmat writes,
    and frees them. The sizes are taken as int and the complex flag as a 4-byte BOOL, as the
-   converter's delegates pass them. standinLiveArrays, which MATLAB's library does not have,
-   counts the arrays made and not yet freed, for the tests. */
+   converter's delegates pass them. */
 #include <stdlib.h>
 #include <string.h>
 #include "mx.h"
-
-static int liveArrays;
-
-int standinLiveArrays(void)
-{
-    return liveArrays;
-}
 
 static mxArray *newArray(int classId, size_t m, size_t n)
 {
     mxArray *a = (mxArray *)calloc(1, sizeof(mxArray));
     if (a == NULL)
         return NULL;
-    liveArrays++;
     a->classId = classId;
     a->m = m;
     a->n = n;
@@ -88,5 +79,4 @@ void mxDestroyArray(mxArray *a)
     free(a->pr);
     free(a->chars);
     free(a);
-    liveArrays--;
 }

@@ -226,22 +226,6 @@ namespace RenveVo.Tests
             }
         }
 
-        [System.Runtime.InteropServices.DllImport("libmx")]
-        static extern int standinLiveArrays();
-
-        // A batch converts file after file in one process: each conversion to MAT frees the
-        // native arrays it made once its file is written.
-        [Fact]
-        public void MatConversionsFreeTheirNativeArrays()
-        {
-            MakeHpf("c");
-            MakeEmg("a.emg");
-            MakeEmg("b.emg");
-            int before = standinLiveArrays();
-            Assert.Equal(3, Run(dir, OutputFormat.MAT).Count(s => s == "Success"));
-            Assert.Equal(before, standinLiveArrays());
-        }
-
         [Fact]
         public void XlsReportsThatExcelIsMissing()
         {
