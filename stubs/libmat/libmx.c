@@ -1,6 +1,6 @@
-/* Stands in for MATLAB's libmx: creates the real double and char arrays that libmat writes.
-   The sizes are taken as int and the complex flag as a 4-byte BOOL, as the converter's
-   delegates pass them. */
+/* Stands in for MATLAB's libmx: creates the real double and char arrays that libmat writes,
+   and frees them. The sizes are taken as int and the complex flag as a 4-byte BOOL, as the
+   converter's delegates pass them. */
 #include <stdlib.h>
 #include <string.h>
 #include "mx.h"
@@ -70,4 +70,13 @@ mxArray *mxCreateCharMatrixFromStrings(int m, const char **str)
 double *mxGetPr(const mxArray *a)
 {
     return a == NULL ? NULL : a->pr;
+}
+
+void mxDestroyArray(mxArray *a)
+{
+    if (a == NULL)
+        return;
+    free(a->pr);
+    free(a->chars);
+    free(a);
 }
