@@ -758,7 +758,7 @@ namespace SensorBaseControl
                     case "PAIR":
                         String temp1 = "PAIR INITIATED, PRESS AND HOLD SENSOR BUTTON TO COMPLETE PAIR" + COMMAND_TERMINATOR;
                         Byte[] m_Reply = System.Text.Encoding.ASCII.GetBytes(temp1); io.Write(m_Reply, 0, temp1.Length);
-                        PairSensor(sensorIndex);
+                        PairSensor(sensorNum);
                         return ("SENSOR " + (sensorNum + 1) + " PAIR COMPLETE");
                     case "EMGCHANNELCOUNT?":
                         getChannelCounts(sensorNum, out sensorChannels, out auxChannels);
@@ -1445,7 +1445,7 @@ namespace SensorBaseControl
         /// <summary>
         /// Initialise the pairing process for a specific sensor
         /// </summary>
-        /// <param name="sensorNumber">The index of the sensor to pair</param>
+        /// <param name="sensorNumber">The index of the sensor to pair, 0-15 on the first base and 16-31 on the second</param>
         private void PairSensor(int sensorNumber)
         {
             m_ws.StopBase();
@@ -1506,15 +1506,16 @@ namespace SensorBaseControl
                 m_ws.UpdateGainAndOffset(sensorNum - 1, pairedInfo);
                 m_ws.FlashModified = true;
                 WSSettings m_settings = WSSettingsManager.Get().Settings[baseIndex];
-                m_settings.HFChannelGain[sensorNum - 1] = WSSettings.GetSensorGain(sensorNum - 1, (int)pairedInfo.Type, 0, baseIndex);
-                m_settings.LFChannel1Gain[sensorNum - 1] = WSSettings.GetSensorGain(sensorNum - 1, (int)pairedInfo.Type, 1, baseIndex);
-                m_settings.LFChannel2Gain[sensorNum - 1] = WSSettings.GetSensorGain(sensorNum - 1, (int)pairedInfo.Type, 2, baseIndex);
-                m_settings.LFChannel3Gain[sensorNum - 1] = WSSettings.GetSensorGain(sensorNum - 1, (int)pairedInfo.Type, 3, baseIndex);
+                int slot = sensorNum - 1 - 16 * baseIndex; // the settings hold the slots of their own base
+                m_settings.HFChannelGain[slot] = WSSettings.GetSensorGain(slot, (int)pairedInfo.Type, 0, baseIndex);
+                m_settings.LFChannel1Gain[slot] = WSSettings.GetSensorGain(slot, (int)pairedInfo.Type, 1, baseIndex);
+                m_settings.LFChannel2Gain[slot] = WSSettings.GetSensorGain(slot, (int)pairedInfo.Type, 2, baseIndex);
+                m_settings.LFChannel3Gain[slot] = WSSettings.GetSensorGain(slot, (int)pairedInfo.Type, 3, baseIndex);
 
-                m_settings.HFChannelOffsets[sensorNum - 1] = WSSettings.GetSensorOffset(sensorNum - 1, (int)pairedInfo.Type, 0, baseIndex);
-                m_settings.LFChannel1Offsets[sensorNum - 1] = WSSettings.GetSensorOffset(sensorNum - 1, (int)pairedInfo.Type, 1, baseIndex);
-                m_settings.LFChannel2Offsets[sensorNum - 1] = WSSettings.GetSensorOffset(sensorNum - 1, (int)pairedInfo.Type, 2, baseIndex);
-                m_settings.LFChannel3Offsets[sensorNum - 1] = WSSettings.GetSensorOffset(sensorNum - 1, (int)pairedInfo.Type, 3, baseIndex);
+                m_settings.HFChannelOffsets[slot] = WSSettings.GetSensorOffset(slot, (int)pairedInfo.Type, 0, baseIndex);
+                m_settings.LFChannel1Offsets[slot] = WSSettings.GetSensorOffset(slot, (int)pairedInfo.Type, 1, baseIndex);
+                m_settings.LFChannel2Offsets[slot] = WSSettings.GetSensorOffset(slot, (int)pairedInfo.Type, 2, baseIndex);
+                m_settings.LFChannel3Offsets[slot] = WSSettings.GetSensorOffset(slot, (int)pairedInfo.Type, 3, baseIndex);
                 WSSettingsManager.Get().SaveSettings(true, 0);
             }
             m_ws.Start();

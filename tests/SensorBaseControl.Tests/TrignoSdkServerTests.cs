@@ -299,6 +299,22 @@ namespace SensorBaseControl.Tests
         }
 
         [Fact]
+        public void PairingASensorOfTheSecondBaseFillsItsSlotThere()
+        {
+            using (SdkClient c = new SdkClient())
+            {
+                // Sensor 20 is slot 4 of base 2, whose pairing sensor is SID-9100; slot 4 of base 1
+                // stays empty.
+                Assert.Equal("PAIR INITIATED, PRESS AND HOLD SENSOR BUTTON TO COMPLETE PAIR", c.Send("SENSOR 20 PAIR"));
+                Assert.Equal("SENSOR 20 PAIR COMPLETE", c.Read());
+                c.WaitFor("SENSOR 20 PAIRED?", "YES");
+                Assert.Equal("SID-9100", c.Send("SENSOR 20 SERIAL?"));
+                Assert.Equal("NO", c.Send("SENSOR 4 PAIRED?"));
+                Assert.Equal("BYE", c.Send("QUIT"));
+            }
+        }
+
+        [Fact]
         public void StartStreamsTheSensorsOfBothBasesAndFiltersTheOrientationOfEach()
         {
             using (SdkClient c = new SdkClient())
