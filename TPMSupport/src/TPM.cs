@@ -317,8 +317,11 @@ namespace TPMSupport {
             if(SendReport(data)) {
                 // The worker thread sets this event when it parses a command response. The
                 // response list is cleared after the wait, so a stale reply never carries over to
-                // the next command.
-                mInputCommandReportRead.WaitOne(); // Command response report will get read in a different thread. This waits and accounts for the time to do the read.
+                // the next command. A unit that is unplugged or silent fails the command after two
+                // seconds, the time ExitUI gives the unit; a reply that comes later is taken as the
+                // next command's.
+                if(!mInputCommandReportRead.WaitOne(2000)) // Command response report will get read in a different thread. This waits and accounts for the time to do the read.
+                    return false;
                 mParser.CommandResponseReports.Clear();
 
                 return true;

@@ -2,7 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
+using System.Threading.Tasks;
+using TPMComms;
 using Xunit;
 
 namespace TPMSupport.Tests
@@ -171,6 +174,32 @@ namespace TPMSupport.Tests
             Assert.Equal(0xA205u, id);
             Assert.Equal(0x3008, fw);
             Assert.Equal(1, type);
+        }
+
+        [Fact]
+        public void ACommandTheUnitNeverAnswersFails()
+        {
+            // The stand-in unit, detached from the TPM's link, takes commands but its replies go nowhere.
+            HipBaseComms comms = (HipBaseComms)typeof(TPM).GetField("comms", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(tpm);
+            Type deviceType = typeof(HipBaseComms).Assembly.GetType("TPMComms.TpmDevice");
+            object device = deviceType.GetField("Instance").GetValue(null);
+            tpm.StopMonitorMode();
+            deviceType.GetMethod("Detach").Invoke(device, new object[] { comms });
+            Task<bool> send = Task.Run(() => tpm.SendDigitalIOPinConfigCommands());
+            try
+            {
+                Assert.True(send.Wait(10000));
+                Assert.False(send.Result);
+            }
+            finally
+            {
+                deviceType.GetMethod("Attach").Invoke(device, new object[] { comms });
+                // A wait still held is let go by one reply, so the TPM's later commands get their own.
+                if (!send.IsCompleted)
+                    deviceType.GetMethod("Receive").Invoke(device, new object[] { new byte[] { 0x01, 0x06, 0x00, 0, 0, 0, 0 } });
+                send.Wait();
+                tpm.StartMonitorMode();
+            }
         }
 
         [Fact]
