@@ -2308,8 +2308,8 @@ namespace SensorBaseControl
             orientationData[startIndex] = new List<float>(roll);
             orientationData[startIndex + 1] = new List<float>(pitch);
             orientationData[startIndex + 2] = new List<float>(yaw);
-            orientationData[startIndex + 3] = new List<float>((new float[orientationData[3].Count]).ToList());
-            orientationData[startIndex + 4] = new List<float>((new float[orientationData[4].Count]).ToList());
+            orientationData[startIndex + 3] = new List<float>((new float[orientationData[startIndex + 3].Count]).ToList());
+            orientationData[startIndex + 4] = new List<float>((new float[orientationData[startIndex + 4].Count]).ToList());
         }
 
         private void writeCallback(IAsyncResult ar)
