@@ -441,12 +441,14 @@ namespace DF
                 foreach (Channel t in sensor.Chans) {
                     sensor.mData.Add(new List<float>());
                 }
+                int sensorSamples;
                 if (sensor is SensorTrignoMaize) {
-                    WS.ParseADSFrame(frameBuffers[sensorNum], sensor.mData, sensor, m_hwControl.trigger[basenum], sensor.SensorSamplingMode, out curSamples);
+                    WS.ParseADSFrame(frameBuffers[sensorNum], sensor.mData, sensor, m_hwControl.trigger[basenum], sensor.SensorSamplingMode, out sensorSamples);
                 }
                 else {
-                    WS.ParseFrame(frameBuffers[sensorNum], sensor.mData, sensor, m_hwControl.trigger[basenum], sensor.SensorSamplingMode, out curSamples);
+                    WS.ParseFrame(frameBuffers[sensorNum], sensor.mData, sensor, m_hwControl.trigger[basenum], sensor.SensorSamplingMode, out sensorSamples);
                 }
+                curSamples = Math.Max(curSamples, sensorSamples);
                 if (mUpsampling) {
                     int i = 0;
                     foreach (Channel ch in sensor.Chans) {
