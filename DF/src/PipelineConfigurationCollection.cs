@@ -537,9 +537,9 @@ namespace DF
 					i--;
 				}
 			}
-			// All channels on every subsystem are freed, not only this one, so the scan below
-			// starts from an empty allocation.
-			DeallocateConfiguration();
+			// All channels of this subsystem are freed, so the scan below starts from an empty
+			// allocation; sensors on other subsystems keep theirs.
+			inputSS.DeallocateAllChannels();
 
 			Tuple<Type, object>[] sensorDescriptors = inputSS.ConnectedSensorType;
 			int inc = (inputSS.NumStandardChannels > (numTrignoSensors * 16)) ? 2 : 1;

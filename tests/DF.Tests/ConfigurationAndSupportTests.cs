@@ -141,6 +141,30 @@ namespace DF.Tests
             Assert.NotNull(DB.Get().CalibrationCollection.FindItemByKey(keys[0]));
         }
 
+        // Choosing the wireless base as a test configuration's input fills its pipeline with the
+        // base's sensors and leaves a synthesized sensor's channel allocated: a second
+        // synthesized sensor takes another channel.
+        [Fact]
+        public void ChoosingTheBaseAsInputKeepsOtherSubsystemsChannelsAllocated()
+        {
+            Start();
+            DFInputBlock input = DFController.Get().DFHardwareInputBlock;
+            // As a test does before it makes a configuration.
+            input.ConfigAllSubsystemChans();
+            string synth = input.SubsystemList.OfType<SynthesizedDataSourceSS>().First().Name;
+            TestConfigurationDescriptor tcd = new TestConfigurationDescriptor { Name = "Base and ramp" };
+            SensorSynthesizedWaveform first = new SensorSynthesizedWaveform { UserAssignedName = "Ramp 1" };
+            tcd.PCC.AddSensor(first, synth, 1);
+
+            tcd.PrimaryInputSSName = input.SubsystemList.OfType<TrignoAInSS>().First().Name;
+
+            Assert.True(first.OwnedCDPDs[0].IChan.Allocated);
+            SensorSynthesizedWaveform second = new SensorSynthesizedWaveform { UserAssignedName = "Ramp 2" };
+            tcd.PCC.AddSensor(second, synth, 1);
+            Assert.NotSame(first.OwnedCDPDs[0].IChan, second.OwnedCDPDs[0].IChan);
+            tcd.PCC.ClearConfiguration();
+        }
+
         /// <summary>A channel's saved parameters bring back its external gain and offset.</summary>
         [Fact]
         public void ChannelParametersRestoreTheExternalOffset()
