@@ -1270,10 +1270,10 @@ namespace DF
 		public bool ChangePOType(int CurrentPOPBIIID, string poName)
 		{
 			PipelineOutputBase curPO = POPBIIs.FindGivenID(CurrentPOPBIIID).ParameterizedBlockInstance as PipelineOutputBase;
-			PipelineOutputBase newPOTemplate = PlugInManager.Get().FindPipelineOutput(poName);
+			PipelineOutputBase newPOTemplate = PlugInManager.Get().FindPipelineOutput(poName).Clone() as PipelineOutputBase;
 			ParameterizedBlockInstanceInfo pbii = POPBIIs.FindGivenID(CurrentPOPBIIID);
 			// The change is refused if the new output type cannot accept the current output's
-			// channel type. The template itself, not a clone, is stored.
+			// channel type. A clone of the template is stored, so each output is its own.
 			if (!newPOTemplate.MainPort.CanConnectChannelType(curPO.MainPort.ChanType))
 			{
 				return false;

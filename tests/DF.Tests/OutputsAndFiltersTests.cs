@@ -365,6 +365,28 @@ namespace DF.Tests
             Assert.True(Rms(shown) > 0.3);
         }
 
+        // Two plots of a configuration changed to bar graphs are two bar graphs, each with its own
+        // ID, so each keeps its own settings.
+        [Fact]
+        public void OutputsChangedToTheSameTypeAreEachTheirOwn()
+        {
+            Start();
+            ((IOwnedBySequencer)PlugInManager.Get()).InitPhase1(null);
+            PlugInManager.Get().LoadExternalModule(typeof(DFController).Assembly.Location);
+            PipelineConfigurationCollection pcc = new PipelineConfigurationCollection();
+            ParameterizedBlockInstanceInfo[] outputs = { new ParameterizedBlockInstanceInfo(new POPlotCurve()), new ParameterizedBlockInstanceInfo(new POPlotCurve()) };
+            foreach (ParameterizedBlockInstanceInfo output in outputs)
+            {
+                pcc.POPBIIs.Add(output);
+                Assert.True(pcc.ChangePOType(output.UID, "POBarGraph"));
+            }
+
+            PipelineOutputBase first = (PipelineOutputBase)outputs[0].ParameterizedBlockInstance, second = (PipelineOutputBase)outputs[1].ParameterizedBlockInstance;
+            Assert.IsType<POBarGraph>(first);
+            Assert.NotSame(first, second);
+            Assert.Equal(new[] { outputs[0].UID, outputs[1].UID }, new[] { first.TemplateID, second.TemplateID });
+        }
+
         // Every snap-in of the DF assembly loads, and a sensor named in the configuration grid's
         // list is the class the sensor type table makes for that name.
         [Fact]
