@@ -894,7 +894,8 @@ namespace DF
 			{
 				// The order is by subsystem position, then by hardware channel for old-style
 				// sensors or by Number for PostImuUpdate ones. Mixing the two kinds throws.
-				// Sensors with no descriptors always compare as smaller, even against each other.
+				// Sensors with no descriptors compare as smaller than those with some, and equal
+				// to each other.
 				if (x.OwnedCDPDs.Count > 0 && y.OwnedCDPDs.Count > 0)
 				{
 					if (x.OwnedCDPDs[0].SSName.Equals(y.OwnedCDPDs[0].SSName))
@@ -938,7 +939,7 @@ namespace DF
 					}
 					return 0;
 				}
-				return -1;
+				return x.OwnedCDPDs.Count.CompareTo(y.OwnedCDPDs.Count);
 			});
 		}
 		/// <summary>

@@ -165,6 +165,26 @@ namespace DF.Tests
             tcd.PCC.ClearConfiguration();
         }
 
+        // Sensors with no channels (as a recorded sensor has none on the hardware) sort before
+        // those with channels, whatever the order they were added in.
+        [Fact]
+        public void SensorsWithoutChannelsSortFirst()
+        {
+            Start();
+            DFInputBlock input = DFController.Get().DFHardwareInputBlock;
+            input.ConfigAllSubsystemChans();
+            PipelineConfigurationCollection pcc = new PipelineConfigurationCollection();
+            SensorSynthesizedWaveform ramp = new SensorSynthesizedWaveform { UserAssignedName = "Ramp" };
+            pcc.AddSensor(ramp, input.SubsystemList.OfType<SynthesizedDataSourceSS>().First().Name, 1);
+            for (int i = 0; i < 16; i++)
+                pcc.Sensors.Add(new SensorTrignoDefault { UserAssignedName = "Recorded " + i });
+
+            pcc.SortSensors();
+
+            Assert.Same(ramp, pcc.Sensors.Last());
+            pcc.RemoveSensor(ramp);
+        }
+
         /// <summary>A channel's saved parameters bring back its external gain and offset.</summary>
         [Fact]
         public void ChannelParametersRestoreTheExternalOffset()
