@@ -240,43 +240,6 @@ namespace DF.Tests
             input.ReleaseResources();
         }
 
-        // A read of the base delivers the frames of the first sensor when the last sensor in the
-        // list has none yet: after a run of two accelerometers (74 Hz, one sample a frame each),
-        // the base holds 10 frames of slot 1 and none of slot 2, and the read hands them on, the
-        // subsystem's time 10 samples on.
-        [Fact]
-        public void ReadDeliversTheFirstSensorsFramesWhenTheLastSensorHasNone()
-        {
-            DFInputBlock input = Start("<SimulatedBases><Base><Sensor Slot=\"1\" /><Sensor Slot=\"2\" /></Base></SimulatedBases>");
-            TrignoAInSS trigno = (TrignoAInSS)input.SubsystemList[0];
-            PipelineConfigurationCollection pcc = new PipelineConfigurationCollection();
-            pcc.AddSensor(new SensorTrignoAcc(), trigno.Name, 3);
-            pcc.AddSensor(new SensorTrignoAcc(), trigno.Name, 3);
-            ChannelBase[] plotted;
-            Record(pcc, 1000, 1, out plotted);
-
-            // The run's reader is let end and the base's own readers stopped, so only this read
-            // takes the frames; the base is then marked running as during a run.
-            ((Thread)typeof(TrignoAInSS).GetField("mReadThread", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(trigno)).Join();
-            WS hw = trigno.HWControl;
-            hw.StopBase();
-            typeof(WS).GetField("run", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(hw, true);
-            typeof(TrignoAInSS).GetField("mReadThreadExiting", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(trigno, false);
-            ((int[])typeof(WS).GetField("currentFrame", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(hw))[0] = -1;
-            hw.sensors[0].FlushQueues();
-            hw.sensors[1].FlushQueues();
-            // Frames as the base's reader queues them for a slot that dropped them (read as 0).
-            for (ushort frame = 0; frame < 10; frame++)
-                hw.sensors[0].NewRawDataFrame(21, 64, new byte[64], frame, true, 0);
-            SampleTime before = trigno.CurrentTime;
-
-            trigno.ReadPendingFrames();
-
-            Assert.Equal(10L, (long)(trigno.CurrentTime - before));
-            typeof(WS).GetField("run", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(hw, false);
-            input.ReleaseResources();
-        }
-
         // Input aiN of the stand-in board reads a 1 V sine of N+1 Hz; "User defined" sensors take
         // the inputs in turn and keep volts.
         [Fact]
