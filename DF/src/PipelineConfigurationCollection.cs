@@ -537,9 +537,9 @@ namespace DF
 					i--;
 				}
 			}
-			// All channels on every subsystem are freed, not only this one, so the scan below
-			// starts from an empty allocation.
-			DeallocateConfiguration();
+			// All channels of this subsystem are freed, so the scan below starts from an empty
+			// allocation; sensors on other subsystems keep theirs.
+			inputSS.DeallocateAllChannels();
 
 			Tuple<Type, object>[] sensorDescriptors = inputSS.ConnectedSensorType;
 			int inc = (inputSS.NumStandardChannels > (numTrignoSensors * 16)) ? 2 : 1;
@@ -894,7 +894,8 @@ namespace DF
 			{
 				// The order is by subsystem position, then by hardware channel for old-style
 				// sensors or by Number for PostImuUpdate ones. Mixing the two kinds throws.
-				// Sensors with no descriptors always compare as smaller, even against each other.
+				// Sensors with no descriptors compare as smaller than those with some, and equal
+				// to each other.
 				if (x.OwnedCDPDs.Count > 0 && y.OwnedCDPDs.Count > 0)
 				{
 					if (x.OwnedCDPDs[0].SSName.Equals(y.OwnedCDPDs[0].SSName))
@@ -938,7 +939,7 @@ namespace DF
 					}
 					return 0;
 				}
-				return -1;
+				return x.OwnedCDPDs.Count.CompareTo(y.OwnedCDPDs.Count);
 			});
 		}
 		/// <summary>
@@ -1270,10 +1271,10 @@ namespace DF
 		public bool ChangePOType(int CurrentPOPBIIID, string poName)
 		{
 			PipelineOutputBase curPO = POPBIIs.FindGivenID(CurrentPOPBIIID).ParameterizedBlockInstance as PipelineOutputBase;
-			PipelineOutputBase newPOTemplate = PlugInManager.Get().FindPipelineOutput(poName);
+			PipelineOutputBase newPOTemplate = PlugInManager.Get().FindPipelineOutput(poName).Clone() as PipelineOutputBase;
 			ParameterizedBlockInstanceInfo pbii = POPBIIs.FindGivenID(CurrentPOPBIIID);
 			// The change is refused if the new output type cannot accept the current output's
-			// channel type. The template itself, not a clone, is stored.
+			// channel type. A clone of the template is stored, so each output is its own.
 			if (!newPOTemplate.MainPort.CanConnectChannelType(curPO.MainPort.ChanType))
 			{
 				return false;
