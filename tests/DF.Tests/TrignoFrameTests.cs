@@ -59,5 +59,27 @@ namespace DF.Tests
             Assert.Equal(sensor.Chans[0].SamplesPerFrame, data[0].Count);
             Assert.All(data[0], v => Assert.Equal(0f, v));
         }
+
+        // A sensor whose EMG samples are counted in each frame (ADS): a dropped frame stands for a
+        // frame's worth of zeros in every channel, as it does for the other sensors.
+        [Fact]
+        public void DroppedPacketOfAnAdsSensorGivesZerosForEachChannel()
+        {
+            SensorTrignoMaize sensor = new SensorTrignoMaize();
+            for (int chunk = 0; sensor.GetRawFrameCount() == 0 && chunk < 4; chunk++)
+                sensor.NewRawDataFrame(21, 64, Packet(8), 8, true, chunk);
+            List<Frame> frames = new List<Frame> { sensor.GetRawFrame() };
+            List<List<float>> data = new List<List<float>>();
+            foreach (Channel c in sensor.Chans)
+                data.Add(new List<float>());
+            int max;
+            WS.ParseADSFrame(frames, data, sensor, new TriggerStatus(), sensor.SensorSamplingMode, out max);
+
+            for (int c = 0; c < sensor.Chans.Count; c++)
+            {
+                Assert.Equal(sensor.Chans[c].SamplesPerFrame, data[c].Count);
+                Assert.All(data[c], v => Assert.Equal(0f, v));
+            }
+        }
     }
 }

@@ -2138,7 +2138,9 @@ namespace DF.Trigno
 
                     }
 
-                    // Build the ADS boundary map for this particular frame
+                    // Build the ADS boundary map for this particular frame. A dropped frame
+                    // carries no sample count; it stands for SamplesPerFrame samples of each
+                    // channel, as in ParseFrame.
                     int frameNum = (frame.rawData[2] << 8) + frame.rawData[3];
                     sensor.mBoundary = new List<ByteBoundary>();
                     int baseOffset = 0;
@@ -2150,7 +2152,7 @@ namespace DF.Trigno
                     {
                         if (a is channelTrignoADS)
                         {
-                            for (int i = 0; i < frameNum; i++)
+                            for (int i = 0; i < (frame.droppedFrame ? a.SamplesPerFrame : frameNum); i++)
                             {
                                 int beginByteIndex = (baseOffset) / 8;
                                 int beginBitIndex = (baseOffset) % 8;
@@ -2200,7 +2202,7 @@ namespace DF.Trigno
                         // for each channel
                         int samplesPerFrame = sensor.Chans[chanCounter].SamplesPerFrame;
                         double frameInterval = sensor.Chans[chanCounter].FrameInterval;
-                        int sampleCount = frameNum;
+                        int sampleCount = frame.droppedFrame ? samplesPerFrame : frameNum;
                         if (!(sensor.Chans[chanCounter] is channelTrignoADS))
                             sampleCount = samplesPerFrame;
 
@@ -2263,29 +2265,29 @@ namespace DF.Trigno
                                 {
                                     rawSample = rawSample >> (b.SampleSize - b.NativeSize);
                                 }
-
-                                // Do not do anything if we are told not to
-                                // Count back the number of samples we are waiting on, add this sample if not waiting
-                                if (countStarts[b.ChannelIndex] <= 0 && countStops[b.ChannelIndex] > 0)
-                                {
-                                    double factor, offset;
-                                    sensor.GetCalibrationFactor(rawSample, b.ChannelIndex, out factor, out offset);
-
-                                    // Add extra check for dropped frames, in which case values in channels are set to unlikely but detectable value
-                                    if (!frame.droppedFrame)
-                                        chanData[b.ChannelIndex].Add((float)(sensor.Chans[chanCounter].GetScaledSample(rawSample, factor, offset)));
-                                    else
-                                        chanData[b.ChannelIndex].Add(0.0f);
-
-                                    maxDataLength = Math.Max(chanData[b.ChannelIndex].Count, maxDataLength);
-
-                                }
-
-                                // Count this sample as done in the counters
-                                countStarts[b.ChannelIndex]--;
-                                countStops[b.ChannelIndex]--;
-                                byteCounter++;
                             }
+
+                            // Do not do anything if we are told not to
+                            // Count back the number of samples we are waiting on, add this sample if not waiting
+                            if (countStarts[b.ChannelIndex] <= 0 && countStops[b.ChannelIndex] > 0)
+                            {
+                                double factor, offset;
+                                sensor.GetCalibrationFactor(rawSample, b.ChannelIndex, out factor, out offset);
+
+                                // Add extra check for dropped frames, in which case values in channels are set to unlikely but detectable value
+                                if (!frame.droppedFrame)
+                                    chanData[b.ChannelIndex].Add((float)(sensor.Chans[chanCounter].GetScaledSample(rawSample, factor, offset)));
+                                else
+                                    chanData[b.ChannelIndex].Add(0.0f);
+
+                                maxDataLength = Math.Max(chanData[b.ChannelIndex].Count, maxDataLength);
+
+                            }
+
+                            // Count this sample as done in the counters
+                            countStarts[b.ChannelIndex]--;
+                            countStops[b.ChannelIndex]--;
+                            byteCounter++;
                         }
                     }
                 }
