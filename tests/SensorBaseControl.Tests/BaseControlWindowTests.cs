@@ -34,8 +34,12 @@ namespace SensorBaseControl.Tests
         // Each test plugs in its own bases, so pairings of one test do not carry over.
         static void UseBases(params string[] sensorsPerBase)
         {
-            string xml = "<SimulatedBases>" + string.Concat(sensorsPerBase.Select(s => "<Base>" +
-                string.Concat(s.Split(',').Where(x => x != "").Select(slot => "<Sensor Slot=\"" + slot + "\" />")) + "</Base>")) + "</SimulatedBases>";
+            UseBasesXml("<SimulatedBases>" + string.Concat(sensorsPerBase.Select(s => "<Base>" +
+                string.Concat(s.Split(',').Where(x => x != "").Select(slot => "<Sensor Slot=\"" + slot + "\" />")) + "</Base>")) + "</SimulatedBases>");
+        }
+
+        static void UseBasesXml(string xml)
+        {
             string path = Path.Combine(Dir, Guid.NewGuid() + ".xml");
             File.WriteAllText(path, xml);
             Environment.SetEnvironmentVariable("TRIGNO_BASES", path);
@@ -235,6 +239,27 @@ namespace SensorBaseControl.Tests
                 Assert.True(ws.sensors[16].GetRawFrameCount() > 0);
                 Assert.Equal(0x03FF, WSSettingsManager.Get().Settings[1].SensorSampleMode[4]);
                 WSSettingsManager.Get().Settings[1].SensorSampleMode[4] = 0;
+                w.Close();
+            }
+        }
+
+        // Each base's first slot holds a sensor of another type (an EMG sensor, an IMU without
+        // EMG): the second base's gains follow its own sensor's type.
+        [Fact]
+        public void DigitalGainsOfTheSecondBaseFollowItsOwnSensorTypes()
+        {
+            UseBasesXml("<SimulatedBases><Base><Sensor Slot=\"1\" /></Base><Base><Sensor Slot=\"1\" Type=\"11\" /></Base></SimulatedBases>");
+            using (new Dialogs())
+            using (BaseControlWindow w = Open())
+            {
+                WS ws = Get<WS>(w, "ws");
+                WSSettings settings = WSSettingsManager.Get().Settings[1];
+                Assert.Equal(11, ws.sensorInfo[1][0].Type);
+                ws.UpdateDigitalGains(1, 0);
+                Assert.Equal(1f, settings.HFChannelGain[0]);
+                settings.HFChannelGain[0] = 0;
+                ws.UpdateDigitalGains(1, -1);
+                Assert.Equal(1f, settings.HFChannelGain[0]);
                 w.Close();
             }
         }

@@ -1702,26 +1702,24 @@ namespace DF.Trigno
                 WSSettings settings = WSSettingsManager.Get().Settings[baseNum];
                 for (int i = 0; i < 16; i++)
                 {
-                    // Gains and offsets are looked up with sensorInfo[0] whatever baseNum is, so
-                    // base 1 uses base 0's sensor types.
-                    settings.HFChannelGain[i] = WSSettings.GetSensorGain(i, sensorInfo[0][i].Type, 0, baseNum);
-                    settings.LFChannel1Gain[i] = WSSettings.GetSensorGain(i, sensorInfo[0][i].Type, 1, baseNum);
-                    settings.LFChannel2Gain[i] = WSSettings.GetSensorGain(i, sensorInfo[0][i].Type, 2, baseNum);
-                    settings.LFChannel3Gain[i] = WSSettings.GetSensorGain(i, sensorInfo[0][i].Type, 3, baseNum);
-                    settings.HFChannelOffsets[i] = WSSettings.GetSensorOffset(i, sensorInfo[0][i].Type, 0, baseNum);
-                    settings.LFChannel1Offsets[i] = WSSettings.GetSensorOffset(i, sensorInfo[0][i].Type, 1, baseNum);
-                    settings.LFChannel2Offsets[i] = WSSettings.GetSensorOffset(i, sensorInfo[0][i].Type, 2, baseNum);
-                    settings.LFChannel3Offsets[i] = WSSettings.GetSensorOffset(i, sensorInfo[0][i].Type, 3, baseNum);
+                    settings.HFChannelGain[i] = WSSettings.GetSensorGain(i, sensorInfo[baseNum][i].Type, 0, baseNum);
+                    settings.LFChannel1Gain[i] = WSSettings.GetSensorGain(i, sensorInfo[baseNum][i].Type, 1, baseNum);
+                    settings.LFChannel2Gain[i] = WSSettings.GetSensorGain(i, sensorInfo[baseNum][i].Type, 2, baseNum);
+                    settings.LFChannel3Gain[i] = WSSettings.GetSensorGain(i, sensorInfo[baseNum][i].Type, 3, baseNum);
+                    settings.HFChannelOffsets[i] = WSSettings.GetSensorOffset(i, sensorInfo[baseNum][i].Type, 0, baseNum);
+                    settings.LFChannel1Offsets[i] = WSSettings.GetSensorOffset(i, sensorInfo[baseNum][i].Type, 1, baseNum);
+                    settings.LFChannel2Offsets[i] = WSSettings.GetSensorOffset(i, sensorInfo[baseNum][i].Type, 2, baseNum);
+                    settings.LFChannel3Offsets[i] = WSSettings.GetSensorOffset(i, sensorInfo[baseNum][i].Type, 3, baseNum);
 
-                    settings.ImChannel1Gain[i] = WSSettings.GetSensorGain(i, sensorInfo[0][i].Type, 1, baseNum);
-                    settings.ImChannel2Gain[i] = WSSettings.GetSensorGain(i, sensorInfo[0][i].Type, 2, baseNum);
-                    settings.ImChannel3Gain[i] = WSSettings.GetSensorGain(i, sensorInfo[0][i].Type, 3, baseNum);
-                    settings.ImChannel4Gain[i] = WSSettings.GetSensorGain(i, sensorInfo[0][i].Type, 4, baseNum);
-                    settings.ImChannel5Gain[i] = WSSettings.GetSensorGain(i, sensorInfo[0][i].Type, 5, baseNum);
-                    settings.ImChannel6Gain[i] = WSSettings.GetSensorGain(i, sensorInfo[0][i].Type, 6, baseNum);
-                    settings.ImChannel7Gain[i] = WSSettings.GetSensorGain(i, sensorInfo[0][i].Type, 7, baseNum);
-                    settings.ImChannel8Gain[i] = WSSettings.GetSensorGain(i, sensorInfo[0][i].Type, 8, baseNum);
-                    settings.ImChannel9Gain[i] = WSSettings.GetSensorGain(i, sensorInfo[0][i].Type, 9, baseNum);
+                    settings.ImChannel1Gain[i] = WSSettings.GetSensorGain(i, sensorInfo[baseNum][i].Type, 1, baseNum);
+                    settings.ImChannel2Gain[i] = WSSettings.GetSensorGain(i, sensorInfo[baseNum][i].Type, 2, baseNum);
+                    settings.ImChannel3Gain[i] = WSSettings.GetSensorGain(i, sensorInfo[baseNum][i].Type, 3, baseNum);
+                    settings.ImChannel4Gain[i] = WSSettings.GetSensorGain(i, sensorInfo[baseNum][i].Type, 4, baseNum);
+                    settings.ImChannel5Gain[i] = WSSettings.GetSensorGain(i, sensorInfo[baseNum][i].Type, 5, baseNum);
+                    settings.ImChannel6Gain[i] = WSSettings.GetSensorGain(i, sensorInfo[baseNum][i].Type, 6, baseNum);
+                    settings.ImChannel7Gain[i] = WSSettings.GetSensorGain(i, sensorInfo[baseNum][i].Type, 7, baseNum);
+                    settings.ImChannel8Gain[i] = WSSettings.GetSensorGain(i, sensorInfo[baseNum][i].Type, 8, baseNum);
+                    settings.ImChannel9Gain[i] = WSSettings.GetSensorGain(i, sensorInfo[baseNum][i].Type, 9, baseNum);
                 }
 
                 settings = ConfigAoMask(settings);
@@ -1732,24 +1730,24 @@ namespace DF.Trigno
 
 
             WSSettings setting = WSSettingsManager.Get().Settings[baseNum];
-            setting.HFChannelGain[sensorNumber] = WSSettings.GetSensorGain(sensorNumber, sensorInfo[0][sensorNumber].Type, 0, baseNum);
-            setting.LFChannel1Gain[sensorNumber] = WSSettings.GetSensorGain(sensorNumber, sensorInfo[0][sensorNumber].Type, 1, baseNum);
-            setting.LFChannel2Gain[sensorNumber] = WSSettings.GetSensorGain(sensorNumber, sensorInfo[0][sensorNumber].Type, 2, baseNum);
-            setting.LFChannel3Gain[sensorNumber] = WSSettings.GetSensorGain(sensorNumber, sensorInfo[0][sensorNumber].Type, 3, baseNum);
-            setting.HFChannelOffsets[sensorNumber] = WSSettings.GetSensorOffset(sensorNumber, sensorInfo[0][sensorNumber].Type, 0, baseNum);
-            setting.LFChannel1Offsets[sensorNumber] = WSSettings.GetSensorOffset(sensorNumber, sensorInfo[0][sensorNumber].Type, 1, baseNum);
-            setting.LFChannel2Offsets[sensorNumber] = WSSettings.GetSensorOffset(sensorNumber, sensorInfo[0][sensorNumber].Type, 2, baseNum);
-            setting.LFChannel3Offsets[sensorNumber] = WSSettings.GetSensorOffset(sensorNumber, sensorInfo[0][sensorNumber].Type, 3, baseNum);
+            setting.HFChannelGain[sensorNumber] = WSSettings.GetSensorGain(sensorNumber, sensorInfo[baseNum][sensorNumber].Type, 0, baseNum);
+            setting.LFChannel1Gain[sensorNumber] = WSSettings.GetSensorGain(sensorNumber, sensorInfo[baseNum][sensorNumber].Type, 1, baseNum);
+            setting.LFChannel2Gain[sensorNumber] = WSSettings.GetSensorGain(sensorNumber, sensorInfo[baseNum][sensorNumber].Type, 2, baseNum);
+            setting.LFChannel3Gain[sensorNumber] = WSSettings.GetSensorGain(sensorNumber, sensorInfo[baseNum][sensorNumber].Type, 3, baseNum);
+            setting.HFChannelOffsets[sensorNumber] = WSSettings.GetSensorOffset(sensorNumber, sensorInfo[baseNum][sensorNumber].Type, 0, baseNum);
+            setting.LFChannel1Offsets[sensorNumber] = WSSettings.GetSensorOffset(sensorNumber, sensorInfo[baseNum][sensorNumber].Type, 1, baseNum);
+            setting.LFChannel2Offsets[sensorNumber] = WSSettings.GetSensorOffset(sensorNumber, sensorInfo[baseNum][sensorNumber].Type, 2, baseNum);
+            setting.LFChannel3Offsets[sensorNumber] = WSSettings.GetSensorOffset(sensorNumber, sensorInfo[baseNum][sensorNumber].Type, 3, baseNum);
 
-            setting.ImChannel1Gain[sensorNumber] = WSSettings.GetSensorGain(sensorNumber, sensorInfo[0][sensorNumber].Type, 1, baseNum);
-            setting.ImChannel2Gain[sensorNumber] = WSSettings.GetSensorGain(sensorNumber, sensorInfo[0][sensorNumber].Type, 2, baseNum);
-            setting.ImChannel3Gain[sensorNumber] = WSSettings.GetSensorGain(sensorNumber, sensorInfo[0][sensorNumber].Type, 3, baseNum);
-            setting.ImChannel4Gain[sensorNumber] = WSSettings.GetSensorGain(sensorNumber, sensorInfo[0][sensorNumber].Type, 4, baseNum);
-            setting.ImChannel5Gain[sensorNumber] = WSSettings.GetSensorGain(sensorNumber, sensorInfo[0][sensorNumber].Type, 5, baseNum);
-            setting.ImChannel6Gain[sensorNumber] = WSSettings.GetSensorGain(sensorNumber, sensorInfo[0][sensorNumber].Type, 6, baseNum);
-            setting.ImChannel7Gain[sensorNumber] = WSSettings.GetSensorGain(sensorNumber, sensorInfo[0][sensorNumber].Type, 7, baseNum);
-            setting.ImChannel8Gain[sensorNumber] = WSSettings.GetSensorGain(sensorNumber, sensorInfo[0][sensorNumber].Type, 8, baseNum);
-            setting.ImChannel9Gain[sensorNumber] = WSSettings.GetSensorGain(sensorNumber, sensorInfo[0][sensorNumber].Type, 9, baseNum);
+            setting.ImChannel1Gain[sensorNumber] = WSSettings.GetSensorGain(sensorNumber, sensorInfo[baseNum][sensorNumber].Type, 1, baseNum);
+            setting.ImChannel2Gain[sensorNumber] = WSSettings.GetSensorGain(sensorNumber, sensorInfo[baseNum][sensorNumber].Type, 2, baseNum);
+            setting.ImChannel3Gain[sensorNumber] = WSSettings.GetSensorGain(sensorNumber, sensorInfo[baseNum][sensorNumber].Type, 3, baseNum);
+            setting.ImChannel4Gain[sensorNumber] = WSSettings.GetSensorGain(sensorNumber, sensorInfo[baseNum][sensorNumber].Type, 4, baseNum);
+            setting.ImChannel5Gain[sensorNumber] = WSSettings.GetSensorGain(sensorNumber, sensorInfo[baseNum][sensorNumber].Type, 5, baseNum);
+            setting.ImChannel6Gain[sensorNumber] = WSSettings.GetSensorGain(sensorNumber, sensorInfo[baseNum][sensorNumber].Type, 6, baseNum);
+            setting.ImChannel7Gain[sensorNumber] = WSSettings.GetSensorGain(sensorNumber, sensorInfo[baseNum][sensorNumber].Type, 7, baseNum);
+            setting.ImChannel8Gain[sensorNumber] = WSSettings.GetSensorGain(sensorNumber, sensorInfo[baseNum][sensorNumber].Type, 8, baseNum);
+            setting.ImChannel9Gain[sensorNumber] = WSSettings.GetSensorGain(sensorNumber, sensorInfo[baseNum][sensorNumber].Type, 9, baseNum);
 
             setting = ConfigAoMask(setting);
 
