@@ -196,6 +196,24 @@ namespace SensorBaseControl.Tests
             }
         }
 
+        // Stop while the base is only monitoring leaves it monitoring: no recording run starts.
+        [Fact]
+        public void StopWhileMonitoringKeepsMonitoring()
+        {
+            UseBases("1");
+            using (new Dialogs())
+            using (BaseControlWindow w = Open())
+            {
+                WS ws = Get<WS>(w, "ws");
+                Assert.True(ws.InMonitorMode());
+                ws.Stop();
+                Pump(1000);
+                Assert.True(ws.InMonitorMode());
+                Assert.Equal(0, ws.sensors[0].GetRawFrameCount());
+                w.Close();
+            }
+        }
+
         // A byte lost on the USB line: the read thread resynchronizes once, at the base's next
         // battery frame, and the sensor's frames go on.
         [Fact]

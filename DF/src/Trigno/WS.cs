@@ -732,10 +732,13 @@ namespace DF.Trigno
             }
 
             // Stop always returns to monitor mode. A run that ended with run false is restarted in
-            // monitor mode, so the status window keeps live data.
+            // monitor mode, so the status window keeps live data; a monitor mode still running is
+            // left running.
             if (!run)
+            {
                 monitorMode = true;
-            Start();
+                Start();
+            }
 
             return true;
 
