@@ -282,6 +282,24 @@ namespace SensorBaseControl.Tests
             }
         }
 
+        // An accelerometer sensor holding a channel entry that reads a recording, so has no input
+        // channel: Config passes over the entry, as it does for the other sensors' entries.
+        [Fact]
+        public void ConfigPassesOverAnAccelerometerEntryWithoutInputChannel()
+        {
+            UseBases("1");
+            using (new Dialogs())
+            using (BaseControlWindow w = Open())
+            {
+                WS ws = Get<WS>(w, "ws");
+                DF.SensorTrignoAcc acc = new DF.SensorTrignoAcc();
+                acc.Number = 1;
+                acc.AddChannelDescriptor(new DF.CDPDescription(acc, new Base.DBFileMapping(), "ACC.X", null));
+                Assert.True(ws.Config(new List<DF.SensorBase> { acc }, false, false));
+                w.Close();
+            }
+        }
+
         [Fact]
         public void ConfigureSavesTheBaseSettingsAndResumesMonitoring()
         {

@@ -542,7 +542,7 @@ namespace DF.Trigno
                     // configured channels are then marked once in this loop and again in the loop
                     // below.
                     index++;
-                    foreach (var c in s.OwnedCDPDs.Where(t => t.IChan.Configured))
+                    foreach (var c in s.OwnedCDPDs.Where(t => t.IChan != null && t.IChan.Configured))
                     {
                         cm[index] = true;
                         index++;
