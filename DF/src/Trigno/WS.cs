@@ -2036,7 +2036,11 @@ namespace DF.Trigno
                     else
                         buf[30] = 0x00;
 
-                    comms[baseNum].WriteFlash(i + 1, buf);
+                    if (!comms[baseNum].WriteFlash(i + 1, buf))
+                    {
+                        comms[baseNum].Close();
+                        return false;
+                    }
                 }
 
                 comms[baseNum].Close();
