@@ -34,8 +34,12 @@ namespace SensorBaseControl.Tests
         // Each test plugs in its own bases, so pairings of one test do not carry over.
         static void UseBases(params string[] sensorsPerBase)
         {
-            string xml = "<SimulatedBases>" + string.Concat(sensorsPerBase.Select(s => "<Base>" +
-                string.Concat(s.Split(',').Where(x => x != "").Select(slot => "<Sensor Slot=\"" + slot + "\" />")) + "</Base>")) + "</SimulatedBases>";
+            UseBasesXml("<SimulatedBases>" + string.Concat(sensorsPerBase.Select(s => "<Base>" +
+                string.Concat(s.Split(',').Where(x => x != "").Select(slot => "<Sensor Slot=\"" + slot + "\" />")) + "</Base>")) + "</SimulatedBases>");
+        }
+
+        static void UseBasesXml(string xml)
+        {
             string path = Path.Combine(Dir, Guid.NewGuid() + ".xml");
             File.WriteAllText(path, xml);
             Environment.SetEnvironmentVariable("TRIGNO_BASES", path);
@@ -192,6 +196,24 @@ namespace SensorBaseControl.Tests
             }
         }
 
+        // Stop while the base is only monitoring leaves it monitoring: no recording run starts.
+        [Fact]
+        public void StopWhileMonitoringKeepsMonitoring()
+        {
+            UseBases("1");
+            using (new Dialogs())
+            using (BaseControlWindow w = Open())
+            {
+                WS ws = Get<WS>(w, "ws");
+                Assert.True(ws.InMonitorMode());
+                ws.Stop();
+                Pump(1000);
+                Assert.True(ws.InMonitorMode());
+                Assert.Equal(0, ws.sensors[0].GetRawFrameCount());
+                w.Close();
+            }
+        }
+
         // A byte lost on the USB line: the read thread resynchronizes once, at the base's next
         // battery frame, and the sensor's frames go on.
         [Fact]
@@ -235,6 +257,45 @@ namespace SensorBaseControl.Tests
                 Assert.True(ws.sensors[16].GetRawFrameCount() > 0);
                 Assert.Equal(0x03FF, WSSettingsManager.Get().Settings[1].SensorSampleMode[4]);
                 WSSettingsManager.Get().Settings[1].SensorSampleMode[4] = 0;
+                w.Close();
+            }
+        }
+
+        // Each base's first slot holds a sensor of another type (an EMG sensor, an IMU without
+        // EMG): the second base's gains follow its own sensor's type.
+        [Fact]
+        public void DigitalGainsOfTheSecondBaseFollowItsOwnSensorTypes()
+        {
+            UseBasesXml("<SimulatedBases><Base><Sensor Slot=\"1\" /></Base><Base><Sensor Slot=\"1\" Type=\"11\" /></Base></SimulatedBases>");
+            using (new Dialogs())
+            using (BaseControlWindow w = Open())
+            {
+                WS ws = Get<WS>(w, "ws");
+                WSSettings settings = WSSettingsManager.Get().Settings[1];
+                Assert.Equal(11, ws.sensorInfo[1][0].Type);
+                ws.UpdateDigitalGains(1, 0);
+                Assert.Equal(1f, settings.HFChannelGain[0]);
+                settings.HFChannelGain[0] = 0;
+                ws.UpdateDigitalGains(1, -1);
+                Assert.Equal(1f, settings.HFChannelGain[0]);
+                w.Close();
+            }
+        }
+
+        // An accelerometer sensor holding a channel entry that reads a recording, so has no input
+        // channel: Config passes over the entry, as it does for the other sensors' entries.
+        [Fact]
+        public void ConfigPassesOverAnAccelerometerEntryWithoutInputChannel()
+        {
+            UseBases("1");
+            using (new Dialogs())
+            using (BaseControlWindow w = Open())
+            {
+                WS ws = Get<WS>(w, "ws");
+                DF.SensorTrignoAcc acc = new DF.SensorTrignoAcc();
+                acc.Number = 1;
+                acc.AddChannelDescriptor(new DF.CDPDescription(acc, new Base.DBFileMapping(), "ACC.X", null));
+                Assert.True(ws.Config(new List<DF.SensorBase> { acc }, false, false));
                 w.Close();
             }
         }

@@ -542,7 +542,7 @@ namespace DF.Trigno
                     // configured channels are then marked once in this loop and again in the loop
                     // below.
                     index++;
-                    foreach (var c in s.OwnedCDPDs.Where(t => t.IChan.Configured))
+                    foreach (var c in s.OwnedCDPDs.Where(t => t.IChan != null && t.IChan.Configured))
                     {
                         cm[index] = true;
                         index++;
@@ -732,10 +732,13 @@ namespace DF.Trigno
             }
 
             // Stop always returns to monitor mode. A run that ended with run false is restarted in
-            // monitor mode, so the status window keeps live data.
+            // monitor mode, so the status window keeps live data; a monitor mode still running is
+            // left running.
             if (!run)
+            {
                 monitorMode = true;
-            Start();
+                Start();
+            }
 
             return true;
 
@@ -1702,26 +1705,24 @@ namespace DF.Trigno
                 WSSettings settings = WSSettingsManager.Get().Settings[baseNum];
                 for (int i = 0; i < 16; i++)
                 {
-                    // Gains and offsets are looked up with sensorInfo[0] whatever baseNum is, so
-                    // base 1 uses base 0's sensor types.
-                    settings.HFChannelGain[i] = WSSettings.GetSensorGain(i, sensorInfo[0][i].Type, 0, baseNum);
-                    settings.LFChannel1Gain[i] = WSSettings.GetSensorGain(i, sensorInfo[0][i].Type, 1, baseNum);
-                    settings.LFChannel2Gain[i] = WSSettings.GetSensorGain(i, sensorInfo[0][i].Type, 2, baseNum);
-                    settings.LFChannel3Gain[i] = WSSettings.GetSensorGain(i, sensorInfo[0][i].Type, 3, baseNum);
-                    settings.HFChannelOffsets[i] = WSSettings.GetSensorOffset(i, sensorInfo[0][i].Type, 0, baseNum);
-                    settings.LFChannel1Offsets[i] = WSSettings.GetSensorOffset(i, sensorInfo[0][i].Type, 1, baseNum);
-                    settings.LFChannel2Offsets[i] = WSSettings.GetSensorOffset(i, sensorInfo[0][i].Type, 2, baseNum);
-                    settings.LFChannel3Offsets[i] = WSSettings.GetSensorOffset(i, sensorInfo[0][i].Type, 3, baseNum);
+                    settings.HFChannelGain[i] = WSSettings.GetSensorGain(i, sensorInfo[baseNum][i].Type, 0, baseNum);
+                    settings.LFChannel1Gain[i] = WSSettings.GetSensorGain(i, sensorInfo[baseNum][i].Type, 1, baseNum);
+                    settings.LFChannel2Gain[i] = WSSettings.GetSensorGain(i, sensorInfo[baseNum][i].Type, 2, baseNum);
+                    settings.LFChannel3Gain[i] = WSSettings.GetSensorGain(i, sensorInfo[baseNum][i].Type, 3, baseNum);
+                    settings.HFChannelOffsets[i] = WSSettings.GetSensorOffset(i, sensorInfo[baseNum][i].Type, 0, baseNum);
+                    settings.LFChannel1Offsets[i] = WSSettings.GetSensorOffset(i, sensorInfo[baseNum][i].Type, 1, baseNum);
+                    settings.LFChannel2Offsets[i] = WSSettings.GetSensorOffset(i, sensorInfo[baseNum][i].Type, 2, baseNum);
+                    settings.LFChannel3Offsets[i] = WSSettings.GetSensorOffset(i, sensorInfo[baseNum][i].Type, 3, baseNum);
 
-                    settings.ImChannel1Gain[i] = WSSettings.GetSensorGain(i, sensorInfo[0][i].Type, 1, baseNum);
-                    settings.ImChannel2Gain[i] = WSSettings.GetSensorGain(i, sensorInfo[0][i].Type, 2, baseNum);
-                    settings.ImChannel3Gain[i] = WSSettings.GetSensorGain(i, sensorInfo[0][i].Type, 3, baseNum);
-                    settings.ImChannel4Gain[i] = WSSettings.GetSensorGain(i, sensorInfo[0][i].Type, 4, baseNum);
-                    settings.ImChannel5Gain[i] = WSSettings.GetSensorGain(i, sensorInfo[0][i].Type, 5, baseNum);
-                    settings.ImChannel6Gain[i] = WSSettings.GetSensorGain(i, sensorInfo[0][i].Type, 6, baseNum);
-                    settings.ImChannel7Gain[i] = WSSettings.GetSensorGain(i, sensorInfo[0][i].Type, 7, baseNum);
-                    settings.ImChannel8Gain[i] = WSSettings.GetSensorGain(i, sensorInfo[0][i].Type, 8, baseNum);
-                    settings.ImChannel9Gain[i] = WSSettings.GetSensorGain(i, sensorInfo[0][i].Type, 9, baseNum);
+                    settings.ImChannel1Gain[i] = WSSettings.GetSensorGain(i, sensorInfo[baseNum][i].Type, 1, baseNum);
+                    settings.ImChannel2Gain[i] = WSSettings.GetSensorGain(i, sensorInfo[baseNum][i].Type, 2, baseNum);
+                    settings.ImChannel3Gain[i] = WSSettings.GetSensorGain(i, sensorInfo[baseNum][i].Type, 3, baseNum);
+                    settings.ImChannel4Gain[i] = WSSettings.GetSensorGain(i, sensorInfo[baseNum][i].Type, 4, baseNum);
+                    settings.ImChannel5Gain[i] = WSSettings.GetSensorGain(i, sensorInfo[baseNum][i].Type, 5, baseNum);
+                    settings.ImChannel6Gain[i] = WSSettings.GetSensorGain(i, sensorInfo[baseNum][i].Type, 6, baseNum);
+                    settings.ImChannel7Gain[i] = WSSettings.GetSensorGain(i, sensorInfo[baseNum][i].Type, 7, baseNum);
+                    settings.ImChannel8Gain[i] = WSSettings.GetSensorGain(i, sensorInfo[baseNum][i].Type, 8, baseNum);
+                    settings.ImChannel9Gain[i] = WSSettings.GetSensorGain(i, sensorInfo[baseNum][i].Type, 9, baseNum);
                 }
 
                 settings = ConfigAoMask(settings);
@@ -1732,24 +1733,24 @@ namespace DF.Trigno
 
 
             WSSettings setting = WSSettingsManager.Get().Settings[baseNum];
-            setting.HFChannelGain[sensorNumber] = WSSettings.GetSensorGain(sensorNumber, sensorInfo[0][sensorNumber].Type, 0, baseNum);
-            setting.LFChannel1Gain[sensorNumber] = WSSettings.GetSensorGain(sensorNumber, sensorInfo[0][sensorNumber].Type, 1, baseNum);
-            setting.LFChannel2Gain[sensorNumber] = WSSettings.GetSensorGain(sensorNumber, sensorInfo[0][sensorNumber].Type, 2, baseNum);
-            setting.LFChannel3Gain[sensorNumber] = WSSettings.GetSensorGain(sensorNumber, sensorInfo[0][sensorNumber].Type, 3, baseNum);
-            setting.HFChannelOffsets[sensorNumber] = WSSettings.GetSensorOffset(sensorNumber, sensorInfo[0][sensorNumber].Type, 0, baseNum);
-            setting.LFChannel1Offsets[sensorNumber] = WSSettings.GetSensorOffset(sensorNumber, sensorInfo[0][sensorNumber].Type, 1, baseNum);
-            setting.LFChannel2Offsets[sensorNumber] = WSSettings.GetSensorOffset(sensorNumber, sensorInfo[0][sensorNumber].Type, 2, baseNum);
-            setting.LFChannel3Offsets[sensorNumber] = WSSettings.GetSensorOffset(sensorNumber, sensorInfo[0][sensorNumber].Type, 3, baseNum);
+            setting.HFChannelGain[sensorNumber] = WSSettings.GetSensorGain(sensorNumber, sensorInfo[baseNum][sensorNumber].Type, 0, baseNum);
+            setting.LFChannel1Gain[sensorNumber] = WSSettings.GetSensorGain(sensorNumber, sensorInfo[baseNum][sensorNumber].Type, 1, baseNum);
+            setting.LFChannel2Gain[sensorNumber] = WSSettings.GetSensorGain(sensorNumber, sensorInfo[baseNum][sensorNumber].Type, 2, baseNum);
+            setting.LFChannel3Gain[sensorNumber] = WSSettings.GetSensorGain(sensorNumber, sensorInfo[baseNum][sensorNumber].Type, 3, baseNum);
+            setting.HFChannelOffsets[sensorNumber] = WSSettings.GetSensorOffset(sensorNumber, sensorInfo[baseNum][sensorNumber].Type, 0, baseNum);
+            setting.LFChannel1Offsets[sensorNumber] = WSSettings.GetSensorOffset(sensorNumber, sensorInfo[baseNum][sensorNumber].Type, 1, baseNum);
+            setting.LFChannel2Offsets[sensorNumber] = WSSettings.GetSensorOffset(sensorNumber, sensorInfo[baseNum][sensorNumber].Type, 2, baseNum);
+            setting.LFChannel3Offsets[sensorNumber] = WSSettings.GetSensorOffset(sensorNumber, sensorInfo[baseNum][sensorNumber].Type, 3, baseNum);
 
-            setting.ImChannel1Gain[sensorNumber] = WSSettings.GetSensorGain(sensorNumber, sensorInfo[0][sensorNumber].Type, 1, baseNum);
-            setting.ImChannel2Gain[sensorNumber] = WSSettings.GetSensorGain(sensorNumber, sensorInfo[0][sensorNumber].Type, 2, baseNum);
-            setting.ImChannel3Gain[sensorNumber] = WSSettings.GetSensorGain(sensorNumber, sensorInfo[0][sensorNumber].Type, 3, baseNum);
-            setting.ImChannel4Gain[sensorNumber] = WSSettings.GetSensorGain(sensorNumber, sensorInfo[0][sensorNumber].Type, 4, baseNum);
-            setting.ImChannel5Gain[sensorNumber] = WSSettings.GetSensorGain(sensorNumber, sensorInfo[0][sensorNumber].Type, 5, baseNum);
-            setting.ImChannel6Gain[sensorNumber] = WSSettings.GetSensorGain(sensorNumber, sensorInfo[0][sensorNumber].Type, 6, baseNum);
-            setting.ImChannel7Gain[sensorNumber] = WSSettings.GetSensorGain(sensorNumber, sensorInfo[0][sensorNumber].Type, 7, baseNum);
-            setting.ImChannel8Gain[sensorNumber] = WSSettings.GetSensorGain(sensorNumber, sensorInfo[0][sensorNumber].Type, 8, baseNum);
-            setting.ImChannel9Gain[sensorNumber] = WSSettings.GetSensorGain(sensorNumber, sensorInfo[0][sensorNumber].Type, 9, baseNum);
+            setting.ImChannel1Gain[sensorNumber] = WSSettings.GetSensorGain(sensorNumber, sensorInfo[baseNum][sensorNumber].Type, 1, baseNum);
+            setting.ImChannel2Gain[sensorNumber] = WSSettings.GetSensorGain(sensorNumber, sensorInfo[baseNum][sensorNumber].Type, 2, baseNum);
+            setting.ImChannel3Gain[sensorNumber] = WSSettings.GetSensorGain(sensorNumber, sensorInfo[baseNum][sensorNumber].Type, 3, baseNum);
+            setting.ImChannel4Gain[sensorNumber] = WSSettings.GetSensorGain(sensorNumber, sensorInfo[baseNum][sensorNumber].Type, 4, baseNum);
+            setting.ImChannel5Gain[sensorNumber] = WSSettings.GetSensorGain(sensorNumber, sensorInfo[baseNum][sensorNumber].Type, 5, baseNum);
+            setting.ImChannel6Gain[sensorNumber] = WSSettings.GetSensorGain(sensorNumber, sensorInfo[baseNum][sensorNumber].Type, 6, baseNum);
+            setting.ImChannel7Gain[sensorNumber] = WSSettings.GetSensorGain(sensorNumber, sensorInfo[baseNum][sensorNumber].Type, 7, baseNum);
+            setting.ImChannel8Gain[sensorNumber] = WSSettings.GetSensorGain(sensorNumber, sensorInfo[baseNum][sensorNumber].Type, 8, baseNum);
+            setting.ImChannel9Gain[sensorNumber] = WSSettings.GetSensorGain(sensorNumber, sensorInfo[baseNum][sensorNumber].Type, 9, baseNum);
 
             setting = ConfigAoMask(setting);
 
@@ -2035,7 +2036,11 @@ namespace DF.Trigno
                     else
                         buf[30] = 0x00;
 
-                    comms[baseNum].WriteFlash(i + 1, buf);
+                    if (!comms[baseNum].WriteFlash(i + 1, buf))
+                    {
+                        comms[baseNum].Close();
+                        return false;
+                    }
                 }
 
                 comms[baseNum].Close();
@@ -2138,7 +2143,9 @@ namespace DF.Trigno
 
                     }
 
-                    // Build the ADS boundary map for this particular frame
+                    // Build the ADS boundary map for this particular frame. A dropped frame
+                    // carries no sample count; it stands for SamplesPerFrame samples of each
+                    // channel, as in ParseFrame.
                     int frameNum = (frame.rawData[2] << 8) + frame.rawData[3];
                     sensor.mBoundary = new List<ByteBoundary>();
                     int baseOffset = 0;
@@ -2150,7 +2157,7 @@ namespace DF.Trigno
                     {
                         if (a is channelTrignoADS)
                         {
-                            for (int i = 0; i < frameNum; i++)
+                            for (int i = 0; i < (frame.droppedFrame ? a.SamplesPerFrame : frameNum); i++)
                             {
                                 int beginByteIndex = (baseOffset) / 8;
                                 int beginBitIndex = (baseOffset) % 8;
@@ -2200,7 +2207,7 @@ namespace DF.Trigno
                         // for each channel
                         int samplesPerFrame = sensor.Chans[chanCounter].SamplesPerFrame;
                         double frameInterval = sensor.Chans[chanCounter].FrameInterval;
-                        int sampleCount = frameNum;
+                        int sampleCount = frame.droppedFrame ? samplesPerFrame : frameNum;
                         if (!(sensor.Chans[chanCounter] is channelTrignoADS))
                             sampleCount = samplesPerFrame;
 
@@ -2263,29 +2270,29 @@ namespace DF.Trigno
                                 {
                                     rawSample = rawSample >> (b.SampleSize - b.NativeSize);
                                 }
-
-                                // Do not do anything if we are told not to
-                                // Count back the number of samples we are waiting on, add this sample if not waiting
-                                if (countStarts[b.ChannelIndex] <= 0 && countStops[b.ChannelIndex] > 0)
-                                {
-                                    double factor, offset;
-                                    sensor.GetCalibrationFactor(rawSample, b.ChannelIndex, out factor, out offset);
-
-                                    // Add extra check for dropped frames, in which case values in channels are set to unlikely but detectable value
-                                    if (!frame.droppedFrame)
-                                        chanData[b.ChannelIndex].Add((float)(sensor.Chans[chanCounter].GetScaledSample(rawSample, factor, offset)));
-                                    else
-                                        chanData[b.ChannelIndex].Add(0.0f);
-
-                                    maxDataLength = Math.Max(chanData[b.ChannelIndex].Count, maxDataLength);
-
-                                }
-
-                                // Count this sample as done in the counters
-                                countStarts[b.ChannelIndex]--;
-                                countStops[b.ChannelIndex]--;
-                                byteCounter++;
                             }
+
+                            // Do not do anything if we are told not to
+                            // Count back the number of samples we are waiting on, add this sample if not waiting
+                            if (countStarts[b.ChannelIndex] <= 0 && countStops[b.ChannelIndex] > 0)
+                            {
+                                double factor, offset;
+                                sensor.GetCalibrationFactor(rawSample, b.ChannelIndex, out factor, out offset);
+
+                                // Add extra check for dropped frames, in which case values in channels are set to unlikely but detectable value
+                                if (!frame.droppedFrame)
+                                    chanData[b.ChannelIndex].Add((float)(sensor.Chans[chanCounter].GetScaledSample(rawSample, factor, offset)));
+                                else
+                                    chanData[b.ChannelIndex].Add(0.0f);
+
+                                maxDataLength = Math.Max(chanData[b.ChannelIndex].Count, maxDataLength);
+
+                            }
+
+                            // Count this sample as done in the counters
+                            countStarts[b.ChannelIndex]--;
+                            countStops[b.ChannelIndex]--;
+                            byteCounter++;
                         }
                     }
                 }
