@@ -116,6 +116,29 @@ namespace DF.Tests
             return reader;
         }
 
+        // The times of the events the file's event chunks hold, each with the index entry of its chunk.
+        static List<Tuple<IndexDescriptor, long>> WrittenEvents(string file)
+        {
+            HPFFileManager reader = Open(file);
+            Reader raw = new Reader();
+            raw.Open(new OpenFileNoBuff(reader.DSN, FileAccess.Read));
+            try
+            {
+                List<Tuple<IndexDescriptor, long>> events = new List<Tuple<IndexDescriptor, long>>();
+                foreach (IndexDescriptor d in reader.IndexChunk.IndexDescriptors.Where(d => d.ChunkId == 20480))
+                {
+                    raw.Seek(d.FileOffset, SeekOrigin.Begin);
+                    events.AddRange(raw.ReadEventDataChunk().Events.Select(eod => Tuple.Create(d, eod.EventTime)));
+                }
+                return events;
+            }
+            finally
+            {
+                raw.Close();
+                reader.ForceCloseFile();
+            }
+        }
+
         [Fact]
         public void RecordingWrittenAndReadBackGivesTheSameChannelsAndSamples()
         {
@@ -229,28 +252,10 @@ namespace DF.Tests
         [Fact]
         public void EventsOfABlockFillingTwoChunksAreWrittenOnceInTheirChunks()
         {
-            HPFFileManager reader = Open(Record(true, 100, 35000));
-            Reader raw = new Reader();
-            raw.Open(new OpenFileNoBuff(reader.DSN, FileAccess.Read));
-            try
-            {
-                List<long> times = new List<long>();
-                foreach (IndexDescriptor d in reader.IndexChunk.IndexDescriptors.Where(d => d.ChunkId == 20480))
-                {
-                    raw.Seek(d.FileOffset, SeekOrigin.Begin);
-                    foreach (EventOccurrenceData eod in raw.ReadEventDataChunk().Events)
-                    {
-                        Assert.InRange(eod.EventTime, d.DataStartIndex, d.DataStartIndex + d.PerChannelDataLengthInSamples - 1);
-                        times.Add(eod.EventTime);
-                    }
-                }
-                Assert.Equal(new long[] { 100, 35000 }, times.OrderBy(t => t));
-            }
-            finally
-            {
-                raw.Close();
-                reader.ForceCloseFile();
-            }
+            List<Tuple<IndexDescriptor, long>> events = WrittenEvents(Record(true, 100, 35000));
+            foreach (Tuple<IndexDescriptor, long> e in events)
+                Assert.InRange(e.Item2, e.Item1.DataStartIndex, e.Item1.DataStartIndex + e.Item1.PerChannelDataLengthInSamples - 1);
+            Assert.Equal(new long[] { 100, 35000 }, events.Select(e => e.Item2).OrderBy(t => t));
         }
 
         // A cache entry that spans two of the writer's segments writes each of its events once,
@@ -281,24 +286,7 @@ namespace DF.Tests
             writer.WriteIndexAndCloseFile();
             writer.CloseFile();
 
-            HPFFileManager reader = Open(writer.DSN);
-            Reader raw = new Reader();
-            raw.Open(new OpenFileNoBuff(reader.DSN, FileAccess.Read));
-            try
-            {
-                List<long> times = new List<long>();
-                foreach (IndexDescriptor d in reader.IndexChunk.IndexDescriptors.Where(d => d.ChunkId == 20480))
-                {
-                    raw.Seek(d.FileOffset, SeekOrigin.Begin);
-                    times.AddRange(raw.ReadEventDataChunk().Events.Select(eod => eod.EventTime));
-                }
-                Assert.Equal(new long[] { 100, segment + 100 }, times.OrderBy(t => t));
-            }
-            finally
-            {
-                raw.Close();
-                reader.ForceCloseFile();
-            }
+            Assert.Equal(new long[] { 100, segment + 100 }, WrittenEvents(writer.DSN).Select(e => e.Item2).OrderBy(t => t));
         }
 
         // Events read back from a recording go into each cache entry's list in the order the
